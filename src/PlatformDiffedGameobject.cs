@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PlatformDiffedGameobject : MonoBehaviour
+{
+	private void OnAwake()
+	{
+		base.gameObject.SetActive(false);
+	}
+}

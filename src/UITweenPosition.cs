@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+public class UITweenPosition : MonoBehaviour
+{
+	private void Start()
+	{
+	}
+
+	private void Update()
+	{
+	}
+}
