@@ -25,6 +25,7 @@ public class CaptureTheFunController : MonoBehaviour
     public enum PickupType
     {
         Fun,
+        Time = Fun,
         Bomb,
         Money
     }

@@ -60,7 +60,7 @@ public class ControlOptions : OptionsList
             // is stored either way.
             if (ConventionModeOptions.UseXInput != on)
             {
-                ConfirmPrompt.ShowPrompt(I2.Loc.ScriptLocalization.Menu_Calibration_RestartPrompt, I2.Loc.ScriptLocalization.Menu_Calibration_RestartPrompt_Exit, I2.Loc.ScriptLocalization.Menu_Calibration_RestartPrompt_DontExit, () => Application.Quit());
+                ConfirmPrompt.ShowPrompt(I2.Loc.ScriptLocalization.Menu_Calibration_RestartPrompt, I2.Loc.ScriptLocalization.Menu_Calibration_RestartPrompt_Exit, I2.Loc.ScriptLocalization.Menu_Calibration_RestartPrompt_DontExit, () => Application.Quit(), null);
             }
             // After the prompt closes, focus returns to the XInput checkbox.
             ConfirmPrompt.SetOnCloseAction(() =>

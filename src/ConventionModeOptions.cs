@@ -591,6 +591,7 @@ public class ConventionModeOptions : OptionsList
     public enum KeyboardPreset : int
     {
         Wasd,
+        WSAD = Wasd,
         Ijkl,
         Zqsd,
         Custom,

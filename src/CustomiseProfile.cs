@@ -306,7 +306,7 @@ public class CustomiseProfile : MonoBehaviour {
 	/// <summary>
 	/// Sets the static target profile and mode before the instance reads them.
 	/// </summary>
-	public static void  Activate(Profile profile, bool creation){
+	public static void  Activate(Profile profile, bool creation = false){
 		CustomiseProfile.Creation = creation;
 		CustomiseProfile.Profile = profile;
 		_instance.Activate();

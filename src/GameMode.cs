@@ -108,6 +108,7 @@ public abstract class GameMode {
 
         public enum WeaponSwapType {
             SwitchAtSpawn,
+            AtRoundStart = SwitchAtSpawn,
             NoSwitching,
             FreeSwitching,
             WeaponCrates,

@@ -355,7 +355,7 @@ public class GameModeList : MonoBehaviour
 		if (first != null) first.GetComponent<UIKeyNavigation>().onUp = last;
 		if (last != null) last.GetComponent<UIKeyNavigation>().onDown = first;
 
-		_objectList.gameObject.GetComponent<PageScrollView>().Init(in_deferred: true);
+		_objectList.gameObject.GetComponent<PageScrollView>().Init(killOldChildren: true);
 
 		gameObject.SetActive(goWasActive);
 	}
@@ -519,7 +519,7 @@ public class GameModeList : MonoBehaviour
 
 		_lobbyController.CurrentSubMenu = LobbyController.SubMenu.ModeSelect;
 
-		BlackDefocus.In(GetComponent<UIWidget>().depth, defocusDuration: 0.6f);
+		BlackDefocus.In(GetComponent<UIWidget>().depth, duration: 0.6f);
 
 		// Checks a frame later that the slots still exist and rebuilds the list if they don't.
 		StartCoroutine(WatchForStupidity());

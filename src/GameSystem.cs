@@ -2211,7 +2211,7 @@ public class GameSystem : MonoBehaviour
         } 
         else if (state == GameState.Scoreboard)
         {
-            ScoreboardScreen.Instance.RefreshScoreboard();
+            ScoreboardScreen.Instance.ShowScores();
         }
         
         if (!NetworkManager.IsAuthority)

@@ -238,6 +238,7 @@ public class LobbyCharacter
     public enum ChatTalkingMode
     {
         NotTalking,
+        None = NotTalking,
         TalkingOverHeadset,
         TalkingOverKinect,
         Muted,

@@ -28,6 +28,7 @@ public class LobbyController : MonoBehaviour
 	public enum SubMenu
 	{
 		None,
+		Lobby = None, MainMenu = None, RootMenu = None, // the lobby itself, with no submenu open
 		MapSelect,
 		ModeSelect,
 		GameSettings,
@@ -138,8 +139,10 @@ public class LobbyController : MonoBehaviour
 	public static LobbyController Instance { get; private set; }
 
 	public static int partyMode;
+	public static class PartyMode { public const int Off = 0, None = 0; }
 
 	public static int shuffleMaps;
+	public static class ShuffleMaps { public const int Off = 0; }
 
 	public static bool trainingMode;
 
@@ -653,7 +656,7 @@ public class LobbyController : MonoBehaviour
 			UpdatePlayerColors();
 		}
 		BlockClosingCurrentSubMenu = false;
-		DataPlatformWrapper.EndSession();
+		DataPlatformWrapper.EndSession(0);
 		UpdatePresence();
 		if (NetworkStateHandler.Instance != null)
 		{

@@ -430,7 +430,7 @@ public class LobbyGameSettings : OptionsList
 			GameSetting.SetProperty(GameSetting.Setting.Mutators, _mutatorMask);
 		};
 
-		_pageView.Init(pageItems: pageItems);
+		_pageView.Init(modifiedList: pageItems);
 		_pageView.ToggleScrollBarIfNeeded(_scrollView);
 
 		SelectFirst();

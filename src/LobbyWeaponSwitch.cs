@@ -206,7 +206,7 @@ public class LobbyWeaponSwitch : MonoBehaviour
         }
 
         // Request change available weapons?
-        GameSetting.SetProperty(setting:_setting, value:mask);
+        GameSetting.SetProperty(setting:_setting, property:mask);
     }
 
     public bool MinimumWeaponsEnabled()

@@ -63,7 +63,7 @@ public class MainMenuController : MonoBehaviour
 			return;
 		}
         qualitySettingLevels = QualitySettings.names.Length;
-        MouseControl.ShowMouse();
+        MouseControl.ShowMouse(true);
         hasVisitedMenu = true;
 
         // make sure stats are done
@@ -77,7 +77,7 @@ public class MainMenuController : MonoBehaviour
         OnlineMenu.lobbySize = 4;
         GenericSettings<RoomSetting>.ClearAllSettings();
         GenericSettings<GameSetting>.ClearAllSettings();
-        MutatorManager.UpdateMutatorsEnabled();
+        MutatorManager.UpdateMutatorsEnabled(0);
 
         NetworkStateHandler.CleanUp();
         OnlineMenu.InPreJoinLobby = false;
@@ -280,7 +280,7 @@ public class MainMenuController : MonoBehaviour
         if (_currentSubMenu == SubMenu.None)
             ConfirmPrompt.HidePrompt();
         else
-            ConfirmPrompt.HidePromptKeepingFade();
+            ConfirmPrompt.HidePromptNoDefocusOut();
         if (!GraphicsOptions.Instance.Active)
         {
             SetMainMenuEnabled(true);

@@ -46,6 +46,9 @@ public class MutatorManager : MonoBehaviour
         { Mutator.Australian, 31 }
     };
 
+    // Masks given to UpdateMutatorsEnabled: None turns every mutator off.
+    public static class ReasonForValidating { public const int None = 0; }
+
     /// <summary>
     /// Replaces the whole mask; nothing is merged.
     /// </summary>

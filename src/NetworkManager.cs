@@ -177,7 +177,7 @@ public class NetworkManager
             return "0";
         }
     }
-    public static GameObject Instantiate(GameObject prefab, Vector3 position, Quaternion rotation, int group)
+    public static GameObject Instantiate(GameObject prefab, Vector3 position, Quaternion rotation, int group = 0)
     {
         // Outside a room the object is created locally, without being networked.
         if (!InRoom)

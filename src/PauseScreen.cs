@@ -288,8 +288,8 @@ public class PauseScreen : MonoBehaviour
         if (paused)
         {
             Activate();
-            // A destroyFade of -1 is passed to BlackDefocus.In here.
-            BlackDefocus.In(destroyFade: -1, timeIn: 0.6f);
+            // The fade sits at depth 0, behind the pause menu, as CloseExitPrompt keeps it.
+            BlackDefocus.In(0, duration: 0.6f);
 			UICamera.selectedObject = resumeButton.gameObject;
             UICamera.Notify(resumeButton.gameObject, "OnHover", true);
         }
@@ -308,7 +308,7 @@ public class PauseScreen : MonoBehaviour
         if (EndGameScreen.Instance.gameObject.activeSelf)
             ConfirmPrompt.HidePrompt();
         else
-            ConfirmPrompt.HidePromptKeepingFade(defocusControl: 0);
+            ConfirmPrompt.HidePromptKeepingFade(depth: 0);
     }
 
     void Update()

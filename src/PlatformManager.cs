@@ -21,6 +21,7 @@ public class PlatformManager : MonoBehaviour
 		Training,
 		MatchmakingMenu,
 		MatchmakingSearching,
+		Playing = OfflineMatch, SingleplayerMatch = OfflineMatch, SingleplayerTraining = Training,
 	}
 
 	public TextAsset xboxOneDataManifest;

@@ -151,7 +151,7 @@ public class PlayerGameScreen : MonoBehaviour
 
         // Clears any eliminated notice left from an earlier screen before it is checked again just
         // below.
-        eliminatedPopup.CloseEliminatedNotification();
+        eliminatedPopup.CloseEliminatedNotification(Player);
 
         if (Player.livesRemaining <= 0)
         {

@@ -52,7 +52,7 @@ public class ProfileOptionsList : OptionsList
         }
         else
         {
-            aimInvert = AddCheckbox(ScriptLocalization.Menu_Lobby_ProfileMenu_LookInversion, isChecked : CustomiseProfile.Profile.inverted).toggle;
+            aimInvert = AddCheckbox(ScriptLocalization.Menu_Lobby_ProfileMenu_LookInversion, null, CustomiseProfile.Profile.inverted).toggle;
             AddSetting(ScriptLocalization.Menu_Lobby_ProfileMenu_LookSensitivity, _customiseProfile.LookSettingIncrement, _customiseProfile.LookSettingValue);
             presetMenuButton = AddButton(ScriptLocalization.ControlSettings_ControlPresets, ControlPresetMenu.OpenMenu).gameObject;
         }

@@ -24,6 +24,9 @@ public class RoomSetting : GenericSettings<RoomSetting>
         InMatchmaking
     }
 
+    // Setting.Started holds 0 in the lobby, 1 while loading, 2 in the match and 3 at game over.
+    public enum StartedState { EndGameTelegraphing = 3 }
+
     public enum Setting
     {
         Gamemode,
@@ -65,7 +68,7 @@ public class RoomSetting : GenericSettings<RoomSetting>
         Instance.SetProperty((int)setting, property);
     }
 
-    public static T GetProperty<T>(Setting setting, T defaultValue)
+    public static T GetProperty<T>(Setting setting, T defaultValue = default(T))
     {
         object returnValue;
         if (PhotonValues.ContainsKey(setting) && NetworkManager.TryGetRoomProperty(PhotonValues[setting], out returnValue))

@@ -74,7 +74,7 @@ public class SaveGamemodePopup : MonoBehaviour
             if (_validationTimer > 6f)
             {
                 _validationTimer = 0f;
-                _notification.InstantClosePriorityNotification();
+                _notification.InstantClosePriorityNotification(true);
                 _validating = false;
                 GameSetting.SetProperty(GameSetting.Setting.CustomNameIsValid, false);
                 FinaliseSaveMode();

@@ -537,6 +537,9 @@ public class Weapon : MonoBehaviour
         Pickup,
     }
 
+    // Bits of the int weapon masks (bit n is Index n). Molotovs are the grenade launcher's.
+    public static class WeaponFlags { public const int Molotovs = 1 << (int)Index.GrenadeLauncher; }
+
     /// <summary>
     /// Blocks weapon changes and any SwitchWeaponRoutine until the shot ends. Weapons with charge
     /// steps charge first, and the rest shoot at once. Remote copies play the same sequence through

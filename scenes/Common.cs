@@ -1,0 +1,159 @@
+// The objects that several scenes hold alike: the kept singletons (audio, input, platform), the screen fader, the
+// black defocus, the confirm prompt, the options window, notifications and the option rows that lists are made of.
+using UnityEngine;
+
+public static class Common
+{
+	/// <summary>The singletons that keep themselves across scenes (later copies remove themselves).</summary>
+	public static void Persistent()
+	{
+		AudioManager audio = View.Obj<AudioManager>("AudioManager");
+		audio.tracks = new[] { new AudioManager.TrackPair { mainLoop = View.Clip("Track", 60f) } };
+		audio.menuMusic = new AudioManager.TrackPair { mainLoop = View.Clip("MenuMusic", 60f) };
+		audio.killConfirmed = View.Clip("KillConfirmed");
+		audio.killConfirmedNegative = View.Clip("KillConfirmedNegative");
+		View.Obj<InputManagerController>("InputManagerController");
+		View.Obj<PlatformManager>("PlatformManager");
+	}
+
+	public static ScreenFader Fader(GameObject uiRoot)
+	{
+		GameObject go = View.Obj("ScreenFader", uiRoot);
+		ScreenFader fader = go.Add<ScreenFader>();
+		fader.sprite = go.Add<UISprite>();
+		fader.sprite.depth = 100;
+		fader.tween = View.Fade(go, 1f, 0f, 0.5f);
+		fader.collider = go.Add<BoxCollider>();
+		return fader;
+	}
+
+	public static BlackDefocus Defocus(GameObject uiRoot)
+	{
+		GameObject go = View.Obj("BlackDefocus", uiRoot);
+		BlackDefocus defocus = go.Add<BlackDefocus>();
+		defocus.sprite = go.Add<UISprite>();
+		defocus.sprite.alpha = 0f;
+		defocus.tween = View.Fade(go, 0f, 0.6f);
+		defocus.backCollider = View.Obj<UIWidget>("Back", go);
+		defocus.backCollider.Add<BoxCollider>();
+		return defocus;
+	}
+
+	/// <summary>The yes/no prompt; it hides itself when it wakes.</summary>
+	public static ConfirmPrompt Prompt(GameObject uiRoot)
+	{
+		GameObject go = View.Obj("ConfirmPrompt", uiRoot, typeof(UIWidget));
+		ConfirmPrompt prompt = go.Add<ConfirmPrompt>();
+		prompt.alpha = View.Fade(go, 0f, 1f);
+		prompt.scale = View.Scale(go);
+		prompt.message = View.Label(go, "Message", "");
+		prompt.yesButton = View.Button(go, "Yes", "Yes", View.Call(prompt, "YesButtonPress"));
+		prompt.noButton = View.Button(go, "No", "No", View.Call(prompt, "NoButtonPress"));
+		prompt.yesButtonObject = prompt.yesButton.gameObject;
+		View.Row(prompt.yesButton, prompt.noButton);
+		return prompt;
+	}
+
+	public static QuadrantNotification Notification(GameObject parent, string name = "Notification")
+	{
+		GameObject go = View.Obj(name, parent, typeof(UIWidget));
+		QuadrantNotification n = go.Add<QuadrantNotification>();
+		n.alpha = View.Fade(go, 0f, 1f);
+		n.scale = View.Scale(go);
+		n.label = View.Label(go, "Label", "");
+		n.sprite = View.Sprite(go, "Background");
+		n.progressSpinner = View.Obj("Spinner", go);
+		return n;
+	}
+
+	public static WarningBubble Warning(GameObject parent)
+	{
+		GameObject go = View.Obj("Warning", parent, typeof(UIWidget));
+		WarningBubble w = go.Add<WarningBubble>();
+		w.label = View.Label(go, "Label", "");
+		w.positionTween = View.Move(go);
+		w.alphaTween = View.Fade(go, 0f, 1f);
+		return w;
+	}
+
+	/// <summary>A row with a description and a value that Left/Right change.</summary>
+	public static OptionListSetting OptionRow(GameObject parent, string name, string description = "")
+	{
+		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
+		OptionListSetting row = go.Add<OptionListSetting>();
+		row.description = View.Label(go, "Description", description);
+		row.valueLabel = View.Label(go, "Value", "");
+		UIKeyNavigation nav = go.Add<UIKeyNavigation>();
+		nav.constraint = UIKeyNavigation.Constraint.Vertical;
+		return row;
+	}
+
+	/// <summary>The option row as a prefab, for the lists that make their rows at run time.</summary>
+	public static GameObject OptionRowPrefab()
+	{
+		return Engine.Asset(() => OptionRow(null, "OptionRow").gameObject);
+	}
+
+	public static SliderSetting Slider(GameObject parent, string name)
+	{
+		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
+		SliderSetting setting = go.Add<SliderSetting>();
+		setting.slider = View.Obj<UISlider>("Slider", go);
+		UIKeyNavigation nav = go.Add<UIKeyNavigation>();
+		nav.constraint = UIKeyNavigation.Constraint.Vertical;
+		return setting;
+	}
+
+	public static CheckboxSetting Checkbox(GameObject parent, string name)
+	{
+		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
+		CheckboxSetting setting = go.Add<CheckboxSetting>();
+		setting.myButtonBackground = go.Add<UIButton>();
+		setting.toggle = View.Obj<UIToggle>("Check", go);
+		setting.description = View.Label(go, "Description", "");
+		go.Add<UIKeyNavigation>();
+		return setting;
+	}
+
+	/// <summary>The options window (graphics, audio, game and controls tabs); it hides itself when it wakes.</summary>
+	public static GraphicsOptions Options(GameObject uiRoot)
+	{
+		GameObject go = View.Obj("GraphicsOptions", uiRoot, typeof(UIWidget));
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		Notification(go, "SavedNotification");
+		GraphicsOptions options = go.Add<GraphicsOptions>();
+		options.primaryUserLabel = View.Label(go, "PrimaryUser", "");
+		options.graphicsTab = View.Obj("GraphicsTab", go);
+		options.audioTab = View.Obj("AudioTab", go);
+		options.gameTab = View.Obj("GameTab", go);
+		options.controlsTab = View.Obj("ControlsTab", go);
+		options.graphicsTabButton = View.Button(go, "GraphicsTabButton", "Graphics");
+		options.audioTabButton = View.Button(go, "AudioTabButton", "Audio");
+		options.gameTabButton = View.Button(go, "GameTabButton", "Game");
+		options.controlsTabButton = View.Button(go, "ControlsTabButton", "Controls");
+		options.graphicsTabSprite = options.graphicsTabButton.GetComponent<UISprite>();
+		options.audioTabSprite = options.audioTabButton.GetComponent<UISprite>();
+		options.gameTabSprite = options.gameTabButton.GetComponent<UISprite>();
+		options.controlsTabSprite = options.controlsTabButton.GetComponent<UISprite>();
+		GameObject graphics = options.graphicsTab, audio = options.audioTab, game = options.gameTab;
+		options.qualitySetting = OptionRow(graphics, "Quality");
+		options.aaSetting = OptionRow(graphics, "AntiAliasing");
+		options.vsyncSetting = OptionRow(graphics, "VSync");
+		options.fullscreenSetting = OptionRow(graphics, "Fullscreen");
+		options.resolutionSetting = OptionRow(graphics, "Resolution");
+		options.detailSetting = Slider(graphics, "Detail");
+		options.fovSetting = OptionRow(game, "FieldOfView");
+		options.ragdollSetting = OptionRow(game, "Ragdolls");
+		options.ragdollCheckboxSetting = Checkbox(game, "RagdollClearing");
+		options.conventionMode = OptionRow(game, "ConventionMode");
+		options.announcerSetting = OptionRow(audio, "Announcer");
+		options.announcerSelect = OptionRow(audio, "AnnouncerSelect");
+		options.globalVolumeSlider = Slider(audio, "GlobalVolume");
+		options.musicSlider = Slider(audio, "MusicVolume");
+		options.sfxSlider = Slider(audio, "SfxVolume");
+		options.announcerSlider = Slider(audio, "AnnouncerVolume");
+		options.speakerSetting = Checkbox(audio, "ControllerSpeaker");
+		return options;
+	}
+}

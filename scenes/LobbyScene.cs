@@ -1,0 +1,9 @@
+// The "Lobby" scene (to be written).
+using UnityEngine;
+
+public static class LobbyScene
+{
+	public static void Build()
+	{
+	}
+}

@@ -1,0 +1,9 @@
+// The map scenes (to be written).
+using UnityEngine;
+
+public static class MapScene
+{
+	public static void Build(string name)
+	{
+	}
+}

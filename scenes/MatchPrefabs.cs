@@ -1,0 +1,9 @@
+// The prefabs of a match (to be written).
+using UnityEngine;
+
+public static class MatchPrefabs
+{
+	public static void Register()
+	{
+	}
+}

@@ -1,0 +1,74 @@
+// The splash screen (scene 0), the main menu with its name prompt, and the loading screen.
+using UnityEngine;
+
+public static class MenuScenes
+{
+	/// <summary>Fades, then goes on to the main menu; the kept singletons are born here.</summary>
+	public static void Splash()
+	{
+		View.Obj<SplashScreen>("Splash");
+		GameObject ui = View.UIRoot();
+		Common.Fader(ui);
+		View.Label(ui, "Title", "SCREENCHEAT");
+		Common.Persistent();
+	}
+
+	public static void MainMenu()
+	{
+		Common.Persistent();
+		GameObject ui = View.UIRoot();
+		Common.Fader(ui);
+		Common.Defocus(ui);
+		View.Obj<LobbyBackgroundController>("MenuBackground");
+
+		GameObject menu = View.Obj("Menu", ui);
+		MainMenuController main = menu.Add<MainMenuController>();
+		main.playButton = MenuButton(menu, "Play", "PLAY", View.Call(main, "Play"));
+		main.trainingButton = MenuButton(menu, "Training", "TRAINING", View.Call(main, "Training"));
+		main.onlineButton = MenuButton(menu, "Online", "ONLINE", View.Call(main, "PlayMatchmaking"));
+		main.hostGameButton = MenuButton(menu, "HostGame", "HOST GAME", View.Call(main, "PlayHostGame"));
+		main.optionsButton = MenuButton(menu, "Options", "OPTIONS");
+		main.creditsButton = MenuButton(menu, "Credits", "CREDITS");
+		main.exitButton = MenuButton(menu, "Exit", "EXIT", View.Call(main, "Exit"));
+		View.Column(main.playButton, main.trainingButton, main.onlineButton, main.hostGameButton, main.optionsButton, main.creditsButton, main.exitButton);
+		main.pitchTween = View.Fade(View.Obj("Pitch", menu), 0f, 1f);
+		main.primaryUserInfo = View.Obj("PrimaryUserInfo", menu);
+
+		GameObject beta = View.Obj("BetaSplash", ui, typeof(UILabel));
+		beta.Add<BetaSplashMessage>().skip = true;
+
+		GameObject prompt = View.Obj("NamePrompt", ui, typeof(UIWidget));
+		InitialProfile initial = prompt.Add<InitialProfile>();
+		View.Label(prompt, "Title", "ENTER YOUR NAME");
+		GameObject field = View.Obj("NameInput", prompt, typeof(UISprite), typeof(BoxCollider));
+		initial.profileName = field.Add<UIInput>();
+		initial.profileName.label = View.Label(field, "Label", "");
+		initial.profileName.onSubmit.Add(View.Call(initial, "SubmitName"));
+		initial.profileName.onChange.Add(View.Call(initial, "NameChange"));
+		initial.confirmButton = View.Button(prompt, "Confirm", "OK", View.Call(initial, "Confirm"));
+		View.Column(initial.profileName, initial.confirmButton);
+		initial.nameWarningLabel = Common.Warning(prompt);
+
+		Common.Prompt(ui);
+		GraphicsOptions options = Common.Options(ui);
+		main.optionsButton.onClick.Add(View.Call(options, "Activate"));
+	}
+
+	/// <summary>A main-menu button: its label changes colour with the button's state.</summary>
+	private static UIButton MenuButton(GameObject parent, string name, string text, params EventDelegate[] onClick)
+	{
+		UIButton button = View.Button(parent, name, text, onClick);
+		MenuOptionButton option = button.Add<MenuOptionButton>();
+		option.label = button.GetComponentInChildren<UILabel>();
+		option.label.Add<TweenColor>().enabled = false;
+		return button;
+	}
+
+	/// <summary>Loads the map that the lobby chose.</summary>
+	public static void Loading()
+	{
+		View.Obj<LoadingController>("Loading");
+		GameObject ui = View.UIRoot();
+		View.Label(ui, "Loading", "LOADING");
+	}
+}

@@ -1,0 +1,79 @@
+// Stand-in for Photon PUN's PhotonPlayer: a player of the room. Only the local player exists here.
+using ExitGames.Client.Photon;
+
+public class PhotonPlayer
+{
+	private int _id;
+	private string _name = "";
+	private readonly Hashtable _customProperties = new Hashtable();
+
+	public readonly bool isLocal;
+
+	public PhotonPlayer(bool isLocal, int actorID, string name)
+	{
+		this.isLocal = isLocal;
+		_id = actorID;
+		_name = name ?? "";
+	}
+
+	/// <summary>The actor number in the room; -1 while this player is in no room.</summary>
+	public int ID
+	{
+		get { return _id; }
+	}
+
+	internal void SetID(int id)
+	{
+		_id = id;
+	}
+
+	public string name
+	{
+		get { return _name; }
+		set { _name = value ?? ""; }
+	}
+
+	public bool isMasterClient
+	{
+		get { return PhotonNetwork.masterClient == this; }
+	}
+
+	public Hashtable customProperties
+	{
+		get { return _customProperties; }
+	}
+
+	/// <summary>
+	/// Merges the given properties into this player's (a null value removes its key) and, in a room,
+	/// tells the scene's objects with OnPhotonPlayerPropertiesChanged(object[] { player, changes }).
+	/// </summary>
+	public void SetCustomProperties(Hashtable propertiesToSet)
+	{
+		if (propertiesToSet == null)
+		{
+			return;
+		}
+		var changes = PhotonServer.MergeProperties(_customProperties, propertiesToSet);
+		if (PhotonNetwork.inRoom && isLocal)
+		{
+			PhotonServer.Send(true, "OnPhotonPlayerPropertiesChanged", new object[] { this, changes });
+		}
+	}
+
+	internal static PhotonPlayer Find(int ID)
+	{
+		foreach (var p in PhotonNetwork.playerList)
+		{
+			if (p.ID == ID)
+			{
+				return p;
+			}
+		}
+		return null;
+	}
+
+	public override string ToString()
+	{
+		return string.Format("#{0:00} '{1}'{2}", _id, _name, isMasterClient ? "(master)" : "");
+	}
+}
