@@ -1526,7 +1526,7 @@ public class GameSystem : MonoBehaviour
             }
             state = GameState.Scoreboard;
             Screen.lockCursor = false;
-            OnPauseGame(true);
+            if (OnPauseGame != null) OnPauseGame(true);
         }
     }
 
@@ -1542,7 +1542,7 @@ public class GameSystem : MonoBehaviour
             MouseControl.ShowMouse(false);
             _uiCamera.useMouse = false;
             Screen.lockCursor = true;
-            OnPauseGame(false);
+            if (OnPauseGame != null) OnPauseGame(false);
         }
     }
 
