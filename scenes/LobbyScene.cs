@@ -1,9 +1,243 @@
-// The "Lobby" scene (to be written).
+// The "Lobby" scene: the player slots, the lobby menu (map, game mode, settings, bots, start), the lists and windows
+// it opens (maps, modes, bots), the game info panel, the start countdown, the exit prompt and the online menu with
+// its lobby browser. The LobbyController object comes before the map list, which reads its characters when it wakes,
+// and every window it looks up when it wakes is active at that moment (the windows hide themselves afterwards).
 using UnityEngine;
 
 public static class LobbyScene
 {
 	public static void Build()
 	{
+		Common.Persistent();
+
+		// The UI camera reads the keys before the lobby does: the Return that picks a profile in a slot selects the
+		// map button (LobbyController.SelectMenuItemOnJoin) and must not also click it.
+		GameObject ui = View.UIRoot();
+		// The mode list fills itself when it starts, before the lobby's start closes it (started later, when the
+		// list is first opened, it would fill itself a second time and lose its rows: see GameModeList.InitialiseList).
+		GameModeList modes = Modes(ui);
+
+		// The room and game settings wake before the lobby, which subscribes to them; were they added on demand, the
+		// first one added while a room's settings are sent would change NetworkManager's listener list as it is read.
+		GameObject lobbyObject = View.Obj("Lobby", null, typeof(PhotonView), typeof(NetworkView), typeof(NetView), typeof(RoomSetting), typeof(GameSetting));
+		LobbyController lobby = lobbyObject.Add<LobbyController>();
+		LobbyPrefabs.SetValues(lobby);
+		lobby.randomMapInfo = new Map { sceneName = "Random", basicTrainingMode = new Map.TrainingModeInfo(), advancedTrainingMode = new Map.TrainingModeInfo() };
+
+		Common.Fader(ui);
+		Common.Defocus(ui);
+		View.Obj<LobbyBackgroundController>("LobbyBackground");
+		View.Label(ui, "Title", "LOBBY");
+
+		Slots(ui);
+		Info(ui);
+
+		// The menu, top to bottom; the lobby links Start below LobbySettings and above SelectMap once it is enabled.
+		GameObject menu = View.Obj("Menu", ui, typeof(UIWidget));
+		lobby.selectMap = LobbyViews.MenuButton(menu, "SelectMap", "MAP");
+		lobby.selectGameMode = LobbyViews.MenuButton(menu, "SelectGameMode", "GAME MODE");
+		lobby.selectGameModeLabel = lobby.selectGameMode.GetComponentInChildren<UILabel>();
+		lobby.gameSettings = LobbyViews.MenuButton(menu, "GameSettings", "GAME SETTINGS");
+		lobby.botSettings = LobbyViews.MenuButton(menu, "BotSettings", "BOTS");
+		lobby.lobbySettings = LobbyViews.MenuButton(menu, "LobbySettings", "LOBBY SETTINGS");
+		lobby.startGame = LobbyViews.MenuButton(menu, "StartGame", "PLAY");
+		View.Column(lobby.selectMap, lobby.selectGameMode, lobby.gameSettings, lobby.botSettings, lobby.lobbySettings, lobby.startGame);
+		lobby.startGame.GetComponent<UIKeyNavigation>().onDown = lobby.selectMap.gameObject;
+		lobby.exitButton = View.Button(menu, "Exit", "BACK", View.Call(lobby, "ShowExitPrompt"));
+		lobby.exitButton.GetComponent<UIKeyNavigation>().enabled = false;
+
+		GameObject countdown = View.Obj("Countdown", ui);
+		countdown.Add<UISprite>().alpha = 0f;
+		View.Fade(countdown, 0f, 1f, 0.3f);
+		View.Label(countdown, "Label", "");
+		lobby.countdownSprite = countdown;
+
+		lobby.botsLeaveInfoBubble = View.Obj("BotsLeaveInfo", ui, typeof(UISprite));
+		View.Label(lobby.botsLeaveInfoBubble, "Label", "Bots leave when players join");
+
+		// The chat box's parent is the chat panel, which the game hides as a whole (ConventionModeOptions).
+		GameObject chat = View.Obj("ChatInput", View.Obj("Chat", ui), typeof(UISprite), typeof(BoxCollider));
+		chat.Add<UIInput>().label = View.Label(chat, "Label", "");
+		lobby.chatNavigation = chat.Add<ControllerTextField>();
+		lobby.lobbyChatbox = chat;
+
+		OnlineMenu(ui, lobby);
+		MapList maps = Maps(ui);
+		Bots(ui);
+
+		View.Obj<ChatSlotList>("ChatSlotList", ui);
+		SaveGamemode(ui);
+		Common.Prompt(ui);
+		Common.Options(ui);
+		// In the hierarchy the mode list sits with the other windows, over the lobby.
+		modes.transform.SetSiblingIndex(maps.transform.GetSiblingIndex() + 1);
+	}
+
+	/// <summary>The four player slots (LobbySlots lays them out from the slot prefab).</summary>
+	private static void Slots(GameObject ui)
+	{
+		GameObject slots = View.Obj("Slots", ui, typeof(UIWidget));
+		View.Move(slots, 0.5f);
+		View.Fade(slots, 0f, 1f, 0.5f);
+		GameObject list = View.Obj("List", slots);
+		list.Add<UIWidget>().height = 400;
+		ObjectList objects = list.Add<ObjectList>();
+		objects.type = ObjectList.ListType.Player;
+		objects.slotPrefab = LobbyViews.PlayerSlot();
+		LobbySlots lobbySlots = list.Add<LobbySlots>();
+		lobbySlots.switchTeamsLabel = View.Label(slots, "SwitchTeams", "");
+	}
+
+	/// <summary>The chosen mode, its description and score, the mutators and the chosen map.</summary>
+	private static void Info(GameObject ui)
+	{
+		GameObject go = View.Obj("GameInfo", ui, typeof(UIWidget));
+		LobbyGameInfo info = go.Add<LobbyGameInfo>();
+		info.gameModeName = View.Label(go, "ModeName", "");
+		info.gameModeDesc = View.Label(go, "ModeDescription", "");
+		info.scoreToWin = View.Label(go, "ScoreToWin", "");
+		info.mapName = View.Label(go, "MapName", "");
+		info.mutatorsLabel = View.Label(go, "Mutators", "");
+		info.mapPreview = View.Obj<UITexture>("MapPreview", go);
+		info.spinner = View.Obj("Spinner", go, typeof(UISprite));
+		info.spinnerLabel = View.Label(go, "SpinnerLabel", "");
+	}
+
+	/// <summary>
+	/// The online menu (quick match, create room, browse rooms, LAN) and its lobby browser. Offline it hides itself,
+	/// so the "press to join" hint lives beside it.
+	/// </summary>
+	private static void OnlineMenu(GameObject ui, LobbyController lobby)
+	{
+		GameObject join = View.Obj("JoinSlotHint", ui);
+		View.Label(join, "Label", "Join a slot to play");
+
+		GameObject go = View.Obj("OnlineMenu", ui, typeof(UIWidget));
+		OnlineMenu online = go.Add<OnlineMenu>();
+		online.joinSlotLabel = join;
+		online.titleLabel = View.Label(go, "Title", "ONLINE");
+		online.matchmakingButton = LobbyViews.MenuButton(go, "QuickMatch", "QUICK MATCH");
+		online.createRoomButton = LobbyViews.MenuButton(go, "CreateRoom", "CREATE ROOM");
+		lobby.lobbyBrowserButton = LobbyViews.MenuButton(go, "BrowseRooms", "BROWSE ROOMS");
+		online.joinLANButton = LobbyViews.MenuButton(go, "JoinLAN", "JOIN LAN GAME");
+		View.Column(online.matchmakingButton, online.createRoomButton, lobby.lobbyBrowserButton, online.joinLANButton);
+		online.selectOnStart = online.matchmakingButton.gameObject;
+		online.KickedReturnDefaultbutton = online.matchmakingButton.gameObject;
+		online.notification = Common.Notification(go, "OnlineNotification");
+		Browser(go, lobby);
+	}
+
+	/// <summary>The list of rooms; shown (faded in) by the browse button, hidden (transparent) until then.</summary>
+	private static void Browser(GameObject parent, LobbyController lobby)
+	{
+		GameObject go = View.Obj("LobbyBrowser", parent);
+		go.Add<UIWidget>().alpha = 0f;
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		LobbyBrowser browser = go.Add<LobbyBrowser>();
+		View.Label(go, "Title", "ROOMS");
+		GameObject list = View.Obj("List", go);
+		list.Add<UIWidget>().width = 800;
+		browser.lobbyList = list.Add<ObjectList>();
+		browser.lobbyList.type = ObjectList.ListType.Generic;
+		browser.lobbyList.incOffset = 60f;
+		browser.lobbyList.slotPrefab = LobbyViews.ServerSlot();
+		browser.friendsOnly = Toggle(go, "FriendsOnly", "Friends only");
+		browser.hideLocked = Toggle(go, "HideLocked", "Hide locked rooms");
+		browser.serverPage = View.Label(go, "Page", "");
+		browser.pageLeft = View.Label(go, "PageLeft", "");
+		browser.pageRight = View.Label(go, "PageRight", "");
+		UIButton create = View.Button(go, "Create", "CREATE ROOM");
+		create.transform.localPosition = new Vector3(0f, -1000f, 0f);
+		browser.createButton = create.GetComponent<UIWidget>();
+		lobby.lobbyBrowserCreateButton = create;
+	}
+
+	private static UIToggle Toggle(GameObject parent, string name, string text)
+	{
+		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider), typeof(UIKeyNavigation));
+		UIToggle toggle = go.Add<UIToggle>();
+		View.Label(go, "Label", text);
+		return toggle;
+	}
+
+	/// <summary>The map grid (MapList makes a button per map and one for a random map, then hides itself).</summary>
+	private static MapList Maps(GameObject ui)
+	{
+		GameObject go = View.Obj("MapList", ui);
+		go.Add<UIWidget>().depth = 10;
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		MapList maps = go.Add<MapList>();
+		maps.previewImage = View.Sprite(go, "Preview");
+		maps.mapTitle = View.Label(go, "MapTitle", "");
+		maps.description = View.Label(go, "Description", "");
+		GameObject grid = View.Obj("Grid", go);
+		grid.Add<UIWidget>().width = 1200;
+		ObjectList objects = grid.Add<ObjectList>();
+		objects.type = ObjectList.ListType.Map;
+		objects.slotPrefab = LobbyViews.MapButton();
+		return maps;
+	}
+
+	/// <summary>The game mode list with its default / team / custom tabs; the lobby closes it when it starts.</summary>
+	private static GameModeList Modes(GameObject ui)
+	{
+		GameObject go = View.Obj("GameModeList", ui);
+		go.Add<UIWidget>().depth = 10;
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		UIPanel panel = go.Add<UIPanel>();
+		go.Add<UIScrollView>();
+		GameModeList modes = go.Add<GameModeList>();
+		modes.listPanel = panel;
+		modes.titleLabel = View.Label(go, "Title", "");
+		modes.description = View.Label(go, "Description", "");
+		modes.defaultTabButton = View.Button(go, "DefaultTab", "MODES", View.Call(modes, "SelectDefaultTabFromButton"));
+		modes.teamTabButton = View.Button(go, "TeamTab", "TEAM MODES", View.Call(modes, "SelectTeamTabFromButton"));
+		modes.customTabButton = View.Button(go, "CustomTab", "CUSTOM MODES", View.Call(modes, "SelectCustomTabFromButton"));
+		foreach (UIButton tab in new[] { modes.defaultTabButton, modes.teamTabButton, modes.customTabButton })
+		{
+			tab.GetComponent<UIKeyNavigation>().enabled = false;
+		}
+		modes.tabActiveColor = Color.white;
+		modes.tabInactiveColor = Color.grey;
+		modes.infoWidget = View.Obj<UIWidget>("Info", go);
+		GameObject list = View.Obj("List", go);
+		modes.listWidget = list.Add<UIWidget>();
+		modes.listWidget.width = 578;
+		ObjectList objects = list.Add<ObjectList>();
+		objects.type = ObjectList.ListType.Mode;
+		objects.incOffset = 70f;
+		objects.slotPrefab = LobbyViews.ModeButton();
+		list.Add<PageScrollView>().itemsPerPage = 6;
+		return modes;
+	}
+
+	/// <summary>The bot window: number of bots (or "fill slots") and difficulty; it hides itself when it starts.</summary>
+	private static void Bots(GameObject ui)
+	{
+		GameObject go = View.Obj("BotSettings", ui);
+		go.Add<UIWidget>().depth = 10;
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		go.Add<BotSettings>();
+		GameObject list = View.Obj("List", go);
+		list.Add<UIWidget>().width = 600;
+		ServerBotSettings bots = list.Add<ServerBotSettings>();
+		bots.settingPrefab = Common.OptionRowPrefab();
+		bots.botSettingsTitle = View.Label(go, "Title", "");
+	}
+
+	/// <summary>The "save game mode" popup of the game settings; the lobby asks it whether it is validating.</summary>
+	private static void SaveGamemode(GameObject ui)
+	{
+		GameObject go = View.Obj("SaveGamemodePopup", ui, typeof(UIWidget));
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		SaveGamemodePopup popup = go.Add<SaveGamemodePopup>();
+		popup.primaryUserLabel = View.Label(go, "PrimaryUser", "");
+		popup.promptLabel = View.Label(go, "Prompt", "");
+		popup.overwriteButton = View.Obj("Overwrite", go);
 	}
 }

@@ -1,9 +1,304 @@
-// The map scenes (to be written).
+// The map scenes ("Museum", "Garden"): one arena (a floor, walls, spawn points, the overview "Main Camera"), the
+// match's GameSystem with its settings, and the match UI (per-player HUDs, start countdown, scoreboard, pause, the
+// game-over prompt and the end screen). The maps differ only where the scripts read them: the Museum's centre hill.
 using UnityEngine;
 
 public static class MapScene
 {
 	public static void Build(string name)
 	{
+		Common.Persistent();
+
+		// The overview camera, by its name: before the match and at game over.
+		GameObject mainCamera = View.Obj("Main Camera", null, typeof(Camera));
+		mainCamera.transform.position = new Vector3(0f, 22f, -22f);
+		mainCamera.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
+
+		// GameSystem first: the UI's Awakes and Starts read GameSystem.Instance; the scoreboard comes after it.
+		GameObject game = View.Obj("Game");
+		GameSystem system = game.Add<GameSystem>();
+		system.playerPrefab = MatchPrefabs.Player;
+		system.lobbyControllerPrefab = LobbyPrefabs.Controller;
+		game.Add<GameSetting>();
+		game.Add<RoomSetting>();
+		game.Add<PhotonView>();
+		game.Add<NetworkView>();
+		game.Add<NetView>();
+
+		Arena();
+		// The pickup controller every map holds; a mode without pickups (Deathmatch) leaves it idle, but the bots and
+		// the player ask it who carries a pickup.
+		GameObject pickups = View.Obj("CaptureTheFun", null, typeof(PhotonView), typeof(NetworkView), typeof(NetView));
+		pickups.Add<CaptureTheFunController>();
+		// Likewise the hill manager: no hill is live outside King of the Hill, which the bots ask before they roam.
+		View.Obj("HillManager", null, typeof(PhotonView), typeof(NetworkView), typeof(NetView), typeof(HillManager));
+		AchievementManager achievements = View.Obj<AchievementManager>("AchievementManager");
+		if (name == "Museum") achievements.museumCenterHill = CentreHill();
+
+		GameObject ui = View.UIRoot();
+		Common.Fader(ui);
+		Common.Defocus(ui);
+		Common.Prompt(ui);
+		HUD(ui);
+		StartInfo(ui);
+		GameOver(ui);
+		EndScreen(ui);
+		Scoreboard(ui);
+		Pause(ui);
+		Menus(ui);
+		View.Obj<ChatSlotList>("ChatSlotList", ui);
+		GameObject cover = View.Obj("JoinMidgameTransition", ui);
+		cover.Add<UISprite>().alpha = 0f;
+		cover.Add<JoinMidgameTransition>();
+	}
+
+	/// <summary>A walled square floor (top at y = 0) with six spawn points around the middle, facing it.</summary>
+	private static void Arena()
+	{
+		Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(32f, 1f, 32f));
+		Box("WallNorth", new Vector3(0f, 2f, 16.5f), new Vector3(34f, 4f, 1f));
+		Box("WallSouth", new Vector3(0f, 2f, -16.5f), new Vector3(34f, 4f, 1f));
+		Box("WallEast", new Vector3(16.5f, 2f, 0f), new Vector3(1f, 4f, 32f));
+		Box("WallWest", new Vector3(-16.5f, 2f, 0f), new Vector3(1f, 4f, 32f));
+		Vector3[] spawns =
+		{
+			new Vector3(-10f, 1.05f, -10f), new Vector3(10f, 1.05f, 10f), new Vector3(10f, 1.05f, -10f),
+			new Vector3(-10f, 1.05f, 10f), new Vector3(0f, 1.05f, -13f), new Vector3(0f, 1.05f, 13f)
+		};
+		for (int i = 0; i < spawns.Length; i++)
+		{
+			GameObject spawn = View.Obj("SpawnPoint" + (i + 1));
+			spawn.tag = "SpawnPoint";
+			spawn.transform.position = spawns[i];
+			Vector3 toCentre = -spawns[i];
+			toCentre.y = 0f;
+			spawn.transform.rotation = Quaternion.LookRotation(toCentre);
+			spawn.Add<MeshRenderer>().sharedMaterial = View.Material();
+			spawn.Add<SpawnPoint>().team = SpawnPoint.SpawnType.Neutral;
+		}
+	}
+
+	private static void Box(string name, Vector3 centre, Vector3 size)
+	{
+		GameObject go = View.Obj(name);
+		go.transform.position = centre;
+		go.Add<BoxCollider>().size = size;
+		go.Add<MeshRenderer>().sharedMaterial = View.Material();
+	}
+
+	/// <summary>The Museum's centre hill (a trigger zone; the achievements count kills made standing on it).</summary>
+	private static Hill CentreHill()
+	{
+		GameObject go = View.Obj("CentreHill");
+		BoxCollider zone = go.Add<BoxCollider>();
+		zone.size = new Vector3(6f, 3f, 6f);
+		zone.isTrigger = true;
+		Hill hill = go.Add<Hill>();
+		hill.supportsAI = false;
+		View.Obj("Ring", go).Add<MeshRenderer>().sharedMaterial = View.Material("Particles/Additive");
+		return hill;
+	}
+
+	/// <summary>The players' screens (made at the start from the prefab), the centre timer and the screen dividers.</summary>
+	private static void HUD(GameObject ui)
+	{
+		GameObject gameUI = View.Obj("GameUI", ui);
+		gameUI.Add<UIPanel>();
+		gameUI.Add<GameUIManager>().playerGameScreenPrefab = MatchPrefabs.PlayerGameScreen;
+
+		View.Obj("KillFeed", ui, typeof(UILabel), typeof(DeathMessenger));
+
+		GameObject timer = View.Obj("OneShotTimer", ui);
+		timer.Add<UIWidget>().height = 60;
+		OneShotTimer oneShot = timer.Add<OneShotTimer>();
+		oneShot.backgroundSprite = View.Sprite(timer, "Background");
+		oneShot.medalSprite = View.Sprite(timer, "Medal");
+		View.Label(timer, "Time", "");
+
+		GameObject dividers = View.Obj("ScreenDividers", ui);
+		ScreenDividers d = dividers.Add<ScreenDividers>();
+		d.blackBackgroundCamera = View.Obj("BlackBackgroundCamera", dividers).Add<Camera>();
+		d.topDivider = View.Sprite(dividers, "Top").gameObject;
+		d.bottomDivider = View.Sprite(dividers, "Bottom").gameObject;
+		d.centerDivider = View.Sprite(dividers, "Center").gameObject;
+		d.p78CenterDivider = View.Sprite(dividers, "Center78").gameObject;
+	}
+
+	/// <summary>The mode's name and description over the countdown before the match.</summary>
+	private static void StartInfo(GameObject ui)
+	{
+		GameObject go = View.Obj("StartGameInfo", ui);
+		go.Add<UIWidget>();
+		StartGameInfo info = go.Add<StartGameInfo>();
+		info.background = View.Sprite(go, "Background");
+		GameObject title = View.Obj("Title", go);
+		info.gameModeName = View.Label(title, "ModeName", "");
+		info.gameModeDescription = View.Label(go, "ModeDescription", "");
+		GameObject count = View.Obj("Count", go);
+		info.counterDescription = View.Label(count, "CounterDescription", "");
+		info.counter = View.Label(count, "Counter", "");
+	}
+
+	/// <summary>"NAME wins!" over the winner's view, for the 4.5 s before the end screen.</summary>
+	private static void GameOver(GameObject ui)
+	{
+		GameObject go = View.Obj("GameOverPrompt", ui);
+		go.Add<UIWidget>();
+		GameOverPrompt prompt = go.Add<GameOverPrompt>();
+		prompt.tweenAlpha = View.Fade(go, 0f, 1f, 0.5f);
+		prompt.tweenScale = View.Scale(go, 0.5f);
+		prompt.winnerLabel = View.Label(go, "Winner", "");
+		prompt.gameOverSound = View.Clip("GameOver", 3f);
+	}
+
+	/// <summary>The ranking, each human's XP gained, and the way on (restart, next round, back to the lobby).</summary>
+	private static void EndScreen(GameObject ui)
+	{
+		GameObject go = View.Obj("EndGameScreen", ui);
+		EndGameScreen end = go.Add<EndGameScreen>();
+		end.mainWidget = go.Add<UIWidget>();
+		end.playerPrefab = MatchPrefabs.Player.GetComponent<Player>();
+		end.winnerLabel = View.Label(go, "Winner", "");
+		end.infoLabel = View.Label(go, "Info", "");
+		end.teamScoresLabel = View.Label(go, "TeamScoresTitle", "TEAM SCORES");
+		end.teamScoresContainer = View.Obj<UIWidget>("TeamScores", go);
+		end.teamScorePrefab = MatchPrefabs.TeamScore;
+
+		GameObject scores = View.Obj("Scores", go);
+		end.scoresWidget = scores.Add<UIWidget>();
+		ColumnHeaders(scores, out end.scoreLabel);
+		end.levelProgressionContainer = View.Obj("LevelHeader", scores);
+		View.Label(end.levelProgressionContainer, "Label", "LEVEL");
+		end.scoreList = ScoreList(scores, MatchPrefabs.EndScoreSlot);
+
+		end.viewPlayerButton = View.Label(go, "ViewPlayer", "(Y) View player").gameObject;
+		UIButton restart = View.Button(go, "Restart", "(X) Restart", View.Call(end, "Restart"));
+		Emote(restart.GetComponentInChildren<UILabel>(), "(X)", "F");
+		end.restartButton = restart.gameObject;
+		UIButton nextRound = View.Button(go, "NextRound", "(Y) Next round", View.Call(end, "NextRound"));
+		View.Fade(nextRound.gameObject, 0f, 1f);
+		end.nextRoundButton = nextRound.gameObject;
+		end.nextRoundLabel = nextRound.GetComponentInChildren<UILabel>();
+		Emote(end.nextRoundLabel, "(Y)", "");
+		UIButton lobby = View.Button(go, "Lobby", "Lobby", View.Call(end, "Lobby"));
+		end.lobbyButtonLabel = lobby.GetComponentInChildren<UILabel>();
+		Emote(end.lobbyButtonLabel, "(B)", "ESC");
+		View.Row(restart, nextRound, lobby);
+
+		GameObject unlock = View.Obj("Unlock", go);
+		unlock.Add<UIWidget>().alpha = 0f;
+		end.ragdollUnlockTweenAlpha = View.Fade(unlock, 0f, 1f);
+		end.ragdollUnlockTweenScale = View.Scale(unlock);
+		end.ragdollUnlockLabelPrimary = View.Label(unlock, "Primary", "");
+		end.ragdollUnlockLabelSecondary = View.Label(unlock, "Secondary", "");
+
+		end.trainingUI = View.Obj("Training", go);
+	}
+
+	/// <summary>A label whose button glyph is swapped for the keyboard key when the keyboard is in use.</summary>
+	private static void Emote(UILabel label, string controllerEmote, string keyboardEmote)
+	{
+		ControllerEmoteButton emote = label.Add<ControllerEmoteButton>();
+		emote.label = label;
+		emote.controllerEmote = controllerEmote;
+		emote.keyboardEmote = keyboardEmote;
+	}
+
+	/// <summary>The column titles over the score rows; the score column shows only where kills are counted apart.</summary>
+	private static void ColumnHeaders(GameObject parent, out UILabel scoreLabel)
+	{
+		GameObject header = View.Obj("Header", parent);
+		View.Label(header, "Player", "PLAYER");
+		scoreLabel = View.Label(header, "Score", "SCORE");
+		View.Label(header, "Kills", "KILLS");
+		View.Label(header, "Deaths", "DEATHS");
+		View.Label(header, "Wins", "WINS");
+	}
+
+	private static ObjectList ScoreList(GameObject parent, GameObject slotPrefab)
+	{
+		GameObject go = View.Obj("List", parent);
+		go.Add<UIWidget>();
+		ObjectList list = go.Add<ObjectList>();
+		list.type = ObjectList.ListType.Generic;
+		list.slotPrefab = slotPrefab;
+		list.incOffset = 55f;
+		return list;
+	}
+
+	/// <summary>The scoreboard that Tab opens over a running match.</summary>
+	private static void Scoreboard(GameObject ui)
+	{
+		GameObject go = View.Obj("ScoreboardScreen", ui);
+		ScoreboardScreen board = go.Add<ScoreboardScreen>();
+		board.mainWidget = go.Add<UIWidget>();
+		board.mainWidget.depth = 20;
+		board.titleLabel = View.Label(go, "Title", "");
+		board.gameInfoLabel = View.Label(go, "GameInfo", "");
+		board.teamScoresLabel = View.Label(go, "TeamScoresTitle", "TEAM SCORES");
+		board.teamScoresContainer = View.Obj<UIWidget>("TeamScores", go);
+		board.teamScorePrefab = MatchPrefabs.TeamScore;
+		ColumnHeaders(go, out board.scoreLabel);
+		board.scoreList = ScoreList(go, MatchPrefabs.ScoreSlot);
+		board.viewPlayerLabel = View.Label(go, "ViewPlayer", "(Y) View player");
+	}
+
+	/// <summary>The pause menu: resume, controls, options, back to the lobby, restart (training) and quit.</summary>
+	private static PauseScreen Pause(GameObject ui)
+	{
+		GameObject go = View.Obj("PauseScreen", ui);
+		PauseScreen pause = go.Add<PauseScreen>();
+		pause.widget = go.Add<UIWidget>();
+		pause.widget.depth = 10;
+		View.Move(go);
+		View.Fade(go, 0f, 1f);
+		pause.pausedTitleSprite = View.Sprite(go, "TitleBar");
+		View.Label(pause.pausedTitleSprite.gameObject, "Title", "PAUSED");
+		pause.pausedPlayerLabel = View.Label(pause.pausedTitleSprite.gameObject, "Player", "");
+		pause.resumeButton = View.Button(go, "Resume", "Resume", View.Call(pause, "UnPause"));
+		UIButton controls = View.Button(go, "Controls", "Controls", View.Call(pause, "Controls"));
+		pause.controlsButton = controls.GetComponent<UIWidget>();
+		UIButton options = View.Button(go, "Options", "Options", View.Call(pause, "AudioOptions"));
+		UIButton lobby = View.Button(go, "Lobby", "", View.Call(pause, "ToLobby"));
+		pause.quitLabel = lobby.GetComponentInChildren<UILabel>();
+		UIButton restart = View.Button(go, "Restart", "Restart", View.Call(pause, "RestartLevel"));
+		pause.restartButton = restart.gameObject;
+		restart.gameObject.SetActive(false);
+		UIButton quit = View.Button(go, "Quit", "Quit the game", View.Call(pause, "Quit"));
+		pause.exitGameButton = quit.gameObject;
+		pause.buttons = new[] { controls, options, lobby, restart, quit };
+		pause.buttonNavs = new UIKeyNavigation[pause.buttons.Length];
+		for (int i = 0; i < pause.buttons.Length; i++) pause.buttonNavs[i] = pause.buttons[i].GetComponent<UIKeyNavigation>();
+		View.Column(pause.resumeButton, controls, options, lobby, quit);
+		return pause;
+	}
+
+	/// <summary>The windows that the pause menu opens and that game over closes: key bindings, control presets and
+	/// customisation (which needs the pause screen), and the options.</summary>
+	private static void Menus(GameObject ui)
+	{
+		GameObject keys = View.Obj("KeyBindingMenu", ui, typeof(UIWidget));
+		View.Move(keys);
+		View.Fade(keys, 0f, 1f);
+		KeyBindingMenu keyMenu = keys.Add<KeyBindingMenu>();
+		keyMenu.presetSetting = Common.OptionRow(keys, "Preset", "Preset");
+
+		GameObject presets = View.Obj("ControlPresetMenu", ui, typeof(UIWidget));
+		View.Move(presets);
+		View.Fade(presets, 0f, 1f);
+		presets.Add<ControlPresetMenu>();
+
+		GameObject custom = View.Obj("ControlCustomisation", ui, typeof(UIWidget));
+		View.Move(custom);
+		View.Fade(custom, 0f, 1f);
+		ControlCustomisation customisation = custom.Add<ControlCustomisation>();
+		customisation.titleBackgroundSprite = View.Sprite(custom, "TitleBar");
+		customisation.controlContainer = View.Obj("Controls", custom);
+		customisation.lookSensitivity = Common.OptionRow(customisation.controlContainer, "LookSensitivity", "Look sensitivity");
+		customisation.lookInversion = View.Obj<UIToggle>("LookInversion", customisation.controlContainer);
+		customisation.advancedSettingsButton = View.Button(customisation.controlContainer, "Advanced", "Advanced");
+		customisation.keyBindingButton = View.Button(customisation.controlContainer, "KeyBindings", "Key bindings");
+
+		Common.Options(ui);
 	}
 }

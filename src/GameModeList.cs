@@ -196,7 +196,8 @@ public class GameModeList : MonoBehaviour
 
 		// Slots are only rebuilt when the count changed, the list was invalidated or the first
 		// slot is gone, so listeners add up on reused slots across refreshes.
-		if (_objectList.slots == null || _objectList.slots.Length != num || invalidateGamemodes || (num > 0 && _objectList.slots[0] == null))
+		bool rebuilt = _objectList.slots == null || _objectList.slots.Length != num || invalidateGamemodes || (num > 0 && _objectList.slots[0] == null);
+		if (rebuilt)
 			_objectList.Init(num, true);
 
 		bool goWasActive = gameObject.activeSelf;
@@ -355,7 +356,7 @@ public class GameModeList : MonoBehaviour
 		if (first != null) first.GetComponent<UIKeyNavigation>().onUp = last;
 		if (last != null) last.GetComponent<UIKeyNavigation>().onDown = first;
 
-		_objectList.gameObject.GetComponent<PageScrollView>().Init(killOldChildren: true);
+		_objectList.gameObject.GetComponent<PageScrollView>().Init(killOldChildren: rebuilt);
 
 		gameObject.SetActive(goWasActive);
 	}

@@ -18,11 +18,12 @@ public static class NGUIScreen
 		return texts;
 	}
 
-	/// <summary>"name: label text" of the selected object ("name" when it shows no text); null when nothing is selected.</summary>
+	/// <summary>"name: label text" of the selected object ("name" when it shows no text); null when nothing (visible)
+	/// is selected.</summary>
 	public static string SelectedButton()
 	{
 		GameObject sel = UICamera.selectedObject;
-		if (sel == null) return null;
+		if (sel == null || !sel.activeInHierarchy) return null;
 		List<string> texts = new List<string>();
 		Collect(sel.transform, texts, true);
 		return texts.Count > 0 ? sel.name + ": " + texts[0] : sel.name;

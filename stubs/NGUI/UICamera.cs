@@ -23,6 +23,7 @@ public class UICamera : MonoBehaviour
 
 	private static GameObject sSelected;
 	private static GameObject sHovered;
+	private static GameObject sPressed;
 	private static ulong sLastPadTick;
 	private static InputDevice sLastPadDevice;
 	private static int sSubmitConsumedFrame = -1;
@@ -125,7 +126,7 @@ public class UICamera : MonoBehaviour
 		if (list.Count == 0 || list[0] != this) return;
 		int frame = Time.frameCount;
 
-		bool up = false, down = false, left = false, right = false, submit = false;
+		bool up = false, down = false, left = false, right = false, submit = false, submitUp = false;
 		if (useKeyboard && !inputHasFocus)
 		{
 			up = Input.GetKeyDown(KeyCode.UpArrow);
@@ -133,6 +134,7 @@ public class UICamera : MonoBehaviour
 			left = Input.GetKeyDown(KeyCode.LeftArrow);
 			right = Input.GetKeyDown(KeyCode.RightArrow);
 			submit = Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter);
+			submitUp = Input.GetKeyUp(KeyCode.Return) || Input.GetKeyUp(KeyCode.KeypadEnter);
 		}
 		if (useController)
 		{
@@ -148,6 +150,7 @@ public class UICamera : MonoBehaviour
 				left |= device.DPad.Left.WasPressed || device.LeftStick.Left.WasPressed;
 				right |= device.DPad.Right.WasPressed || device.LeftStick.Right.WasPressed;
 				submit |= device.Action1.WasPressed;
+				submitUp |= device.Action1.WasReleased;
 			}
 		}
 		if (sSubmitConsumedFrame == frame) submit = false;
@@ -156,11 +159,18 @@ public class UICamera : MonoBehaviour
 		if (down) SendKey(KeyCode.DownArrow);
 		if (left) SendKey(KeyCode.LeftArrow);
 		if (right) SendKey(KeyCode.RightArrow);
-		if (submit && sSelected != null)
+		// As NGUI does: the submit key presses the selected object, and its release clicks it if it is still selected.
+		if (submit) sPressed = sSelected;
+		if (submitUp)
 		{
-			currentKey = KeyCode.Return;
-			Notify(sSelected, "OnClick", null);
-			currentKey = KeyCode.None;
+			GameObject pressed = sPressed;
+			sPressed = null;
+			if (pressed != null && pressed == sSelected)
+			{
+				currentKey = KeyCode.Return;
+				Notify(pressed, "OnClick", null);
+				currentKey = KeyCode.None;
+			}
 		}
 	}
 

@@ -26,6 +26,13 @@ namespace Game.Tests
 			Engine.Reset();
 			InControl.InputManager.Reset();
 			PlayerPrefs.Load();
+			// The game's statics outlive a run (profiles, lobby slots, mode, settings): each test starts without them.
+			Profile.profiles = null;
+			Profile.needsUserName = false;
+			LobbyCharacter.characters = null;
+			GameSystem.gameMode = null;
+			GenericSettings<RoomSetting>.ClearAllSettings();
+			GenericSettings<GameSetting>.ClearAllSettings();
 			_logHandler = (type, text) => Log.Add(type + ": " + text);
 			Debug.OnLog += _logHandler;
 			Engine.ClearScenes();

@@ -1,0 +1,170 @@
+// A local match on the map scenes: players made from the prefab by GameSystem, shots, deaths, respawns, the rules of
+// the modes, the achievements tracker, and a whole match won against bots from the lobby.
+using System;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class MatchTests : GameRun
+	{
+		[Fact]
+		public void APlayerShotByAnotherDiesRespawnsAndTheShooterScores()
+		{
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, "Alice", "Bob");
+			Player alice = players[0], bob = players[1];
+			Place(alice, new Vector3(0f, 1.05f, -5f), bob, new Vector3(0f, 1.05f, 5f));
+			GameMode.GameModeInfo info = GameSystem.gameMode.info;
+
+			Run("wait 0.5", "press Mouse0", "wait 0.1");
+
+			Assert.False(bob.Alive);
+			Assert.Equal(info.killScore, alice.score);
+			Run("wait " + Seconds(info.respawnTime - 0.5f));
+			Assert.False(bob.Alive);
+			Run("wait 1");
+			Assert.True(bob.Alive);
+			Assert.Equal(1, bob.deaths);
+		}
+
+		#region The rules a player rests on
+
+		[Fact]
+		public void SuicideAndFriendlyFireScoreAsTheModeSaysAndSpawnProtectionStopsAHit()
+		{
+			// Teams of two by slot (Alice and Bob, Carl and Dan), as the lobby makes them.
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], true, "Alice", "Bob", "Carl", "Dan");
+			Player alice = players[0], bob = players[1], carl = players[2], dan = players[3];
+			GameMode mode = GameSystem.gameMode;
+
+			mode.Score(carl, carl);
+			Assert.Equal(mode.info.suicideScore, carl.score);
+			mode.Score(alice, bob);
+			Assert.Equal(0, alice.score);
+			mode.Score(alice, carl);
+			Assert.Equal(mode.info.killScore, alice.score);
+
+			dan.GotHit(alice, dan.Position, true);
+			Assert.False(dan.Alive);
+			Run("wait " + Seconds(mode.info.respawnTime + 0.5f));
+			Assert.True(dan.HasSpawnProtection);
+			dan.GotHit(alice, dan.Position, true);
+			Assert.True(dan.Alive);
+			Assert.Equal(2 * mode.info.killScore, alice.score);
+		}
+
+		[Fact]
+		public void InEliminationAPlayerOutOfLivesStaysOut()
+		{
+			Player[] players = StartMatch("Garden", LobbyController.GameModes.OfType<Elimination>().First(), false, "Alice", "Bob", "Carl");
+			Player alice = players[0], bob = players[1];
+			Assert.Equal(1, bob.livesRemaining);
+
+			bob.GotHit(alice, bob.Position, true);
+			Run("wait " + Seconds(GameSystem.gameMode.info.respawnTime + 2f));
+
+			Assert.False(bob.Alive);
+			Assert.Equal(0, bob.livesRemaining);
+			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
+		}
+
+		#endregion
+
+		[Fact]
+		public void ALocalPlayersFeatsAreTrackedFromTheMatchStart()
+		{
+			// The Garden's feat: a local human who stays put for a minute of the match.
+			StartMatch("Garden", LobbyController.GameModes[0], false, "Alice", "Bob");
+			Run("wait 59");
+			Assert.DoesNotContain(Log, l => l.Contains("Unlock achievement 'garden'"));
+			Run("wait 2");
+			Assert.Contains(Log, l => l.Contains("Unlock achievement 'garden'"));
+		}
+
+		[Fact]
+		public void AMatchAgainstBotsChosenInTheLobbyEndsAtTheScoreToWinAndSavesTheXp()
+		{
+			// The profile the first run's name prompt saved; the main menu's Play leads to the lobby.
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Profile.profiles[0].name = "Alice";
+			Profile.needsUserName = false;
+			Profile.SaveProfiles();
+			Profile.profiles = null;
+			Engine.LoadScene(1);
+			Run("wait 0.5", "press Return", "wait 1.5");
+			Assert.Equal("Lobby", Application.loadedLevelName);
+
+			// Join on the keyboard, pick the Garden, fill the empty slots with bots, play (Deathmatch is selected).
+			Run("press Space", "press Space", "wait 0.5");
+			Run("press Return", "wait 0.5", "press RightArrow", "press Return", "wait 0.5");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5", "press LeftArrow", "press Escape", "wait 0.5");
+			Run("press DownArrow", "press DownArrow", "press Return");
+			for (int i = 0; i < 300 && !(GameSystem.Instance != null && GameSystem.Instance.state == GameSystem.GameState.GameOver); i++)
+			{
+				Run("wait 0.5");
+			}
+
+			Assert.Equal("Garden", Application.loadedLevelName);
+			Assert.Equal(GameSystem.GameState.GameOver, GameSystem.Instance.state);
+			Assert.Equal(4, GameSystem.Instance.players.Length);
+			Assert.True(GameSystem.Instance.Winner.score >= GameSystem.gameMode.info.score.score);
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Assert.Equal("Alice", Profile.profiles[0].name);
+			Assert.True(Profile.profiles[0].level > 1 || Profile.profiles[0].levelProgress > 0);
+		}
+
+		/// <summary>
+		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first human on the
+		/// keyboard with the saved profile, the others on no device), the mode chosen, the bot count; then the map
+		/// loads. Returns the players once the match runs, in slot order.
+		/// </summary>
+		private Player[] StartMatch(string map, GameMode mode, bool teams, params string[] humans)
+		{
+			Engine.LoadScene(0);
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Profile.profiles[0].name = humans[0];
+			Profile.needsUserName = false;
+			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
+
+			LobbyCharacter.characters = new LobbyCharacter[8];
+			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
+			{
+				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
+				LobbyCharacter.characters[i] = character;
+				if (i >= humans.Length) continue;
+				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = humans[i] };
+				character.Controller = i == 0 ? keyboard : null;
+				character.SetOnlinePlayer(0);
+				character.SetReady(true);
+			}
+			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
+			GameSystem.gameMode = mode;
+			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(teams);
+
+			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, map));
+			mode.LobbySelected(null, teams);
+			Run("wait 3.5");
+			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
+			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
+		}
+
+		/// <summary>Puts the shooter at one place looking straight at the target at another.</summary>
+		private static void Place(Player shooter, Vector3 from, Player target, Vector3 at)
+		{
+			shooter.transform.position = from;
+			shooter.transform.rotation = Quaternion.LookRotation(at - from);
+			target.transform.position = at;
+			target.transform.rotation = Quaternion.LookRotation(from - at);
+		}
+
+		private static string Seconds(float s)
+		{
+			return s.ToString(System.Globalization.CultureInfo.InvariantCulture);
+		}
+	}
+}
