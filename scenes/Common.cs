@@ -1,5 +1,5 @@
 // The objects that several scenes hold alike: the kept singletons (audio, input, platform), the screen fader, the
-// black defocus, the confirm prompt, the options window, notifications and the option rows that lists are made of.
+// black defocus, the confirm prompt, notifications and the option rows that lists are made of.
 using UnityEngine;
 
 public static class Common
@@ -113,47 +113,5 @@ public static class Common
 		setting.description = View.Label(go, "Description", "");
 		go.Add<UIKeyNavigation>();
 		return setting;
-	}
-
-	/// <summary>The options window (graphics, audio, game and controls tabs); it hides itself when it wakes.</summary>
-	public static GraphicsOptions Options(GameObject uiRoot)
-	{
-		GameObject go = View.Obj("GraphicsOptions", uiRoot, typeof(UIWidget));
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
-		Notification(go, "SavedNotification");
-		GraphicsOptions options = go.Add<GraphicsOptions>();
-		options.primaryUserLabel = View.Label(go, "PrimaryUser", "");
-		options.graphicsTab = View.Obj("GraphicsTab", go);
-		options.audioTab = View.Obj("AudioTab", go);
-		options.gameTab = View.Obj("GameTab", go);
-		options.controlsTab = View.Obj("ControlsTab", go);
-		options.graphicsTabButton = View.Button(go, "GraphicsTabButton", "Graphics");
-		options.audioTabButton = View.Button(go, "AudioTabButton", "Audio");
-		options.gameTabButton = View.Button(go, "GameTabButton", "Game");
-		options.controlsTabButton = View.Button(go, "ControlsTabButton", "Controls");
-		options.graphicsTabSprite = options.graphicsTabButton.GetComponent<UISprite>();
-		options.audioTabSprite = options.audioTabButton.GetComponent<UISprite>();
-		options.gameTabSprite = options.gameTabButton.GetComponent<UISprite>();
-		options.controlsTabSprite = options.controlsTabButton.GetComponent<UISprite>();
-		GameObject graphics = options.graphicsTab, audio = options.audioTab, game = options.gameTab;
-		options.qualitySetting = OptionRow(graphics, "Quality");
-		options.aaSetting = OptionRow(graphics, "AntiAliasing");
-		options.vsyncSetting = OptionRow(graphics, "VSync");
-		options.fullscreenSetting = OptionRow(graphics, "Fullscreen");
-		options.resolutionSetting = OptionRow(graphics, "Resolution");
-		options.detailSetting = Slider(graphics, "Detail");
-		options.fovSetting = OptionRow(game, "FieldOfView");
-		options.ragdollSetting = OptionRow(game, "Ragdolls");
-		options.ragdollCheckboxSetting = Checkbox(game, "RagdollClearing");
-		options.conventionMode = OptionRow(game, "ConventionMode");
-		options.announcerSetting = OptionRow(audio, "Announcer");
-		options.announcerSelect = OptionRow(audio, "AnnouncerSelect");
-		options.globalVolumeSlider = Slider(audio, "GlobalVolume");
-		options.musicSlider = Slider(audio, "MusicVolume");
-		options.sfxSlider = Slider(audio, "SfxVolume");
-		options.announcerSlider = Slider(audio, "AnnouncerVolume");
-		options.speakerSetting = Checkbox(audio, "ControllerSpeaker");
-		return options;
 	}
 }

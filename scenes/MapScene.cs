@@ -45,11 +45,13 @@ public static class MapScene
 		EndScreen(ui);
 		Scoreboard(ui);
 		Pause(ui);
-		Menus(ui);
+		ProfileView.Controls(ui);
+		OptionsView.Build(ui);
 		View.Obj<ChatSlotList>("ChatSlotList", ui);
 		GameObject cover = View.Obj("JoinMidgameTransition", ui);
 		cover.Add<UISprite>().alpha = 0f;
 		cover.Add<JoinMidgameTransition>();
+		TrainingView.Map(name, ui);
 	}
 
 	/// <summary>A walled square floor (top at y = 0) with six spawn points around the middle, facing it.</summary>
@@ -271,34 +273,5 @@ public static class MapScene
 		for (int i = 0; i < pause.buttons.Length; i++) pause.buttonNavs[i] = pause.buttons[i].GetComponent<UIKeyNavigation>();
 		View.Column(pause.resumeButton, controls, options, lobby, quit);
 		return pause;
-	}
-
-	/// <summary>The windows that the pause menu opens and that game over closes: key bindings, control presets and
-	/// customisation (which needs the pause screen), and the options.</summary>
-	private static void Menus(GameObject ui)
-	{
-		GameObject keys = View.Obj("KeyBindingMenu", ui, typeof(UIWidget));
-		View.Move(keys);
-		View.Fade(keys, 0f, 1f);
-		KeyBindingMenu keyMenu = keys.Add<KeyBindingMenu>();
-		keyMenu.presetSetting = Common.OptionRow(keys, "Preset", "Preset");
-
-		GameObject presets = View.Obj("ControlPresetMenu", ui, typeof(UIWidget));
-		View.Move(presets);
-		View.Fade(presets, 0f, 1f);
-		presets.Add<ControlPresetMenu>();
-
-		GameObject custom = View.Obj("ControlCustomisation", ui, typeof(UIWidget));
-		View.Move(custom);
-		View.Fade(custom, 0f, 1f);
-		ControlCustomisation customisation = custom.Add<ControlCustomisation>();
-		customisation.titleBackgroundSprite = View.Sprite(custom, "TitleBar");
-		customisation.controlContainer = View.Obj("Controls", custom);
-		customisation.lookSensitivity = Common.OptionRow(customisation.controlContainer, "LookSensitivity", "Look sensitivity");
-		customisation.lookInversion = View.Obj<UIToggle>("LookInversion", customisation.controlContainer);
-		customisation.advancedSettingsButton = View.Button(customisation.controlContainer, "Advanced", "Advanced");
-		customisation.keyBindingButton = View.Button(customisation.controlContainer, "KeyBindings", "Key bindings");
-
-		Common.Options(ui);
 	}
 }

@@ -181,6 +181,11 @@ public static class MatchPrefabs
 
 		GameObject messages = View.Obj("Messages", go, typeof(UIWidget));
 		messages.Add<PlayerMessageDisplay>().messagePrefab = messagePrefab;
+
+		GameObject clues = View.Obj("ClueCard", go, typeof(UIWidget));
+		screen.mmClueCardContainer = View.Move(clues);
+		clues.Add<MurderMysteryClues>();
+		View.Label(clues, "Label", "");
 		return go;
 	}
 

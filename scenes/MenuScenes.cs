@@ -50,7 +50,7 @@ public static class MenuScenes
 		initial.nameWarningLabel = Common.Warning(prompt);
 
 		Common.Prompt(ui);
-		GraphicsOptions options = Common.Options(ui);
+		GraphicsOptions options = OptionsView.Build(ui);
 		main.optionsButton.onClick.Add(View.Call(options, "Activate"));
 	}
 

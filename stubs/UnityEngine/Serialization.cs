@@ -28,7 +28,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
+					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					bool serialised = f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 					// The stand-in's own components keep their values in auto-properties too.
 					if (!serialised && IsStandIn(t) && f.Name.EndsWith(">k__BackingField")) serialised = true;
