@@ -12,6 +12,7 @@ public static class Common
 		audio.menuMusic = new AudioManager.TrackPair { mainLoop = View.Clip("MenuMusic", 60f) };
 		audio.killConfirmed = View.Clip("KillConfirmed");
 		audio.killConfirmedNegative = View.Clip("KillConfirmedNegative");
+		OptionsView.AddAnnouncer(audio.gameObject);
 		View.Obj<InputManagerController>("InputManagerController");
 		View.Obj<PlatformManager>("PlatformManager");
 	}
@@ -54,15 +55,18 @@ public static class Common
 		return prompt;
 	}
 
+	/// <summary>A notification: hidden until shown; its fade runs from shown to hidden (played in reverse to show).</summary>
 	public static QuadrantNotification Notification(GameObject parent, string name = "Notification")
 	{
 		GameObject go = View.Obj(name, parent, typeof(UIWidget));
+		go.GetComponent<UIWidget>().alpha = 0f;
 		QuadrantNotification n = go.Add<QuadrantNotification>();
-		n.alpha = View.Fade(go, 0f, 1f);
+		n.alpha = View.Fade(go, 1f, 0f);
 		n.scale = View.Scale(go);
 		n.label = View.Label(go, "Label", "");
 		n.sprite = View.Sprite(go, "Background");
 		n.progressSpinner = View.Obj("Spinner", go);
+		n.progressSpinner.SetActive(false);
 		return n;
 	}
 

@@ -31,8 +31,9 @@ public static class LobbyPrefabs
 			c.maps[i] = new Map
 			{
 				sceneName = MapScenes[i],
-				basicTrainingMode = new Map.TrainingModeInfo(),
-				advancedTrainingMode = new Map.TrainingModeInfo()
+				// Training medal times (seconds) of the map's target practice (its routes: TrainingView.Map).
+				basicTrainingMode = new Map.TrainingModeInfo { goldTime = 14f, silverTime = 18f, bronzeTime = 25f },
+				advancedTrainingMode = new Map.TrainingModeInfo { goldTime = 9f, silverTime = 12f, bronzeTime = 18f }
 			};
 		}
 		c.freeForAllPlayers = new LobbyController.PlayerTeam { players = Colours(0, 8) };

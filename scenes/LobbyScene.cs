@@ -15,7 +15,8 @@ public static class LobbyScene
 		GameObject ui = View.UIRoot();
 		// The mode list fills itself when it starts, before the lobby's start closes it (started later, when the
 		// list is first opened, it would fill itself a second time and lose its rows: see GameModeList.InitialiseList).
-		GameModeList modes = Modes(ui);
+		// In training the list (of missions) reads the map the lobby chooses when it starts, so there it comes after.
+		GameModeList modes = LobbyController.trainingMode ? null : Modes(ui);
 
 		// The room and game settings wake before the lobby, which subscribes to them; were they added on demand, the
 		// first one added while a room's settings are sent would change NetworkManager's listener list as it is read.
@@ -23,6 +24,7 @@ public static class LobbyScene
 		LobbyController lobby = lobbyObject.Add<LobbyController>();
 		LobbyPrefabs.SetValues(lobby);
 		lobby.randomMapInfo = new Map { sceneName = "Random", basicTrainingMode = new Map.TrainingModeInfo(), advancedTrainingMode = new Map.TrainingModeInfo() };
+		if (modes == null) modes = Modes(ui);
 
 		Common.Fader(ui);
 		Common.Defocus(ui);
@@ -43,6 +45,12 @@ public static class LobbyScene
 		lobby.startGame = LobbyViews.MenuButton(menu, "StartGame", "PLAY");
 		View.Column(lobby.selectMap, lobby.selectGameMode, lobby.gameSettings, lobby.botSettings, lobby.lobbySettings, lobby.startGame);
 		lobby.startGame.GetComponent<UIKeyNavigation>().onDown = lobby.selectMap.gameObject;
+		// The menu sits right of the player slots: Left finds a joined slot by position, Up and Down keep to the links.
+		menu.transform.localPosition = new Vector3(400f, 0f, 0f);
+		foreach (UIButton b in new[] { lobby.selectMap, lobby.selectGameMode, lobby.gameSettings, lobby.botSettings, lobby.lobbySettings, lobby.startGame })
+		{
+			b.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Horizontal;
+		}
 		lobby.exitButton = View.Button(menu, "Exit", "BACK", View.Call(lobby, "ShowExitPrompt"));
 		lobby.exitButton.GetComponent<UIKeyNavigation>().enabled = false;
 
@@ -61,6 +69,8 @@ public static class LobbyScene
 		lobby.chatNavigation = chat.Add<ControllerTextField>();
 		lobby.lobbyChatbox = chat;
 
+		// The save popup takes the first notification of the scene: the lobby's own, not the online menu's.
+		LobbySettingsView.Notification(ui);
 		OnlineView.Build(ui, lobby);
 		MapList maps = Maps(ui);
 		Bots(ui);
@@ -183,6 +193,6 @@ public static class LobbyScene
 		SaveGamemodePopup popup = go.Add<SaveGamemodePopup>();
 		popup.primaryUserLabel = View.Label(go, "PrimaryUser", "");
 		popup.promptLabel = View.Label(go, "Prompt", "");
-		popup.overwriteButton = View.Obj("Overwrite", go);
+		LobbySettingsView.SavePopup(go, popup);
 	}
 }

@@ -23,8 +23,9 @@ public static class LobbyViews
 			slot.selectProfileLabel = View.Sprite(go, "SelectProfile");
 			slot.hostIcon = View.Sprite(go, "HostIcon");
 			slot.botIcon = View.Sprite(go, "BotIcon");
-			// Clicked with the mouse only (no key navigation): the keyboard player's "Edit keys".
+			// The keyboard player's "Edit keys" (clicked with the mouse in the game): Right from the slot selects it.
 			GameObject edit = View.Obj("EditProfile", go, typeof(UISprite), typeof(BoxCollider), typeof(UIPlaySound));
+			go.GetComponent<UIKeyNavigation>().onRight = edit;
 			slot.editProfileButton = edit.Add<UIButton>();
 			slot.editProfileButton.onClick.Add(View.Call(slot, "CustomiseKeyboardProfile"));
 			slot.editProfileButtonLabel = View.Label(edit, "Label", "");

@@ -1,6 +1,8 @@
 // The map scenes ("Museum", "Garden"): one arena (a floor, walls, spawn points, the overview "Main Camera"), the
 // match's GameSystem with its settings, and the match UI (per-player HUDs, start countdown, scoreboard, pause, the
-// game-over prompt and the end screen). The maps differ only where the scripts read them: the Museum's centre hill.
+// game-over prompt and the end screen), the objects of the game modes (MapModes) and the map props (MapProps). The
+// maps differ where the scripts read them: the Museum's hills, balcony and ledge with the elevator, the moving
+// platform and the vent, the Garden's terrace with its jump pad, open edge and pond.
 using UnityEngine;
 
 public static class MapScene
@@ -26,14 +28,10 @@ public static class MapScene
 		game.Add<NetView>();
 
 		Arena();
-		// The pickup controller every map holds; a mode without pickups (Deathmatch) leaves it idle, but the bots and
-		// the player ask it who carries a pickup.
-		GameObject pickups = View.Obj("CaptureTheFun", null, typeof(PhotonView), typeof(NetworkView), typeof(NetView));
-		pickups.Add<CaptureTheFunController>();
-		// Likewise the hill manager: no hill is live outside King of the Hill, which the bots ask before they roam.
-		View.Obj("HillManager", null, typeof(PhotonView), typeof(NetworkView), typeof(NetView), typeof(HillManager));
+		Hill centreHill = MapModes.Build(name);
+		MapProps.Build(name);
 		AchievementManager achievements = View.Obj<AchievementManager>("AchievementManager");
-		if (name == "Museum") achievements.museumCenterHill = CentreHill();
+		achievements.museumCenterHill = centreHill;
 
 		GameObject ui = View.UIRoot();
 		Common.Fader(ui);
@@ -54,7 +52,10 @@ public static class MapScene
 		TrainingView.Map(name, ui);
 	}
 
-	/// <summary>A walled square floor (top at y = 0) with six spawn points around the middle, facing it.</summary>
+	/// <summary>
+	/// A walled square floor (top at y = 0) with a spawn point for each of the eight player slots around the middle,
+	/// facing it, and three more for each of the two teams on the west and east sides.
+	/// </summary>
 	private static void Arena()
 	{
 		Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(32f, 1f, 32f));
@@ -62,43 +63,38 @@ public static class MapScene
 		Box("WallSouth", new Vector3(0f, 2f, -16.5f), new Vector3(34f, 4f, 1f));
 		Box("WallEast", new Vector3(16.5f, 2f, 0f), new Vector3(1f, 4f, 32f));
 		Box("WallWest", new Vector3(-16.5f, 2f, 0f), new Vector3(1f, 4f, 32f));
-		Vector3[] spawns =
+		for (int i = 0; i < MapModes.Spawns.Length; i++)
 		{
-			new Vector3(-10f, 1.05f, -10f), new Vector3(10f, 1.05f, 10f), new Vector3(10f, 1.05f, -10f),
-			new Vector3(-10f, 1.05f, 10f), new Vector3(0f, 1.05f, -13f), new Vector3(0f, 1.05f, 13f)
-		};
-		for (int i = 0; i < spawns.Length; i++)
+			Spawn("SpawnPoint" + (i + 1), MapModes.Spawns[i], SpawnPoint.SpawnType.Neutral);
+		}
+		for (int i = 0; i < 3; i++)
 		{
-			GameObject spawn = View.Obj("SpawnPoint" + (i + 1));
-			spawn.tag = "SpawnPoint";
-			spawn.transform.position = spawns[i];
-			Vector3 toCentre = -spawns[i];
-			toCentre.y = 0f;
-			spawn.transform.rotation = Quaternion.LookRotation(toCentre);
-			spawn.Add<MeshRenderer>().sharedMaterial = View.Material();
-			spawn.Add<SpawnPoint>().team = SpawnPoint.SpawnType.Neutral;
+			Spawn("TeamASpawn" + (i + 1), new Vector3(-14.5f, 0f, 5f * (i - 1)), SpawnPoint.SpawnType.TeamA);
+			Spawn("TeamBSpawn" + (i + 1), new Vector3(14.5f, 0f, 5f * (1 - i)), SpawnPoint.SpawnType.TeamB);
 		}
 	}
 
-	private static void Box(string name, Vector3 centre, Vector3 size)
+	/// <summary>A spawn point on the ground at (x, z), 1.05 up, looking at the middle.</summary>
+	private static void Spawn(string name, Vector3 ground, SpawnPoint.SpawnType team)
+	{
+		GameObject spawn = View.Obj(name);
+		spawn.tag = "SpawnPoint";
+		spawn.transform.position = ground + new Vector3(0f, 1.05f, 0f);
+		Vector3 toCentre = -ground;
+		toCentre.y = 0f;
+		spawn.transform.rotation = Quaternion.LookRotation(toCentre);
+		spawn.Add<MeshRenderer>().sharedMaterial = View.Material();
+		spawn.Add<SpawnPoint>().team = team;
+	}
+
+	/// <summary>A solid block of the map (walls, floors, ledges).</summary>
+	public static GameObject Box(string name, Vector3 centre, Vector3 size)
 	{
 		GameObject go = View.Obj(name);
 		go.transform.position = centre;
 		go.Add<BoxCollider>().size = size;
 		go.Add<MeshRenderer>().sharedMaterial = View.Material();
-	}
-
-	/// <summary>The Museum's centre hill (a trigger zone; the achievements count kills made standing on it).</summary>
-	private static Hill CentreHill()
-	{
-		GameObject go = View.Obj("CentreHill");
-		BoxCollider zone = go.Add<BoxCollider>();
-		zone.size = new Vector3(6f, 3f, 6f);
-		zone.isTrigger = true;
-		Hill hill = go.Add<Hill>();
-		hill.supportsAI = false;
-		View.Obj("Ring", go).Add<MeshRenderer>().sharedMaterial = View.Material("Particles/Additive");
-		return hill;
+		return go;
 	}
 
 	/// <summary>The players' screens (made at the start from the prefab), the centre timer and the screen dividers.</summary>
@@ -194,7 +190,7 @@ public static class MapScene
 		end.ragdollUnlockLabelPrimary = View.Label(unlock, "Primary", "");
 		end.ragdollUnlockLabelSecondary = View.Label(unlock, "Secondary", "");
 
-		end.trainingUI = View.Obj("Training", go);
+		TrainingView.EndScreen(end);
 	}
 
 	/// <summary>A label whose button glyph is swapped for the keyboard key when the keyboard is in use.</summary>

@@ -1,6 +1,7 @@
 // The prefabs of a match, as the inspector would hold them: the player ("Player", also loaded by Resources.Load) with
-// its weapon and its ragdoll, the per-player HUD (PlayerGameScreen) with its message label, and the score rows of the
-// scoreboard and of the end screen (the latter with its level-progress part).
+// its ten weapons (WeaponPrefabs) and its ragdoll, the per-player HUD (PlayerGameScreen) with its message label and
+// weapon switch panel, and the score rows of the scoreboard and of the end screen (the latter with its level-progress
+// part).
 using UnityEngine;
 
 public static class MatchPrefabs
@@ -23,8 +24,8 @@ public static class MatchPrefabs
 	public static void Register()
 	{
 		GameObject ragdoll = Engine.Asset(Ragdoll);
-		GameObject blunderbuss = Engine.Asset(() => HitscanWeapon("Blunderbuss"));
-		Player = Engine.Asset(() => BuildPlayer(new[] { blunderbuss }, ragdoll));
+		GameObject[] weapons = WeaponPrefabs.Build();
+		Player = Engine.Asset(() => BuildPlayer(weapons, ragdoll));
 		Engine.RegisterResource("Player", Player);
 		GameObject message = Engine.Asset(MessageLabel);
 		PlayerGameScreen = Engine.Asset(() => BuildPlayerGameScreen(message));
@@ -72,34 +73,6 @@ public static class MatchPrefabs
 		GameObject cam = View.Obj("Camera", head, typeof(Camera), typeof(PlayerCameraHook));
 		cam.GetComponent<Camera>().enabled = false;
 		return go;
-	}
-
-	/// <summary>
-	/// A weapon that hits along the aim ray: the shot fires at once (no "ShootEffect" animation event here) and the
-	/// animator's Reload state paces the reload. Its model is art, left out.
-	/// </summary>
-	private static GameObject HitscanWeapon(string name)
-	{
-		GameObject go = View.Obj(name);
-		go.transform.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
-		WeaponProperties properties = go.Add<WeaponProperties>();
-		properties.weaponProperties.weapon.guiName = Overwrite(name);
-		properties.weaponProperties.killLoggingName = Overwrite(name);
-		Animator animator = go.Add<Animator>();
-		animator.states.Add(new AnimatorStateSetting("Shoot", 0.3f));
-		animator.states.Add(new AnimatorStateSetting("Reload", 1f));
-		WeaponAnimator weaponAnimator = go.Add<WeaponAnimator>();
-		weaponAnimator.noShootTrigger = true;
-		weaponAnimator.hasWeaponSwitchTriggers = false;
-		weaponAnimator.ShakeInfo = new WeaponAnimator.WeaponShakeInfo();
-		return go;
-	}
-
-	private static StringProperty Overwrite(string value)
-	{
-		StringProperty p = value;
-		p.type = PlayerPropertyTypes.Overwrite;
-		return p;
 	}
 
 	/// <summary>The body a dead player leaves: a hip that falls and settles, with the spine bones the script names.</summary>
@@ -186,6 +159,8 @@ public static class MatchPrefabs
 		screen.mmClueCardContainer = View.Move(clues);
 		clues.Add<MurderMysteryClues>();
 		View.Label(clues, "Label", "");
+
+		WeaponPrefabs.SwitchPanel(go);
 		return go;
 	}
 

@@ -50,6 +50,8 @@ public static class MenuScenes
 		initial.nameWarningLabel = Common.Warning(prompt);
 
 		Common.Prompt(ui);
+		// The options' controls open the key bindings, and the options look at them when Start is pressed.
+		ProfileView.KeyBindings(ui);
 		GraphicsOptions options = OptionsView.Build(ui);
 		main.optionsButton.onClick.Add(View.Call(options, "Activate"));
 	}

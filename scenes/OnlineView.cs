@@ -1,4 +1,5 @@
-// The lobby's online menu (quick match, create room, browse rooms, LAN) and its windows.
+// The lobby's online menu (quick match, create room, browse rooms, LAN) and its lobby browser; the windows they open
+// (room creation, password, join by address) are in OnlineWindows.cs.
 using UnityEngine;
 
 public static class OnlineView
@@ -15,7 +16,9 @@ public static class OnlineView
 		GameObject go = View.Obj("OnlineMenu", ui, typeof(UIWidget));
 		OnlineMenu online = go.Add<OnlineMenu>();
 		online.joinSlotLabel = join;
-		online.titleLabel = View.Label(go, "Title", "ONLINE");
+		View.Label(go, "Title", "ONLINE");
+		// The lobby's own title shows the room's name once in a room (the online menu is hidden there).
+		online.titleLabel = ui.transform.Find("Title").GetComponent<UILabel>();
 		online.matchmakingButton = LobbyViews.MenuButton(go, "QuickMatch", "QUICK MATCH");
 		online.createRoomButton = LobbyViews.MenuButton(go, "CreateRoom", "CREATE ROOM");
 		lobby.lobbyBrowserButton = LobbyViews.MenuButton(go, "BrowseRooms", "BROWSE ROOMS");
@@ -23,16 +26,30 @@ public static class OnlineView
 		View.Column(online.matchmakingButton, online.createRoomButton, lobby.lobbyBrowserButton, online.joinLANButton);
 		online.selectOnStart = online.matchmakingButton.gameObject;
 		online.KickedReturnDefaultbutton = online.matchmakingButton.gameObject;
+		// "Creating the room...", "Joining...": shown at once with its spinner, faded out when the answer comes.
 		online.notification = Common.Notification(go, "OnlineNotification");
+		online.notification.GetComponent<UIWidget>().depth = 40;
 		Browser(go, lobby);
+
+		// The windows lie over the whole lobby (not inside the online menu, which hides itself in a room).
+		OnlineOptions create = OnlineWindows.CreateRoom(ui);
+		lobby.lobbyBrowserCreateButton.onClick.Add(View.Call(create, "Activate"));
+		online.passwordEntry = OnlineWindows.Password(ui);
+		OnlineWindows.JoinLAN(ui);
 	}
 
-	/// <summary>The list of rooms; shown (faded in) by the browse button, hidden (transparent) until then.</summary>
+	/// <summary>
+	/// The list of rooms; it slides in and fades in when the browse button opens it, and waits below the screen,
+	/// transparent, until then (so its fields are far from the lobby's when the arrow keys look for a neighbour).
+	/// </summary>
 	private static void Browser(GameObject parent, LobbyController lobby)
 	{
 		GameObject go = View.Obj("LobbyBrowser", parent);
+		go.transform.localPosition = new Vector3(0f, -3000f, 0f);
 		go.Add<UIWidget>().alpha = 0f;
-		View.Move(go);
+		TweenPosition slide = View.Move(go);
+		slide.from = go.transform.localPosition;
+		slide.to = Vector3.zero;
 		View.Fade(go, 0f, 1f);
 		LobbyBrowser browser = go.Add<LobbyBrowser>();
 		View.Label(go, "Title", "ROOMS");
@@ -43,7 +60,12 @@ public static class OnlineView
 		browser.lobbyList.incOffset = 60f;
 		browser.lobbyList.slotPrefab = LobbyViews.ServerSlot();
 		browser.friendsOnly = Toggle(go, "FriendsOnly", "Friends only");
+		browser.friendsOnly.transform.localPosition = new Vector3(-200f, 300f, 0f);
 		browser.hideLocked = Toggle(go, "HideLocked", "Hide locked rooms");
+		browser.hideLocked.transform.localPosition = new Vector3(200f, 300f, 0f);
+		// Either filter lists the rooms again.
+		browser.friendsOnly.onChange.Add(View.Call(browser, "ToggleFriendsOnly"));
+		browser.hideLocked.onChange.Add(View.Call(browser, "ToggleFriendsOnly"));
 		browser.serverPage = View.Label(go, "Page", "");
 		browser.pageLeft = View.Label(go, "PageLeft", "");
 		browser.pageRight = View.Label(go, "PageRight", "");
@@ -58,6 +80,7 @@ public static class OnlineView
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider), typeof(UIKeyNavigation));
 		UIToggle toggle = go.Add<UIToggle>();
 		View.Label(go, "Label", text);
+		toggle.activeSprite = View.Label(go, "Check", "(ON)");
 		return toggle;
 	}
 }

@@ -25,6 +25,9 @@ public class ControlOptions : OptionsList
 		if( Instance == null)
 			Instance = this;
 		base.Awake();
+		// The list sits in the options window, hidden at the level load, so OnLevelWasLoaded misses it;
+		// a flag left set by an earlier scene is cleared when the list first wakes, on the first opening.
+		initialised = false;
 	}
 
 

@@ -89,7 +89,8 @@ public class CustomiseProfile : MonoBehaviour {
 		if(InputManagerController.IsXKeyDown() && deleteProfile.gameObject.activeSelf){
 			DeleteProfile();
 		}
-		if((Creation && (InputManagerController.IsStartKeyDown())) || (playersLobbyCharacter != null && playersLobbyCharacter.Controller != InputDevice.Null && playersLobbyCharacter.Controller.StartWasPressed)){
+		// A left slot holds no controller (null), a disconnected one InputDevice.Null (deleting the profile leaves the slot).
+		if((Creation && (InputManagerController.IsStartKeyDown())) || (playersLobbyCharacter != null && (playersLobbyCharacter.Controller ?? InputDevice.Null) != InputDevice.Null && playersLobbyCharacter.Controller.StartWasPressed)){
 			// Start only confirms while the main buttons are shown, not while a submenu hides
 			// them.
 			if(_instance.buttonContainer.activeSelf){

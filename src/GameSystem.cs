@@ -1628,9 +1628,9 @@ public class GameSystem : MonoBehaviour
             {
                 return;
             }
-            // Switch btwn target modes
+            // Switch btwn target modes (the lobby's own, so that back in the lobby it finds the one played)
             var lastWasAdvanced = gameMode is TargetModeAdvanced;
-            gameMode = lastWasAdvanced ? (GameMode)new TargetMode() : new TargetModeAdvanced();
+            gameMode = LobbyController.TrainingGameModes[lastWasAdvanced ? 0 : 1];
             gameMode.LobbySelected(null, false);
             // if it was advanced, change level too
             if (lastWasAdvanced)

@@ -36,12 +36,12 @@ public class SliderSetting : MonoBehaviour
 
 	/// <summary>
 	/// The callback gets the change, not the new value. With the default 0.1, a right step takes
-	/// settingValue from 0.5 to 0.6. This code applies no clamp.
+	/// settingValue from 0.5 to 0.6. The value is held within 0 to 1, as the slider is.
 	/// </summary>
 	private void UpdateValue(int factor)
 	{
 		myIncrement(factor * incrementAmount);
-		settingValue += factor * incrementAmount;
+		settingValue = Mathf.Clamp01(settingValue + factor * incrementAmount);
 		RefreshSlider();
 	}
 

@@ -867,7 +867,7 @@ public class Weapon : MonoBehaviour
         // only as far as the rounds it holds.
         _shotsLoaded = spareRounds > 0 ? Mathf.Min(spareRounds + _shotsLoaded, ClipSize) : ClipSize;
         if (spareRounds > 0)
-            spareRounds -= Mathf.Max(_shotsLoaded, spareRounds);
+            spareRounds -= Mathf.Min(_shotsLoaded, spareRounds);
         IsReloading = false;
         _isShooting = false;
         OnShotReady?.Invoke(true);

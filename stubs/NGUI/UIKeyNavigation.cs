@@ -1,8 +1,8 @@
 // Stands in for NGUI's UIKeyNavigation: makes an object reachable by keyboard and pad. On the navigation keys
 // (OnKey with an arrow, sent by UICamera to the selected object) it selects its explicit neighbour (onUp, onDown,
-// onLeft, onRight) when that one is active, otherwise the nearest enabled UIKeyNavigation in that direction unless
-// its constraint forbids searching that way. OnClick selects onClick when set. Enabled ones are in `list`; one with
-// startsSelected becomes the selected object when it starts or is enabled again while nothing (active) is selected.
+// onLeft, onRight) when that one is active, otherwise the nearest enabled, visible UIKeyNavigation in that direction
+// unless its constraint forbids searching that way. OnClick selects onClick when set. Enabled ones are in `list`; one
+// with startsSelected becomes the selected object when it starts or is enabled again while nothing (active) is selected.
 using UnityEngine;
 
 public class UIKeyNavigation : MonoBehaviour
@@ -106,7 +106,7 @@ public class UIKeyNavigation : MonoBehaviour
 		float bestScore = float.MaxValue;
 		foreach (UIKeyNavigation nav in list)
 		{
-			if (nav == this || nav == null || !nav.enabled || !nav.gameObject.activeInHierarchy) continue;
+			if (nav == this || nav == null || !nav.enabled || !nav.gameObject.activeInHierarchy || !IsSeen(nav)) continue;
 			Vector3 delta = Centre(nav) - from;
 			float along = vertical ? delta.y * direction.y : delta.x * direction.x;
 			if (along <= 0.001f) continue;
@@ -119,6 +119,13 @@ public class UIKeyNavigation : MonoBehaviour
 			}
 		}
 		return best;
+	}
+
+	/// <summary>A window hidden by its alpha (as the profile editor is under its submenus) is out of reach.</summary>
+	private static bool IsSeen(UIKeyNavigation nav)
+	{
+		UIWidget w = nav.GetComponent<UIWidget>();
+		return w == null || w.finalAlpha > 0.001f;
 	}
 
 	protected void OnKey(KeyCode key)

@@ -198,6 +198,13 @@ public class UILabel : UIWidget
 		MarkAsChanged();
 	}
 
+	/// <summary>Shows the value of the progress bar (or slider) whose onChange is running, as a percentage: a slider's
+	/// value label is wired to it.</summary>
+	public void SetCurrentPercent()
+	{
+		if (UIProgressBar.current != null) text = Mathf.RoundToInt(UIProgressBar.current.value * 100f) + "%";
+	}
+
 	public override void OnResize()
 	{
 		ProcessText();

@@ -670,11 +670,12 @@ namespace UnityEngine
 		}
 	}
 
-	// Quality levels by name, as in a default project.
+	// Quality levels by name: the game's project has four (its options name levels 0-3 "very low" to "high" and wrap
+	// after the fourth), starting at "Normal".
 	public static class QualitySettings
 	{
-		private static readonly string[] Names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		private static int _level = 5;
+		private static readonly string[] Names = { "Very Low", "Low", "Normal", "High" };
+		private static int _level = 2;
 
 		public static string[] names
 		{
@@ -701,7 +702,7 @@ namespace UnityEngine
 
 		internal static void Reset()
 		{
-			_level = 5;
+			_level = 2;
 			vSyncCount = 1;
 			antiAliasing = 0;
 		}

@@ -31,6 +31,7 @@ namespace Game.Tests
 			Profile.needsUserName = false;
 			LobbyCharacter.characters = null;
 			GameSystem.gameMode = null;
+			LobbyController.trainingMode = false;
 			GenericSettings<RoomSetting>.ClearAllSettings();
 			GenericSettings<GameSetting>.ClearAllSettings();
 			_logHandler = (type, text) => Log.Add(type + ": " + text);

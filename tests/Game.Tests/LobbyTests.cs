@@ -69,6 +69,8 @@ namespace Game.Tests
 		[Fact]
 		public void OnlineRoomIsListedWithItsNamePasswordAndBots()
 		{
+			// The room creation window's bot list keeps its choice here (the window reads it when the lobby loads).
+			CustomPlayerPrefs.SetInt(CustomPlayerPrefs.Setting.ServerCreationBotCount, 2);
 			OpenLobby(online: true);
 			for (int i = 0; i < 60 && !OnlineMenu.photonIsReady; i++)
 			{
@@ -76,8 +78,6 @@ namespace Game.Tests
 			}
 			Assert.True(OnlineMenu.photonIsReady);
 
-			// The room creation window's bot list keeps its choice here.
-			CustomPlayerPrefs.SetInt(CustomPlayerPrefs.Setting.ServerCreationBotCount, 2);
 			OnlineMenu.Instance.CreateRoom("Alice's room", false, "secret");
 			Run("wait 0.5");
 			Assert.True(PhotonNetwork.inRoom);

@@ -1,0 +1,267 @@
+// The game modes on the map scenes, each started as the lobby leaves it (the characters in their slots, the mode and
+// its rules chosen): the rule that decides each mode's winner, played through the map's own objects (hills, pickups,
+// bases), and the map props a player rests on (jump pad, fall catcher, elevator, vent).
+using System;
+using System.Globalization;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ModeTests : GameRun
+	{
+		#region Objectives
+
+		[Fact]
+		public void TheHillScoresItsLoneHolderAndNobodyWhileContestedAndMovesOn()
+		{
+			Player[] players = StartMatch("Museum", Mode<KingOfTheHill>(), false, info => info.crazyHillTicks = 5, "Alice", "Bob");
+			Player alice = players[0], bob = players[1];
+			Hill hill = HillManager.Instance.Hill;
+
+			Stand(alice, hill.transform.position);
+			Run("wait 2.1");
+			Assert.Equal(2, alice.score);
+			Stand(bob, hill.transform.position + Vector3.right);
+			Run("wait 2");
+			Assert.True(hill.Contested);
+			Assert.Equal(2, alice.score);
+			Assert.Equal(0, bob.score);
+
+			Run("wait 1.5");
+			Assert.NotSame(hill, HillManager.Instance.Hill);
+			Assert.True(HillManager.Instance.Hill.Active && !hill.Active);
+		}
+
+		[Fact]
+		public void TheFunScoresWhileHeldAndOnlyItsHolderScoresKills()
+		{
+			Player[] players = StartMatch("Garden", Mode<CaptureTheFun>(), false, null, "Alice", "Bob", "Carl");
+			Player alice = players[0], bob = players[1], carl = players[2];
+			CaptureTheFunController fun = CaptureTheFunController.Instance;
+			Assert.True(fun.Pickup[0].gameObject.activeSelf);
+
+			Stand(alice, Ground(fun.Pickup[0].transform.position));
+			Run("wait 0.1", "press F", "wait 2.05");
+			Assert.Same(alice, fun.WithWeapon[0]);
+			Assert.True(alice.Weapon.Pickup);
+			Assert.Equal(1 + 2, alice.score);
+
+			// Bob's kill of the holder scores nothing, and the fun falls where she fell, her pickup point taken back.
+			alice.GotHit(bob, alice.Position, true);
+			Assert.Equal(0, bob.score);
+			Assert.Equal(2, alice.score);
+			Assert.Null(fun.WithWeapon[0]);
+			Run("wait 0.1");
+			Assert.True(fun.Pickup[0].gameObject.activeSelf);
+
+			Stand(bob, Ground(fun.Pickup[0].transform.position));
+			Run("wait 0.1");
+			bob.PlayerInteractManager.Interact();
+			Assert.Same(bob, fun.WithWeapon[0]);
+			carl.GotHit(bob, carl.Position, true);
+			Assert.Equal(1 + GameSystem.gameMode.info.killScore, bob.score);
+		}
+
+		[Fact]
+		public void CoinsScoreOnTouchAndTheRichestWinsAtTheTimeLimit()
+		{
+			Player[] players = StartMatch("Museum", Mode<CoinBattle>(), false, info => info.timeLimit = 5, "Alice", "Bob");
+			Player alice = players[0];
+			CaptureTheFunController coins = CaptureTheFunController.Instance;
+			Assert.Equal(12, coins.Pickup.Count(c => c.gameObject.activeSelf));
+
+			Stand(alice, Ground(coins.Pickup[0].transform.position));
+			Run("wait 0.2");
+			Assert.Equal(GameSystem.gameMode.info.pickupWorth, alice.score);
+			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
+
+			Run("wait 5");
+			Assert.Equal(GameSystem.GameState.PreGameOver, GameSystem.Instance.state);
+			Assert.Same(alice, GameSystem.Instance.Winner);
+		}
+
+		[Fact]
+		public void ABombArmedInAnEnemyBaseExplodesScoresAndPutsItsOwnerOut()
+		{
+			Player[] players = StartMatch("Garden", Mode<BombAssault>(), false, info => info.baseFuseDuration = 3, "Alice", "Bob");
+			Player alice = players[0], bob = players[1];
+			CaptureTheFunController bombs = CaptureTheFunController.Instance;
+			BombBase bobsBase = BaseManager.Bombs[1];
+			Assert.Same(bob, bobsBase.Owner);
+			Assert.True(bobsBase.gameObject.activeSelf && BaseManager.Bombs[0].gameObject.activeSelf && !BaseManager.Bombs[2].gameObject.activeSelf);
+
+			Stand(alice, Ground(bombs.Pickup[0].transform.position));
+			Run("wait 0.1", "press F", "wait 0.1");
+			Assert.True(bombs.HasPickup(alice));
+			Stand(alice, bobsBase.transform.position);
+			Run("wait 0.1", "hold F", "wait " + Seconds(GameSystem.gameMode.info.baseArmTime + 0.2f), "release F");
+			Assert.Equal(3, bobsBase.BombCountdown);
+			Assert.False(bombs.HasPickup(alice));
+
+			// Carrying the bomb scored its pickup point; the explosion scores the base.
+			Run("wait 3.1");
+			Assert.Equal(GameSystem.gameMode.info.pickupWorth + GameSystem.gameMode.info.baseDestroyScore, alice.score);
+			// Its owner is out: with one player left standing, the round is over.
+			Assert.False(bob.Alive);
+			Assert.False(bobsBase.gameObject.activeSelf);
+			Assert.Equal(1, GameSystem.Instance.RoundNumber);
+		}
+
+		#endregion
+
+		#region Kills that change sides, lives and rounds
+
+		[Fact]
+		public void TheJuggernautsKillerScoresAndTakesItOver()
+		{
+			Player[] players = StartMatch("Museum", Mode<Juggernaut>(), false, null, "Alice", "Bob", "Carl");
+			Player juggernaut = players.Single(p => p.IsJuggernaut);
+			Player[] others = players.Where(p => p != juggernaut).ToArray();
+
+			others[0].GotHit(others[1], others[0].Position, true);
+			Assert.Equal(0, others[1].score);
+			others[1].GotHit(juggernaut, others[1].Position, true);
+			Assert.Equal(1, juggernaut.score);
+			juggernaut.GotHit(others[0], juggernaut.Position, true);
+			Assert.Equal(1, others[0].score);
+			Assert.True(others[0].IsJuggernaut);
+			Assert.False(juggernaut.IsJuggernaut);
+		}
+
+		[Fact]
+		public void TheInfectedTurnTheirVictimsAndTheRoundEndsWhenNoSurvivorIsLeft()
+		{
+			// Not in the lobby's list; the mode as the game defines it.
+			Player[] players = StartMatch("Garden", new Infection(), false, null, "Alice", "Bob", "Carl");
+			Player infected = players.Single(p => p.IsJuggernaut);
+			Player[] survivors = players.Where(p => p != infected).ToArray();
+
+			survivors[0].GotHit(infected, survivors[0].Position, true);
+			Assert.True(survivors[0].IsJuggernaut);
+			Assert.Equal(2, survivors[1].score);
+			Assert.Equal(0, GameSystem.Instance.RoundNumber);
+			survivors[1].GotHit(survivors[0], survivors[1].Position, true);
+			Assert.Equal(1, GameSystem.Instance.RoundNumber);
+		}
+
+		[Fact]
+		public void TheLastPlayerStandingScoresAndANewRoundBringsEveryoneBack()
+		{
+			Player[] players = StartMatch("Museum", Mode<Elimination>(), false, null, "Alice", "Bob", "Carl");
+			Player alice = players[0], bob = players[1], carl = players[2];
+
+			bob.GotHit(alice, bob.Position, true);
+			carl.GotHit(alice, carl.Position, true);
+			Run("wait 0.1");
+			Assert.Equal(GameSystem.gameMode.info.lastManStandingScore, alice.score);
+			Assert.Equal(1, GameSystem.Instance.RoundNumber);
+			Run("wait 3.5");
+			Assert.True(bob.Alive && carl.Alive);
+		}
+
+		#endregion
+
+		#region Props
+
+		[Fact]
+		public void TheJumpPadThrowsAPlayerOntoTheTerraceAndAFallOffTheMapCountsTheFallPenalty()
+		{
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false, info => info.fallScore = -1, "Alice", "Bob");
+			Player alice = players[0];
+			JumpPad pad = UnityEngine.Object.FindObjectOfType<JumpPad>();
+
+			Stand(alice, pad.transform.position);
+			Run("wait 0.2");
+			Assert.True(alice.Moveable.Airbourne);
+			Run("wait 2");
+			Assert.False(alice.Moveable.Airbourne);
+			Assert.InRange(alice.Position.y, 4.9f, 5.2f);
+			Assert.InRange(alice.Position.x, -16f, -12.5f);
+
+			// On over the garden wall, and down.
+			alice.transform.position = new Vector3(-18f, 5.05f, alice.Position.z);
+			Run("wait 3");
+			Assert.False(alice.Alive);
+			Assert.Equal(-1, alice.score);
+		}
+
+		[Fact]
+		public void TheElevatorLiftsAPlayerOntoTheBalconyAndTheVentBlowsOneAlong()
+		{
+			Player[] players = StartMatch("Museum", Mode<DeathMatch>(), false, null, "Alice", "Bob");
+			Player alice = players[0], bob = players[1];
+
+			Stand(alice, new Vector3(11.5f, 0.15f, -7f));
+			Stand(bob, new Vector3(-8f, 0f, -15f));
+			Run("wait 1");
+			Assert.InRange(bob.Position.x, -6f, 16f);
+			Run("wait 8");
+			Assert.InRange(alice.Position.y, 4.9f, 5.3f);
+			Assert.InRange(alice.Position.x, 13f, 16f);
+		}
+
+		#endregion
+
+		/// <summary>The mode as the lobby's list holds it.</summary>
+		private static GameMode Mode<T>() where T : GameMode
+		{
+			return LobbyController.GameModes.OfType<T>().First();
+		}
+
+		/// <summary>
+		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first human on the
+		/// keyboard with the saved profile, the others on no device), the mode with its rules (as the game settings
+		/// change them), no bots; then the map loads. Returns the players once the match runs, in slot order.
+		/// </summary>
+		private Player[] StartMatch(string map, GameMode mode, bool teams, Action<GameMode.GameModeInfo> rules, params string[] humans)
+		{
+			Engine.LoadScene(0);
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Profile.profiles[0].name = humans[0];
+			Profile.needsUserName = false;
+			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
+
+			LobbyCharacter.characters = new LobbyCharacter[8];
+			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
+			{
+				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
+				LobbyCharacter.characters[i] = character;
+				if (i >= humans.Length) continue;
+				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = humans[i] };
+				character.Controller = i == 0 ? keyboard : null;
+				character.SetOnlinePlayer(0);
+				character.SetReady(true);
+			}
+			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
+			GameSystem.gameMode = mode;
+			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(teams);
+
+			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, map));
+			mode.LobbySelected(null, teams);
+			rules?.Invoke(mode.info);
+			Run("wait 3.5");
+			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
+			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
+		}
+
+		/// <summary>Puts a player standing on the ground at a point.</summary>
+		private static void Stand(Player player, Vector3 ground)
+		{
+			player.transform.position = new Vector3(ground.x, ground.y + 1.05f, ground.z);
+		}
+
+		private static Vector3 Ground(Vector3 above)
+		{
+			return new Vector3(above.x, 0f, above.z);
+		}
+
+		private static string Seconds(float s)
+		{
+			return s.ToString(CultureInfo.InvariantCulture);
+		}
+	}
+}

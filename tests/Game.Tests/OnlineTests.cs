@@ -1,0 +1,123 @@
+// Online play as far as one process goes (the game server is in this process, which is the master client of its
+// room): HOST GAME's room creation window and a match played in the room, joining a LAN address, and a locked
+// room's password prompt in the lobby browser.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class OnlineTests : GameRun
+	{
+		/// <summary>First run: the main menu asks for a name; then HOST GAME opens the lobby's room creation window.</summary>
+		private void HostGame()
+		{
+			Engine.LoadScene(1);
+			Run("wait 0.5", "type Alice", "press Return", "press Return", "wait 0.5");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 1.5");
+			Assert.Equal("Lobby", Application.loadedLevelName);
+			Assert.True(OnlineOptions.Instance.gameObject.activeInHierarchy);
+			Assert.Same(OnlineOptions.Instance.serverName.gameObject, UICamera.selectedObject);
+		}
+
+		[Fact]
+		public void HostGameCreatesARoomWhoseMatchEndsBackInTheRoomWithTheWinRecorded()
+		{
+			HostGame();
+			// Return leaves the name field for the first row; Right: 5 players; down past friends only and the two
+			// bot rows (fill the slots) to CREATE.
+			Run("press Return", "press RightArrow");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.True(PhotonNetwork.inRoom && PhotonNetwork.isMasterClient);
+			Assert.Equal("Alice's room", PhotonNetwork.room.name);
+			Assert.Equal(5, PhotonNetwork.room.maxPlayers);
+			Assert.Equal("Alice's room", OnlineMenu.Instance.titleLabel.text);
+
+			// Join on the keyboard (the player replaces a bot), then Play (above the map button).
+			Run("press Space", "press Space", "wait 0.5");
+			Assert.Equal("Alice", LobbyCharacter.characters[0].profile.name);
+			Assert.Equal(4, LobbyCharacter.characters.Count(c => c.Ready && c.isBot));
+			Run("press UpArrow", "press Return");
+			for (int i = 0; i < 300 && !(GameSystem.Instance != null && GameSystem.Instance.state == GameSystem.GameState.GameOver); i++)
+			{
+				Run("wait 0.5");
+			}
+			Assert.Equal(GameSystem.GameState.GameOver, GameSystem.Instance.state);
+			// The room's listing tells the lobby browser the match is over (0 lobby, 1 loading, 2 playing, 3 over).
+			Assert.Equal(3, StartedAsListed());
+			LobbyCharacter winner = GameSystem.Instance.Winner.LobbyCharacter;
+
+			// End screen: back to the lobby, which reopens the room.
+			Run("press Escape", "press Return", "wait 2");
+			Assert.Equal("Lobby", Application.loadedLevelName);
+			Assert.True(PhotonNetwork.inRoom);
+			Assert.Equal(0, StartedAsListed());
+			Assert.Equal(1, winner.wins);
+			Assert.Equal(0, LobbyCharacter.characters.Where(c => c != winner).Sum(c => c.wins));
+			Assert.Equal("Alice's room", OnlineMenu.Instance.titleLabel.text);
+		}
+
+		private static int StartedAsListed()
+		{
+			return (int)PhotonNetwork.GetRoomList().Single().customProperties[PhotonPropertyStrings.Started];
+		}
+
+		[Fact]
+		public void JoiningALanAddressFailsWithTheConnectionErrorAndBackGoesOnline()
+		{
+			HostGame();
+			// Back from the creation window to the online menu; JOIN LAN GAME is two below CREATE ROOM.
+			Run("press Escape", "wait 0.5", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.Same(LobbyJoinLAN.Instance.ipAddress.gameObject, UICamera.selectedObject);
+			Assert.Equal("2500", LobbyJoinLAN.Instance.port.value);
+
+			Run("type 192.168.1.20", "press Return", "wait 0.5");
+			ConfirmPrompt prompt = Find<ConfirmPrompt>();
+			Assert.Equal("Could not connect to that address.", prompt.message.text);
+			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
+			Assert.False(NetworkManager.InRoom);
+
+			// OK, then Back: the online menu again, on Photon.
+			Run("press Return", "wait 0.5", "press Escape", "wait 0.5");
+			Assert.False(LobbyJoinLAN.Instance.gameObject.activeSelf);
+			Assert.True(NetworkManager.UsePhoton);
+			Assert.Equal(LobbyController.SubMenu.OnlineMenu, LobbyController.Instance.CurrentSubMenu);
+			Assert.Same(OnlineMenu.Instance.joinLANButton.gameObject, UICamera.selectedObject);
+		}
+
+		[Fact]
+		public void ALockedRoomRefusesAWrongPasswordAndTriesTheRightOne()
+		{
+			HostGame();
+			// A password: up from the first row to the password field, type it, Return back to the rows; CREATE.
+			Run("press Return", "press UpArrow", "type secret", "press Return");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			RoomInfo listing = PhotonNetwork.GetRoomList().Single();
+			Assert.Equal("secret", listing.customProperties[PhotonPropertyStrings.Password]);
+
+			// Leave the room (its only player: it closes), open the lobby browser (two below QUICK MATCH).
+			Run("press Escape", "press Return", "wait 2");
+			Assert.False(PhotonNetwork.inRoom);
+			Run("press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.Equal(LobbyController.SubMenu.LobbyBrowser, LobbyController.Instance.CurrentSubMenu);
+			Assert.Empty(PhotonNetwork.GetRoomList());
+
+			// The room as a list received before it closed showed it.
+			ServerSlot slot = Object.Instantiate(LobbyBrowser.Instance.lobbyList.slotPrefab, LobbyBrowser.Instance.lobbyList.transform).GetComponent<ServerSlot>();
+			slot.Setup(listing);
+			slot.JoinServer();
+			OnlinePasswordEntry entry = OnlineMenu.Instance.passwordEntry;
+			Assert.True(entry.gameObject.activeSelf);
+			Assert.Same(entry.serverPassword.gameObject, UICamera.selectedObject);
+
+			Run("type wrong", "press Return", "wait 0.5");
+			Assert.Equal("Wrong password.", entry.warning.label.text);
+			Assert.Equal(PeerState.JoinedLobby, PhotonNetwork.connectionStateDetailed);
+
+			// The right one asks the server to join; the room has closed since, so the join fails.
+			Run("press Backspace", "press Backspace", "press Backspace", "press Backspace", "press Backspace", "type secret", "press Return", "wait 0.5");
+			Assert.False(PhotonNetwork.inRoom);
+			Assert.Equal("The room could not be joined.", Find<ConfirmPrompt>().message.text);
+		}
+	}
+}

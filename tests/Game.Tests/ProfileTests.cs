@@ -1,0 +1,176 @@
+// Profiles and controls from the lobby: the profile editor, the key bindings, a pad's controller preset and a bot's
+// player options, through the scenes the start registers, driven by keys and pads as a player drives them.
+using System.Collections.Generic;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class ProfileTests : GameRun
+	{
+		/// <summary>First run: the main menu asks for a name, then Play opens the lobby.</summary>
+		private void OpenLobby()
+		{
+			Engine.LoadScene(1);
+			Run("wait 0.5", "type Alice", "press Return", "press Return", "wait 0.5", "press Return", "wait 1.5");
+			Assert.Equal("Lobby", Application.loadedLevelName);
+		}
+
+		/// <summary>The profile of that name as profiles/profiles.dat holds it (the game keeps its own list).</summary>
+		private static Profile Saved(string name)
+		{
+			List<Profile> live = Profile.profiles;
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Profile saved = Profile.profiles.FirstOrDefault(p => p.name == name);
+			Profile.profiles = live;
+			return saved;
+		}
+
+		/// <summary>The keyboard player joins with the saved profile and opens the editor with the slot's "Edit keys".</summary>
+		private void JoinAndEditKeyboardProfile()
+		{
+			Run("press Space", "press Space", "wait 0.5", "press LeftArrow", "press RightArrow", "press Return", "wait 0.5");
+			Assert.Equal(LobbyController.SubMenu.ProfileOptions, LobbyController.Instance.CurrentSubMenu);
+			Assert.False(CustomiseProfile.Creation);
+		}
+
+		[Fact]
+		public void NewProfileFromTheSlotsProfileListIsSavedAndTakesTheSlot()
+		{
+			OpenLobby();
+			// Space shows the profiles on the saved one; Up → "CREATE A PROFILE"; Return opens the editor on the name.
+			Run("press Space", "press UpArrow", "press Return", "wait 0.5");
+			Assert.True(CustomiseProfile.Creation);
+			Assert.Equal(CustomiseProfile.Instance.profileName.gameObject, UICamera.selectedObject);
+
+			// The name, then the ragdoll row: Right → the first ragdoll; down past the rows and the key bindings to Confirm.
+			Run("type Bob", "press Return", "press RightArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.False(CustomiseProfile.Instance.gameObject.activeSelf);
+			LobbyCharacter slot = LobbyCharacter.characters[0];
+			Assert.True(slot.Ready && slot.keyboardPlayer);
+			Assert.Equal("Bob", slot.profile.name);
+
+			Profile bob = Saved("Bob");
+			Assert.NotNull(bob);
+			Assert.Equal(0, bob.ragdoll);
+			Assert.NotNull(Saved("Alice"));
+		}
+
+		[Fact]
+		public void NewProfileWithATakenNameIsRefusedAndCancellingFreesTheSlot()
+		{
+			OpenLobby();
+			Run("press Space", "press UpArrow", "press Return", "wait 0.5", "type alice", "press Return");
+			Assert.Equal("A profile already has this name.", CustomiseProfile.Instance.nameWarningLabel.label.text);
+
+			// Confirm keeps the editor open and saves nothing; Escape cancels and leaves the slot.
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.2");
+			Assert.True(CustomiseProfile.Instance.gameObject.activeSelf);
+			Assert.Single(Profile.profiles, p => string.Equals(p.name, "alice", System.StringComparison.OrdinalIgnoreCase));
+			Run("press Escape", "wait 0.5");
+			Assert.False(CustomiseProfile.Instance.gameObject.activeSelf);
+			Assert.True(LobbyCharacter.characters[0].Closed);
+			Assert.Equal(LobbyController.SubMenu.None, LobbyController.Instance.CurrentSubMenu);
+		}
+
+		[Fact]
+		public void EditedProfileIsRenamedAndDeletingItFreesTheSlot()
+		{
+			OpenLobby();
+			Profile.profiles.Add(new Profile { name = "Bob" });
+			Profile.SaveProfiles();
+			// The profiles: create, Alice (where the list opens), two guests, Bob.
+			Run("press Space", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.Equal("Bob", LobbyCharacter.characters[0].profile.name);
+			JoinAndEditKeyboardProfile();
+
+			// Up from the first row → the name: three Backspaces, "Rob", Return; down to Confirm.
+			Run("press UpArrow", "press Backspace", "press Backspace", "press Backspace", "type Rob", "press Return");
+			for (int i = 0; i < 4; i++) Run("press DownArrow");
+			Run("press Return", "wait 0.5");
+			Assert.Equal("Rob", LobbyCharacter.characters[0].profile.name);
+			Assert.NotNull(Saved("Rob"));
+
+			// Again: Delete is left of Confirm; the prompt selects No, Left → Yes.
+			Run("press LeftArrow", "press RightArrow", "press Return", "wait 0.5");
+			for (int i = 0; i < 4; i++) Run("press DownArrow");
+			Run("press LeftArrow", "press Return", "wait 0.5", "press LeftArrow", "press Return", "wait 0.5");
+			Assert.False(CustomiseProfile.Instance.gameObject.activeSelf);
+			Assert.True(LobbyCharacter.characters[0].Closed);
+			Assert.Null(Saved("Rob"));
+			Assert.DoesNotContain(Log, l => l.Contains("Exception"));
+		}
+
+		[Fact]
+		public void ReboundJumpKeyIsSavedAndPressesActionOne()
+		{
+			OpenLobby();
+			JoinAndEditKeyboardProfile();
+			// The editor's key bindings (below the three rows) → the window on its preset; Jump is the fifth binding.
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.True(KeyBindingMenu.Instance.gameObject.activeSelf);
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return");
+			Assert.Equal("...", KeyBindingMenu.Instance.jumpBinding.label.text);
+			Run("press J");
+			Assert.Equal("J", KeyBindingMenu.Instance.jumpBinding.label.text);
+			// Save, nine below: the menu closes back to the editor.
+			for (int i = 0; i < 9; i++) Run("press DownArrow");
+			Run("press Return", "wait 0.5");
+			Assert.False(KeyBindingMenu.Instance.gameObject.activeSelf);
+			Assert.Equal(CustomiseProfile.Instance.KeyConfigButton, UICamera.selectedObject);
+
+			Assert.Equal((int)KeyCode.J, PlayerPrefs.GetInt("JumpBinding", 0));
+			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
+			Run("hold J", "wait 0.05");
+			Assert.True(keyboard.Action1.IsPressed);
+			Run("release J", "hold Space", "wait 0.05");
+			Assert.False(keyboard.Action1.IsPressed);
+			Run("release Space");
+		}
+
+		[Fact]
+		public void PadsControllerPresetIsKeptInItsProfile()
+		{
+			OpenLobby();
+			// The pad joins with the saved profile and opens its editor with Start.
+			Run("pad 1 press Action1", "wait 0.2", "pad 1 press Action1", "wait 0.5", "pad 1 press Start", "wait 0.5");
+			LobbyCharacter pad = LobbyCharacter.characters[0];
+			Assert.False(pad.keyboardPlayer);
+			Assert.Equal(LobbyController.SubMenu.ProfileOptions, LobbyController.Instance.CurrentSubMenu);
+
+			// Ragdoll, weapon, look inversion, sensitivity, then the presets: Right → left-handed; B keeps and saves it.
+			Run("pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press Action1", "wait 0.5");
+			Assert.Equal(LobbyController.SubMenu.ControlCustomisation, LobbyController.Instance.CurrentSubMenu);
+			Run("pad 1 press DPadRight", "pad 1 press Action2", "wait 0.5");
+			Assert.False(ControlPresetMenu.Instance.gameObject.activeSelf);
+			Assert.Equal(LobbyController.SubMenu.ProfileOptions, LobbyController.Instance.CurrentSubMenu);
+			Assert.Equal(Profile.ControllerPreset.LeftieFlip, pad.profile.controllerPreset);
+			Assert.Equal(Profile.ControllerPreset.LeftieFlip, Saved("Alice").controllerPreset);
+		}
+
+		[Fact]
+		public void BotsNameAndDifficultyFromItsSlotsOptions()
+		{
+			OpenLobby();
+			RoomSetting.SetProperty(RoomSetting.Setting.BotCount, -1);
+			Run("press Space", "press Space", "wait 0.5");
+			LobbyCharacter bot = LobbyCharacter.characters[1];
+			Assert.True(bot.isBot);
+
+			// Left from the menu → the first slot, Down → the bot's; Return opens its options on the difficulty.
+			Run("press LeftArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.True(PlayerOptions.Instance.gameObject.activeSelf);
+			Assert.Equal(bot, PlayerOptions.Instance.lobbyCharacter);
+			Run("press RightArrow", "press UpArrow");
+			for (int i = 0; i < bot.Name.Length; i++) Run("press Backspace");
+			Run("type Robo", "press Return", "press DownArrow", "press Return", "wait 0.5");
+			Assert.False(PlayerOptions.Instance.gameObject.activeSelf);
+			Assert.Equal("Robo", bot.profile.name);
+			Assert.Equal(AIDifficulty.Medium, bot.botDifficultyOverride);
+			Assert.Equal(LobbyController.SubMenu.None, LobbyController.Instance.CurrentSubMenu);
+		}
+	}
+}

@@ -1,0 +1,168 @@
+// The ten weapons in a match: each kind kills a player in front of it (hitscan, flame, charge, projectiles), the
+// weapon switch panel hands out the weapon picked at spawn, crates arm the players who walk into them, and the clip
+// refill of one-shot reloading.
+using System;
+using System.Globalization;
+using System.Linq;
+using InControl;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class WeaponTests : GameRun
+	{
+		[Fact]
+		public void EveryWeaponKillsAPlayerInFrontOfIt()
+		{
+			Player[] players = StartMatch(info => info.score.score = 20, "Alice", "Bob");
+			Player alice = players[0], bob = players[1];
+			foreach (Weapon.Index weapon in Enum.GetValues(typeof(Weapon.Index)).Cast<Weapon.Index>().Where(i => i != Weapon.Index.Pickup))
+			{
+				alice.Weapon.SetWeapon((int)weapon);
+				Run("wait 1.5");
+				Assert.Equal(weapon, alice.Weapon.WeaponEnum);
+				Assert.True(alice.Weapon.ShotReady, weapon + " is not ready");
+				Assert.True(bob.Alive && !bob.HasSpawnProtection, weapon + ": Bob alive " + bob.Alive + ", protected " + bob.HasSpawnProtection);
+				// The bear bomb's bear walks off as the charge starts and blows up where it is when the trigger is let go.
+				bool bear = weapon == Weapon.Index.BearBomb;
+				Place(alice, new Vector3(0f, 0f, -4f), bob, new Vector3(0f, 0f, bear ? 0f : 1f));
+				int deaths = bob.deaths;
+
+				// A charge weapon charges while the trigger is held and fires when it is let go.
+				Run("hold Mouse0", bear ? "wait 0.6" : "wait 1", "release Mouse0", "wait 1.5");
+
+				Assert.True(bob.deaths > deaths, weapon + " did not kill");
+				Run("wait 5");
+			}
+		}
+
+		[Fact]
+		public void TheWeaponPickedOnTheSwitchPanelAtSpawnIsTheOneThePlayerGets()
+		{
+			Player[] players = StartMatch(null, "Alice", "Bob");
+			Player alice = players[0];
+			PlayerGameScreen screen = UnityEngine.Object.FindObjectsOfType<PlayerGameScreen>().First(s => s.Player == alice);
+			UILabel name = screen.GetComponentInChildren<WeaponSwitchPanel>().weaponName;
+			Assert.Equal(Weapon.Index.Blunderbuss, alice.Weapon.WeaponEnum);
+			Assert.True(NGUIScreen.IsVisible(name));
+
+			// E steps the ring on (Q back), Space confirms; the panel then closes.
+			Run("press E", "press E");
+			Assert.Equal("(Q) Grenade launcher (E)", name.text);
+			Assert.Contains(NGUIScreen.VisibleLabels(), l => l.EndsWith("Confirm"));
+			Run("press Q", "press Space", "wait 0.5");
+
+			Assert.Equal(Weapon.Index.HobbyHorse, alice.Weapon.WeaponEnum);
+			Assert.Equal("HobbyHorseCrosshair", screen.crosshairSprite.spriteName);
+			Assert.False(NGUIScreen.IsVisible(name));
+			// Outside the window the keys only say why nothing happens.
+			Run("wait 5", "press E", "wait 0.5");
+			Assert.Equal(Weapon.Index.HobbyHorse, alice.Weapon.WeaponEnum);
+		}
+
+		[Fact]
+		public void InACratesModePlayersStartUnarmedAndTakeTheWeaponOfTheCrateTheyWalkInto()
+		{
+			Player[] players = StartMatch(info => info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.WeaponCrates, "Alice", "Bob");
+			Player alice = players[0];
+			Assert.Equal(-1, alice.Weapon.WeaponIndex);
+			Assert.False(alice.Weapon.ShotReady);
+			WeaponCache crate = WeaponCacheManager.Instance.WeaponCaches[0];
+			Assert.True(crate.gameObject.activeInHierarchy);
+
+			Vector3 at = crate.transform.position;
+			alice.transform.position = new Vector3(at.x, 1.05f, at.z - 1.2f);
+			alice.transform.rotation = Quaternion.LookRotation(Vector3.forward);
+			Run("hold W", "wait 0.5", "release W", "wait 0.5");
+
+			Assert.Equal(crate.weapon, alice.Weapon.WeaponIndex);
+			Assert.True(alice.Weapon.ShotReady);
+		}
+
+		[Fact]
+		public void InOneShotReloadingARefillOfAHalfEmptyClipGivesNoEndlessAmmo()
+		{
+			// One Shot with the revolver rifle (six rounds), as party mode may pick it: nobody reloads until all wait
+			// for it or the refill time runs out.
+			Player[] players = StartMatch(info =>
+			{
+				info.oneShotReloading = true;
+				info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.NoSwitching;
+				info.weaponMask = 1 << (int)Weapon.Index.RevolverRifle;
+				info.oneShotTimer = 8f;
+			}, "Alice", "Bob");
+			Player alice = players[0];
+			alice.transform.position = new Vector3(0f, 1.05f, -10f);
+			alice.transform.rotation = Quaternion.LookRotation(Vector3.back);
+			Assert.Equal(6, alice.Weapon.ShotsLoaded);
+
+			for (int i = 0; i < 5; i++) Run("press Mouse0", "wait 0.6");
+			Assert.Equal(1, alice.Weapon.ShotsLoaded);
+			// The refill time runs out: the clip is filled up.
+			Run("wait 7");
+			Assert.Equal(6, alice.Weapon.ShotsLoaded);
+
+			// Emptied again, the clip waits half-reloaded for the next refill.
+			for (int i = 0; i < 6; i++) Run("press Mouse0", "wait 0.6");
+			Run("wait 2.5");
+			Assert.Equal(0, alice.Weapon.ShotsLoaded);
+			Assert.True(alice.Weapon.NeedsReload);
+		}
+
+		// ---------------------------------------------------------------- helpers
+
+		/// <summary>
+		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first human on the
+		/// keyboard with the saved profile, the others on no device), Deathmatch with its rules (as the game settings
+		/// change them), no bots; then the Garden loads. Returns the players once the match runs, in slot order.
+		/// </summary>
+		private Player[] StartMatch(Action<GameMode.GameModeInfo> rules, params string[] humans)
+		{
+			Engine.LoadScene(0);
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Profile.profiles[0].name = humans[0];
+			Profile.needsUserName = false;
+			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
+
+			LobbyCharacter.characters = new LobbyCharacter[8];
+			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
+			{
+				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
+				LobbyCharacter.characters[i] = character;
+				if (i >= humans.Length) continue;
+				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = humans[i] };
+				character.Controller = i == 0 ? keyboard : null;
+				character.SetOnlinePlayer(0);
+				character.SetReady(true);
+			}
+			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
+			GameMode mode = LobbyController.GameModes.OfType<DeathMatch>().First();
+			GameSystem.gameMode = mode;
+			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(false);
+
+			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, "Garden"));
+			mode.LobbySelected(null, false);
+			rules?.Invoke(mode.info);
+			Run("wait 3.5");
+			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
+			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
+		}
+
+		/// <summary>Stands the shooter on the ground at one point looking straight at the target, who stands at another.</summary>
+		private static void Place(Player shooter, Vector3 from, Player target, Vector3 at)
+		{
+			shooter.transform.position = from + new Vector3(0f, 1.05f, 0f);
+			shooter.transform.rotation = Quaternion.LookRotation(at - from);
+			shooter.Weapon.SetElevation(0f);
+			target.transform.position = at + new Vector3(0f, 1.05f, 0f);
+			target.transform.rotation = Quaternion.LookRotation(from - at);
+		}
+
+		private static string Seconds(float s)
+		{
+			return s.ToString(CultureInfo.InvariantCulture);
+		}
+	}
+}
