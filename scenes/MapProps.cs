@@ -2,7 +2,8 @@
 // elevator of rising platforms serves, a ledge on the west wall with a moving platform that lifts players onto it,
 // and a vent along the south wall that blows everything east. The Garden: a terrace on the west wall that a jump pad
 // throws players onto, with an open edge over the garden wall, and a pond that splashes. Under both maps a fall
-// catcher ends whoever falls out. Off-mesh links mark for the bots where each prop takes them.
+// catcher ends whoever falls out. Off-mesh links mark for the bots where each prop takes them: a bot after a player
+// up on the balcony or the terrace rides the elevator or takes the jump pad.
 using UnityEngine;
 using Pathfinding;
 

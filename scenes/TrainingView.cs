@@ -7,12 +7,13 @@ public static class TrainingView
 {
 	/// <summary>
 	/// In training the lobby's menu is map, mission and play (game and bot settings are hidden, and the play button
-	/// sits under the mission button): Down from the mission button goes to play.
+	/// sits under the mission button): Down from the mission button goes to play, and Up from play comes back.
 	/// </summary>
 	public static void Lobby(GameObject ui, LobbyController lobby)
 	{
 		if (!LobbyController.trainingMode) return;
 		lobby.selectGameMode.GetComponent<UIKeyNavigation>().onDown = lobby.startGame.gameObject;
+		lobby.startGame.GetComponent<UIKeyNavigation>().onUp = lobby.selectGameMode.gameObject;
 	}
 
 	/// <summary>
@@ -52,6 +53,7 @@ public static class TrainingView
 	{
 		GameObject training = View.Obj("Training");
 		training.SetActive(LobbyController.trainingMode);
+		if (LobbyController.trainingMode) PauseRestart(ui.GetComponentInChildren<PauseScreen>(true));
 
 		GameObject spawn = View.Obj("TargetModePlayerSpawn", training);
 		spawn.transform.position = new Vector3(0f, 1.05f, -13f);
@@ -68,6 +70,19 @@ public static class TrainingView
 			Waypoint(set, "Start", new Vector3(9f * side, 1.05f, lanes[i]));
 			Waypoint(set, "End", new Vector3(-9f * side, 1.05f, lanes[i]));
 		}
+	}
+
+	/// <summary>In training the pause menu shows its restart button, under resume and over the controls.</summary>
+	private static void PauseRestart(PauseScreen pause)
+	{
+		UIKeyNavigation resume = pause.resumeButton.GetComponent<UIKeyNavigation>();
+		UIKeyNavigation restart = pause.restartButton.GetComponent<UIKeyNavigation>();
+		UIKeyNavigation controls = pause.controlsButton.GetComponent<UIKeyNavigation>();
+		restart.constraint = UIKeyNavigation.Constraint.Explicit;
+		resume.onDown = restart.gameObject;
+		restart.onUp = resume.gameObject;
+		restart.onDown = controls.gameObject;
+		controls.onUp = restart.gameObject;
 	}
 
 	private static void Waypoint(GameObject set, string name, Vector3 position)

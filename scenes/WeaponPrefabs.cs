@@ -1,8 +1,9 @@
 // The player's ten weapons (Weapon.weapons, in Weapon.Index order) as the inspector holds them: each weapon's stats (the
 // WeaponProperties layer over the player's base values), its animator's states (shoot; reload, with the half-way point
 // where a reload without spare rounds waits; the charge states of the weapons that charge) and the parts its own
-// scripts read: the projectiles and their origin, the charge effects and movement, the scope, the shells, the crate a
-// crate mode shows it in, and the pooled effects (muzzle smoke, explosions). Also the HUD's weapon switch panel.
+// scripts read: the projectiles and their origin, the charge effects and movement, the scope, the shells, the smoke
+// trails, the crate a crate mode shows it in, and the pooled effects (muzzle smoke, explosions). Also the HUD's weapon
+// switch panel.
 // Models are blank placeholders; a prefab is built as an asset and copied by the pool.
 using UnityEngine;
 
@@ -379,11 +380,18 @@ public static class WeaponPrefabs
 		return anim;
 	}
 
-	/// <summary>The muzzle the smoke comes out of.</summary>
+	/// <summary>
+	/// The muzzle the smoke comes out of, and the smoke trail the shot leaves there (which the other players see too
+	/// when the mode shows weapon trails).
+	/// </summary>
 	private static void Muzzle(WeaponAnimator anim, GameObject smoke)
 	{
 		anim.muzzleOrigin = Origin(anim.gameObject, "Muzzle");
 		anim.particles = smoke;
+		LineRenderer trail = View.Obj<LineRenderer>("SmokeTrail", anim.muzzleOrigin.gameObject);
+		trail.sharedMaterial = View.Material("Particles/Alpha Blended");
+		trail.enabled = false;
+		trail.Add<WeaponSmokeTrail>();
 	}
 
 	/// <summary>A point at the weapon's front.</summary>

@@ -252,7 +252,7 @@ public class GameModeList : MonoBehaviour
 						continue;
 					}
 
-					_gameModesInList.Add(LobbyController.GameModes[index]);
+					_gameModesInList.Add((LobbyController.trainingMode ? LobbyController.TrainingGameModes : LobbyController.GameModes)[index]);
 				}
 				else
 				{

@@ -1070,14 +1070,13 @@ public class Player : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Shows the weapon being picked (or -1 for none) on this player's screen on every client.
+	/// Shows the weapon being picked (or -1 for none) on this player's screen on the other clients; here the
+	/// switch panel itself shows it.
 	/// </summary>
 	public void SetSwitchingIndication(int index)
 	{
 		if (NetworkManager.InRoom && NetView != null && IsLocal)
 			NetView.RPC("RemoteSwitchingIndication", PhotonTargets.Others, index);
-		if (OnWeaponSwitchIndication != null)
-			OnWeaponSwitchIndication(index);
 	}
 
 	[RPC]

@@ -1,5 +1,5 @@
 // Stand-in for the A* Pathfinding Project's NodeLink2: an off-mesh link from this object to `end`.
-// With no graph, paths never use links; the link keeps its ends and settings.
+// A path to a goal higher up takes the link that climbs there (see ABPath).
 using UnityEngine;
 
 namespace Pathfinding

@@ -1,6 +1,7 @@
 // Stand-in for the A* Pathfinding Project's paths (Path, ABPath, ConstantPath, OnPathDelegate),
-// GraphNode and Int3. There is no graph: a path is the straight line from start to goal, and it is
-// done at the start of the next frame, when its callbacks run.
+// GraphNode and Int3. There is no graph: a path is the straight line from start to goal, unless the goal is
+// higher up than a step and an off-mesh link (NodeLink2) of the scene climbs there: then the path goes by the
+// link. It is done at the start of the next frame, when its callbacks run.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -102,11 +103,47 @@ namespace Pathfinding
 			};
 		}
 
+		/// <summary>The off-mesh link the path takes on its way, if any (see CalculateStep).</summary>
+		internal NodeLink2 Link { get; private set; }
+
+		/// <summary>
+		/// A goal no higher than a step above the start is walked to in a straight line. One higher up is reached
+		/// by the off-mesh link of the scene that climbs from the start's level to the goal's, the nearest way:
+		/// start, link, link end, goal. With no such link, the straight line.
+		/// </summary>
 		protected override void CalculateStep()
 		{
 			vectorPath.Clear();
 			vectorPath.Add(startPoint);
+			Link = endPoint.y - startPoint.y > LevelStep ? ClimbingLink(startPoint, endPoint) : null;
+			if (Link != null)
+			{
+				vectorPath.Add(Link.transform.position);
+				vectorPath.Add(Link.end.position);
+			}
 			vectorPath.Add(endPoint);
+		}
+
+		/// <summary>How much higher than the start a point may be and still be on its level (a walker's height and a step).</summary>
+		private const float LevelStep = 1.5f;
+
+		private static NodeLink2 ClimbingLink(Vector3 start, Vector3 goal)
+		{
+			NodeLink2 best = null;
+			float shortest = float.MaxValue;
+			foreach (NodeLink2 link in Object.FindObjectsOfType<NodeLink2>())
+			{
+				if (link.end == null || !link.enabled) continue;
+				Vector3 from = link.transform.position, to = link.end.position;
+				if (from.y - start.y > LevelStep || Mathf.Abs(goal.y - to.y) > LevelStep + 1.05f || to.y <= from.y) continue;
+				float length = Vector3.Distance(start, from) + Vector3.Distance(to, goal);
+				if (length < shortest)
+				{
+					shortest = length;
+					best = link;
+				}
+			}
+			return best;
 		}
 	}
 

@@ -1,5 +1,6 @@
 // Stand-in for the A* Pathfinding Project's RichPath (a path cut into parts: RichFunnel stretches to
-// walk and RichSpecial off-mesh links). With straight-line paths there is one funnel part.
+// walk and RichSpecial off-mesh links). A straight-line path is one funnel part; one by a link is a funnel to
+// the link, the link, and a funnel from its end.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,7 +11,7 @@ namespace Pathfinding
 		public List<RichPathPart> parts = new List<RichPathPart>();
 		public int currentPart;
 
-		/// <summary>Builds the parts of path p: one funnel through its points.</summary>
+		/// <summary>Builds the parts of path p: one funnel through its points, or funnel, link, funnel.</summary>
 		public void Initialize(Seeker s, Path p, bool mergePartEndpoints, RichFunnel.FunnelSimplification simplificationMode)
 		{
 			Clear();
@@ -18,7 +19,17 @@ namespace Pathfinding
 			{
 				return;
 			}
-			parts.Add(new RichFunnel(p.vectorPath));
+			NodeLink2 link = p is ABPath ab ? ab.Link : null;
+			if (link == null)
+			{
+				parts.Add(new RichFunnel(p.vectorPath));
+				return;
+			}
+			// start → link, the link, link end → goal.
+			int n = p.vectorPath.Count;
+			parts.Add(new RichFunnel(p.vectorPath.GetRange(0, 2)));
+			parts.Add(new RichSpecial { nodeLink = link });
+			parts.Add(new RichFunnel(p.vectorPath.GetRange(n - 2, 2)));
 		}
 
 		private void Clear()
@@ -104,7 +115,7 @@ namespace Pathfinding
 		}
 	}
 
-	/// <summary>A part that crosses an off-mesh link (never made: paths are straight lines).</summary>
+	/// <summary>A part that crosses an off-mesh link.</summary>
 	public class RichSpecial : RichPathPart
 	{
 		public NodeLink2 nodeLink;

@@ -110,6 +110,37 @@ namespace Game.Tests
 			Assert.Equal(1, GameSystem.Instance.RoundNumber);
 		}
 
+		[Fact]
+		public void CratesArmThePlayersAndOnlyAKillOfTheTargetScores()
+		{
+			Player[] players = StartMatch("Museum", Mode<MurderMystery>(), false, null, "Alice", "Bob", "Carl");
+			Player alice = players[0];
+			MurderMystery mode = (MurderMystery)GameSystem.gameMode;
+			Assert.Equal(-1, alice.Weapon.WeaponIndex);
+
+			// Into a crate, facing it.
+			WeaponCache crate = WeaponCacheManager.Instance.WeaponCaches[0];
+			Assert.True(crate.gameObject.activeSelf);
+			Vector3 front = crate.transform.position + (Vector3.zero - crate.transform.position).normalized * 0.9f;
+			Stand(alice, Ground(front));
+			alice.transform.rotation = Quaternion.LookRotation(Ground(crate.transform.position - front));
+			Run("wait 0.5");
+			Assert.Equal(crate.weapon, alice.Weapon.WeaponIndex);
+			Stand(alice, Vector3.zero);
+
+			MurderMystery.MurderGoal goal = mode.goals[alice];
+			Player wrong = players.Single(p => p != alice && p != goal.targetPlayer);
+			wrong.GotHit(alice, wrong.Position, true);
+			Run("wait 0.1");
+			Assert.Equal(0, alice.score);
+			Assert.Equal(-1, alice.Weapon.WeaponIndex);
+
+			goal = mode.goals[alice];
+			goal.targetPlayer.GotHit(alice, goal.targetPlayer.Position, true);
+			Run("wait 0.1");
+			Assert.Equal(goal.goalPoints, alice.score);
+		}
+
 		#endregion
 
 		#region Kills that change sides, lives and rounds
@@ -162,6 +193,17 @@ namespace Game.Tests
 			Assert.True(bob.Alive && carl.Alive);
 		}
 
+		[Fact]
+		public void InTheBearpocalypseAFallGivesEveryoneElseAPoint()
+		{
+			// Not in the lobby's list (its bears come with the mutator, which the game keeps off); the mode as defined.
+			Player[] players = StartMatch("Garden", new Bearpocalypse(), false, null, "Alice", "Bob", "Carl");
+			players[0].GotHit(null, players[0].Position, true);
+			Assert.Equal(new[] { 0, 1, 1 }, players.Select(p => p.score).ToArray());
+			players[1].GotHit(players[2], players[1].Position, true);
+			Assert.Equal(new[] { 0, 1, 1 }, players.Select(p => p.score).ToArray());
+		}
+
 		#endregion
 
 		#region Props
@@ -203,6 +245,24 @@ namespace Game.Tests
 			Assert.InRange(alice.Position.x, 13f, 16f);
 		}
 
+		[Fact]
+		public void ABotRidesTheElevatorUpToAPlayerOnTheBalcony()
+		{
+			Player[] players = StartMatch("Museum", Mode<DeathMatch>(), false, null, "Alice", "BotBob");
+			Player alice = players[0], bob = players[1];
+			Stand(alice, new Vector3(15f, 4f, -10f));
+			Stand(bob, new Vector3(-5f, 0f, 5f));
+
+			float highest = 0f;
+			for (int i = 0; i < 30 && highest < 4.5f; i++)
+			{
+				Run("wait 0.5");
+				highest = Mathf.Max(highest, bob.Position.y);
+			}
+			Assert.InRange(highest, 4.5f, 5.5f);
+			Assert.Equal("Traverse Elevator Complete", bob.GetComponent<AIPathFollower>().debugState);
+		}
+
 		#endregion
 
 		/// <summary>The mode as the lobby's list holds it.</summary>
@@ -212,16 +272,16 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first human on the
-		/// keyboard with the saved profile, the others on no device), the mode with its rules (as the game settings
-		/// change them), no bots; then the map loads. Returns the players once the match runs, in slot order.
+		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first on the
+		/// keyboard with the saved profile, the others on no device, or bots if so named), the mode with its rules (as
+		/// the game settings change them); then the map loads. Returns the players once the match runs, in slot order.
 		/// </summary>
-		private Player[] StartMatch(string map, GameMode mode, bool teams, Action<GameMode.GameModeInfo> rules, params string[] humans)
+		private Player[] StartMatch(string map, GameMode mode, bool teams, Action<GameMode.GameModeInfo> rules, params string[] names)
 		{
 			Engine.LoadScene(0);
 			Profile.profiles = null;
 			Profile.LoadProfiles();
-			Profile.profiles[0].name = humans[0];
+			Profile.profiles[0].name = names[0];
 			Profile.needsUserName = false;
 			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
 
@@ -230,10 +290,11 @@ namespace Game.Tests
 			{
 				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
 				LobbyCharacter.characters[i] = character;
-				if (i >= humans.Length) continue;
-				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = humans[i] };
+				if (i >= names.Length) continue;
+				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = names[i] };
 				character.Controller = i == 0 ? keyboard : null;
 				character.SetOnlinePlayer(0);
+				character.isBot = names[i].StartsWith("Bot");
 				character.SetReady(true);
 			}
 			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;

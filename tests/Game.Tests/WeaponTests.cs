@@ -1,8 +1,7 @@
 // The ten weapons in a match: each kind kills a player in front of it (hitscan, flame, charge, projectiles), the
-// weapon switch panel hands out the weapon picked at spawn, crates arm the players who walk into them, and the clip
-// refill of one-shot reloading.
+// weapon switch panel hands out the weapon picked at spawn (and, with free switching, at any time), crates arm the
+// players who walk into them, and the clip refill of one-shot reloading.
 using System;
-using System.Globalization;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -50,7 +49,7 @@ namespace Game.Tests
 			// E steps the ring on (Q back), Space confirms; the panel then closes.
 			Run("press E", "press E");
 			Assert.Equal("(Q) Grenade launcher (E)", name.text);
-			Assert.Contains(NGUIScreen.VisibleLabels(), l => l.EndsWith("Confirm"));
+			Assert.Contains(NGUIScreen.VisibleLabels(), l => l.Trim() == "(SPACE) Confirm");
 			Run("press Q", "press Space", "wait 0.5");
 
 			Assert.Equal(Weapon.Index.HobbyHorse, alice.Weapon.WeaponEnum);
@@ -59,6 +58,19 @@ namespace Game.Tests
 			// Outside the window the keys only say why nothing happens.
 			Run("wait 5", "press E", "wait 0.5");
 			Assert.Equal(Weapon.Index.HobbyHorse, alice.Weapon.WeaponEnum);
+		}
+
+		[Fact]
+		public void WithFreeSwitchingThePanelSwitchesWeaponsAgainAndAgain()
+		{
+			Player[] players = StartMatch(info => info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.FreeSwitching, "Alice", "Bob");
+			Player alice = players[0];
+
+			Run("press E", "press Space", "wait 0.5");
+			Assert.Equal(Weapon.Index.HobbyHorse, alice.Weapon.WeaponEnum);
+			// Later in the match, back past the first weapon round to the last.
+			Run("wait 10", "press Q", "press Q", "press Space", "wait 0.5");
+			Assert.Equal(Weapon.Index.Wallhacker, alice.Weapon.WeaponEnum);
 		}
 
 		[Fact]
@@ -158,11 +170,6 @@ namespace Game.Tests
 			shooter.Weapon.SetElevation(0f);
 			target.transform.position = at + new Vector3(0f, 1.05f, 0f);
 			target.transform.rotation = Quaternion.LookRotation(from - at);
-		}
-
-		private static string Seconds(float s)
-		{
-			return s.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }
