@@ -346,6 +346,8 @@ namespace UnityEngine
 			{
 				if (!b.destroyed && b.gameObjectRef.activeInHierarchy) Messages.Call(b, "OnLevelWasLoaded", index);
 			}
+			// What the new scene destroys while it wakes (a second copy of a kept singleton) is gone before any Start.
+			DestroyDue();
 		}
 
 		/// <summary>Sends a message to the behaviours that are active when the pass begins and still are when it comes to
@@ -406,7 +408,7 @@ namespace UnityEngine
 			}
 		}
 
-		private static void EndOfFrame()
+		private static void DestroyDue()
 		{
 			foreach (KeyValuePair<Object, float> d in PendingDestroy.ToArray())
 			{
@@ -414,6 +416,11 @@ namespace UnityEngine
 				PendingDestroy.Remove(d);
 				DestroyNow(d.Key);
 			}
+		}
+
+		private static void EndOfFrame()
+		{
+			DestroyDue();
 			if (_pendingLevel >= 0) LoadScene(_pendingLevel);
 			if (QuitRequested) Quit();
 		}
