@@ -158,8 +158,11 @@ public static class MapScene
 		end.playerPrefab = MatchPrefabs.Player.GetComponent<Player>();
 		end.winnerLabel = View.Label(go, "Winner", "");
 		end.infoLabel = View.Label(go, "Info", "");
+		// Shown only for team games (EndGameScreen.ShowEndGame turns them on).
 		end.teamScoresLabel = View.Label(go, "TeamScoresTitle", "TEAM SCORES");
+		end.teamScoresLabel.enabled = false;
 		end.teamScoresContainer = View.Obj<UIWidget>("TeamScores", go);
+		end.teamScoresContainer.gameObject.SetActive(false);
 		end.teamScorePrefab = MatchPrefabs.TeamScore;
 
 		GameObject scores = View.Obj("Scores", go);

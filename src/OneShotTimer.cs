@@ -77,7 +77,8 @@ public class OneShotTimer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The mode starts its own time limit in the same frame, from the same length.
+	/// The mode starts its own time limit in the same frame, from the same length. The label follows from the next
+	/// Update, once GameSystem has set the game's start time.
 	/// </summary>
 	private void OnStartGame()
 	{
@@ -90,7 +91,6 @@ public class OneShotTimer : MonoBehaviour
 		{
 			medalSprite.enabled = LobbyController.trainingMode || (info.timeLimit > 0 && info.oneShotReloading);
 		}
-		UpdateTimer();
 	}
 
 	private void OnPreGameOver()

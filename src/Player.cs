@@ -697,14 +697,16 @@ public class Player : MonoBehaviour
 	/// </summary>
 	public void ScoreUp(int amount, bool playSound)
 	{
+		// Nothing changes, so nothing is told (training's kills score 0 and its counter shows kills).
+		if (amount == 0)
+			return;
 		score += amount;
-		if (amount != 0)
-			LastScoreTime = Time.time;
+		LastScoreTime = Time.time;
 
 		if (NetworkManager.InRoom && NetView != null)
 			NetView.RPC("RemoteScoreUp", PhotonTargets.Others, score, amount);
 
-		if (playSound && amount != 0 && IsLocal && !IsBot && AudioManager.Instance != null)
+		if (playSound && IsLocal && !IsBot && AudioManager.Instance != null)
 			AudioManager.PlayKillConfirmed(amount > 0);
 
 		if (OnScoreChange != null)
