@@ -230,6 +230,8 @@ public static class WeaponPrefabs
 		go.Add<PhotonView>();
 		go.Add<NetworkView>();
 		go.Add<NetView>();
+		// In a room projectiles are instantiated over the network, by name from the resources.
+		Engine.RegisterResource(name, go);
 		return go.Add<Projectile>();
 	}
 
