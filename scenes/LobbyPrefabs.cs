@@ -5,7 +5,7 @@ using UnityEngine;
 public static class LobbyPrefabs
 {
 	/// <summary>The map scenes, in the lobby's order.</summary>
-	public static readonly string[] MapScenes = { "Museum", "Garden" };
+	public static readonly string[] MapScenes = { "Museum", "Garden", "Spin" };
 
 	public static LobbyController Controller { get; private set; }
 

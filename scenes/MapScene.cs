@@ -1,8 +1,9 @@
-// The map scenes ("Museum", "Garden"): one arena (a floor, walls, spawn points, the overview "Main Camera"), the
-// match's GameSystem with its settings, and the match UI (per-player HUDs, start countdown, scoreboard, pause, the
+// The map scenes ("Museum", "Garden", "Spin"): one arena (a floor, walls, spawn points, the overview "Main Camera"),
+// the match's GameSystem with its settings, and the match UI (per-player HUDs, start countdown, scoreboard, pause, the
 // game-over prompt and the end screen), the objects of the game modes (MapModes) and the map props (MapProps). The
 // maps differ where the scripts read them: the Museum's hills, balcony and ledge with the elevator, the moving
-// platform and the vent, the Garden's terrace with its jump pad, open edge and pond.
+// platform and the vent, the Garden's terrace with its jump pad, open edge and pond; the Spin is a wheel instead of a
+// walled floor, with gravity turned around it (MapSpin).
 using UnityEngine;
 
 public static class MapScene
@@ -27,9 +28,17 @@ public static class MapScene
 		game.Add<NetworkView>();
 		game.Add<NetView>();
 
-		Arena();
-		Hill centreHill = MapModes.Build(name);
-		MapProps.Build(name);
+		Hill centreHill = null;
+		if (name == MapSpin.Name)
+		{
+			MapSpin.Build();
+		}
+		else
+		{
+			Arena();
+			centreHill = MapModes.Build(name);
+			MapProps.Build(name);
+		}
 		AchievementManager achievements = View.Obj<AchievementManager>("AchievementManager");
 		achievements.museumCenterHill = centreHill;
 
@@ -50,6 +59,7 @@ public static class MapScene
 		cover.Add<UISprite>().alpha = 0f;
 		cover.Add<JoinMidgameTransition>();
 		TrainingView.Map(name, ui);
+		if (name == MapSpin.Name) MapSpin.FitTraining();
 	}
 
 	/// <summary>
@@ -77,12 +87,18 @@ public static class MapScene
 	/// <summary>A spawn point on the ground at (x, z), 1.05 up, looking at the middle.</summary>
 	private static void Spawn(string name, Vector3 ground, SpawnPoint.SpawnType team)
 	{
-		GameObject spawn = View.Obj(name);
-		spawn.tag = "SpawnPoint";
-		spawn.transform.position = ground + new Vector3(0f, 1.05f, 0f);
 		Vector3 toCentre = -ground;
 		toCentre.y = 0f;
-		spawn.transform.rotation = Quaternion.LookRotation(toCentre);
+		Spawn(name, ground, Vector3.up, toCentre, team);
+	}
+
+	/// <summary>A spawn point 1.05 over the ground along its up, looking the way given.</summary>
+	public static void Spawn(string name, Vector3 ground, Vector3 up, Vector3 facing, SpawnPoint.SpawnType team)
+	{
+		GameObject spawn = View.Obj(name);
+		spawn.tag = "SpawnPoint";
+		spawn.transform.position = ground + up * 1.05f;
+		spawn.transform.rotation = Quaternion.LookRotation(facing, up);
 		spawn.Add<MeshRenderer>().sharedMaterial = View.Material();
 		spawn.Add<SpawnPoint>().team = team;
 	}

@@ -1,7 +1,7 @@
 // The prefabs of a match, as the inspector would hold them: the player ("Player", also loaded by Resources.Load) with
-// its ten weapons (WeaponPrefabs) and its ragdoll, the per-player HUD (PlayerGameScreen) with its message label and
-// weapon switch panel, and the score rows of the scoreboard and of the end screen (the latter with its level-progress
-// part).
+// its ten weapons (WeaponPrefabs) and its ragdolls (unlocked by level), the per-player HUD (PlayerGameScreen) with its
+// message label and weapon switch panel, and the score rows of the scoreboard and of the end screen (the latter with
+// its level-progress part).
 using UnityEngine;
 
 public static class MatchPrefabs
@@ -23,9 +23,9 @@ public static class MatchPrefabs
 
 	public static void Register()
 	{
-		GameObject ragdoll = Engine.Asset(Ragdoll);
+		RagdollInfo[] ragdolls = Ragdolls();
 		GameObject[] weapons = WeaponPrefabs.Build();
-		Player = Engine.Asset(() => BuildPlayer(weapons, ragdoll));
+		Player = Engine.Asset(() => BuildPlayer(weapons, ragdolls));
 		Engine.RegisterResource("Player", Player);
 		GameObject message = Engine.Asset(MessageLabel);
 		PlayerGameScreen = Engine.Asset(() => BuildPlayerGameScreen(message));
@@ -43,12 +43,12 @@ public static class MatchPrefabs
 	/// The player: body (capsule about its centre, 1.05 above the ground at a spawn point), head with the camera, and the
 	/// parts the scripts look up on it. Layer 8 keeps its own capsule out of the weapons' line-of-sight rays.
 	/// </summary>
-	private static GameObject BuildPlayer(GameObject[] weapons, GameObject ragdoll)
+	private static GameObject BuildPlayer(GameObject[] weapons, RagdollInfo[] ragdolls)
 	{
 		GameObject go = View.Obj("Player");
 		go.layer = 8;
 		Player player = go.Add<Player>();
-		player.ragdolls = new[] { new RagdollInfo { displayName = "Default", ragdoll = ragdoll, unlockLevel = 1, consoleUnlockLevel = 1, dlcId = -1 } };
+		player.ragdolls = ragdolls;
 		Rigidbody body = go.Add<Rigidbody>();
 		body.useGravity = false;
 		CapsuleCollider capsule = go.Add<CapsuleCollider>();
@@ -75,10 +75,28 @@ public static class MatchPrefabs
 		return go;
 	}
 
-	/// <summary>The body a dead player leaves: a hip that falls and settles, with the spine bones the script names.</summary>
-	private static GameObject Ragdoll()
+	/// <summary>
+	/// The player's ragdolls (profile's choice), each unlocked at its level: the default from the start, the others
+	/// as a profile levels up (the end screen shows each as it unlocks). None is a paid one (dlcId -1).
+	/// </summary>
+	private static RagdollInfo[] Ragdolls()
 	{
-		GameObject go = View.Obj("DefaultRagdoll");
+		string[] names = { "Default", "Skeleton", "Robot", "Knight" };
+		int[] levels = { 1, 2, 4, 6 };
+		RagdollInfo[] ragdolls = new RagdollInfo[names.Length];
+		for (int i = 0; i < names.Length; i++)
+		{
+			string name = names[i];
+			GameObject model = Engine.Asset(() => Ragdoll(name));
+			ragdolls[i] = new RagdollInfo { displayName = name, ragdoll = model, unlockLevel = levels[i], consoleUnlockLevel = levels[i], dlcId = -1 };
+		}
+		return ragdolls;
+	}
+
+	/// <summary>The body a dead player leaves: a hip that falls and settles, with the spine bones the script names.</summary>
+	private static GameObject Ragdoll(string name)
+	{
+		GameObject go = View.Obj(name + "Ragdoll");
 		Ragdoll ragdoll = go.Add<Ragdoll>();
 		GameObject hip = View.Obj("Hip", go);
 		Rigidbody hipBody = hip.Add<Rigidbody>();

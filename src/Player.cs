@@ -192,6 +192,8 @@ public class Player : MonoBehaviour
 	{
 		SetCameraFOV(GraphicsOptions.FieldOfView);
 		SetUpViewport();
+		// On the spinning map gravity follows the wheel from the spawn on, not only once the match starts.
+		SpinGravity.Register(this);
 	}
 
 	protected void OnDestroy()
@@ -663,13 +665,14 @@ public class Player : MonoBehaviour
 		int index = LobbyCharacter != null ? LobbyCharacter.Ragdoll : -1;
 		if (index < 0 || index >= ragdolls.Length || !HasRagdoll(index))
 		{
-			// A random ragdoll is picked once and kept for the match.
+			// A random ragdoll is picked once and kept for the match, among those the profile has unlocked.
 			if (_randomRagdoll < 0)
 			{
+				Profile profile = LobbyCharacter != null ? LobbyCharacter.profile : null;
 				var available = new List<int>();
 				for (int i = 0; i < ragdolls.Length; i++)
 				{
-					if (HasRagdoll(i) && ragdolls[i].ragdoll != null)
+					if (HasRagdoll(i) && ragdolls[i].ragdoll != null && (profile == null || ragdolls[i].UnlockLevel <= profile.level))
 						available.Add(i);
 				}
 				if (available.Count == 0)

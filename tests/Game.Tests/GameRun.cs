@@ -26,12 +26,16 @@ namespace Game.Tests
 			Engine.Reset();
 			InControl.InputManager.Reset();
 			PlayerPrefs.Load();
-			// The game's statics outlive a run (profiles, lobby slots, mode, settings): each test starts without them.
+			// The game's statics outlive a run (profiles, lobby slots, mode, settings, an open prompt,
+			// online play): each test starts without them, as a new start does.
 			Profile.profiles = null;
 			Profile.needsUserName = false;
 			LobbyCharacter.characters = null;
 			GameSystem.gameMode = null;
 			LobbyController.trainingMode = false;
+			ConfirmPrompt.SetInactive();
+			InputManagerController.allowAny = false;
+			OnlineMenu.useMultiplayer = false;
 			GenericSettings<RoomSetting>.ClearAllSettings();
 			GenericSettings<GameSetting>.ClearAllSettings();
 			_logHandler = (type, text) => Log.Add(type + ": " + text);
