@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -53,6 +55,55 @@ namespace Game.Tests
 		protected static T Find<T>() where T : UnityEngine.Object
 		{
 			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		/// <summary>The mode as the lobby's list holds it.</summary>
+		protected static GameMode Mode<T>() where T : GameMode
+		{
+			return LobbyController.GameModes.OfType<T>().First();
+		}
+
+		/// <summary>
+		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first on the
+		/// keyboard with the saved profile, the others on no device, or bots if so named), the mode with its rules (as
+		/// the game settings change them); then the map loads. Returns the players once the match runs, in slot order.
+		/// </summary>
+		protected Player[] StartMatch(string map, GameMode mode, bool teams, Action<GameMode.GameModeInfo> rules, params string[] names)
+		{
+			Engine.LoadScene(0);
+			Profile.profiles = null;
+			Profile.LoadProfiles();
+			Profile.profiles[0].name = names[0];
+			Profile.needsUserName = false;
+			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
+
+			LobbyCharacter.characters = new LobbyCharacter[8];
+			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
+			{
+				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
+				LobbyCharacter.characters[i] = character;
+				if (i >= names.Length) continue;
+				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = names[i] };
+				character.Controller = i == 0 ? keyboard : null;
+				character.SetOnlinePlayer(0);
+				character.isBot = names[i].StartsWith("Bot");
+				character.SetReady(true);
+			}
+			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
+			GameSystem.gameMode = mode;
+			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(teams);
+
+			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, map));
+			mode.LobbySelected(null, teams);
+			rules?.Invoke(mode.info);
+			Run("wait 3.5");
+			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
+			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
+		}
+
+		protected static string Seconds(float s)
+		{
+			return s.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public void Dispose()

@@ -2,7 +2,6 @@
 // the modes, the achievements tracker, and a whole match won against bots from the lobby.
 using System;
 using System.Linq;
-using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -13,7 +12,7 @@ namespace Game.Tests
 		[Fact]
 		public void APlayerShotByAnotherDiesRespawnsAndTheShooterScores()
 		{
-			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, "Alice", "Bob");
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob");
 			Player alice = players[0], bob = players[1];
 			Place(alice, new Vector3(0f, 1.05f, -5f), bob, new Vector3(0f, 1.05f, 5f));
 			GameMode.GameModeInfo info = GameSystem.gameMode.info;
@@ -35,7 +34,7 @@ namespace Game.Tests
 		public void SuicideAndFriendlyFireScoreAsTheModeSaysAndSpawnProtectionStopsAHit()
 		{
 			// Teams of two by slot (Alice and Bob, Carl and Dan), as the lobby makes them.
-			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], true, "Alice", "Bob", "Carl", "Dan");
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], true, null, "Alice", "Bob", "Carl", "Dan");
 			Player alice = players[0], bob = players[1], carl = players[2], dan = players[3];
 			GameMode mode = GameSystem.gameMode;
 
@@ -58,7 +57,7 @@ namespace Game.Tests
 		[Fact]
 		public void InEliminationAPlayerOutOfLivesStaysOut()
 		{
-			Player[] players = StartMatch("Garden", LobbyController.GameModes.OfType<Elimination>().First(), false, "Alice", "Bob", "Carl");
+			Player[] players = StartMatch("Garden", LobbyController.GameModes.OfType<Elimination>().First(), false, null, "Alice", "Bob", "Carl");
 			Player alice = players[0], bob = players[1];
 			Assert.Equal(1, bob.livesRemaining);
 
@@ -76,7 +75,7 @@ namespace Game.Tests
 		public void ALocalPlayersFeatsAreTrackedFromTheMatchStart()
 		{
 			// The Garden's feat: a local human who stays put for a minute of the match.
-			StartMatch("Garden", LobbyController.GameModes[0], false, "Alice", "Bob");
+			StartMatch("Garden", LobbyController.GameModes[0], false, null, "Alice", "Bob");
 			Run("wait 59");
 			Assert.DoesNotContain(Log, l => l.Contains("Unlock achievement 'garden'"));
 			Run("wait 2");
@@ -117,42 +116,6 @@ namespace Game.Tests
 			Assert.True(Profile.profiles[0].level > 1 || Profile.profiles[0].levelProgress > 0);
 		}
 
-		/// <summary>
-		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first human on the
-		/// keyboard with the saved profile, the others on no device), the mode chosen, the bot count; then the map
-		/// loads. Returns the players once the match runs, in slot order.
-		/// </summary>
-		private Player[] StartMatch(string map, GameMode mode, bool teams, params string[] humans)
-		{
-			Engine.LoadScene(0);
-			Profile.profiles = null;
-			Profile.LoadProfiles();
-			Profile.profiles[0].name = humans[0];
-			Profile.needsUserName = false;
-			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
-
-			LobbyCharacter.characters = new LobbyCharacter[8];
-			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
-			{
-				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
-				LobbyCharacter.characters[i] = character;
-				if (i >= humans.Length) continue;
-				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = humans[i] };
-				character.Controller = i == 0 ? keyboard : null;
-				character.SetOnlinePlayer(0);
-				character.SetReady(true);
-			}
-			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
-			GameSystem.gameMode = mode;
-			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(teams);
-
-			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, map));
-			mode.LobbySelected(null, teams);
-			Run("wait 3.5");
-			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
-			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
-		}
-
 		/// <summary>Puts the shooter at one place looking straight at the target at another.</summary>
 		private static void Place(Player shooter, Vector3 from, Player target, Vector3 at)
 		{
@@ -160,11 +123,6 @@ namespace Game.Tests
 			shooter.transform.rotation = Quaternion.LookRotation(at - from);
 			target.transform.position = at;
 			target.transform.rotation = Quaternion.LookRotation(from - at);
-		}
-
-		private static string Seconds(float s)
-		{
-			return s.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -2,9 +2,7 @@
 // its rules chosen): the rule that decides each mode's winner, played through the map's own objects (hills, pickups,
 // bases), and the map props a player rests on (jump pad, fall catcher, elevator, vent).
 using System;
-using System.Globalization;
 using System.Linq;
-using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -265,50 +263,6 @@ namespace Game.Tests
 
 		#endregion
 
-		/// <summary>The mode as the lobby's list holds it.</summary>
-		private static GameMode Mode<T>() where T : GameMode
-		{
-			return LobbyController.GameModes.OfType<T>().First();
-		}
-
-		/// <summary>
-		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first on the
-		/// keyboard with the saved profile, the others on no device, or bots if so named), the mode with its rules (as
-		/// the game settings change them); then the map loads. Returns the players once the match runs, in slot order.
-		/// </summary>
-		private Player[] StartMatch(string map, GameMode mode, bool teams, Action<GameMode.GameModeInfo> rules, params string[] names)
-		{
-			Engine.LoadScene(0);
-			Profile.profiles = null;
-			Profile.LoadProfiles();
-			Profile.profiles[0].name = names[0];
-			Profile.needsUserName = false;
-			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
-
-			LobbyCharacter.characters = new LobbyCharacter[8];
-			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
-			{
-				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
-				LobbyCharacter.characters[i] = character;
-				if (i >= names.Length) continue;
-				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = names[i] };
-				character.Controller = i == 0 ? keyboard : null;
-				character.SetOnlinePlayer(0);
-				character.isBot = names[i].StartsWith("Bot");
-				character.SetReady(true);
-			}
-			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
-			GameSystem.gameMode = mode;
-			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(teams);
-
-			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, map));
-			mode.LobbySelected(null, teams);
-			rules?.Invoke(mode.info);
-			Run("wait 3.5");
-			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
-			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
-		}
-
 		/// <summary>Puts a player standing on the ground at a point.</summary>
 		private static void Stand(Player player, Vector3 ground)
 		{
@@ -318,11 +272,6 @@ namespace Game.Tests
 		private static Vector3 Ground(Vector3 above)
 		{
 			return new Vector3(above.x, 0f, above.z);
-		}
-
-		private static string Seconds(float s)
-		{
-			return s.ToString(CultureInfo.InvariantCulture);
 		}
 	}
 }

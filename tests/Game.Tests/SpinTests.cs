@@ -3,7 +3,6 @@
 // unlocked ragdoll on the end screen, which the profile editor then lets the profile take.
 using System;
 using System.Linq;
-using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +13,7 @@ namespace Game.Tests
 		[Fact]
 		public void GravityTurnsWithTheWheelAndARespawnedPlayerIsSetUprightAtOnce()
 		{
-			Player[] players = StartMatch("Spin", null, "Alice", "Bob");
+			Player[] players = StartMatch("Spin", Mode<DeathMatch>(), false, null, "Alice", "Bob");
 			Player alice = players[0], bob = players[1];
 			// Alice on the top near the north end, walking north; Bob underneath at the south end.
 			Put(alice, new Vector3(0f, 7.05f, 18f), Vector3.forward, Vector3.up);
@@ -53,8 +52,9 @@ namespace Game.Tests
 		public void AWinThatLevelsUpShowsTheUnlockedRagdollWhichTheProfileCanThenTake()
 		{
 			// One XP short of level 2, where the Skeleton unlocks; the match is won with one kill.
-			Player[] players = StartMatch("Spin", p => p.levelProgress = LevelSlot.GetExpRequired(1) - 1, "Alice", "Bob");
+			Player[] players = StartMatch("Spin", Mode<DeathMatch>(), false, null, "Alice", "Bob");
 			Player alice = players[0], bob = players[1];
+			alice.LobbyCharacter.profile.levelProgress = LevelSlot.GetExpRequired(1) - 1;
 			GameSystem.gameMode.info.score.score = 1;
 			bob.GotHit(alice, bob.Position, true);
 
@@ -97,54 +97,11 @@ namespace Game.Tests
 			return saved;
 		}
 
-		/// <summary>
-		/// What the lobby leaves behind when its countdown ends: the first player on the keyboard with the saved profile
-		/// (changed as given), the others on no device; Deathmatch; then the map loads. Returns the players once the
-		/// match runs, in slot order.
-		/// </summary>
-		private Player[] StartMatch(string map, Action<Profile> profile, params string[] names)
-		{
-			Engine.LoadScene(0);
-			Profile.profiles = null;
-			Profile.LoadProfiles();
-			Profile.profiles[0].name = names[0];
-			Profile.needsUserName = false;
-			profile?.Invoke(Profile.profiles[0]);
-			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
-
-			LobbyCharacter.characters = new LobbyCharacter[8];
-			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
-			{
-				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
-				LobbyCharacter.characters[i] = character;
-				if (i >= names.Length) continue;
-				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = names[i] };
-				character.Controller = i == 0 ? keyboard : null;
-				character.SetOnlinePlayer(0);
-				character.SetReady(true);
-			}
-			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
-			GameMode mode = LobbyController.GameModes[0];
-			GameSystem.gameMode = mode;
-			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(false);
-
-			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, map));
-			mode.LobbySelected(null, false);
-			Run("wait 3.5");
-			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
-			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
-		}
-
 		/// <summary>Puts a player standing at a point, looking the way given, with the up given.</summary>
 		private static void Put(Player player, Vector3 at, Vector3 forward, Vector3 up)
 		{
 			player.transform.position = at;
 			player.transform.rotation = Quaternion.LookRotation(forward, up);
-		}
-
-		private static string Seconds(float s)
-		{
-			return s.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }

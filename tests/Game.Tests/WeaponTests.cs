@@ -3,7 +3,6 @@
 // players who walk into them, and the clip refill of one-shot reloading.
 using System;
 using System.Linq;
-using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +13,7 @@ namespace Game.Tests
 		[Fact]
 		public void EveryWeaponKillsAPlayerInFrontOfIt()
 		{
-			Player[] players = StartMatch(info => info.score.score = 20, "Alice", "Bob");
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false, info => info.score.score = 20, "Alice", "Bob");
 			Player alice = players[0], bob = players[1];
 			foreach (Weapon.Index weapon in Enum.GetValues(typeof(Weapon.Index)).Cast<Weapon.Index>().Where(i => i != Weapon.Index.Pickup))
 			{
@@ -39,7 +38,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheWeaponPickedOnTheSwitchPanelAtSpawnIsTheOneThePlayerGets()
 		{
-			Player[] players = StartMatch(null, "Alice", "Bob");
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false, null, "Alice", "Bob");
 			Player alice = players[0];
 			PlayerGameScreen screen = UnityEngine.Object.FindObjectsOfType<PlayerGameScreen>().First(s => s.Player == alice);
 			UILabel name = screen.GetComponentInChildren<WeaponSwitchPanel>().weaponName;
@@ -63,7 +62,8 @@ namespace Game.Tests
 		[Fact]
 		public void WithFreeSwitchingThePanelSwitchesWeaponsAgainAndAgain()
 		{
-			Player[] players = StartMatch(info => info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.FreeSwitching, "Alice", "Bob");
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false,
+				info => info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.FreeSwitching, "Alice", "Bob");
 			Player alice = players[0];
 
 			Run("press E", "press Space", "wait 0.5");
@@ -76,7 +76,8 @@ namespace Game.Tests
 		[Fact]
 		public void InACratesModePlayersStartUnarmedAndTakeTheWeaponOfTheCrateTheyWalkInto()
 		{
-			Player[] players = StartMatch(info => info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.WeaponCrates, "Alice", "Bob");
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false,
+				info => info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.WeaponCrates, "Alice", "Bob");
 			Player alice = players[0];
 			Assert.Equal(-1, alice.Weapon.WeaponIndex);
 			Assert.False(alice.Weapon.ShotReady);
@@ -97,7 +98,7 @@ namespace Game.Tests
 		{
 			// One Shot with the revolver rifle (six rounds), as party mode may pick it: nobody reloads until all wait
 			// for it or the refill time runs out.
-			Player[] players = StartMatch(info =>
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false, info =>
 			{
 				info.oneShotReloading = true;
 				info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.NoSwitching;
@@ -123,44 +124,6 @@ namespace Game.Tests
 		}
 
 		// ---------------------------------------------------------------- helpers
-
-		/// <summary>
-		/// What the lobby leaves behind when its countdown ends: the characters in their slots (the first human on the
-		/// keyboard with the saved profile, the others on no device), Deathmatch with its rules (as the game settings
-		/// change them), no bots; then the Garden loads. Returns the players once the match runs, in slot order.
-		/// </summary>
-		private Player[] StartMatch(Action<GameMode.GameModeInfo> rules, params string[] humans)
-		{
-			Engine.LoadScene(0);
-			Profile.profiles = null;
-			Profile.LoadProfiles();
-			Profile.profiles[0].name = humans[0];
-			Profile.needsUserName = false;
-			InputDevice keyboard = InputManager.Devices.First(d => d is UnityInputDevice u && u.Profile is KeyboardProfile);
-
-			LobbyCharacter.characters = new LobbyCharacter[8];
-			for (int i = 0; i < LobbyCharacter.characters.Length; i++)
-			{
-				LobbyCharacter character = new LobbyCharacter { team = i / 2 };
-				LobbyCharacter.characters[i] = character;
-				if (i >= humans.Length) continue;
-				character.profile = i == 0 ? Profile.profiles[0] : new Profile { name = humans[i] };
-				character.Controller = i == 0 ? keyboard : null;
-				character.SetOnlinePlayer(0);
-				character.SetReady(true);
-			}
-			GenericSettings<RoomSetting>.CurrentSettings[(int)RoomSetting.Setting.BotCount] = 0;
-			GameMode mode = LobbyController.GameModes.OfType<DeathMatch>().First();
-			GameSystem.gameMode = mode;
-			LobbyPrefabs.Controller.UpdatePlayerColorsWithoutUpdate(false);
-
-			Engine.LoadScene(5 + Array.IndexOf(LobbyPrefabs.MapScenes, "Garden"));
-			mode.LobbySelected(null, false);
-			rules?.Invoke(mode.info);
-			Run("wait 3.5");
-			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
-			return GameSystem.Instance.players.OrderBy(p => Array.IndexOf(LobbyCharacter.characters, p.LobbyCharacter)).ToArray();
-		}
 
 		/// <summary>Stands the shooter on the ground at one point looking straight at the target, who stands at another.</summary>
 		private static void Place(Player shooter, Vector3 from, Player target, Vector3 at)
