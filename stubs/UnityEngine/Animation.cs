@@ -139,47 +139,6 @@ namespace UnityEngine
 		private readonly Dictionary<int, bool> _bools = new Dictionary<int, bool>();
 		private readonly HashSet<int> _triggers = new HashSet<int>();
 
-		private static readonly List<WeakReference<Animator>> Live = new List<WeakReference<Animator>>();
-		private static bool _hooked;
-
-		public Animator()
-		{
-			lock (Live)
-			{
-				Live.Add(new WeakReference<Animator>(this));
-				if (!_hooked)
-				{
-					_hooked = true;
-					Engine.PreUpdate += TickAll;
-				}
-			}
-		}
-
-		// Each frame, before the Update messages, every animator moves on and sends its due events.
-		private static void TickAll()
-		{
-			List<Animator> alive = new List<Animator>();
-			lock (Live)
-			{
-				Live.RemoveAll(w => !w.TryGetTarget(out Animator a) || a.destroyed);
-				foreach (WeakReference<Animator> w in Live)
-				{
-					if (w.TryGetTarget(out Animator a)) alive.Add(a);
-				}
-			}
-			foreach (Animator a in alive)
-			{
-				try
-				{
-					a.Advance();
-				}
-				catch (Exception e)
-				{
-					Debug.LogException(e);
-				}
-			}
-		}
-
 		// ------------------------------------------------------------------ hashes
 
 		private static readonly uint[] CrcTable = MakeCrcTable();
@@ -219,49 +178,47 @@ namespace UnityEngine
 			return null;
 		}
 
-		private float LengthOf(string state)
+		// The controller's clip of that name, if any.
+		private AnimationClip ClipOf(string state)
 		{
-			AnimatorStateSetting s = Setting(state);
-			if (s != null) return Mathf.Max(0f, s.length);
 			if (runtimeAnimatorController != null)
 			{
 				foreach (AnimationClip c in runtimeAnimatorController.animationClips)
 				{
-					if (c != null && c.name == state) return Mathf.Max(0f, c.length);
-				}
-			}
-			return 1f;
-		}
-
-		private bool Loops(string state)
-		{
-			AnimatorStateSetting s = Setting(state);
-			if (s != null) return s.loop;
-			return state == IdleState;
-		}
-
-		private string NextOf(string state)
-		{
-			AnimatorStateSetting s = Setting(state);
-			return s != null && !string.IsNullOrEmpty(s.next) ? s.next : IdleState;
-		}
-
-		private AnimationEvent[] EventsOf(string state)
-		{
-			AnimatorStateSetting s = Setting(state);
-			if (s != null && s.events != null) return s.events;
-			if (runtimeAnimatorController != null)
-			{
-				foreach (AnimationClip c in runtimeAnimatorController.animationClips)
-				{
-					if (c != null && c.name == state && c.events != null) return c.events;
+					if (c != null && c.name == state) return c;
 				}
 			}
 			return null;
 		}
 
-		// Brings the state up to the current time; sends the events passed on the way.
-		private void Advance()
+		// What a state is like, from its setting s (Setting(state), looked up once by the caller).
+		private float LengthOf(string state, AnimatorStateSetting s)
+		{
+			if (s != null) return Mathf.Max(0f, s.length);
+			AnimationClip c = ClipOf(state);
+			return c != null ? Mathf.Max(0f, c.length) : 1f;
+		}
+
+		private static bool Loops(string state, AnimatorStateSetting s)
+		{
+			if (s != null) return s.loop;
+			return state == IdleState;
+		}
+
+		private static string NextOf(AnimatorStateSetting s)
+		{
+			return s != null && !string.IsNullOrEmpty(s.next) ? s.next : IdleState;
+		}
+
+		private AnimationEvent[] EventsOf(string state, AnimatorStateSetting s)
+		{
+			if (s != null && s.events != null) return s.events;
+			return ClipOf(state)?.events;
+		}
+
+		// Brings the state up to the current time; sends the events passed on the way. The engine calls it each frame
+		// before the Update messages, for every animator of the scene.
+		internal void Advance()
 		{
 			float now = Time.time;
 			if (float.IsNaN(_lastTime) || now < _lastTime)
@@ -278,37 +235,45 @@ namespace UnityEngine
 			for (int guard = 0; guard < 64 && step > 0f; guard++)
 			{
 				string state = _state;
-				float length = LengthOf(state);
+				AnimatorStateSetting setting = Setting(state);
+				float length = LengthOf(state, setting);
+				AnimationEvent[] events = EventsOf(state, setting);
 				float from = _stateTime;
-				if (Loops(state))
+				if (Loops(state, setting))
 				{
 					if (length <= 0f) return;
 					// The time keeps counting across loops (normalizedTime's whole part is the loop count).
 					float local = from % length;
-					SendEvents(state, local, local + step, length);
+					SendEvents(state, events, local, local + step, length);
 					_stateTime = from + step;
 					return;
 				}
 				float remaining = length - from;
 				if (step < remaining)
 				{
-					SendEvents(state, from, from + step, length);
+					SendEvents(state, events, from, from + step, length);
 					_stateTime = from + step;
 					return;
 				}
-				SendEvents(state, from, length, length);
+				SendEvents(state, events, from, length, length);
 				if (_state != state) return; // an event changed the state
 				step -= Mathf.Max(0f, remaining);
-				_state = NextOf(state);
+				_state = NextOf(setting);
 				_stateTime = 0f;
-				SendEvents(_state, -1f, 0f, LengthOf(_state));
+				SendStartEvents(_state);
 			}
 		}
 
-		// Sends the state's events whose time lies in (from, to], across loops of the given length.
-		private void SendEvents(string state, float from, float to, float length)
+		// Sends the events at the start of a state just entered.
+		private void SendStartEvents(string state)
 		{
-			AnimationEvent[] events = EventsOf(state);
+			AnimatorStateSetting s = Setting(state);
+			SendEvents(state, EventsOf(state, s), -1f, 0f, LengthOf(state, s));
+		}
+
+		// Sends the state's events whose time lies in (from, to], across loops of the given length.
+		private void SendEvents(string state, AnimationEvent[] events, float from, float to, float length)
+		{
 			if (events == null || events.Length == 0 || gameObject == null) return;
 			int cycles = 0;
 			while (to > from && cycles < 16)
@@ -335,17 +300,18 @@ namespace UnityEngine
 			Advance();
 			_state = state;
 			_stateTime = 0f;
-			SendEvents(state, -1f, 0f, LengthOf(state));
+			SendStartEvents(state);
 		}
 
 		private AnimatorStateInfo Info(string state)
 		{
-			float length = LengthOf(state);
+			AnimatorStateSetting s = Setting(state);
+			float length = LengthOf(state, s);
 			AnimatorStateInfo info = new AnimatorStateInfo();
 			info.m_FullPath = StringToHash(LayerName + "." + state);
 			info.m_ShortName = StringToHash(state);
 			info.m_Length = length;
-			info.m_Loop = Loops(state);
+			info.m_Loop = Loops(state, s);
 			info.m_Speed = 1f;
 			info.m_NormalizedTime = length > 0f ? _stateTime / length : 1f;
 			return info;
@@ -425,7 +391,7 @@ namespace UnityEngine
 			string prefix = LayerName + ".";
 			if (stateName.StartsWith(prefix)) stateName = stateName.Substring(prefix.Length);
 			Enter(stateName);
-			if (!float.IsInfinity(normalizedTime) && normalizedTime > 0f) _stateTime = normalizedTime * LengthOf(stateName);
+			if (!float.IsInfinity(normalizedTime) && normalizedTime > 0f) _stateTime = normalizedTime * LengthOf(stateName, Setting(stateName));
 		}
 
 		public void SetFloat(string name, float value) { _floats[StringToHash(name)] = value; }

@@ -199,7 +199,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Resumes the coroutines waiting for this phase of the frame (started before this frame's phase).</summary>
-		internal static void Run(Coroutine.Wait phase, int frame)
+		internal static void Run(Coroutine.Wait phase)
 		{
 			foreach (Coroutine c in Running.ToArray())
 			{

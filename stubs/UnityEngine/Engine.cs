@@ -33,6 +33,9 @@ namespace UnityEngine
 		private static readonly Dictionary<string, Object> Resources = new Dictionary<string, Object>();
 		private static readonly List<GameObject> Objects = new List<GameObject>();
 		private static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
+		// The scene's animators (not the assets': those never run) in creation order, ticked each frame, also while
+		// inactive (they keep their time).
+		private static readonly List<Animator> Animators = new List<Animator>();
 		private static readonly List<KeyValuePair<Object, float>> PendingDestroy = new List<KeyValuePair<Object, float>>();
 		private static readonly List<Invocation> Invocations = new List<Invocation>();
 		private static int _pendingLevel = -1;
@@ -122,12 +125,14 @@ namespace UnityEngine
 			return Objects.Where(go => !go.destroyed && go.transform.parentRef == null).ToList();
 		}
 
+		/// <summary>The active components of that type, lazily: every caller materialises them (or takes the first) before
+		/// any game code runs.</summary>
 		internal static IEnumerable<Component> FindComponents(Type type)
 		{
-			foreach (GameObject go in Objects.ToArray())
+			foreach (GameObject go in Objects)
 			{
 				if (!go.activeInHierarchy) continue;
-				foreach (Component c in go.components.ToArray())
+				foreach (Component c in go.components)
 				{
 					if (!c.destroyed && type.IsInstanceOfType(c)) yield return c;
 				}
@@ -137,7 +142,15 @@ namespace UnityEngine
 		internal static void ComponentAdded(Component c)
 		{
 			GameObject go = c.gameObjectRef;
-			if (go.isAsset || !(c is MonoBehaviour b)) return;
+			if (go.isAsset) return;
+			if (c is Animator a)
+			{
+				// A copied tree adds its children's components before its own: keep the order in which they were made.
+				int i = Animators.Count;
+				while (i > 0 && Animators[i - 1].GetInstanceID() > a.GetInstanceID()) i--;
+				Animators.Insert(i, a);
+			}
+			if (!(c is MonoBehaviour b)) return;
 			Behaviours.Add(b);
 			if (!go.awaitingBuild && go.activeInHierarchy) Wake(b);
 		}
@@ -194,10 +207,6 @@ namespace UnityEngine
 			if (go == null || go.isAsset || go.awaitingBuild || !go.activeInHierarchy) return;
 			if (b.m_Enabled) Wake(b);
 			else Sleep(b);
-		}
-
-		internal static void ParentChanged(GameObject go)
-		{
 		}
 
 		/// <summary>Runs a build (a scene, or a copy of a tree) whose objects get Awake/OnEnable only when it is done.</summary>
@@ -279,6 +288,10 @@ namespace UnityEngine
 				Invocations.RemoveAll(i => i.target == (object)b);
 				Behaviours.Remove(b);
 			}
+			else if (c is Animator a)
+			{
+				Animators.Remove(a);
+			}
 			c.destroyed = true;
 		}
 
@@ -352,11 +365,11 @@ namespace UnityEngine
 
 		/// <summary>Sends a message to the behaviours that are active when the pass begins and still are when it comes to
 		/// them: one enabled during the pass gets its first call next frame.</summary>
-		private static void CallAll(string message, Func<MonoBehaviour, bool> when)
+		private static void CallAll(string message)
 		{
-			foreach (MonoBehaviour b in Behaviours.Where(x => !x.destroyed && x.isActiveAndEnabled && when(x) && Messages.Has(x, message)).ToList())
+			foreach (MonoBehaviour b in Behaviours.Where(x => x.started && x.isActiveAndEnabled).ToList())
 			{
-				if (!b.destroyed && b.isActiveAndEnabled) Messages.Call(b, message);
+				if (b.isActiveAndEnabled) Messages.Call(b, message);
 			}
 		}
 
@@ -376,32 +389,50 @@ namespace UnityEngine
 			Frame++;
 			Time.Advance(1f / 60f);
 			Input.BeginFrame();
+			TickAnimators();
 			PreUpdate?.Invoke();
 			CallStarts();
 			while (Time.NextFixedStep())
 			{
-				CallAll("FixedUpdate", b => b.started);
+				CallAll("FixedUpdate");
 				Physics.Step(Time.fixedDeltaTime);
 				Time.EndFixedStep();
-				Coroutines.Run(Coroutine.Wait.FixedUpdate, Frame);
+				Coroutines.Run(Coroutine.Wait.FixedUpdate);
 			}
-			CallAll("Update", b => b.started);
+			CallAll("Update");
 			RunInvocations();
-			Coroutines.Run(Coroutine.Wait.Frame, Frame);
-			CallAll("LateUpdate", b => b.started);
+			Coroutines.Run(Coroutine.Wait.Frame);
+			CallAll("LateUpdate");
 			SendRenderMessages();
-			Coroutines.Run(Coroutine.Wait.EndOfFrame, Frame);
+			Coroutines.Run(Coroutine.Wait.EndOfFrame);
 			EndOfFrame();
-			Input.EndFrame();
 		}
+
+		/// <summary>Each frame, before the PreUpdate handlers and the Update messages, every animator moves on and sends its
+		/// due events.</summary>
+		private static void TickAnimators()
+		{
+			foreach (Animator a in Animators.ToArray())
+			{
+				try
+				{
+					a.Advance();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+				}
+			}
+		}
+
+		private static readonly string[] RenderMessages = { "OnPreCull", "OnPreRender", "OnPostRender" };
 
 		/// <summary>Nothing is drawn, but each enabled camera's scripts hear that it renders.</summary>
 		private static void SendRenderMessages()
 		{
 			foreach (Camera cam in FindComponents(typeof(Camera)).Cast<Camera>().ToList())
 			{
-				if (!cam.enabled) continue;
-				foreach (string message in new[] { "OnPreCull", "OnPreRender", "OnPostRender" })
+				foreach (string message in RenderMessages)
 				{
 					if (cam.isActiveAndEnabled) Messages.SendToObject(cam.gameObject, message, null, false);
 				}
@@ -438,19 +469,13 @@ namespace UnityEngine
 			PlayerPrefs.Save();
 		}
 
-		/// <summary>Ends the run as the engine does when the program is closed: OnApplicationQuit, prefs saved.</summary>
-		public static void Shutdown()
-		{
-			QuitRequested = true;
-			Quit();
-		}
-
 		/// <summary>Destroys every object and clears the loop's state (the tests start each run afresh).</summary>
 		public static void Reset()
 		{
 			foreach (GameObject go in Roots()) DestroyNow(go);
 			Objects.Clear();
 			Behaviours.Clear();
+			Animators.Clear();
 			PendingDestroy.Clear();
 			Invocations.Clear();
 			Coroutines.Clear();

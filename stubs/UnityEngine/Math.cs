@@ -99,9 +99,7 @@ namespace UnityEngine
 		}
 		public static float LerpAngle(float a, float b, float t)
 		{
-			float delta = Repeat(b - a, 360f);
-			if (delta > 180f) delta -= 360f;
-			return a + delta * Clamp01(t);
+			return a + DeltaAngle(a, b) * Clamp01(t);
 		}
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
@@ -1184,35 +1182,6 @@ namespace UnityEngine
 			return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
 		}
 		public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
-		public bool IntersectRay(Ray ray)
-		{
-			float d;
-			return IntersectRay(ray, out d);
-		}
-		// Slab test; distance is 0 when the origin is inside.
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 mn = min, mx = max, o = ray.origin, dir = ray.direction;
-			float tmin = 0f, tmax = float.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				if (Mathf.Abs(dir[i]) < 1E-08f)
-				{
-					if (o[i] < mn[i] || o[i] > mx[i]) { distance = 0f; return false; }
-				}
-				else
-				{
-					float inv = 1f / dir[i];
-					float t1 = (mn[i] - o[i]) * inv, t2 = (mx[i] - o[i]) * inv;
-					if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
-					tmin = Mathf.Max(tmin, t1);
-					tmax = Mathf.Min(tmax, t2);
-					if (tmin > tmax) { distance = 0f; return false; }
-				}
-			}
-			distance = tmin;
-			return true;
-		}
 
 		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
 		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }

@@ -31,11 +31,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool Has(MonoBehaviour b, string name)
-		{
-			return Find(b.GetType(), name).Length > 0;
-		}
-
 		/// <summary>Calls the method by name with the argument (or none); returns its result.</summary>
 		internal static object Invoke(MonoBehaviour target, string name, object arg, out bool found)
 		{
@@ -94,7 +89,6 @@ namespace UnityEngine
 		/// <summary>Calls an engine message (Start, Update, ...) and starts the coroutine it may return.</summary>
 		internal static void Call(MonoBehaviour b, string name, object arg = null)
 		{
-			if (Find(b.GetType(), name).Length == 0) return;
 			object result = Invoke(b, name, arg, out bool _);
 			if (result is System.Collections.IEnumerator routine && !b.destroyed)
 			{

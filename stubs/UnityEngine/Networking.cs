@@ -304,7 +304,7 @@ namespace UnityEngine
 		/// </summary>
 		public void RPC(string name, RPCMode mode, params object[] args)
 		{
-			if (!Network.isServer && !Network.isClient)
+			if (!Network.inSession)
 			{
 				Debug.LogError("Can't send RPC function since no connection was started.");
 				return;
@@ -332,7 +332,7 @@ namespace UnityEngine
 		/// <summary>Runs the RPC here when target is this process; no other peer is connected.</summary>
 		public void RPC(string name, NetworkPlayer target, params object[] args)
 		{
-			if (!Network.isServer && !Network.isClient)
+			if (!Network.inSession)
 			{
 				Debug.LogError("Can't send RPC function since no connection was started.");
 				return;
@@ -409,6 +409,12 @@ namespace UnityEngine
 			get { return _peerType == NetworkPeerType.Client; }
 		}
 
+		/// <summary>A server or a client (not the engine's API).</summary>
+		internal static bool inSession
+		{
+			get { return isServer || isClient; }
+		}
+
 		/// <summary>This process: 0 as the server, -1 while unconnected.</summary>
 		public static NetworkPlayer player
 		{
@@ -424,7 +430,7 @@ namespace UnityEngine
 		/// <summary>Seconds of network time; 0 without a connection.</summary>
 		public static double time
 		{
-			get { return isServer || isClient ? (double)Time.time : 0d; }
+			get { return inSession ? (double)Time.time : 0d; }
 		}
 
 		internal static void ResetStandIn()
@@ -516,7 +522,7 @@ namespace UnityEngine
 
 		public static int GetLastPing(NetworkPlayer player)
 		{
-			return player == Network.player && isServer ? 0 : -1;
+			return GetAveragePing(player);
 		}
 
 		internal static NetworkViewID AllocateViewID()
@@ -564,7 +570,7 @@ namespace UnityEngine
 		/// </summary>
 		public static Object Instantiate(Object prefab, Vector3 position, Quaternion rotation, int group)
 		{
-			if (!isServer && !isClient)
+			if (!inSession)
 			{
 				Debug.LogError("Failed Network.Instantiate because we are not connected.");
 				return null;

@@ -9,16 +9,11 @@ namespace UnityEngine
 	{
 		public struct EmitParams
 		{
-			internal bool hasPosition, hasVelocity, hasSize, hasLifetime, hasColor;
-			private Vector3 _position, _velocity;
-			private float _size, _lifetime;
-			private Color32 _color;
-
-			public Vector3 position { get { return _position; } set { _position = value; hasPosition = true; } }
-			public Vector3 velocity { get { return _velocity; } set { _velocity = value; hasVelocity = true; } }
-			public float startSize { get { return _size; } set { _size = value; hasSize = true; } }
-			public float startLifetime { get { return _lifetime; } set { _lifetime = value; hasLifetime = true; } }
-			public Color32 startColor { get { return _color; } set { _color = value; hasColor = true; } }
+			public Vector3 position { get; set; }
+			public Vector3 velocity { get; set; }
+			public float startSize { get; set; }
+			public float startLifetime { get; set; }
+			public Color32 startColor { get; set; }
 		}
 
 		public float duration { get; set; } = 5f;

@@ -179,9 +179,7 @@ namespace UnityEngine
 
 		public Vector3 ClosestPointOnBounds(Vector3 p)
 		{
-			Bounds b = bounds;
-			Vector3 min = b.min, max = b.max;
-			return new Vector3(Mathf.Clamp(p.x, min.x, max.x), Mathf.Clamp(p.y, min.y, max.y), Mathf.Clamp(p.z, min.z, max.z));
+			return bounds.ClosestPoint(p);
 		}
 
 		internal virtual Vector3 WorldCenter()
@@ -446,14 +444,6 @@ namespace UnityEngine
 			return hit;
 		}
 
-		internal static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)
-		{
-			Vector3 ab = b - a;
-			float l = Vector3.Dot(ab, ab);
-			if (l < 1e-10f) return a;
-			return a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / l);
-		}
-
 		/// <summary>The closest points of two segments.</summary>
 		internal static void ClosestSegments(Vector3 p1, Vector3 q1, Vector3 p2, Vector3 q2, out Vector3 c1, out Vector3 c2)
 		{
@@ -690,37 +680,47 @@ namespace UnityEngine
 			Collisions.Clear();
 		}
 
-		private static bool SameBody(Collider a, Collider b)
-		{
-			Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
-			return ra != null && ra == rb;
-		}
-
 		/// <summary>One fixed step: rigidbodies move and rest on boxes, then triggers and collisions are reported.</summary>
 		internal static void Step(float dt)
 		{
-			List<Collider> colliders = LiveColliders();
-			List<Rigidbody> bodies = Engine.FindComponents(typeof(Rigidbody)).Cast<Rigidbody>().ToList();
+			List<Collider> colliders = new List<Collider>();
+			List<Rigidbody> bodies = new List<Rigidbody>();
+			foreach (Component c in Engine.FindComponents(typeof(Component)))
+			{
+				if (c is Collider collider)
+				{
+					if (collider.Live) colliders.Add(collider);
+				}
+				else if (c is Rigidbody rigidbody)
+				{
+					bodies.Add(rigidbody);
+				}
+			}
+			// Each collider's body, found once: no game code runs before the messages at the end.
+			Rigidbody[] bodyOf = colliders.Select(c => c.attachedRigidbody).ToArray();
 			foreach (Rigidbody rb in bodies)
 			{
 				if (rb.isKinematic) continue;
 				if (rb.useGravity) rb.velocity += gravity * dt;
 				if (rb.drag > 0f) rb.velocity *= Mathf.Clamp01(1f - rb.drag * dt);
 				rb.transform.position += rb.velocity * dt;
-				Rest(rb, colliders);
+				Rest(rb, colliders, bodyOf);
 			}
 			HashSet<(Collider, Collider)> triggers = new HashSet<(Collider, Collider)>();
 			HashSet<(Collider, Collider)> collisions = new HashSet<(Collider, Collider)>();
 			List<Action> messages = new List<Action>();
-			foreach (Collider a in colliders)
+			for (int i = 0; i < colliders.Count; i++)
 			{
-				Rigidbody body = a.attachedRigidbody;
+				Collider a = colliders[i];
+				Rigidbody body = bodyOf[i];
 				if (body == null) continue;
-				foreach (Collider b in colliders)
+				for (int j = 0; j < colliders.Count; j++)
 				{
-					if (a == b || SameBody(a, b)) continue;
+					Collider b = colliders[j];
+					Rigidbody other = bodyOf[j];
+					if (a == b || body == other) continue;
 					// Each pair once: when both have bodies, from the one with the lower id.
-					if (b.attachedRigidbody != null && b.GetInstanceID() < a.GetInstanceID()) continue;
+					if (other != null && b.GetInstanceID() < a.GetInstanceID()) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
 					if (!Shapes.Overlap(a, b, trigger ? 0f : 0.01f, out Vector3 point, out Vector3 normal)) continue;
 					(Collider, Collider) key = (a, b);
@@ -730,11 +730,11 @@ namespace UnityEngine
 						string msg = Triggers.Contains(key) ? "OnTriggerStay" : "OnTriggerEnter";
 						messages.Add(() => SendPair(a, b, msg, b, a));
 					}
-					else if (!body.isKinematic || (b.attachedRigidbody != null && !b.attachedRigidbody.isKinematic))
+					else if (!body.isKinematic || (other != null && !other.isKinematic))
 					{
 						collisions.Add(key);
 						string msg = Collisions.Contains(key) ? "OnCollisionStay" : "OnCollisionEnter";
-						Vector3 rel = body.velocity - (b.attachedRigidbody != null ? b.attachedRigidbody.velocity : Vector3.zero);
+						Vector3 rel = body.velocity - (other != null ? other.velocity : Vector3.zero);
 						Collision toA = new Collision { collider = b, relativeVelocity = rel, contacts = new[] { new ContactPoint { point = point, normal = normal, thisCollider = a, otherCollider = b } } };
 						Collision toB = new Collision { collider = a, relativeVelocity = -rel, contacts = new[] { new ContactPoint { point = point, normal = -normal, thisCollider = b, otherCollider = a } } };
 						messages.Add(() => SendPair(a, b, msg, toA, toB));
@@ -767,15 +767,16 @@ namespace UnityEngine
 		}
 
 		/// <summary>Pushes a body's spheres and capsules out of the boxes they sink into and stops it moving into them.</summary>
-		private static void Rest(Rigidbody rb, List<Collider> colliders)
+		private static void Rest(Rigidbody rb, List<Collider> colliders, Rigidbody[] bodyOf)
 		{
 			foreach (Collider own in rb.GetComponentsInChildren<Collider>())
 			{
 				if (!own.Live || own.isTrigger || own.attachedRigidbody != rb || !own.AsCapsule(out Vector3 _, out Vector3 _, out float radius)) continue;
-				foreach (Collider other in colliders)
+				for (int i = 0; i < colliders.Count; i++)
 				{
-					if (!(other is BoxCollider box) || other.isTrigger || !other.Live || SameBody(own, other)) continue;
-					if (other.attachedRigidbody != null && !other.attachedRigidbody.isKinematic) continue;
+					Collider other = colliders[i];
+					if (!(other is BoxCollider box) || other.isTrigger || !other.Live || bodyOf[i] == rb) continue;
+					if (bodyOf[i] != null && !bodyOf[i].isKinematic) continue;
 					own.AsCapsule(out Vector3 a0, out Vector3 a1, out float r);
 					if (!Shapes.Overlap(own, box, 0f, out Vector3 point, out Vector3 normal)) continue;
 					// How far the shape sinks along the normal: from its deepest core point to the surface.

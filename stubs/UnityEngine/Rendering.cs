@@ -241,9 +241,8 @@ namespace UnityEngine
 		public void BakeMesh(Mesh mesh)
 		{
 			if (mesh == null) return;
-			Mesh source = sharedMesh;
-			mesh.vertices = source != null ? (Vector3[])source.vertices.Clone() : new Vector3[0];
-			mesh.triangles = source != null ? (int[])source.triangles.Clone() : new int[0];
+			if (sharedMesh != null) mesh.CopyShape(sharedMesh);
+			else mesh.Clear();
 		}
 	}
 
@@ -335,24 +334,15 @@ namespace UnityEngine
 			}
 			return id;
 		}
-
-		internal static string PropertyName(int id)
-		{
-			foreach (KeyValuePair<string, int> p in PropertyIds)
-			{
-				if (p.Value == id) return p.Key;
-			}
-			return null;
-		}
 	}
 
 	// A material keeps the values set on it, by property.
 	public class Material : Object
 	{
 		private Shader _shader;
-		private readonly Dictionary<int, Color> _colors = new Dictionary<int, Color>();
-		private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
+		// Colours and vectors are one kind of value (four floats), read either way.
 		private readonly Dictionary<int, Vector4> _vectors = new Dictionary<int, Vector4>();
+		private readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
 		private readonly Dictionary<int, Texture> _textures = new Dictionary<int, Texture>();
 		private readonly Dictionary<int, Vector2> _scales = new Dictionary<int, Vector2>();
 		private readonly Dictionary<int, Vector2> _offsets = new Dictionary<int, Vector2>();
@@ -373,9 +363,8 @@ namespace UnityEngine
 			if (source == null) throw new ArgumentNullException(nameof(source));
 			_shader = source._shader;
 			name = source.name;
-			foreach (KeyValuePair<int, Color> p in source._colors) _colors[p.Key] = p.Value;
-			foreach (KeyValuePair<int, float> p in source._floats) _floats[p.Key] = p.Value;
 			foreach (KeyValuePair<int, Vector4> p in source._vectors) _vectors[p.Key] = p.Value;
+			foreach (KeyValuePair<int, float> p in source._floats) _floats[p.Key] = p.Value;
 			foreach (KeyValuePair<int, Texture> p in source._textures) _textures[p.Key] = p.Value;
 			foreach (KeyValuePair<int, Vector2> p in source._scales) _scales[p.Key] = p.Value;
 			foreach (KeyValuePair<int, Vector2> p in source._offsets) _offsets[p.Key] = p.Value;
@@ -417,29 +406,19 @@ namespace UnityEngine
 		public bool HasProperty(string propertyName) { return HasProperty(Shader.PropertyToID(propertyName)); }
 		public bool HasProperty(int nameID)
 		{
-			return _colors.ContainsKey(nameID) || _floats.ContainsKey(nameID) || _vectors.ContainsKey(nameID) || _textures.ContainsKey(nameID);
+			return _vectors.ContainsKey(nameID) || _floats.ContainsKey(nameID) || _textures.ContainsKey(nameID);
 		}
 
 		public void SetColor(string propertyName, Color value) { SetColor(Shader.PropertyToID(propertyName), value); }
-		public void SetColor(int nameID, Color value) { _colors[nameID] = value; _vectors.Remove(nameID); }
+		public void SetColor(int nameID, Color value) { _vectors[nameID] = value; }
 		// A colour never set reads as white, the usual default of colour properties.
 		public Color GetColor(string propertyName) { return GetColor(Shader.PropertyToID(propertyName)); }
-		public Color GetColor(int nameID)
-		{
-			if (_colors.TryGetValue(nameID, out Color c)) return c;
-			if (_vectors.TryGetValue(nameID, out Vector4 v)) return v;
-			return Color.white;
-		}
+		public Color GetColor(int nameID) { return _vectors.TryGetValue(nameID, out Vector4 v) ? v : Color.white; }
 
 		public void SetVector(string propertyName, Vector4 value) { SetVector(Shader.PropertyToID(propertyName), value); }
-		public void SetVector(int nameID, Vector4 value) { _vectors[nameID] = value; _colors.Remove(nameID); }
+		public void SetVector(int nameID, Vector4 value) { _vectors[nameID] = value; }
 		public Vector4 GetVector(string propertyName) { return GetVector(Shader.PropertyToID(propertyName)); }
-		public Vector4 GetVector(int nameID)
-		{
-			if (_vectors.TryGetValue(nameID, out Vector4 v)) return v;
-			if (_colors.TryGetValue(nameID, out Color c)) return c;
-			return Vector4.zero;
-		}
+		public Vector4 GetVector(int nameID) { return _vectors.TryGetValue(nameID, out Vector4 v) ? v : Vector4.zero; }
 
 		public void SetFloat(string propertyName, float value) { SetFloat(Shader.PropertyToID(propertyName), value); }
 		public void SetFloat(int nameID, float value) { _floats[nameID] = value; }
@@ -518,6 +497,13 @@ namespace UnityEngine
 			vertices = new Vector3[0];
 			triangles = new int[0];
 		}
+
+		// Takes copies of the other mesh's vertices and triangles.
+		internal void CopyShape(Mesh source)
+		{
+			vertices = (Vector3[])source.vertices.Clone();
+			triangles = (int[])source.triangles.Clone();
+		}
 	}
 
 	public class MeshFilter : Component
@@ -543,8 +529,7 @@ namespace UnityEngine
 					if (m_Mesh != null)
 					{
 						copy.name = m_Mesh.name + " Instance";
-						copy.vertices = (Vector3[])m_Mesh.vertices.Clone();
-						copy.triangles = (int[])m_Mesh.triangles.Clone();
+						copy.CopyShape(m_Mesh);
 					}
 					m_Mesh = copy;
 					_ownsMesh = true;

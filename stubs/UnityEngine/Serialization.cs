@@ -94,11 +94,11 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(from.GetType()))
 			{
-				f.SetValue(to, CopyValue(f.GetValue(from), f.FieldType, map, depth));
+				f.SetValue(to, CopyValue(f.GetValue(from), map, depth));
 			}
 		}
 
-		private static object CopyValue(object value, Type type, Dictionary<Object, Object> map, int depth)
+		private static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
 		{
 			if (value == null) return null;
 			if (value is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
@@ -109,14 +109,13 @@ namespace UnityEngine
 			{
 				Type elem = t.GetElementType();
 				Array copy = Array.CreateInstance(elem, array.Length);
-				for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), elem, map, depth + 1), i);
+				for (int i = 0; i < array.Length; i++) copy.SetValue(CopyValue(array.GetValue(i), map, depth + 1), i);
 				return copy;
 			}
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				IList copy = (IList)Activator.CreateInstance(t);
-				Type elem = t.GetGenericArguments()[0];
-				foreach (object item in (IList)value) copy.Add(CopyValue(item, elem, map, depth + 1));
+				foreach (object item in (IList)value) copy.Add(CopyValue(item, map, depth + 1));
 				return copy;
 			}
 			if (t.IsValueType) return value;

@@ -316,10 +316,6 @@ namespace UnityEngine
 			_pendingTyped = "";
 		}
 
-		internal static void EndFrame()
-		{
-		}
-
 		internal static void Reset()
 		{
 			Held.Clear();
@@ -476,10 +472,7 @@ namespace UnityEngine
 
 		public static T Load<T>(string path) where T : Object
 		{
-			Object o = Engine.LoadResource(path);
-			if (o is T t) return t;
-			if (o is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
-			return null;
+			return Load(path, typeof(T)) as T;
 		}
 
 		public static Object Load(string path, Type type)

@@ -23,24 +23,22 @@ namespace UnityEngine
 		[SerializeField]
 		internal Vector3 m_LocalScale = Vector3.one;
 
-		public bool hasChanged { get; set; }
-
 		public Vector3 localPosition
 		{
 			get { return m_LocalPosition; }
-			set { m_LocalPosition = value; hasChanged = true; }
+			set { m_LocalPosition = value; }
 		}
 
 		public Quaternion localRotation
 		{
 			get { return m_LocalRotation; }
-			set { m_LocalRotation = value; hasChanged = true; }
+			set { m_LocalRotation = value; }
 		}
 
 		public Vector3 localScale
 		{
 			get { return m_LocalScale; }
-			set { m_LocalScale = value; hasChanged = true; }
+			set { m_LocalScale = value; }
 		}
 
 		public Vector3 position
@@ -138,22 +136,30 @@ namespace UnityEngine
 				if (t == this) return;
 			}
 			bool before = gameObjectRef.activeInHierarchy;
-			Vector3 pos = position;
-			Quaternion rot = rotation;
-			Vector3 scale = lossyScale;
-			if (parentRef != null) parentRef.children.Remove(this);
-			parentRef = p;
-			if (p != null) p.children.Add(this);
-			Engine.ParentChanged(gameObjectRef);
 			if (worldPositionStays)
 			{
+				Vector3 pos = position;
+				Quaternion rot = rotation;
+				Vector3 scale = lossyScale;
+				Attach(p);
 				position = pos;
 				rotation = rot;
 				Vector3 ps = p == null ? Vector3.one : p.lossyScale;
 				localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
 			}
+			else
+			{
+				Attach(p);
+			}
 			bool after = gameObjectRef.activeInHierarchy;
 			if (before != after) Engine.HierarchyActivationChanged(gameObjectRef, after);
+		}
+
+		private void Attach(Transform p)
+		{
+			if (parentRef != null) parentRef.children.Remove(this);
+			parentRef = p;
+			if (p != null) p.children.Add(this);
 		}
 
 		private static float Div(float a, float b)
