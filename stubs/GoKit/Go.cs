@@ -142,37 +142,12 @@ public class GoTween : AbstractGoTween
 	}
 }
 
-/// <summary>Tweens run one after another.</summary>
+/// <summary>Tweens run one after another. The game only keeps and destroys chains, so this one holds no tweens.</summary>
 public class GoTweenChain : AbstractGoTween
 {
-	private readonly List<AbstractGoTween> _items = new List<AbstractGoTween>();
-	private int _current;
-
-	public GoTweenChain append(AbstractGoTween tween)
-	{
-		Go.removeTween(tween);
-		_items.Add(tween);
-		return this;
-	}
-
-	public void play()
-	{
-		Go.addTween(this);
-	}
-
 	internal override bool update(float deltaTime)
 	{
-		if (isDestroyed || isComplete)
-		{
-			return false;
-		}
-		while (_current < _items.Count && !_items[_current].update(deltaTime))
-		{
-			_current++;
-			deltaTime = 0f;
-		}
-		isComplete = _current >= _items.Count;
-		return !isComplete;
+		return false;
 	}
 }
 

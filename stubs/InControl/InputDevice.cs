@@ -161,15 +161,9 @@ namespace InControl
 			get { return Start.WasPressed; }
 		}
 
-		/// <summary>Rumble strength last asked for, per motor (a stand-in pad has no motors to turn).</summary>
-		public float LeftMotorSpeed { get; private set; }
-
-		public float RightMotorSpeed { get; private set; }
-
+		/// <summary>Rumble, per motor: a stand-in pad has no motors to turn, so it is ignored.</summary>
 		public virtual void Vibrate(float leftMotor, float rightMotor)
 		{
-			LeftMotorSpeed = Mathf.Clamp01(leftMotor);
-			RightMotorSpeed = Mathf.Clamp01(rightMotor);
 		}
 
 		public void Vibrate(float intensity)

@@ -81,19 +81,17 @@ namespace InControl
 		public override void Update(ulong updateTick, float deltaTime)
 		{
 			// The game may swap a mapping's Source at any time (key rebinding); the arrays are read live.
-			foreach (InputControlMapping mapping in AllMappings())
-			{
-				ControlFor(mapping);
-			}
 			BeginControlUpdates();
 			foreach (InputControlMapping mapping in AllMappings())
 			{
-				if (mapping.Source == null || mapping.Target == InputControlType.None)
+				// A control added now is new, so it needs no BeginUpdate.
+				InputControl control = ControlFor(mapping);
+				if (mapping.Source == null)
 				{
 					continue;
 				}
 				float value = mapping.MapValue(mapping.Source.GetValue(this));
-				Controls[(int)mapping.Target].Offer(Profile.ProcessValue(mapping, value));
+				control.Offer(Profile.ProcessValue(mapping, value));
 			}
 			EndControlUpdates(updateTick);
 		}

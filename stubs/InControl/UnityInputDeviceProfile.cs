@@ -43,12 +43,6 @@ namespace InControl
 
 		public ControllerEmoteButton.ControllerEmoteType emoteType;
 
-		/// <summary>False for the profile of a joystick that no profile recognised.</summary>
-		public virtual bool IsKnown
-		{
-			get { return true; }
-		}
-
 		/// <summary>A mapping's value after the profile's dead zone and sensitivity.</summary>
 		internal float ProcessValue(InputControlMapping mapping, float value)
 		{

@@ -38,10 +38,5 @@ namespace InControl
 				};
 			}
 		}
-
-		public override bool IsKnown
-		{
-			get { return false; }
-		}
 	}
 }

@@ -188,6 +188,22 @@ public class EventDelegate
 		}
 	}
 
+	/// <summary>Runs the list (as Execute does) with current (a component's static "current") set to self meanwhile;
+	/// current gets its previous value back afterwards.</summary>
+	public static void Execute<T>(List<EventDelegate> list, ref T current, T self)
+	{
+		T previous = current;
+		current = self;
+		try
+		{
+			Execute(list);
+		}
+		finally
+		{
+			current = previous;
+		}
+	}
+
 	public static bool IsValid(List<EventDelegate> list)
 	{
 		if (list == null) return false;

@@ -32,8 +32,7 @@ public static class NGUIScreen
 	/// <summary>Whether a player can read the label now.</summary>
 	public static bool IsVisible(UILabel label)
 	{
-		return label != null && label.enabled && label.gameObject.activeInHierarchy
-			&& !string.IsNullOrEmpty(label.visibleText) && label.finalAlpha > 0.001f;
+		return label != null && label.isVisible && !string.IsNullOrEmpty(label.visibleText);
 	}
 
 	private static bool Collect(Transform t, List<string> texts, bool firstOnly)

@@ -10,12 +10,10 @@ public class TweenAlpha : UITweener
 
 	[NonSerialized] private UIRect mRect;
 	[NonSerialized] private Renderer mRenderer;
-	[NonSerialized] private bool mCached;
 
 	private void Cache()
 	{
-		if (mCached && (mRect != null || mRenderer != null)) return;
-		mCached = true;
+		if (mRect != null || mRenderer != null) return;
 		mRect = GetComponent<UIRect>();
 		if (mRect == null) mRenderer = GetComponent<Renderer>();
 	}

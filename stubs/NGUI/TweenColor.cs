@@ -10,12 +10,10 @@ public class TweenColor : UITweener
 
 	[NonSerialized] private UIWidget mWidget;
 	[NonSerialized] private Renderer mRenderer;
-	[NonSerialized] private bool mCached;
 
 	private void Cache()
 	{
-		if (mCached && (mWidget != null || mRenderer != null)) return;
-		mCached = true;
+		if (mWidget != null || mRenderer != null) return;
 		mWidget = GetComponent<UIWidget>();
 		if (mWidget == null) mRenderer = GetComponent<Renderer>();
 	}

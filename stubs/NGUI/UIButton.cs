@@ -38,9 +38,7 @@ public class UIButton : UIButtonColor
 			Collider col = GetComponent<Collider>();
 			if (col != null) col.enabled = value;
 			else mSwitchedOff = !value;
-			if (!value) SetState(State.Disabled, false);
-			else if (UICamera.hoveredObject == gameObject || UICamera.selectedObject == gameObject) SetState(State.Hover, false);
-			else SetState(State.Normal, false);
+			SetState(value ? restingState : State.Disabled, false);
 		}
 	}
 

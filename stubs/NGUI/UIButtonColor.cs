@@ -54,6 +54,12 @@ public class UIButtonColor : MonoBehaviour
 		set { enabled = value; }
 	}
 
+	/// <summary>The state of an enabled button that is not pressed: Hover while it is hovered or selected.</summary>
+	protected State restingState
+	{
+		get { return UICamera.hoveredObject == gameObject || UICamera.selectedObject == gameObject ? State.Hover : State.Normal; }
+	}
+
 	protected virtual void OnInit()
 	{
 		mInitDone = true;
@@ -70,9 +76,7 @@ public class UIButtonColor : MonoBehaviour
 	protected virtual void OnEnable()
 	{
 		if (!mInitDone) OnInit();
-		if (!isEnabled) SetState(State.Disabled, true);
-		else if (UICamera.hoveredObject == gameObject || UICamera.selectedObject == gameObject) SetState(State.Hover, true);
-		else SetState(State.Normal, true);
+		SetState(isEnabled ? restingState : State.Disabled, true);
 	}
 
 	/// <summary>A disabled button goes back to its Normal look without telling anyone.</summary>
@@ -114,9 +118,7 @@ public class UIButtonColor : MonoBehaviour
 	protected virtual void OnPress(bool isPressed)
 	{
 		if (!isEnabled) return;
-		if (isPressed) SetState(State.Pressed, false);
-		else if (UICamera.hoveredObject == gameObject || UICamera.selectedObject == gameObject) SetState(State.Hover, false);
-		else SetState(State.Normal, false);
+		SetState(isPressed ? State.Pressed : restingState, false);
 	}
 
 	/// <summary>With keyboard and pad, the selected button is the highlighted one.</summary>

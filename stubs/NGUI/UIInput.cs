@@ -78,30 +78,12 @@ public class UIInput : MonoBehaviour
 	/// <summary>Runs the onSubmit delegates, with current set to this field.</summary>
 	public void Submit()
 	{
-		UIInput previous = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onSubmit);
-		}
-		finally
-		{
-			current = previous;
-		}
+		EventDelegate.Execute(onSubmit, ref current, this);
 	}
 
 	private void ExecuteOnChange()
 	{
-		UIInput previous = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onChange);
-		}
-		finally
-		{
-			current = previous;
-		}
+		EventDelegate.Execute(onChange, ref current, this);
 	}
 
 	private void Init()

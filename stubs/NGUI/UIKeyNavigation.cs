@@ -58,30 +58,31 @@ public class UIKeyNavigation : MonoBehaviour
 
 	public GameObject GetLeft()
 	{
-		if (IsUsable(onLeft)) return onLeft;
-		if (constraint == Constraint.Vertical || constraint == Constraint.Explicit) return null;
-		return Get(Vector3.left, false);
+		return Neighbour(onLeft, Constraint.Vertical, Vector3.left, false);
 	}
 
 	public GameObject GetRight()
 	{
-		if (IsUsable(onRight)) return onRight;
-		if (constraint == Constraint.Vertical || constraint == Constraint.Explicit) return null;
-		return Get(Vector3.right, false);
+		return Neighbour(onRight, Constraint.Vertical, Vector3.right, false);
 	}
 
 	public GameObject GetUp()
 	{
-		if (IsUsable(onUp)) return onUp;
-		if (constraint == Constraint.Horizontal || constraint == Constraint.Explicit) return null;
-		return Get(Vector3.up, true);
+		return Neighbour(onUp, Constraint.Horizontal, Vector3.up, true);
 	}
 
 	public GameObject GetDown()
 	{
-		if (IsUsable(onDown)) return onDown;
-		if (constraint == Constraint.Horizontal || constraint == Constraint.Explicit) return null;
-		return Get(Vector3.down, true);
+		return Neighbour(onDown, Constraint.Horizontal, Vector3.down, true);
+	}
+
+	/// <summary>The explicit neighbour when usable; else, unless the constraint (or Explicit) rules the direction out,
+	/// the nearest one in the direction.</summary>
+	private GameObject Neighbour(GameObject explicitNeighbour, Constraint blocking, Vector3 direction, bool vertical)
+	{
+		if (IsUsable(explicitNeighbour)) return explicitNeighbour;
+		if (constraint == blocking || constraint == Constraint.Explicit) return null;
+		return Get(direction, vertical);
 	}
 
 	private static bool IsUsable(GameObject go)

@@ -16,8 +16,6 @@ public class UIPanel : UIRect
 	[SerializeField] private Vector2 mClipOffset = Vector2.zero;
 	[SerializeField] private Vector2 mClipSoftness = new Vector2(4f, 4f);
 
-	[NonSerialized] private int mRefreshCount;
-
 	public override float alpha
 	{
 		get { return mAlpha; }
@@ -85,12 +83,6 @@ public class UIPanel : UIRect
 		get { return finalClipRegion.w; }
 	}
 
-	/// <summary>How many times the panel was asked to redraw.</summary>
-	public int refreshCount
-	{
-		get { return mRefreshCount; }
-	}
-
 	private UIRoot Root()
 	{
 		UIRoot root = NGUITools.FindInParents<UIRoot>(gameObject);
@@ -134,20 +126,9 @@ public class UIPanel : UIRect
 		}
 	}
 
-	public override Vector3[] worldCorners
-	{
-		get
-		{
-			Vector3[] c = localCorners;
-			for (int i = 0; i < 4; i++) c[i] = transform.TransformPoint(c[i]);
-			return c;
-		}
-	}
-
 	/// <summary>Redraws the panel's widgets now (after their layout changed).</summary>
 	public void Refresh()
 	{
-		mRefreshCount++;
 		foreach (UIWidget w in GetComponentsInChildren<UIWidget>())
 		{
 			if (w.panel == this && w.isAnchored) w.UpdateAnchors();
@@ -158,17 +139,13 @@ public class UIPanel : UIRect
 	protected override void OnAnchor()
 	{
 		if (mClipping == UIDrawCall.Clipping.None) return;
-		Transform p = transform.parent;
 		Vector3 pos = transform.localPosition;
 		Vector4 r = finalClipRegion;
 		float lt = pos.x + r.x - r.z * 0.5f;
 		float rt = lt + r.z;
 		float bt = pos.y + r.y - r.w * 0.5f;
 		float tt = bt + r.w;
-		if (leftAnchor.target != null) lt = AnchorValue(leftAnchor, p, true);
-		if (rightAnchor.target != null) rt = AnchorValue(rightAnchor, p, true);
-		if (bottomAnchor.target != null) bt = AnchorValue(bottomAnchor, p, false);
-		if (topAnchor.target != null) tt = AnchorValue(topAnchor, p, false);
+		AnchoredEdges(ref lt, ref bt, ref rt, ref tt);
 		float w = Mathf.Max(rt - lt, 2f);
 		float h = Mathf.Max(tt - bt, 2f);
 		mClipRange = new Vector4((lt + rt) * 0.5f - pos.x - mClipOffset.x, (bt + tt) * 0.5f - pos.y - mClipOffset.y, w, h);

@@ -32,16 +32,7 @@ public class UIProgressBar : MonoBehaviour
 			float after = this.value;
 			if (before == after) return;
 			ForceUpdate();
-			UIProgressBar previous = current;
-			current = this;
-			try
-			{
-				EventDelegate.Execute(onChange);
-			}
-			finally
-			{
-				current = previous;
-			}
+			EventDelegate.Execute(onChange, ref current, this);
 		}
 	}
 

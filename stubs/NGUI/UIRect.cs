@@ -130,7 +130,16 @@ public abstract class UIRect : MonoBehaviour
 
 	public abstract Vector3[] localCorners { get; }
 
-	public abstract Vector3[] worldCorners { get; }
+	/// <summary>The local corners in world space.</summary>
+	public Vector3[] worldCorners
+	{
+		get
+		{
+			Vector3[] c = localCorners;
+			for (int i = 0; i < 4; i++) c[i] = transform.TransformPoint(c[i]);
+			return c;
+		}
+	}
 
 	public bool isAnchoredHorizontally
 	{
@@ -250,6 +259,17 @@ public abstract class UIRect : MonoBehaviour
 		Vector3[] sides = a.TargetSides(relativeTo);
 		float v = horizontal ? Mathf.Lerp(sides[0].x, sides[2].x, a.relative) : Mathf.Lerp(sides[3].y, sides[1].y, a.relative);
 		return v + a.absolute;
+	}
+
+	/// <summary>Sets each anchored edge (left, bottom, right, top, in the parent's space) to where its anchor puts it; an
+	/// edge without an anchor keeps its value.</summary>
+	protected void AnchoredEdges(ref float left, ref float bottom, ref float right, ref float top)
+	{
+		Transform p = transform.parent;
+		if (leftAnchor.target != null) left = AnchorValue(leftAnchor, p, true);
+		if (rightAnchor.target != null) right = AnchorValue(rightAnchor, p, true);
+		if (bottomAnchor.target != null) bottom = AnchorValue(bottomAnchor, p, false);
+		if (topAnchor.target != null) top = AnchorValue(topAnchor, p, false);
 	}
 
 	/// <summary>After the rect was moved or resized by hand, the anchored edges' offsets are set to keep it there.</summary>

@@ -34,7 +34,7 @@ public class UIToggle : MonoBehaviour
 				mIsActive = value;
 				ShowState(value);
 			}
-			else if (group == 0 || value || optionCanBeNone || !mStarted)
+			else if (group == 0 || value || optionCanBeNone)
 			{
 				Set(value, true);
 			}
@@ -87,16 +87,7 @@ public class UIToggle : MonoBehaviour
 		mIsActive = state;
 		ShowState(state);
 		if (!notify) return;
-		UIToggle previous = current;
-		current = this;
-		try
-		{
-			EventDelegate.Execute(onChange);
-		}
-		finally
-		{
-			current = previous;
-		}
+		EventDelegate.Execute(onChange, ref current, this);
 	}
 
 	private void ShowState(bool state)

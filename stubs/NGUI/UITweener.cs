@@ -34,8 +34,6 @@ public abstract class UITweener : MonoBehaviour
 	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
-	/// <summary>Makes the ease-in/ease-out curves steeper.</summary>
-	public bool steeperCurves;
 	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 
@@ -145,26 +143,12 @@ public abstract class UITweener : MonoBehaviour
 		{
 			case Method.EaseIn:
 				val = 1f - Mathf.Sin(0.5f * Mathf.PI * (1f - val));
-				if (steeperCurves) val *= val;
 				break;
 			case Method.EaseOut:
 				val = Mathf.Sin(0.5f * Mathf.PI * val);
-				if (steeperCurves)
-				{
-					val = 1f - val;
-					val = 1f - val * val;
-				}
 				break;
 			case Method.EaseInOut:
 				val = val - Mathf.Sin(val * pi2) / pi2;
-				if (steeperCurves)
-				{
-					val = val * 2f - 1f;
-					float sign = Mathf.Sign(val);
-					val = 1f - Mathf.Abs(val);
-					val = 1f - val * val;
-					val = sign * val * 0.5f + 0.5f;
-				}
 				break;
 			case Method.BounceIn:
 				val = 1f - Bounce(1f - val);

@@ -28,8 +28,6 @@ public class UIWidget : UIRect
 	public int minWidth = 2;
 	public int minHeight = 2;
 
-	[NonSerialized] private int mChangeCount;
-
 	public Color color
 	{
 		get { return mColor; }
@@ -181,16 +179,6 @@ public class UIWidget : UIRect
 		}
 	}
 
-	public override Vector3[] worldCorners
-	{
-		get
-		{
-			Vector3[] c = localCorners;
-			for (int i = 0; i < 4; i++) c[i] = transform.TransformPoint(c[i]);
-			return c;
-		}
-	}
-
 	/// <summary>Shown at all: active, enabled and not fully transparent.</summary>
 	public bool isVisible
 	{
@@ -203,15 +191,9 @@ public class UIWidget : UIRect
 		get { return NGUITools.FindInParents<UIPanel>(gameObject); }
 	}
 
-	/// <summary>How many times the widget changed (it is drawn anew after each change).</summary>
-	public int changeCount
-	{
-		get { return mChangeCount; }
-	}
-
+	/// <summary>In NGUI the widget is drawn anew after a change; the stand-in draws nothing.</summary>
 	public virtual void MarkAsChanged()
 	{
-		mChangeCount++;
 	}
 
 	/// <summary>Lays the widget out again now (the game calls it after changing a label's text or anchors).</summary>
@@ -224,16 +206,12 @@ public class UIWidget : UIRect
 
 	protected override void OnAnchor()
 	{
-		Transform p = transform.parent;
 		ParentRect(out float lt, out float bt, out float rt, out float tt);
 		Vector3 scale = transform.localScale;
 		float sx = scale.x == 0f ? 1f : scale.x;
 		float sy = scale.y == 0f ? 1f : scale.y;
 
-		if (leftAnchor.target != null) lt = AnchorValue(leftAnchor, p, true);
-		if (rightAnchor.target != null) rt = AnchorValue(rightAnchor, p, true);
-		if (bottomAnchor.target != null) bt = AnchorValue(bottomAnchor, p, false);
-		if (topAnchor.target != null) tt = AnchorValue(topAnchor, p, false);
+		AnchoredEdges(ref lt, ref bt, ref rt, ref tt);
 
 		// An edge anchored on one side only keeps the size and moves the rect.
 		if (leftAnchor.target != null && rightAnchor.target == null) rt = lt + mWidth * sx;

@@ -13,14 +13,12 @@ namespace Pathfinding
 	{
 		NotCalculated = 0,
 		Error = 1,
-		Complete = 2,
-		Partial = 3
+		Complete = 2
 	}
 
 	public abstract class Path
 	{
 		private readonly List<object> _claimed = new List<object>();
-		private bool _error;
 
 		/// <summary>The points of the path, start first.</summary>
 		public List<Vector3> vectorPath = new List<Vector3>();
@@ -31,13 +29,12 @@ namespace Pathfinding
 
 		public bool error
 		{
-			get { return _error; }
+			get { return CompleteState == PathCompleteState.Error; }
 		}
 
 		/// <summary>Marks the path as failed (for example cancelled); its result is not to be used.</summary>
 		public void Error()
 		{
-			_error = true;
 			CompleteState = PathCompleteState.Error;
 		}
 
@@ -73,12 +70,12 @@ namespace Pathfinding
 		/// <summary>Works the path out (straight line); errored paths stay errored.</summary>
 		internal void Calculate()
 		{
-			if (_error)
+			if (error)
 			{
 				return;
 			}
 			CalculateStep();
-			if (!_error)
+			if (!error)
 			{
 				CompleteState = PathCompleteState.Complete;
 			}

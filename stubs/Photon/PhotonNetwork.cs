@@ -1,5 +1,5 @@
 // Stand-in for Photon PUN's PhotonNetwork, with the game server replaced by one in-process stand-in
-// (PhotonServer below): connect, lobby, rooms created here, join by name or at random, leave, room and
+// (PhotonServer below): connect, lobby, rooms created here, join by name, leave, room and
 // player properties, network instantiation. This process is the only player of any room, so it is
 // the master client of its room. Callbacks (OnJoinedLobby, OnJoinedRoom, ...) are sent to the scene's
 // objects when the server answers, at the start of the next frame; in offline mode at once.
@@ -43,12 +43,12 @@ public static class PhotonNetwork
 			{
 				return ConnectionState.Connected;
 			}
+			if (PhotonServer.disconnected)
+			{
+				return ConnectionState.Disconnected;
+			}
 			switch (PhotonServer.state)
 			{
-				case PeerState.Uninitialized:
-				case PeerState.PeerCreated:
-				case PeerState.Disconnected:
-					return ConnectionState.Disconnected;
 				case PeerState.ConnectingToMasterserver:
 				case PeerState.ConnectingToNameServer:
 					return ConnectionState.Connecting;
@@ -155,12 +155,6 @@ public static class PhotonNetwork
 		return PhotonServer.Connect();
 	}
 
-	public static bool ConnectToBestCloudServer(string gameVersion)
-	{
-		PhotonNetwork.gameVersion = gameVersion;
-		return PhotonServer.Connect();
-	}
-
 	public static void Disconnect()
 	{
 		PhotonServer.Disconnect();
@@ -184,16 +178,6 @@ public static class PhotonNetwork
 	public static bool JoinRoom(string roomName)
 	{
 		return PhotonServer.JoinRoom(roomName);
-	}
-
-	public static bool JoinRandomRoom()
-	{
-		return PhotonServer.JoinRandomRoom(null, 0);
-	}
-
-	public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-	{
-		return PhotonServer.JoinRandomRoom(expectedCustomRoomProperties, expectedMaxPlayers);
 	}
 
 	public static bool LeaveRoom()
@@ -230,19 +214,6 @@ public static class PhotonNetwork
 	public static bool SetMasterClient(PhotonPlayer masterClientPlayer)
 	{
 		return PhotonServer.SetMasterClient(masterClientPlayer);
-	}
-
-	public static void SetPlayerCustomProperties(Hashtable customProperties)
-	{
-		if (customProperties == null)
-		{
-			customProperties = new Hashtable();
-			foreach (var key in player.customProperties.Keys.ToList())
-			{
-				customProperties[key] = null;
-			}
-		}
-		player.SetCustomProperties(customProperties);
 	}
 
 	/// <summary>
@@ -375,9 +346,9 @@ internal static class PhotonServer
 	}
 
 	/// <summary>Sends a callback to the scene's objects: offline at once, otherwise next frame.</summary>
-	public static void Send(bool viaServer, string methodName, object argument)
+	public static void Send(string methodName, object argument)
 	{
-		if (offline || !viaServer)
+		if (offline)
 		{
 			StandInMessages.SendToAll(methodName, argument);
 		}
@@ -420,6 +391,12 @@ internal static class PhotonServer
 		return new Guid(_roomNames, 0, 0, new byte[8]).ToString();
 	}
 
+	/// <summary>Not connected and not connecting.</summary>
+	public static bool disconnected
+	{
+		get { return state == PeerState.PeerCreated || state == PeerState.Disconnected || state == PeerState.Uninitialized; }
+	}
+
 	private static bool OnMaster
 	{
 		get { return state == PeerState.ConnectedToMaster || state == PeerState.JoinedLobby; }
@@ -433,7 +410,7 @@ internal static class PhotonServer
 		}
 		if (value)
 		{
-			if (state != PeerState.PeerCreated && state != PeerState.Disconnected && state != PeerState.Uninitialized)
+			if (!disconnected)
 			{
 				Debug.LogError("offlineMode can only be set while disconnected.");
 				return;
@@ -462,7 +439,7 @@ internal static class PhotonServer
 			Debug.LogWarning("ConnectUsingSettings() disabled the offline mode. No longer offline.");
 			SetOfflineMode(false);
 		}
-		if (state != PeerState.PeerCreated && state != PeerState.Disconnected && state != PeerState.Uninitialized)
+		if (!disconnected)
 		{
 			Debug.LogWarning("Connect was called while already connected or connecting. State: " + state);
 			return false;
@@ -522,7 +499,7 @@ internal static class PhotonServer
 			SetOfflineMode(false);
 			return;
 		}
-		if (state == PeerState.PeerCreated || state == PeerState.Disconnected || state == PeerState.Uninitialized)
+		if (disconnected)
 		{
 			return;
 		}
@@ -630,54 +607,6 @@ internal static class PhotonServer
 			}
 			EnterRoom(target, false);
 		});
-		return true;
-	}
-
-	public static bool JoinRandomRoom(Hashtable expectedProperties, byte expectedMaxPlayers)
-	{
-		if (!CheckReadyForRoomOperation("JoinRandomRoom"))
-		{
-			return false;
-		}
-		if (offline)
-		{
-			EnterRoom(new Room("offline room", null), true);
-			return true;
-		}
-		state = PeerState.Joining;
-		Enqueue(() =>
-		{
-			var target = rooms.FirstOrDefault(r => JoinError(r) == null && r.visible && Matches(r, expectedProperties, expectedMaxPlayers));
-			if (target == null)
-			{
-				state = MasterState;
-				Deliver("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
-				return;
-			}
-			EnterRoom(target, false);
-		});
-		return true;
-	}
-
-	private static bool Matches(Room r, Hashtable expected, byte expectedMaxPlayers)
-	{
-		if (expectedMaxPlayers > 0 && r.maxPlayers != expectedMaxPlayers)
-		{
-			return false;
-		}
-		if (expected == null)
-		{
-			return true;
-		}
-		var listed = r.ToListing().customProperties;
-		foreach (var pair in expected)
-		{
-			object value;
-			if (!listed.TryGetValue(pair.Key, out value) || !Equals(value, pair.Value))
-			{
-				return false;
-			}
-		}
 		return true;
 	}
 
@@ -817,7 +746,7 @@ internal static class PhotonServer
 			return true;
 		}
 		masterClientId = newMaster.ID;
-		Send(true, "OnMasterClientSwitched", newMaster);
+		Send("OnMasterClientSwitched", newMaster);
 		return true;
 	}
 }

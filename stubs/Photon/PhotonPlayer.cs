@@ -43,23 +43,6 @@ public class PhotonPlayer
 		get { return _customProperties; }
 	}
 
-	/// <summary>
-	/// Merges the given properties into this player's (a null value removes its key) and, in a room,
-	/// tells the scene's objects with OnPhotonPlayerPropertiesChanged(object[] { player, changes }).
-	/// </summary>
-	public void SetCustomProperties(Hashtable propertiesToSet)
-	{
-		if (propertiesToSet == null)
-		{
-			return;
-		}
-		var changes = PhotonServer.MergeProperties(_customProperties, propertiesToSet);
-		if (PhotonNetwork.inRoom && isLocal)
-		{
-			PhotonServer.Send(true, "OnPhotonPlayerPropertiesChanged", new object[] { this, changes });
-		}
-	}
-
 	internal static PhotonPlayer Find(int ID)
 	{
 		foreach (var p in PhotonNetwork.playerList)

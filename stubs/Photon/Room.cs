@@ -172,7 +172,7 @@ public class Room : RoomInfo
 		var changes = PhotonServer.MergeProperties(customPropertiesField, propertiesToSet);
 		if (PhotonNetwork.room == this)
 		{
-			PhotonServer.Send(true, "OnPhotonCustomRoomPropertiesChanged", changes);
+			PhotonServer.Send("OnPhotonCustomRoomPropertiesChanged", changes);
 		}
 	}
 
