@@ -1,5 +1,6 @@
 // The objects that several scenes hold alike: the kept singletons (audio, input, platform), the screen fader, the
 // black defocus, the confirm prompt, notifications and the option rows that lists are made of.
+using System;
 using UnityEngine;
 
 public static class Common
@@ -55,18 +56,26 @@ public static class Common
 		return prompt;
 	}
 
-	/// <summary>A notification: hidden until shown; its fade runs from shown to hidden (played in reverse to show).</summary>
-	public static QuadrantNotification Notification(GameObject parent, string name = "Notification")
+	/// <summary>
+	/// A notification at that depth: hidden until shown (or, not hidden, shown until its fade first plays); its fade
+	/// runs from shown to hidden (played in reverse to show). With a spinner, for the notices that wait for an answer.
+	/// </summary>
+	public static QuadrantNotification Notification(GameObject parent, string name = "Notification", int depth = 0, bool hidden = true, bool spinner = true)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UIWidget));
-		go.GetComponent<UIWidget>().alpha = 0f;
+		UIWidget widget = go.GetComponent<UIWidget>();
+		if (hidden) widget.alpha = 0f;
 		QuadrantNotification n = go.Add<QuadrantNotification>();
 		n.alpha = View.Fade(go, 1f, 0f);
 		n.scale = View.Scale(go);
 		n.label = View.Label(go, "Label", "");
 		n.sprite = View.Sprite(go, "Background");
-		n.progressSpinner = View.Obj("Spinner", go);
-		n.progressSpinner.SetActive(false);
+		if (spinner)
+		{
+			n.progressSpinner = View.Obj("Spinner", go);
+			n.progressSpinner.SetActive(false);
+		}
+		widget.depth = depth;
 		return n;
 	}
 
@@ -92,30 +101,58 @@ public static class Common
 		return row;
 	}
 
-	/// <summary>The option row as a prefab, for the lists that make their rows at run time.</summary>
-	public static GameObject OptionRowPrefab()
+	/// <summary>The option row as a prefab, for the lists that make their rows at run time (with the components their
+	/// rows have besides).</summary>
+	public static GameObject OptionRowPrefab(string name = "OptionRow", params Type[] components)
 	{
-		return Engine.Asset(() => OptionRow(null, "OptionRow").gameObject);
+		return Engine.Asset(() =>
+		{
+			GameObject go = OptionRow(null, name).gameObject;
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		});
 	}
 
-	public static SliderSetting Slider(GameObject parent, string name)
+	/// <summary>
+	/// An option list's button row as a prefab: the description is its text; a click (Return) runs its action. The
+	/// components given come after its collider; a height of 0 leaves the sprite's own.
+	/// </summary>
+	public static GameObject ButtonRowPrefab(int height = 0, params Type[] components)
 	{
-		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
-		SliderSetting setting = go.Add<SliderSetting>();
-		setting.slider = View.Obj<UISlider>("Slider", go);
-		UIKeyNavigation nav = go.Add<UIKeyNavigation>();
-		nav.constraint = UIKeyNavigation.Constraint.Vertical;
-		return setting;
+		return Engine.Asset(() =>
+		{
+			GameObject go = View.Obj("ButtonRow", null, typeof(UISprite), typeof(BoxCollider));
+			foreach (Type t in components) go.AddComponent(t);
+			if (height > 0) go.GetComponent<UISprite>().height = height;
+			OptionListButton row = go.Add<OptionListButton>();
+			row.description = View.Label(go, "Description", "");
+			go.Add<UIButton>().onClick.Add(View.Call(row, "Press"));
+			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
+			return go;
+		});
 	}
 
-	public static CheckboxSetting Checkbox(GameObject parent, string name)
+	/// <summary>
+	/// A checkbox row: a click on the row (Return) flips the box, whose change runs the setting; the tick (a label of
+	/// that name and text) shows while the box is on. A height of 0 leaves the sprite's own.
+	/// </summary>
+	public static CheckboxSetting CheckboxRow(GameObject parent, string name, string tick, string tickText, int height = 0)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
-		CheckboxSetting setting = go.Add<CheckboxSetting>();
-		setting.myButtonBackground = go.Add<UIButton>();
-		setting.toggle = View.Obj<UIToggle>("Check", go);
-		setting.description = View.Label(go, "Description", "");
-		go.Add<UIKeyNavigation>();
-		return setting;
+		if (height > 0) go.GetComponent<UISprite>().height = height;
+		CheckboxSetting row = go.Add<CheckboxSetting>();
+		row.myButtonBackground = go.Add<UIButton>();
+		row.description = View.Label(go, "Description", "");
+		row.toggle = View.Obj<UIToggle>("Check", go);
+		row.toggle.activeSprite = View.Label(row.toggle.gameObject, tick, tickText);
+		row.toggle.onChange.Add(View.Call(row, "ToggleValue"));
+		go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
+		return row;
+	}
+
+	/// <summary>The checkbox row as a prefab, for the option lists.</summary>
+	public static GameObject CheckboxRowPrefab(string tick, string tickText, int height = 0)
+	{
+		return Engine.Asset(() => CheckboxRow(null, "CheckboxRow", tick, tickText, height).gameObject);
 	}
 }

@@ -119,10 +119,7 @@ public static class LobbyScene
 	/// <summary>The map grid (MapList makes a button per map and one for a random map, then hides itself).</summary>
 	private static MapList Maps(GameObject ui)
 	{
-		GameObject go = View.Obj("MapList", ui);
-		go.Add<UIWidget>().depth = 10;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "MapList", 10);
 		MapList maps = go.Add<MapList>();
 		maps.previewImage = View.Sprite(go, "Preview");
 		maps.mapTitle = View.Label(go, "MapTitle", "");
@@ -138,10 +135,7 @@ public static class LobbyScene
 	/// <summary>The game mode list with its default / team / custom tabs; the lobby closes it when it starts.</summary>
 	private static GameModeList Modes(GameObject ui)
 	{
-		GameObject go = View.Obj("GameModeList", ui);
-		go.Add<UIWidget>().depth = 10;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "GameModeList", 10);
 		UIPanel panel = go.Add<UIPanel>();
 		go.Add<UIScrollView>();
 		GameModeList modes = go.Add<GameModeList>();
@@ -172,10 +166,7 @@ public static class LobbyScene
 	/// <summary>The bot window: number of bots (or "fill slots") and difficulty; it hides itself when it starts.</summary>
 	private static void Bots(GameObject ui)
 	{
-		GameObject go = View.Obj("BotSettings", ui);
-		go.Add<UIWidget>().depth = 10;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "BotSettings", 10);
 		go.Add<BotSettings>();
 		GameObject list = View.Obj("List", go);
 		list.Add<UIWidget>().width = 600;

@@ -11,11 +11,14 @@ public static class LobbySettingsView
 {
 	public static void Build(GameObject ui, LobbyController lobby)
 	{
+		// The option lists' button row (the description is its text; a click runs its action); in a scroll view it drags
+		// the view.
+		GameObject buttonRow = Common.ButtonRowPrefab(0, typeof(UIDragScrollView));
 		Tutorials(ui, lobby);
-		GameSettings(ui);
+		GameSettings(ui, buttonRow);
 		WeaponSwitch(ui);
 		MapSwitch(ui);
-		OnlineSettings(ui);
+		OnlineSettings(ui, buttonRow);
 	}
 
 	/// <summary>
@@ -25,11 +28,9 @@ public static class LobbySettingsView
 	/// the other lists' rebuilds, which page its children and destroy as many of them as it paged before, find none
 	/// (on the list itself they would destroy the rows that a submenu keeps hidden for its return).
 	/// </summary>
-	private static void GameSettings(GameObject ui)
+	private static void GameSettings(GameObject ui, GameObject buttonRow)
 	{
-		GameObject window = Window(ui, "LobbyGameSettings", 10);
-		UILabel title = View.Label(window, "Title", "Game settings");
-		title.transform.localPosition = new Vector3(0f, 330f, 0f);
+		GameObject window = Window(ui, "LobbyGameSettings", 10, "Game settings", out UILabel title);
 
 		GameObject bar = Bar(window);
 		GameObject settingsObject = View.Obj("Settings", window);
@@ -41,8 +42,9 @@ public static class LobbySettingsView
 		LobbyGameSettings settings = settingsObject.Add<LobbyGameSettings>();
 		settings.delegateListContainer = list.transform;
 		settings.titleLabel = title;
-		settings.settingPrefab = OptionRowPrefab();
-		settings.buttonPrefab = ButtonRowPrefab();
+		// Common's option row; in the scroll view it drags the view.
+		settings.settingPrefab = Common.OptionRowPrefab("OptionRow", typeof(UIDragScrollView));
+		settings.buttonPrefab = buttonRow;
 		settings.checkboxPrefab = CheckboxRowPrefab();
 
 		UIButton confirm = BarButton(bar, "Confirm", "Confirm", 0f, View.Call(settings, "ConfirmSettingsFromButton"));
@@ -77,21 +79,8 @@ public static class LobbySettingsView
 	/// three: LobbyWeaponSwitch.Activate links the third tile).</summary>
 	private static void WeaponSwitch(GameObject ui)
 	{
-		GameObject window = Window(ui, "LobbyWeaponSwitch", 12);
-		UILabel title = View.Label(window, "Title", "");
-		title.transform.localPosition = new Vector3(0f, 330f, 0f);
-		GameObject bar = Bar(window);
-		GameObject list = View.Obj("Weapons", window);
-		list.transform.localPosition = new Vector3(0f, 150f, 0f);
-		ObjectList objects = list.Add<ObjectList>();
-		objects.incOffset = 70f;
-		objects.slotPrefab = CheckboxTilePrefab<WeaponCheckbox>("WeaponCheckbox");
-
-		// Added after its list: it finds the list among its children when it wakes, and hides itself then.
-		LobbyWeaponSwitch weapons = window.Add<LobbyWeaponSwitch>();
+		LobbyWeaponSwitch weapons = Switch<LobbyWeaponSwitch, WeaponCheckbox>(ui, "LobbyWeaponSwitch", "", "Weapons", out UILabel title, out GameObject bar);
 		weapons.titleLabel = title;
-		BarButton(bar, "Confirm", "Confirm", 0f, View.Call(weapons, "SaveAndClose"));
-		BarButton(bar, "Back", "Back", -250f, View.Call(weapons, "Cancel"));
 		// All on / all off (the controller's Y / X), hidden when the mode deals one weapon only.
 		weapons.hotkeys = View.Obj("Hotkeys", bar);
 		BarButton(weapons.hotkeys, "AllOn", "All on", 250f, View.Call(weapons, "EnableAll"));
@@ -101,45 +90,50 @@ public static class LobbySettingsView
 	/// <summary>The maps a shuffled ("random") map picks from: a checkbox per map.</summary>
 	private static void MapSwitch(GameObject ui)
 	{
-		GameObject window = Window(ui, "LobbyMapSwitch", 12);
-		View.Label(window, "Title", "Map switch").transform.localPosition = new Vector3(0f, 330f, 0f);
-		GameObject bar = Bar(window);
-		GameObject list = View.Obj("Maps", window);
-		list.transform.localPosition = new Vector3(0f, 150f, 0f);
-		ObjectList objects = list.Add<ObjectList>();
-		objects.incOffset = 70f;
-		objects.slotPrefab = CheckboxTilePrefab<MapCheckbox>("MapCheckbox");
-
-		LobbyMapSwitch maps = window.Add<LobbyMapSwitch>();
-		BarButton(bar, "Confirm", "Confirm", 0f, View.Call(maps, "SaveAndClose"));
-		BarButton(bar, "Back", "Back", -250f, View.Call(maps, "Cancel"));
+		LobbyMapSwitch maps = Switch<LobbyMapSwitch, MapCheckbox>(ui, "LobbyMapSwitch", "Map switch", "Maps", out _, out GameObject bar);
 		BarButton(bar, "AllOn", "All on", 250f, View.Call(maps, "TurnOnAll"));
 		BarButton(bar, "AllOff", "All off", 500f, View.Call(maps, "TurnOffAll"));
 	}
 
+	/// <summary>
+	/// A switch window: its title, the bar with Confirm (SaveAndClose) and Back (Cancel), and the list of checkbox tiles
+	/// of TTile. The switch is added after its list: it finds the list among its children when it wakes, and hides
+	/// itself then. The caller adds the all on / all off buttons.
+	/// </summary>
+	private static T Switch<T, TTile>(GameObject ui, string name, string title, string listName, out UILabel titleLabel, out GameObject bar)
+		where T : MonoBehaviour where TTile : LobbyMapButton
+	{
+		GameObject window = Window(ui, name, 12, title, out titleLabel);
+		bar = Bar(window);
+		GameObject list = View.Obj(listName, window);
+		list.transform.localPosition = new Vector3(0f, 150f, 0f);
+		ObjectList objects = list.Add<ObjectList>();
+		objects.incOffset = 70f;
+		objects.slotPrefab = CheckboxTilePrefab<TTile>(typeof(TTile).Name);
+
+		T switcher = window.Add<T>();
+		BarButton(bar, "Confirm", "Confirm", 0f, View.Call(switcher, "SaveAndClose"));
+		BarButton(bar, "Back", "Back", -250f, View.Call(switcher, "Cancel"));
+		return switcher;
+	}
+
 	/// <summary>The lobby settings window: online the room's name, password and player count (confirmed with its
 	/// button); offline its list holds one button that turns the lobby into an eight (or back into a four) player one.</summary>
-	private static void OnlineSettings(GameObject ui)
+	private static void OnlineSettings(GameObject ui, GameObject buttonRow)
 	{
-		GameObject window = Window(ui, "LobbyOnlineSettings", 10);
-		View.Label(window, "Title", "Lobby settings").transform.localPosition = new Vector3(0f, 330f, 0f);
+		GameObject window = Window(ui, "LobbyOnlineSettings", 10, "Lobby settings", out _);
 		UILabel serverName = View.Label(window, "ServerName", "");
 		serverName.transform.localPosition = new Vector3(0f, 270f, 0f);
 
-		GameObject field = View.Obj("Password", window, typeof(UISprite), typeof(BoxCollider));
-		field.transform.localPosition = new Vector3(0f, 200f, 0f);
-		View.Label(field, "Caption", "Password");
-		UIInput password = field.Add<UIInput>();
-		password.characterLimit = 20;
-		password.label = View.Label(field, "Label", "");
-		field.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
+		UIInput password = Field(window, "Password", "Password", 200f, 20);
+		password.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 
 		GameObject list = View.Obj("Options", window);
 		list.transform.localPosition = new Vector3(0f, 100f, 0f);
 		list.Add<UIWidget>().width = 600;
 		LobbyOnlineSettingsOptionsList options = list.Add<LobbyOnlineSettingsOptionsList>();
 		options.settingPrefab = Common.OptionRowPrefab();
-		options.buttonPrefab = ButtonRowPrefab();
+		options.buttonPrefab = buttonRow;
 		// Return in the password field moves on to the player count.
 		password.onSubmit.Add(View.Call(options, "SelectFirst"));
 
@@ -201,19 +195,16 @@ public static class LobbySettingsView
 	/// </summary>
 	public static QuadrantNotification Notification(GameObject ui)
 	{
-		QuadrantNotification n = Common.Notification(ui, "LobbyNotification");
-		n.GetComponent<UIWidget>().depth = 40;
-		return n;
+		return Common.Notification(ui, "LobbyNotification", 40);
 	}
 
-	/// <summary>A window: its depth, the slide and fade it opens with.</summary>
-	private static GameObject Window(GameObject ui, string name, int depth)
+	/// <summary>A window (View.Window) with its title at the top.</summary>
+	private static GameObject Window(GameObject ui, string name, int depth, string title, out UILabel titleLabel)
 	{
-		GameObject go = View.Obj(name, ui);
-		go.Add<UIWidget>().depth = depth;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
-		return go;
+		GameObject window = View.Window(ui, name, depth);
+		titleLabel = View.Label(window, "Title", title);
+		titleLabel.transform.localPosition = new Vector3(0f, 330f, 0f);
+		return window;
 	}
 
 	/// <summary>The row of buttons above a window's rows.</summary>
@@ -241,31 +232,6 @@ public static class LobbySettingsView
 		input.label = View.Label(go, "Label", "");
 		go.Add<UIKeyNavigation>();
 		return input;
-	}
-
-	/// <summary>A row whose value Left / Right change (Common's option row); in a scroll view it drags the view.</summary>
-	private static GameObject OptionRowPrefab()
-	{
-		return Engine.Asset(() =>
-		{
-			GameObject go = Common.OptionRow(null, "OptionRow").gameObject;
-			go.Add<UIDragScrollView>();
-			return go;
-		});
-	}
-
-	/// <summary>An option list's button row: the description is its text; a click runs its action.</summary>
-	private static GameObject ButtonRowPrefab()
-	{
-		return Engine.Asset(() =>
-		{
-			GameObject go = View.Obj("ButtonRow", null, typeof(UISprite), typeof(BoxCollider), typeof(UIDragScrollView));
-			OptionListButton row = go.Add<OptionListButton>();
-			row.description = View.Label(go, "Description", "");
-			go.Add<UIButton>().onClick.Add(View.Call(row, "Press"));
-			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
-			return go;
-		});
 	}
 
 	/// <summary>
@@ -299,14 +265,7 @@ public static class LobbySettingsView
 			go.GetComponent<UISprite>().height = 60;
 			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 			UIToggle toggle = go.Add<UIToggle>();
-			T tile = go.Add<T>();
-			tile.backgroundSprite = go.GetComponent<UISprite>();
-			tile.frame = View.Sprite(go, "Frame");
-			tile.selectSprite = View.Sprite(go, "Select");
-			tile.selectSprite.alpha = 0f;
-			tile.selectAlpha = View.Fade(tile.selectSprite.gameObject, 0f, 1f);
-			tile.lockedIcon = View.Sprite(go, "Locked");
-			tile.lockedIcon.enabled = false;
+			T tile = LobbyViews.Tile<T>(go);
 			tile.label = View.Label(go, "Label", "");
 			UISprite labelFrame = View.Sprite(go, "LabelFrame");
 			UISprite checkboxFrame = View.Sprite(go, "CheckboxFrame");

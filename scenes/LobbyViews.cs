@@ -50,20 +50,28 @@ public static class LobbyViews
 		return Engine.Asset(() =>
 		{
 			GameObject go = View.Obj("MapButton", null, typeof(UISprite), typeof(BoxCollider), typeof(UIButton), typeof(UIKeyNavigation));
-			LobbyMapButton button = go.Add<LobbyMapButton>();
-			button.backgroundSprite = go.GetComponent<UISprite>();
-			button.frame = View.Sprite(go, "Frame");
-			button.selectSprite = View.Sprite(go, "Select");
-			button.selectSprite.alpha = 0f;
-			button.selectAlpha = View.Fade(button.selectSprite.gameObject, 0f, 1f);
-			button.lockedIcon = View.Sprite(go, "Locked");
-			button.lockedIcon.enabled = false;
+			LobbyMapButton button = Tile<LobbyMapButton>(go);
 			button.medals = new[] { View.Sprite(go, "MedalBasic"), View.Sprite(go, "MedalAdvanced") };
 			button.medals[0].enabled = false;
 			button.medals[1].enabled = false;
 			button.label = View.Label(go, "Label", "");
 			return go;
 		});
+	}
+
+	/// <summary>A map's tile (T) on the object, with its parts: its picture (the object's sprite), frame, the highlight
+	/// that fades in while it is selected, and the lock (hidden).</summary>
+	public static T Tile<T>(GameObject go) where T : LobbyMapButton
+	{
+		T tile = go.Add<T>();
+		tile.backgroundSprite = go.GetComponent<UISprite>();
+		tile.frame = View.Sprite(go, "Frame");
+		tile.selectSprite = View.Sprite(go, "Select");
+		tile.selectSprite.alpha = 0f;
+		tile.selectAlpha = View.Fade(tile.selectSprite.gameObject, 0f, 1f);
+		tile.lockedIcon = View.Sprite(go, "Locked");
+		tile.lockedIcon.enabled = false;
+		return tile;
 	}
 
 	/// <summary>A game mode's row in the mode list.</summary>

@@ -106,13 +106,7 @@ public static class MapModes
 	/// </summary>
 	public static Hill AddHill(string name, Vector3 at, float size)
 	{
-		GameObject go = View.Obj(name);
-		go.layer = ModePrefabs.TriggerLayer;
-		go.transform.position = at;
-		BoxCollider zone = go.Add<BoxCollider>();
-		zone.center = new Vector3(0f, 1.5f, 0f);
-		zone.size = new Vector3(size, 3f, size);
-		zone.isTrigger = true;
+		GameObject go = MapProps.Trigger(name, at, new Vector3(size, 3f, size), new Vector3(0f, 1.5f, 0f));
 		Hill hill = go.Add<Hill>();
 		View.Obj("Ring", go).Add<MeshRenderer>().sharedMaterial = View.Material("Particles/Additive");
 		return hill;
@@ -156,14 +150,8 @@ public static class MapModes
 	/// </summary>
 	private static void AddBase(GameObject parent, int slot, Vector3 at, Vector3 up)
 	{
-		GameObject go = View.Obj("Base" + (slot + 1), parent);
-		go.layer = ModePrefabs.TriggerLayer;
-		go.transform.position = at;
+		GameObject go = MapProps.Trigger("Base" + (slot + 1), at, new Vector3(3f, 3f, 3f), new Vector3(0f, 1.5f, 0f), parent);
 		go.transform.rotation = Stand(up);
-		BoxCollider zone = go.Add<BoxCollider>();
-		zone.center = new Vector3(0f, 1.5f, 0f);
-		zone.size = new Vector3(3f, 3f, 3f);
-		zone.isTrigger = true;
 		BombBase bombBase = go.Add<BombBase>();
 		bombBase.connectedPlayer = slot;
 		bombBase.explosionPrefab = ModePrefabs.Explosion;

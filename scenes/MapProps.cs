@@ -63,13 +63,17 @@ public static class MapProps
 		splash.effects = View.Obj<ParticleSystem>("Splash", pond);
 	}
 
-	/// <summary>A trigger volume, on the layer that shots and sight lines pass through.</summary>
-	private static GameObject Trigger(string name, Vector3 centre, Vector3 size)
+	/// <summary>
+	/// A trigger volume, on the layer that shots and sight lines pass through: a box of that size round the object's
+	/// position, or round centre in the object's own space.
+	/// </summary>
+	internal static GameObject Trigger(string name, Vector3 at, Vector3 size, Vector3 centre = default(Vector3), GameObject parent = null)
 	{
-		GameObject go = View.Obj(name);
-		go.layer = ModePrefabs.TriggerLayer;
-		go.transform.position = centre;
+		GameObject go = View.Obj(name, parent);
+		go.layer = View.IgnoreRaycastLayer;
+		go.transform.position = at;
 		BoxCollider box = go.Add<BoxCollider>();
+		box.center = centre;
 		box.size = size;
 		box.isTrigger = true;
 		return go;
@@ -101,13 +105,7 @@ public static class MapProps
 	/// </summary>
 	private static JumpPad JumpPad(Vector3 at, Vector3 targetOffset, float jumpHeight, float magicNumber)
 	{
-		GameObject go = View.Obj("JumpPad");
-		go.layer = ModePrefabs.TriggerLayer;
-		go.transform.position = at;
-		BoxCollider zone = go.Add<BoxCollider>();
-		zone.center = new Vector3(0f, 0.3f, 0f);
-		zone.size = new Vector3(2f, 0.6f, 2f);
-		zone.isTrigger = true;
+		GameObject go = Trigger("JumpPad", at, new Vector3(2f, 0.6f, 2f), new Vector3(0f, 0.3f, 0f));
 		View.Obj("Model", go).Add<MeshRenderer>().sharedMaterial = View.Material();
 		JumpPad pad = go.Add<JumpPad>();
 		pad.soundEffect = new AudioClipContainer { clip = View.Clip("JumpPad", 0.5f) };
@@ -121,7 +119,7 @@ public static class MapProps
 	}
 
 	/// <summary>An off-mesh link for the bots from one point to another (its end is its child).</summary>
-	private static T Link<T>(string name, Vector3 from, Vector3 to) where T : NodeLink2
+	internal static T Link<T>(string name, Vector3 from, Vector3 to) where T : NodeLink2
 	{
 		GameObject go = View.Obj(name);
 		go.transform.position = from;

@@ -29,9 +29,12 @@ public static class MapScene
 		game.Add<NetView>();
 
 		Hill centreHill = null;
+		Vector3 trainingOrigin = Vector3.zero, trainingScale = Vector3.one;
 		if (name == MapSpin.Name)
 		{
 			MapSpin.Build();
+			trainingOrigin = MapSpin.TrainingOrigin;
+			trainingScale = MapSpin.TrainingScale;
 		}
 		else
 		{
@@ -58,8 +61,7 @@ public static class MapScene
 		GameObject cover = View.Obj("JoinMidgameTransition", ui);
 		cover.Add<UISprite>().alpha = 0f;
 		cover.Add<JoinMidgameTransition>();
-		TrainingView.Map(name, ui);
-		if (name == MapSpin.Name) MapSpin.FitTraining();
+		TrainingView.Map(ui, trainingOrigin, trainingScale);
 	}
 
 	/// <summary>

@@ -109,12 +109,7 @@ public static class MapSpin
 	/// </summary>
 	private static void Tunnel()
 	{
-		GameObject go = View.Obj("SpinGravity");
-		go.layer = ModePrefabs.TriggerLayer;
-		BoxCollider zone = go.Add<BoxCollider>();
-		zone.size = new Vector3(2f * HoleX, 2f * Radius, 2f * HoleZ);
-		zone.isTrigger = true;
-		go.Add<SpinGravity>();
+		MapProps.Trigger("SpinGravity", Vector3.zero, new Vector3(2f * HoleX, 2f * Radius, 2f * HoleZ)).Add<SpinGravity>();
 
 		// A link starts over the hole's edge (a bot slows down as it nears a link's start, so it must already be
 		// falling there) and ends beside the hole on the other side.
@@ -125,12 +120,7 @@ public static class MapSpin
 
 	private static void TunnelLink(string name, Vector3 from, Vector3 to)
 	{
-		GameObject go = View.Obj(name);
-		go.transform.position = from;
-		GameObject end = View.Obj("End", go);
-		end.transform.position = to;
-		AIJumpDownLink link = go.Add<AIJumpDownLink>();
-		link.end = end.transform;
+		AIJumpDownLink link = MapProps.Link<AIJumpDownLink>(name, from, to);
 		link.jump = false;
 		link.isSpinTunnel = true;
 	}
@@ -185,32 +175,15 @@ public static class MapSpin
 	private static void FallCatchers()
 	{
 		const float far = 40f, size = 200f;
-		FallCatcher("FallCatcherOver", new Vector3(0f, far, 0f), new Vector3(size, 2f, size));
-		FallCatcher("FallCatcherUnder", new Vector3(0f, -far, 0f), new Vector3(size, 2f, size));
-		FallCatcher("FallCatcherNorth", new Vector3(0f, 0f, Length + far), new Vector3(size, size, 2f));
-		FallCatcher("FallCatcherSouth", new Vector3(0f, 0f, -Length - far), new Vector3(size, size, 2f));
-	}
-
-	private static void FallCatcher(string name, Vector3 centre, Vector3 size)
-	{
-		GameObject go = View.Obj(name);
-		go.layer = ModePrefabs.TriggerLayer;
-		go.transform.position = centre;
-		BoxCollider box = go.Add<BoxCollider>();
-		box.size = size;
-		box.isTrigger = true;
-		go.Add<FallCatcher>();
+		MapProps.Trigger("FallCatcherOver", new Vector3(0f, far, 0f), new Vector3(size, 2f, size)).Add<FallCatcher>();
+		MapProps.Trigger("FallCatcherUnder", new Vector3(0f, -far, 0f), new Vector3(size, 2f, size)).Add<FallCatcher>();
+		MapProps.Trigger("FallCatcherNorth", new Vector3(0f, 0f, Length + far), new Vector3(size, size, 2f)).Add<FallCatcher>();
+		MapProps.Trigger("FallCatcherSouth", new Vector3(0f, 0f, -Length - far), new Vector3(size, size, 2f)).Add<FallCatcher>();
 	}
 
 	/// <summary>
-	/// Training's objects (TrainingView.Map lays them out for a floor at height 0, 32 wide) moved onto the top of the
-	/// wheel and drawn in to the band's width: the player at the south, the dummies' routes across the band before them.
+	/// Where training's objects go (TrainingView.Map lays them out for a floor at height 0, 32 wide): onto the top of
+	/// the wheel, drawn in to the band's width; the player at the south, the dummies' routes across the band before them.
 	/// </summary>
-	public static void FitTraining()
-	{
-		GameObject training = GameObject.Find("/Training");
-		if (training == null) return;
-		training.transform.position = new Vector3(0f, Radius, 0f);
-		training.transform.localScale = new Vector3(0.6f, 1f, 1f);
-	}
+	public static readonly Vector3 TrainingOrigin = new Vector3(0f, Radius, 0f), TrainingScale = new Vector3(0.6f, 1f, 1f);
 }

@@ -5,9 +5,6 @@ using UnityEngine;
 
 public static class ModePrefabs
 {
-	/// <summary>Triggers sit on the "Ignore Raycast" layer, out of the way of shots, sight lines and ground probes.</summary>
-	public const int TriggerLayer = 2;
-
 	private static GameObject _funPickup, _funWeapon, _bombPickup, _coin, _explosion, _elevatorPlatform, _bear;
 
 	/// <summary>The fun of Capture the Fun: its holder scores by the second.</summary>
@@ -89,7 +86,7 @@ public static class ModePrefabs
 	private static GameObject Pickup(string name, string sprite)
 	{
 		GameObject go = View.Obj(name);
-		go.layer = TriggerLayer;
+		go.layer = View.IgnoreRaycastLayer;
 		Rigidbody body = go.Add<Rigidbody>();
 		body.isKinematic = true;
 		body.useGravity = false;
@@ -100,7 +97,7 @@ public static class ModePrefabs
 		pickup.spriteName = sprite;
 		pickup.pickUpSound = new AudioClipContainer { clip = View.Clip(name + "PickUp", 0.5f) };
 		GameObject model = View.Obj("Model", go);
-		model.layer = TriggerLayer;
+		model.layer = View.IgnoreRaycastLayer;
 		model.Add<MeshRenderer>().sharedMaterial = View.Material();
 		return go;
 	}
@@ -108,22 +105,6 @@ public static class ModePrefabs
 	/// <summary>A weapon that hits along the aim ray, paced by its animator's Shoot and Reload states.</summary>
 	private static GameObject Weapon(string name)
 	{
-		GameObject go = View.Obj(name);
-		go.transform.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
-		WeaponProperties properties = go.Add<WeaponProperties>();
-		StringProperty guiName = name;
-		guiName.type = PlayerPropertyTypes.Overwrite;
-		properties.weaponProperties.weapon.guiName = guiName;
-		StringProperty logName = name;
-		logName.type = PlayerPropertyTypes.Overwrite;
-		properties.weaponProperties.killLoggingName = logName;
-		Animator animator = go.Add<Animator>();
-		animator.states.Add(new AnimatorStateSetting("Shoot", 0.3f));
-		animator.states.Add(new AnimatorStateSetting("Reload", 1f));
-		WeaponAnimator weaponAnimator = go.Add<WeaponAnimator>();
-		weaponAnimator.noShootTrigger = true;
-		weaponAnimator.hasWeaponSwitchTriggers = false;
-		weaponAnimator.ShakeInfo = new WeaponAnimator.WeaponShakeInfo();
-		return go;
+		return WeaponPrefabs.WeaponRoot(name).gameObject;
 	}
 }

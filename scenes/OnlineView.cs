@@ -27,8 +27,7 @@ public static class OnlineView
 		online.selectOnStart = online.matchmakingButton.gameObject;
 		online.KickedReturnDefaultbutton = online.matchmakingButton.gameObject;
 		// "Creating the room...", "Joining...": shown at once with its spinner, faded out when the answer comes.
-		online.notification = Common.Notification(go, "OnlineNotification");
-		online.notification.GetComponent<UIWidget>().depth = 40;
+		online.notification = Common.Notification(go, "OnlineNotification", 40);
 		Browser(go, lobby);
 
 		// The windows lie over the whole lobby (not inside the online menu, which hides itself in a room).
@@ -75,7 +74,8 @@ public static class OnlineView
 		lobby.lobbyBrowserCreateButton = create;
 	}
 
-	private static UIToggle Toggle(GameObject parent, string name, string text)
+	/// <summary>A checkbox that a click flips; "(ON)" shows while it is on.</summary>
+	internal static UIToggle Toggle(GameObject parent, string name, string text)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider), typeof(UIKeyNavigation));
 		UIToggle toggle = go.Add<UIToggle>();

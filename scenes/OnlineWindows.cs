@@ -12,7 +12,7 @@ public static class OnlineWindows
 	/// <summary>The room creation window, opened by CREATE ROOM (or the browser's create button, or HOST GAME).</summary>
 	public static OnlineOptions CreateRoom(GameObject ui)
 	{
-		GameObject go = Window(ui, "OnlineOptions", 20);
+		GameObject go = View.Window(ui, "OnlineOptions", 20);
 		UILabel title = View.Label(go, "Title", "CREATE ROOM");
 		title.transform.localPosition = new Vector3(0f, 420f, 0f);
 
@@ -27,12 +27,9 @@ public static class OnlineWindows
 		sizeList.Add<UIWidget>().width = 600;
 		OnlineOptionsList optionsList = sizeList.Add<OnlineOptionsList>();
 		optionsList.settingPrefab = Common.OptionRowPrefab();
-		GameObject friends = View.Obj("FriendsOnly", go, typeof(UISprite), typeof(BoxCollider));
-		friends.transform.localPosition = new Vector3(0f, -60f, 0f);
-		friends.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
-		optionsList.friendsOnly = friends.Add<UIToggle>();
-		View.Label(friends, "Label", "Friends only");
-		optionsList.friendsOnly.activeSprite = View.Label(friends, "Check", "(ON)");
+		optionsList.friendsOnly = OnlineView.Toggle(go, "FriendsOnly", "Friends only");
+		optionsList.friendsOnly.transform.localPosition = new Vector3(0f, -60f, 0f);
+		optionsList.friendsOnly.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 
 		GameObject bots = View.Obj("Bots", go);
 		bots.transform.localPosition = new Vector3(0f, -180f, 0f);
@@ -77,7 +74,7 @@ public static class OnlineWindows
 	/// <summary>The password prompt of a locked room in the lobby browser.</summary>
 	public static OnlinePasswordEntry Password(GameObject ui)
 	{
-		GameObject go = Window(ui, "OnlinePasswordEntry", 30);
+		GameObject go = View.Window(ui, "OnlinePasswordEntry", 30);
 		View.Label(go, "Title", "PASSWORD").transform.localPosition = new Vector3(0f, 120f, 0f);
 		OnlinePasswordEntry entry = go.Add<OnlinePasswordEntry>();
 		entry.serverPassword = Field(go, "Password", "Enter the room's password", 0f);
@@ -92,7 +89,7 @@ public static class OnlineWindows
 	/// <summary>The join-by-address window of JOIN LAN GAME: address, port (the window fills in 2500), join.</summary>
 	public static LobbyJoinLAN JoinLAN(GameObject ui)
 	{
-		GameObject go = Window(ui, "LobbyJoinLAN", 20);
+		GameObject go = View.Window(ui, "LobbyJoinLAN", 20);
 		View.Label(go, "Title", "JOIN LAN GAME").transform.localPosition = new Vector3(0f, 240f, 0f);
 		LobbyJoinLAN window = go.Add<LobbyJoinLAN>();
 		window.ipAddress = Field(go, "IpAddress", "IP address", 120f);
@@ -103,16 +100,6 @@ public static class OnlineWindows
 		window.port.onSubmit.Add(View.Call(window, "JoinLobby"));
 		View.Column(window.ipAddress, window.port, join);
 		return window;
-	}
-
-	/// <summary>A window: a widget of that depth that slides (in place) and fades in when it opens.</summary>
-	private static GameObject Window(GameObject ui, string name, int depth)
-	{
-		GameObject go = View.Obj(name, ui);
-		go.Add<UIWidget>().depth = depth;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
-		return go;
 	}
 
 	/// <summary>A text field with its caption (the field's label shows the value, or the hint while empty).</summary>

@@ -31,38 +31,25 @@ public static class OptionsView
 		options.primaryUserLabel = View.Label(go, "PrimaryUser", "");
 
 		// The tab buttons, in CycleTab's order; a click opens the tab, the bumpers cycle through them.
-		options.graphicsTabButton = TabButton(go, "GraphicsTabButton", "GRAPHICS", -240f, View.Call(options, "SelectGraphicsTab"));
-		options.gameTabButton = TabButton(go, "GameTabButton", "GAME", -80f, View.Call(options, "SelectGameTab"));
-		options.audioTabButton = TabButton(go, "AudioTabButton", "AUDIO", 80f, View.Call(options, "SelectAudioTab"));
-		options.controlsTabButton = TabButton(go, "ControlsTabButton", "CONTROLS", 240f, View.Call(options, "SelectControlsTab"));
-		options.graphicsTabSprite = options.graphicsTabButton.GetComponent<UISprite>();
-		options.gameTabSprite = options.gameTabButton.GetComponent<UISprite>();
-		options.audioTabSprite = options.audioTabButton.GetComponent<UISprite>();
-		options.controlsTabSprite = options.controlsTabButton.GetComponent<UISprite>();
-		options.graphicsTabSprite.color = options.tabInactiveColor;
-		options.gameTabSprite.color = options.tabInactiveColor;
-		options.audioTabSprite.color = options.tabInactiveColor;
-		options.controlsTabSprite.color = options.tabInactiveColor;
+		options.graphicsTabButton = TabButton(options, "GraphicsTabButton", "GRAPHICS", -240f, "SelectGraphicsTab", out options.graphicsTabSprite);
+		options.gameTabButton = TabButton(options, "GameTabButton", "GAME", -80f, "SelectGameTab", out options.gameTabSprite);
+		options.audioTabButton = TabButton(options, "AudioTabButton", "AUDIO", 80f, "SelectAudioTab", out options.audioTabSprite);
+		options.controlsTabButton = TabButton(options, "ControlsTabButton", "CONTROLS", 240f, "SelectControlsTab", out options.controlsTabSprite);
 		View.Label(go, "Hint", "Q / E: tabs   Esc: back").transform.localPosition = new Vector3(0f, -280f, 0f);
 
 		options.graphicsTab = Graphics(go, options);
 		options.audioTab = Audio(go, options);
-		options.gameTab = Game(go);
-		options.controlsTab = Controls(go);
-		SavedNotification(go);
+		// The game tab's list (split, names, colourblind, shake, chat, language) and the controls tab's (mouse look, key
+		// bindings, pad options) make their rows when the window opens them.
+		GameObject settingRow = Common.OptionRowPrefab();
+		GameObject checkboxRow = Common.CheckboxRowPrefab("On", "ON", RowHeight);
+		options.gameTab = ListTab<ConventionModeOptions>(go, "GameTab", settingRow, checkboxRow).gameObject;
+		ControlOptions controls = ListTab<ControlOptions>(go, "ControlsTab", settingRow, checkboxRow);
+		controls.buttonPrefab = Common.ButtonRowPrefab(RowHeight);
+		options.controlsTab = controls.gameObject;
+		// "Graphics saved": shown at its tween's start, faded out by playing it forward.
+		Common.Notification(go, "SavedNotification", hidden: false, spinner: false).transform.localPosition = new Vector3(0f, -230f, 0f);
 		return options;
-	}
-
-	/// <summary>"Graphics saved": shown at its tween's start, faded out by playing it forward.</summary>
-	private static void SavedNotification(GameObject window)
-	{
-		GameObject go = View.Obj("SavedNotification", window, typeof(UIWidget));
-		go.transform.localPosition = new Vector3(0f, -230f, 0f);
-		QuadrantNotification notification = go.Add<QuadrantNotification>();
-		notification.alpha = View.Fade(go, 1f, 0f);
-		notification.scale = View.Scale(go);
-		notification.label = View.Label(go, "Label", "");
-		notification.sprite = View.Sprite(go, "Background");
 	}
 
 	/// <summary>Graphics: a change here waits for a save, asked for on leaving the tab or closing the window (the field of
@@ -100,38 +87,28 @@ public static class OptionsView
 		return tab;
 	}
 
-	/// <summary>Game: the list of game options (split, names, colourblind, shake, chat, language), built when the window
-	/// opens.</summary>
-	private static GameObject Game(GameObject window)
+	/// <summary>A tab whose list (T) makes its rows from the prefabs when the tab is shown.</summary>
+	private static T ListTab<T>(GameObject window, string name, GameObject settingRow, GameObject checkboxRow) where T : OptionsList
 	{
-		GameObject tab = View.Obj("GameTab", window);
+		GameObject tab = View.Obj(name, window);
 		tab.transform.localPosition = new Vector3(0f, TopRow, 0f);
 		tab.Add<UIWidget>().width = RowWidth;
-		ConventionModeOptions list = tab.Add<ConventionModeOptions>();
-		list.settingPrefab = Common.OptionRowPrefab();
-		list.checkboxPrefab = CheckboxRowPrefab();
-		return tab;
+		T list = tab.Add<T>();
+		list.settingPrefab = settingRow;
+		list.checkboxPrefab = checkboxRow;
+		return list;
 	}
 
-	/// <summary>Controls: mouse look, key bindings, pad options, built when the tab is shown.</summary>
-	private static GameObject Controls(GameObject window)
+	/// <summary>A tab's button, whose click runs the window's select method, and its sprite, in the inactive colour (the
+	/// window colours the open tab's).</summary>
+	private static UIButton TabButton(GraphicsOptions options, string name, string text, float x, string select, out UISprite sprite)
 	{
-		GameObject tab = View.Obj("ControlsTab", window);
-		tab.transform.localPosition = new Vector3(0f, TopRow, 0f);
-		tab.Add<UIWidget>().width = RowWidth;
-		ControlOptions list = tab.Add<ControlOptions>();
-		list.settingPrefab = Common.OptionRowPrefab();
-		list.checkboxPrefab = CheckboxRowPrefab();
-		list.buttonPrefab = ButtonRowPrefab();
-		return tab;
-	}
-
-	private static UIButton TabButton(GameObject window, string name, string text, float x, EventDelegate onClick)
-	{
-		UIButton button = View.Button(window, name, text, onClick);
+		UIButton button = View.Button(options.gameObject, name, text, View.Call(options, select));
 		button.transform.localPosition = new Vector3(x, 250f, 0f);
 		// Tabs are switched with the bumpers (or a click), not reached with the arrows.
 		button.GetComponent<UIKeyNavigation>().enabled = false;
+		sprite = button.GetComponent<UISprite>();
+		sprite.color = options.tabInactiveColor;
 		return button;
 	}
 
@@ -171,45 +148,10 @@ public static class OptionsView
 	/// <summary>A checkbox row: Return flips it; "ON" shows while it is on.</summary>
 	private static CheckboxSetting Checkbox(GameObject tab, string name, string description, int index)
 	{
-		CheckboxSetting setting = CheckboxRow(tab, name);
+		CheckboxSetting setting = Common.CheckboxRow(tab, name, "On", "ON", RowHeight);
 		setting.description.text = description;
 		Place(setting, index);
 		return setting;
-	}
-
-	private static CheckboxSetting CheckboxRow(GameObject parent, string name)
-	{
-		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
-		go.GetComponent<UISprite>().height = RowHeight;
-		CheckboxSetting setting = go.Add<CheckboxSetting>();
-		setting.myButtonBackground = go.Add<UIButton>();
-		setting.description = View.Label(go, "Description", "");
-		setting.toggle = View.Obj<UIToggle>("Check", go);
-		setting.toggle.activeSprite = View.Label(setting.toggle.gameObject, "On", "ON");
-		setting.toggle.onChange.Add(View.Call(setting, "ToggleValue"));
-		go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
-		return setting;
-	}
-
-	/// <summary>The option lists' checkbox row (OptionsList.AddCheckbox flips it on a click of the row).</summary>
-	private static GameObject CheckboxRowPrefab()
-	{
-		return Engine.Asset(() => CheckboxRow(null, "CheckboxRow").gameObject);
-	}
-
-	/// <summary>The option lists' button row: its description is its text; Return presses it.</summary>
-	private static GameObject ButtonRowPrefab()
-	{
-		return Engine.Asset(() =>
-		{
-			GameObject go = View.Obj("ButtonRow", null, typeof(UISprite), typeof(BoxCollider));
-			go.GetComponent<UISprite>().height = RowHeight;
-			OptionListButton row = go.Add<OptionListButton>();
-			row.description = View.Label(go, "Description", "");
-			go.Add<UIButton>().onClick.Add(View.Call(row, "Press"));
-			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
-			return go;
-		});
 	}
 
 	/// <summary>The announcer, on the kept AudioManager (where the options find it): two voice packs, each with a start

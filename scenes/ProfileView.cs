@@ -11,14 +11,12 @@ public static class ProfileView
 	/// a score row of the scoreboard or the end screen opens.</summary>
 	public static void Controls(GameObject ui)
 	{
+		GameObject settingRow = SettingRowPrefab();
 		KeyBindingMenu keyMenu = KeyBindings(ui);
-		Presets(ui);
-		Options(ui);
+		Presets(ui, settingRow);
+		Options(ui, settingRow, Common.ButtonRowPrefab(), CheckboxRowPrefab());
 
-		GameObject custom = View.Obj("ControlCustomisation", ui);
-		custom.Add<UIWidget>().depth = 12;
-		View.Move(custom);
-		View.Fade(custom, 0f, 1f);
+		GameObject custom = View.Window(ui, "ControlCustomisation", 12);
 		ControlCustomisation customisation = custom.Add<ControlCustomisation>();
 		customisation.titleBackgroundSprite = View.Sprite(custom, "TitleBar");
 		View.Label(customisation.titleBackgroundSprite.gameObject, "Title", "CONTROLS");
@@ -36,20 +34,18 @@ public static class ProfileView
 	/// controller presets) set up a controller, and the preset window is the lobby's "control customisation" submenu.</summary>
 	public static void Lobby(GameObject ui, LobbyController lobby)
 	{
+		GameObject settingRow = SettingRowPrefab(), buttonRow = Common.ButtonRowPrefab(), checkboxRow = CheckboxRowPrefab();
 		KeyBindingMenu keys = KeyBindings(ui);
-		Presets(ui);
-		Editor(ui, keys);
-		Options(ui);
+		Presets(ui, settingRow);
+		Editor(ui, keys, settingRow, buttonRow, checkboxRow);
+		Options(ui, settingRow, buttonRow, checkboxRow);
 	}
 
 	/// <summary>The profile editor: name, level, the option rows (ragdoll, favourite weapon, skins, controls), and
 	/// confirm / back / delete. It hides itself when it wakes; the lobby opens it (CustomiseProfile.Activate).</summary>
-	private static void Editor(GameObject ui, KeyBindingMenu keys)
+	private static void Editor(GameObject ui, KeyBindingMenu keys, GameObject settingRow, GameObject buttonRow, GameObject checkboxRow)
 	{
-		GameObject go = View.Obj("CustomiseProfile", ui);
-		go.Add<UIWidget>().depth = 20;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "CustomiseProfile", 20);
 
 		UISprite titleBar = View.Sprite(go, "TitleBar");
 		titleBar.transform.localPosition = new Vector3(0f, 330f, 0f);
@@ -76,9 +72,9 @@ public static class ProfileView
 		list.transform.localPosition = new Vector3(0f, 100f, 0f);
 		list.Add<UIWidget>().width = 600;
 		ProfileOptionsList options = list.Add<ProfileOptionsList>();
-		options.settingPrefab = SettingRowPrefab();
-		options.buttonPrefab = ButtonRowPrefab();
-		options.checkboxPrefab = CheckboxRowPrefab();
+		options.settingPrefab = settingRow;
+		options.buttonPrefab = buttonRow;
+		options.checkboxPrefab = checkboxRow;
 		options.skinWarning = Common.Warning(list);
 
 		// The buttons sit below the longest list of rows (six rows of 100 and 10 apart).
@@ -126,12 +122,9 @@ public static class ProfileView
 
 	/// <summary>A joined slot's options: for a bot its name, difficulty (and team), for a player what the room
 	/// allows. It hides itself when it starts.</summary>
-	private static void Options(GameObject ui)
+	private static void Options(GameObject ui, GameObject settingRow, GameObject buttonRow, GameObject checkboxRow)
 	{
-		GameObject go = View.Obj("PlayerOptions", ui);
-		go.Add<UIWidget>().depth = 20;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "PlayerOptions", 20);
 		UISprite titleBar = View.Sprite(go, "TitleBar");
 		titleBar.transform.localPosition = new Vector3(0f, 200f, 0f);
 		UILabel playerName = View.Label(titleBar.gameObject, "PlayerName", "");
@@ -141,9 +134,9 @@ public static class ProfileView
 		GameObject list = View.Obj("Options", go);
 		list.Add<UIWidget>().width = 500;
 		PlayerOptionsOptionsList options = list.Add<PlayerOptionsOptionsList>();
-		options.settingPrefab = SettingRowPrefab();
-		options.buttonPrefab = ButtonRowPrefab();
-		options.checkboxPrefab = CheckboxRowPrefab();
+		options.settingPrefab = settingRow;
+		options.buttonPrefab = buttonRow;
+		options.checkboxPrefab = checkboxRow;
 
 		GameObject field = View.Obj("BotName", go, typeof(UISprite), typeof(BoxCollider));
 		field.transform.localPosition = new Vector3(0f, 120f, 0f);
@@ -172,10 +165,7 @@ public static class ProfileView
 	/// and save / reset / back. It hides itself when it wakes.</summary>
 	public static KeyBindingMenu KeyBindings(GameObject ui)
 	{
-		GameObject go = View.Obj("KeyBindingMenu", ui);
-		go.Add<UIWidget>().depth = 25;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "KeyBindingMenu", 25);
 		View.Label(go, "Title", "KEY BINDINGS");
 		KeyBindingMenu menu = go.Add<KeyBindingMenu>();
 		menu.presetSetting = Common.OptionRow(go, "Preset", "Preset");
@@ -219,17 +209,14 @@ public static class ProfileView
 
 	/// <summary>The controller preset window: the preset row and the pad diagram whose labels follow the preset
 	/// (360, PS4 and Xbox One layouts, and the four-axis legacy sticks). It hides itself when it wakes.</summary>
-	private static void Presets(GameObject ui)
+	private static void Presets(GameObject ui, GameObject settingRow)
 	{
-		GameObject go = View.Obj("ControlPresetMenu", ui);
-		go.Add<UIWidget>().depth = 25;
-		View.Move(go);
-		View.Fade(go, 0f, 1f);
+		GameObject go = View.Window(ui, "ControlPresetMenu", 25);
 		View.Label(go, "Title", "CONTROLLER PRESETS");
 		GameObject list = View.Obj("Presets", go);
 		list.Add<UIWidget>().width = 600;
 		ControlPresetOptionsList presets = list.Add<ControlPresetOptionsList>();
-		presets.settingPrefab = SettingRowPrefab();
+		presets.settingPrefab = settingRow;
 
 		Diagram(go, "360", out presets.container360, out presets.leftTriggerLabel360, out presets.rightTriggerLabel360,
 			out presets.leftStickLabel360, out presets.rightStickLabel360);
@@ -284,47 +271,16 @@ public static class ProfileView
 		return toggle;
 	}
 
-	/// <summary>The option lists' setting row: Left and Right change its value; its button shows the highlight
-	/// (the player options highlight their first row through it).</summary>
-	public static GameObject SettingRowPrefab()
+	/// <summary>The option lists' setting row (Common's option row): Left and Right change its value; its button shows
+	/// the highlight (the player options highlight their first row through it).</summary>
+	private static GameObject SettingRowPrefab()
 	{
-		return Engine.Asset(() =>
-		{
-			OptionListSetting row = Common.OptionRow(null, "SettingRow");
-			row.Add<UIButton>();
-			return row.gameObject;
-		});
-	}
-
-	/// <summary>The option lists' button row: a description that is the button's text; a click runs its action.</summary>
-	public static GameObject ButtonRowPrefab()
-	{
-		return Engine.Asset(() =>
-		{
-			GameObject go = View.Obj("ButtonRow", null, typeof(UISprite), typeof(BoxCollider));
-			OptionListButton row = go.Add<OptionListButton>();
-			row.description = View.Label(go, "Description", "");
-			go.Add<UIButton>().onClick.Add(View.Call(row, "Press"));
-			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
-			return go;
-		});
+		return Common.OptionRowPrefab("SettingRow", typeof(UIButton));
 	}
 
 	/// <summary>The option lists' checkbox row: a click on the row flips the box, whose change runs the setting.</summary>
-	public static GameObject CheckboxRowPrefab()
+	private static GameObject CheckboxRowPrefab()
 	{
-		return Engine.Asset(() =>
-		{
-			GameObject go = View.Obj("CheckboxRow", null, typeof(UISprite), typeof(BoxCollider));
-			CheckboxSetting row = go.Add<CheckboxSetting>();
-			row.myButtonBackground = go.Add<UIButton>();
-			row.description = View.Label(go, "Description", "");
-			row.toggle = View.Obj<UIToggle>("Check", go);
-			// The tick, shown while the box is on.
-			row.toggle.activeSprite = View.Label(row.toggle.gameObject, "Tick", "On");
-			row.toggle.onChange.Add(View.Call(row, "ToggleValue"));
-			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
-			return go;
-		});
+		return Common.CheckboxRowPrefab("Tick", "On");
 	}
 }

@@ -47,9 +47,10 @@ public static class TrainingView
 	/// Museum's vent) looking north; six routes cross the arena's south half in front of them, each dummy walking from
 	/// one side to the other and back (clear of the Museum's elevator and balcony). The basic mission takes every second
 	/// route from the last, the advanced and endless missions all six; the last route is the farthest, so the dummies
-	/// of the basic mission come nearer one by one and never walk behind the bodies of the ones before.
+	/// of the basic mission come nearer one by one and never walk behind the bodies of the ones before. The layout is for
+	/// a floor at height 0, 32 wide; the whole is then moved to origin and scaled (a map of another shape fits it in).
 	/// </summary>
-	public static void Map(string name, GameObject ui)
+	public static void Map(GameObject ui, Vector3 origin, Vector3 scale)
 	{
 		GameObject training = View.Obj("Training");
 		training.SetActive(LobbyController.trainingMode);
@@ -70,6 +71,8 @@ public static class TrainingView
 			Waypoint(set, "Start", new Vector3(9f * side, 1.05f, lanes[i]));
 			Waypoint(set, "End", new Vector3(-9f * side, 1.05f, lanes[i]));
 		}
+		training.transform.position = origin;
+		training.transform.localScale = scale;
 	}
 
 	/// <summary>In training the pause menu shows its restart button, under resume and over the controls.</summary>

@@ -5,6 +5,10 @@ using UnityEngine;
 
 public static class View
 {
+	/// <summary>The "Ignore Raycast" layer: triggers and projectiles sit on it, out of the way of shots, sight lines and
+	/// ground probes.</summary>
+	public const int IgnoreRaycastLayer = 2;
+
 	/// <summary>A GameObject under a parent (or at the root) with components added in order.</summary>
 	public static GameObject Obj(string name, GameObject parent = null, params Type[] components)
 	{
@@ -106,6 +110,16 @@ public static class View
 		t.duration = duration;
 		t.enabled = false;
 		return t;
+	}
+
+	/// <summary>A window: a widget of that depth that slides (in place) and fades in when it opens.</summary>
+	public static GameObject Window(GameObject parent, string name, int depth)
+	{
+		GameObject go = Obj(name, parent);
+		go.Add<UIWidget>().depth = depth;
+		Move(go);
+		Fade(go, 0f, 1f);
+		return go;
 	}
 
 	public static TweenPosition Move(GameObject go, float duration = 0.3f)

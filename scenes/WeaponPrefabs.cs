@@ -9,9 +9,6 @@ using UnityEngine;
 
 public static class WeaponPrefabs
 {
-	/// <summary>Projectiles fly on the "Ignore Raycast" layer, out of the way of shots and sight lines.</summary>
-	public const int ProjectileLayer = 2;
-
 	/// <summary>The weapons in Weapon.Index order (Blunderbuss … Wallhacker).</summary>
 	public static GameObject[] Build()
 	{
@@ -54,9 +51,7 @@ public static class WeaponPrefabs
 	private static GameObject HobbyHorse()
 	{
 		WeaponAnimator anim = Weapon("HobbyHorse", out PlayerProperties.Weapon stats, true);
-		stats.maxSteps = I(1);
-		stats.stepChargeTime = F(2f);
-		stats.minumumChargeTime = F(0.5f);
+		Charge(stats, 1, 2f, 0.5f);
 		stats.reloadTime = F(1.5f);
 		stats.maxRange = F(3f);
 		stats.maxRaduis = F(1.2f);
@@ -77,11 +72,7 @@ public static class WeaponPrefabs
 		WeaponAnimator anim = Weapon("GrenadeLauncher", out PlayerProperties.Weapon stats, false);
 		stats.reloadTime = F(1.2f);
 		stats.maxRange = F(25f);
-		ProjectileWeapon launcher = anim.Add<ProjectileWeapon>();
-		launcher.projectile = grenade;
-		launcher.projectileOrigin = Origin(anim.gameObject, "ProjectileOrigin");
-		launcher.velocity = 18f;
-		launcher.shootUpAmount = 0.15f;
+		Launcher<ProjectileWeapon>(anim, grenade, 18f, 0.15f);
 		return anim.gameObject;
 	}
 
@@ -104,9 +95,7 @@ public static class WeaponPrefabs
 	private static GameObject Chefolet()
 	{
 		WeaponAnimator anim = Weapon("Chefolet", out PlayerProperties.Weapon stats, true);
-		stats.maxSteps = I(3);
-		stats.stepChargeTime = F(0.5f);
-		stats.minumumChargeTime = F(0.5f);
+		Charge(stats, 3, 0.5f, 0.5f);
 		stats.reloadTime = F(1.5f);
 		stats.maxRange = F(25f);
 		stats.maxRaduis = F(3f);
@@ -147,16 +136,10 @@ public static class WeaponPrefabs
 	private static GameObject Crossbow(GameObject bolt)
 	{
 		WeaponAnimator anim = Weapon("Crossbow", out PlayerProperties.Weapon stats, true);
-		stats.maxSteps = I(2);
-		stats.stepChargeTime = F(0.75f);
-		stats.minumumChargeTime = F(0.5f);
+		Charge(stats, 2, 0.75f, 0.5f);
 		stats.reloadTime = F(1.5f);
 		stats.maxRange = F(40f);
-		CrossbowProjectileWeapon bow = anim.Add<CrossbowProjectileWeapon>();
-		bow.projectile = bolt;
-		bow.projectileOrigin = Origin(anim.gameObject, "ProjectileOrigin");
-		bow.velocity = 60f;
-		bow.shootUpAmount = 0f;
+		Launcher<CrossbowProjectileWeapon>(anim, bolt, 60f, 0f);
 		return anim.gameObject;
 	}
 
@@ -164,19 +147,12 @@ public static class WeaponPrefabs
 	private static GameObject BearBomb(GameObject bear)
 	{
 		WeaponAnimator anim = Weapon("BearBomb", out PlayerProperties.Weapon stats, true);
-		stats.maxSteps = I(1);
-		stats.stepChargeTime = F(3f);
-		stats.minumumChargeTime = F(0.5f);
+		Charge(stats, 1, 3f, 0.5f);
 		stats.reloadTime = F(2f);
 		stats.maxRange = F(20f);
 		// The crank is in the bear bomb's Awake, so it comes before the script.
 		Transform crank = View.Obj("Crank", anim.gameObject).transform;
-		BearProjectileWeapon bomb = anim.Add<BearProjectileWeapon>();
-		bomb.crank = crank;
-		bomb.projectile = bear;
-		bomb.projectileOrigin = Origin(anim.gameObject, "ProjectileOrigin");
-		bomb.velocity = 5f;
-		bomb.shootUpAmount = 0.3f;
+		Launcher<BearProjectileWeapon>(anim, bear, 5f, 0.3f).crank = crank;
 		return anim.gameObject;
 	}
 
@@ -186,11 +162,7 @@ public static class WeaponPrefabs
 		WeaponAnimator anim = Weapon("Yoyo", out PlayerProperties.Weapon stats, false);
 		stats.reloadTime = F(1f);
 		stats.maxRange = F(15f);
-		YoyoProjectileWeapon thrower = anim.Add<YoyoProjectileWeapon>();
-		thrower.projectile = yoyo;
-		thrower.projectileOrigin = Origin(anim.gameObject, "ProjectileOrigin");
-		thrower.velocity = 20f;
-		thrower.shootUpAmount = 0f;
+		Launcher<YoyoProjectileWeapon>(anim, yoyo, 20f, 0f);
 		return anim.gameObject;
 	}
 
@@ -198,9 +170,7 @@ public static class WeaponPrefabs
 	private static GameObject Wallhacker()
 	{
 		WeaponAnimator anim = Weapon("Wallhacker", out PlayerProperties.Weapon stats, true);
-		stats.maxSteps = I(1);
-		stats.stepChargeTime = F(1.5f);
-		stats.minumumChargeTime = F(1f);
+		Charge(stats, 1, 1.5f, 1f);
 		stats.reloadTime = F(2f);
 		stats.maxRange = F(200f);
 		stats.maxRaduis = F(0.4f);
@@ -223,7 +193,7 @@ public static class WeaponPrefabs
 	private static Projectile Body(string name, bool gravity, out GameObject go)
 	{
 		go = View.Obj(name);
-		go.layer = ProjectileLayer;
+		go.layer = View.IgnoreRaycastLayer;
 		// The launcher turns the projectile half round (its origin's rotation × 180° × this one): this faces it forwards.
 		go.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 		go.Add<Rigidbody>().useGravity = gravity;
@@ -340,18 +310,15 @@ public static class WeaponPrefabs
 	// ---------------------------------------------------------------- parts
 
 	/// <summary>
-	/// The weapon's root: its properties (stats over the player's base values, the name its icon, crosshair and
-	/// term are made from), its animator and WeaponAnimator, a blank model in the player's colour, and the crate a
-	/// crate mode shows it in. The shot fires at once (there is no "ShootEffect" animation event here).
+	/// The weapon's root: its properties (stats over the player's base values), its animator with the reload's half-way
+	/// point and the charge states of a weapon that charges, a blank model in the player's colour, and the crate a
+	/// crate mode shows it in.
 	/// </summary>
 	private static WeaponAnimator Weapon(string name, out PlayerProperties.Weapon stats, bool charges)
 	{
-		GameObject go = View.Obj(name);
-		go.transform.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
-		WeaponProperties properties = go.Add<WeaponProperties>();
+		WeaponAnimator anim = WeaponRoot(name);
+		WeaponProperties properties = anim.GetComponent<WeaponProperties>();
 		stats = properties.weaponProperties.weapon;
-		stats.guiName = S(name);
-		properties.weaponProperties.killLoggingName = S(name);
 		properties.weaponCratePrefab = Engine.Asset(() =>
 		{
 			GameObject crate = View.Obj(name + "Crate");
@@ -360,12 +327,9 @@ public static class WeaponPrefabs
 			return crate;
 		});
 
-		Animator animator = go.Add<Animator>();
-		animator.states.Add(new AnimatorStateSetting("Shoot", 0.3f));
-		AnimatorStateSetting reload = new AnimatorStateSetting("Reload", 1f);
+		Animator animator = anim.GetComponent<Animator>();
 		// Half-way the reload asks whether there are rounds to load (without, it waits there: one-shot reloading).
-		reload.events = new[] { new AnimationEvent { functionName = "HalfReload", time = 0.5f } };
-		animator.states.Add(reload);
+		Event(animator, "Reload", "HalfReload", 0.5f, 0);
 		if (charges)
 		{
 			// The "Charge" trigger leads into the charge's start, which runs into the loop held until the shot.
@@ -373,12 +337,29 @@ public static class WeaponPrefabs
 			animator.states.Add(new AnimatorStateSetting("ChargeStart", 0.2f, "ChargeLoop"));
 			animator.states.Add(new AnimatorStateSetting("ChargeLoop", 1f, "", true));
 		}
+		anim.coloredRenderers = new Renderer[] { Model(anim.gameObject, "Model") };
+		return anim;
+	}
 
+	/// <summary>
+	/// What every weapon's root holds (the player's and the fun's): its place in the hand, its properties with the name
+	/// its icon, crosshair and term are made from, its animator's Shoot and Reload states, and its WeaponAnimator. The
+	/// shot fires at once (there is no "ShootEffect" animation event here).
+	/// </summary>
+	internal static WeaponAnimator WeaponRoot(string name)
+	{
+		GameObject go = View.Obj(name);
+		go.transform.localPosition = new Vector3(0.3f, -0.3f, 0.5f);
+		WeaponProperties properties = go.Add<WeaponProperties>();
+		properties.weaponProperties.weapon.guiName = S(name);
+		properties.weaponProperties.killLoggingName = S(name);
+		Animator animator = go.Add<Animator>();
+		animator.states.Add(new AnimatorStateSetting("Shoot", 0.3f));
+		animator.states.Add(new AnimatorStateSetting("Reload", 1f));
 		WeaponAnimator anim = go.Add<WeaponAnimator>();
 		anim.noShootTrigger = true;
 		anim.hasWeaponSwitchTriggers = false;
 		anim.ShakeInfo = new WeaponAnimator.WeaponShakeInfo();
-		anim.coloredRenderers = new Renderer[] { Model(go, "Model") };
 		return anim;
 	}
 
@@ -394,6 +375,17 @@ public static class WeaponPrefabs
 		trail.sharedMaterial = View.Material("Particles/Alpha Blended");
 		trail.enabled = false;
 		trail.Add<WeaponSmokeTrail>();
+	}
+
+	/// <summary>The script that fires the weapon's projectile from a point at its front.</summary>
+	private static T Launcher<T>(WeaponAnimator anim, GameObject projectile, float velocity, float shootUpAmount) where T : ProjectileWeapon
+	{
+		T launcher = anim.Add<T>();
+		launcher.projectile = projectile;
+		launcher.projectileOrigin = Origin(anim.gameObject, "ProjectileOrigin");
+		launcher.velocity = velocity;
+		launcher.shootUpAmount = shootUpAmount;
+		return launcher;
 	}
 
 	/// <summary>A point at the weapon's front.</summary>
@@ -419,6 +411,14 @@ public static class WeaponPrefabs
 		s.events.CopyTo(events, 0);
 		events[s.events.Length] = e;
 		s.events = events;
+	}
+
+	/// <summary>A charging weapon's charge: how many steps, each step's time and the shortest charge that fires.</summary>
+	private static void Charge(PlayerProperties.Weapon stats, int steps, float stepTime, float minimum)
+	{
+		stats.maxSteps = I(steps);
+		stats.stepChargeTime = F(stepTime);
+		stats.minumumChargeTime = F(minimum);
 	}
 
 	// A weapon's own value replaces the player's (a literal alone would inherit it).
