@@ -326,7 +326,7 @@ public class OnlineMenu : MonoBehaviour
 		creatingRoom = true;
 		if (notification != null)
 		{
-			notification.ShowProgressSpinner(Term("Menu_Lobby_Online_CreatingRoom", "CREATING ROOM..."));
+			notification.ShowProgressSpinner(ScriptLocalization.Get("Menu_Lobby_Online_CreatingRoom"));
 		}
 
 		RoomOptions options = new RoomOptions();
@@ -404,7 +404,7 @@ public class OnlineMenu : MonoBehaviour
 		SetOnlineMenuEnabled(false);
 		if (notification != null)
 		{
-			notification.ShowProgressSpinner(Term("Menu_Lobby_OnlineMenu_Matchmaking_Searching", "SEARCHING FOR A GAME..."));
+			notification.ShowProgressSpinner(ScriptLocalization.Get("Menu_Lobby_OnlineMenu_Matchmaking_Searching"));
 		}
 		ConnectToNetwork();
 		RunCoroutine(MatchmakingRoutine());
@@ -529,7 +529,7 @@ public class OnlineMenu : MonoBehaviour
 		{
 			return;
 		}
-		Instance.notification.ShowProgressSpinner(Term("Menu_Lobby_Online_Joining", "JOINING..."));
+		Instance.notification.ShowProgressSpinner(ScriptLocalization.Get("Menu_Lobby_Online_Joining"));
 	}
 
 	/// <summary>
@@ -652,14 +652,5 @@ public class OnlineMenu : MonoBehaviour
 		{
 			titleLabel.text = ScriptLocalization.Menu_Lobby_Title_LAN;
 		}
-	}
-
-	/// <summary>
-	/// The term's translation, or the English text while the term is missing from the sheet.
-	/// </summary>
-	private static string Term(string term, string english)
-	{
-		string translation = ScriptLocalization.Get(term);
-		return (string.IsNullOrEmpty(translation) || translation == term) ? english : translation;
 	}
 }
