@@ -25,6 +25,8 @@ public class CrossbowProjectileWeapon : ProjectileWeapon
     
 	public override void Charge(Player player, float chargeStartTime)
     {
+	    // The model is pooled and moves from player to player: the beam is the charging player's.
+	    _weapon = player.Weapon;
 	    // The beam is reset to two points, start and end, before every charge, including for
 	    // remote players.
 	    _beamPoints.Clear();

@@ -124,7 +124,7 @@ public class GameSystemAnalytics : MonoBehaviour
         if (NetworkManager.IsAuthority)
         {
             int playersOn = GameSystem.Instance.players.Length;
-            string serverType = NetworkManager.InRoom ? (NetworkManager.UsePhoton ? "LAN" : "Online") : "Offline";
+            string serverType = NetworkManager.InRoom ? (NetworkManager.UsePhoton ? "Online" : "LAN") : "Offline";
 
 		        GA.API.Design.NewEvent("GameMode:Begin:" + GameSystem.gameMode.info.LoggingName+ ":" + serverType + ":" + playersOn + "Players", playersOn);
 		        GA.API.Design.NewEvent("GameMode:BeginOn:" + serverType + ":" + playersOn + "Players", playersOn);

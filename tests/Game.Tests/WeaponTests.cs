@@ -123,6 +123,35 @@ namespace Game.Tests
 			Assert.True(alice.Weapon.NeedsReload);
 		}
 
+		[Fact]
+		public void APooledCrossbowBeamHitsAsThePlayerWhoChargesIt()
+		{
+			Player[] players = StartMatch("Garden", Mode<DeathMatch>(), false, info => info.score.score = 20, "Alice", "Bob", "Carl");
+			Player alice = players[0], bob = players[1], carl = players[2];
+			// Bob holds every pooled crossbow model once and puts it away; Alice then gets one of his.
+			for (int i = 0; i < 5; i++)
+			{
+				bob.Weapon.SetWeapon((int)Weapon.Index.Crossbow);
+				Run("wait 0.2");
+				bob.Weapon.SetWeapon((int)Weapon.Index.Blunderbuss);
+				Run("wait 0.2");
+			}
+			alice.Weapon.SetWeapon((int)Weapon.Index.Crossbow);
+			Run("wait 1.5");
+			bob.transform.position = new Vector3(10f, 1.05f, 10f);
+			Place(alice, new Vector3(0f, 0f, -4f), carl, new Vector3(3f, 0f, -4f));
+			alice.transform.rotation = Quaternion.LookRotation(Vector3.forward);
+
+			// The bolt flies off; Carl steps into the beam that trails it back to the crossbow.
+			Run("hold Mouse0", "wait 1", "release Mouse0", "wait 0.05");
+			carl.transform.position = new Vector3(0f, 1.05f, -2.5f);
+			Run("wait 0.2");
+
+			Assert.Equal(1, carl.deaths);
+			Assert.Equal(1, alice.kills);
+			Assert.Equal(0, bob.kills);
+		}
+
 		// ---------------------------------------------------------------- helpers
 
 		/// <summary>Stands the shooter on the ground at one point looking straight at the target, who stands at another.</summary>
