@@ -51,8 +51,16 @@ public static class LobbyScene
 		{
 			b.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Horizontal;
 		}
+		// Convention settings hide BOTS (LobbyController.ShowBotSettings): Down from GAME SETTINGS goes on to LOBBY SETTINGS.
+		if (!LobbyController.ShowBotSettings)
+		{
+			lobby.gameSettings.GetComponent<UIKeyNavigation>().onDown = lobby.lobbySettings.gameObject;
+			lobby.lobbySettings.GetComponent<UIKeyNavigation>().onUp = lobby.gameSettings.gameObject;
+		}
 		lobby.exitButton = View.Button(menu, "Exit", "BACK", View.Call(lobby, "ShowExitPrompt"));
 		lobby.exitButton.GetComponent<UIKeyNavigation>().enabled = false;
+		// The convention build moves this widget into the room the hidden exit button leaves.
+		lobby.unslotButton = View.Obj<UIWidget>("Unslot", menu);
 
 		GameObject countdown = View.Obj("Countdown", ui);
 		countdown.Add<UISprite>().alpha = 0f;

@@ -153,6 +153,10 @@ public static class MapScene
 		GameObject count = View.Obj("Count", go);
 		info.counterDescription = View.Label(count, "CounterDescription", "");
 		info.counter = View.Label(count, "Counter", "");
+		// Convention settings count down here instead (StartGameInfo.Awake shows it).
+		info.conventionCountdown = View.Obj("ConventionCountdown", go);
+		info.conventionCounter = View.Label(info.conventionCountdown, "Counter", "");
+		info.conventionCountdown.SetActive(false);
 	}
 
 	/// <summary>"NAME wins!" over the winner's view, for the 4.5 s before the end screen.</summary>
@@ -282,6 +286,7 @@ public static class MapScene
 		pause.quitLabel = lobby.GetComponentInChildren<UILabel>();
 		UIButton restart = View.Button(go, "Restart", "Restart", View.Call(pause, "RestartLevel"));
 		pause.restartButton = restart.gameObject;
+		restart.GetComponentInChildren<UILabel>().Add<I2.Loc.Localize>();
 		restart.gameObject.SetActive(false);
 		UIButton quit = View.Button(go, "Quit", "Quit the game", View.Call(pause, "Quit"));
 		pause.exitGameButton = quit.gameObject;

@@ -1,8 +1,9 @@
 // The start: registers the scenes and prefabs (scenes/Scenes.cs), runs the engine stand-in from scene 0 and drives
 // it with the commands of an input script (the file named by the first argument, else standard input):
 //   wait SECONDS | press KEY | hold KEY | release KEY | type TEXT | screen | quit
-//   pad N press|hold|release CONTROL | pad N stick LEFT|RIGHT X Y
-// KEY is a KeyCode name, CONTROL an InputControlType name. At the end of the commands the run quits.
+//   pad N press|hold|release CONTROL... | pad N stick LEFT|RIGHT X Y
+// KEY is a KeyCode name, CONTROL an InputControlType name; several CONTROLs act in the same frame. At the end of the
+// commands the run quits. A first argument --convention starts the convention build: the scenes without MainMenu.
 using System;
 using System.Globalization;
 using System.IO;
@@ -12,9 +13,11 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		bool convention = args.Length > 0 && args[0] == "--convention";
+		if (convention) args = args[1..];
 		TextReader input = args.Length > 0 ? File.OpenText(args[0]) : Console.In;
 		Debug.OnLog += (type, text) => Console.WriteLine("[" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "] " + (type == LogType.Log ? "" : type + ": ") + text);
-		Scenes.Register();
+		Scenes.Register(!convention);
 		Engine.LoadScene(0);
 		string line;
 		while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
@@ -102,25 +105,25 @@ public static class Program
 			Engine.RunFrame();
 			return;
 		}
-		InControl.InputControlType control = (InControl.InputControlType)Enum.Parse(typeof(InControl.InputControlType), w[3], true);
+		InControl.InputControlType[] controls = Array.ConvertAll(w[3..], c => (InControl.InputControlType)Enum.Parse(typeof(InControl.InputControlType), c, true));
 		switch (w[2])
 		{
 			case "press":
-				InControl.StandInGamepads.Hold(n, control);
+				foreach (var control in controls) InControl.StandInGamepads.Hold(n, control);
 				Engine.RunFrame();
-				InControl.StandInGamepads.Release(n, control);
+				foreach (var control in controls) InControl.StandInGamepads.Release(n, control);
 				Engine.RunFrame();
 				break;
 			case "hold":
-				InControl.StandInGamepads.Hold(n, control);
+				foreach (var control in controls) InControl.StandInGamepads.Hold(n, control);
 				Engine.RunFrame();
 				break;
 			case "release":
-				InControl.StandInGamepads.Release(n, control);
+				foreach (var control in controls) InControl.StandInGamepads.Release(n, control);
 				Engine.RunFrame();
 				break;
 			default:
-				throw new FormatException("pad N press|hold|release CONTROL or pad N stick LEFT|RIGHT X Y");
+				throw new FormatException("pad N press|hold|release CONTROL... or pad N stick LEFT|RIGHT X Y");
 		}
 	}
 

@@ -4,13 +4,14 @@ using UnityEngine;
 
 public static class Scenes
 {
-	public static void Register()
+	/// <summary>Without the main menu, as the game's convention build leaves it out: the later scenes move up an index.</summary>
+	public static void Register(bool mainMenu = true)
 	{
 		Engine.ClearScenes();
 		LobbyPrefabs.Register();
 		MatchPrefabs.Register();
 		Engine.RegisterScene("Splash", MenuScenes.Splash);
-		Engine.RegisterScene("MainMenu", MenuScenes.MainMenu);
+		if (mainMenu) Engine.RegisterScene("MainMenu", MenuScenes.MainMenu);
 		Engine.RegisterScene("Lobby", LobbyScene.Build);
 		Engine.RegisterScene("LoadingScreen", MenuScenes.Loading);
 		Engine.RegisterScene("CompletelyBlankScene", () => { });

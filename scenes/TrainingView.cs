@@ -54,7 +54,7 @@ public static class TrainingView
 	{
 		GameObject training = View.Obj("Training");
 		training.SetActive(LobbyController.trainingMode);
-		if (LobbyController.trainingMode) PauseRestart(ui.GetComponentInChildren<PauseScreen>(true));
+		if (LobbyController.trainingMode || PlatformUtils.ConventionSettings) PauseRestart(ui.GetComponentInChildren<PauseScreen>(true));
 
 		GameObject spawn = View.Obj("TargetModePlayerSpawn", training);
 		spawn.transform.position = new Vector3(0f, 1.05f, -13f);
@@ -75,7 +75,7 @@ public static class TrainingView
 		training.transform.localScale = scale;
 	}
 
-	/// <summary>In training the pause menu shows its restart button, under resume and over the controls.</summary>
+	/// <summary>In training (and convention settings) the pause menu shows its restart button, under resume and over the controls.</summary>
 	private static void PauseRestart(PauseScreen pause)
 	{
 		UIKeyNavigation resume = pause.resumeButton.GetComponent<UIKeyNavigation>();

@@ -29,7 +29,7 @@ namespace Game.Tests
 			InControl.InputManager.Reset();
 			PlayerPrefs.Load();
 			// The game's statics outlive a run (profiles, lobby slots, mode, settings, an open prompt,
-			// online play): each test starts without them, as a new start does.
+			// online play, the options read from the prefs): each test starts without them, as a new start does.
 			Profile.profiles = null;
 			Profile.needsUserName = false;
 			LobbyCharacter.characters = null;
@@ -40,6 +40,7 @@ namespace Game.Tests
 			OnlineMenu.useMultiplayer = false;
 			GenericSettings<RoomSetting>.ClearAllSettings();
 			GenericSettings<GameSetting>.ClearAllSettings();
+			ConventionModeOptions.InitSettings();
 			_logHandler = (type, text) => Log.Add(type + ": " + text);
 			Debug.OnLog += _logHandler;
 			Engine.ClearScenes();
