@@ -83,7 +83,6 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			Random.InitState(Random.DefaultSeed);
-			Screen.Reset();
 			Cursor.Reset();
 			QualitySettings.Reset();
 			AudioListener.Reset();

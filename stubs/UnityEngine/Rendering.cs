@@ -577,7 +577,8 @@ namespace UnityEngine
 		}
 	}
 
-	// The display: 1920x1080 full screen, with the usual list of resolutions.
+	// The display: 1920x1080 full screen at the first run, with the usual list of resolutions. The engine keeps the
+	// screen mode and resolution between runs in its own preferences: here, its own keys in the PlayerPrefs store.
 	public static class Screen
 	{
 		private static readonly Resolution[] Available =
@@ -586,18 +587,24 @@ namespace UnityEngine
 			Make(1680, 1050), Make(1920, 1080)
 		};
 
+		private const string WidthKey = "Engine Screen width";
+		private const string HeightKey = "Engine Screen height";
+		private const string FullScreenKey = "Engine Screen fullScreen";
+
 		private static Resolution Make(int w, int h)
 		{
 			return new Resolution { width = w, height = h, refreshRate = 60 };
 		}
 
-		private static int _width = 1920;
-		private static int _height = 1080;
-
-		public static int width { get { return _width; } }
-		public static int height { get { return _height; } }
+		public static int width { get { return PlayerPrefs.GetInt(WidthKey, 1920); } }
+		public static int height { get { return PlayerPrefs.GetInt(HeightKey, 1080); } }
 		public static float dpi { get { return 96f; } }
-		public static bool fullScreen { get; set; } = true;
+
+		public static bool fullScreen
+		{
+			get { return PlayerPrefs.GetInt(FullScreenKey, 1) == 1; }
+			set { PlayerPrefs.SetInt(FullScreenKey, value ? 1 : 0); }
+		}
 
 		public static Resolution[] resolutions
 		{
@@ -606,13 +613,13 @@ namespace UnityEngine
 
 		public static Resolution currentResolution
 		{
-			get { return Make(_width, _height); }
+			get { return Make(width, height); }
 		}
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			_width = width;
-			_height = height;
+			PlayerPrefs.SetInt(WidthKey, width);
+			PlayerPrefs.SetInt(HeightKey, height);
 			fullScreen = fullscreen;
 		}
 
@@ -626,13 +633,6 @@ namespace UnityEngine
 		{
 			get { return Cursor.lockState == CursorLockMode.Locked; }
 			set { Cursor.lockState = value ? CursorLockMode.Locked : CursorLockMode.None; }
-		}
-
-		internal static void Reset()
-		{
-			_width = 1920;
-			_height = 1080;
-			fullScreen = true;
 		}
 	}
 
@@ -657,10 +657,12 @@ namespace UnityEngine
 
 	// Quality levels by name: the game's project has four (its options name levels 0-3 "very low" to "high" and wrap
 	// after the fourth), starting at "Normal".
+	// The quality levels; the engine keeps the chosen one between runs in its own preferences (its own key in the
+	// PlayerPrefs store), Normal at the first run.
 	public static class QualitySettings
 	{
 		private static readonly string[] Names = { "Very Low", "Low", "Normal", "High" };
-		private static int _level = 2;
+		private const string LevelKey = "Engine QualitySettings level";
 
 		public static string[] names
 		{
@@ -672,7 +674,7 @@ namespace UnityEngine
 
 		public static int GetQualityLevel()
 		{
-			return _level;
+			return PlayerPrefs.GetInt(LevelKey, 2);
 		}
 
 		public static void SetQualityLevel(int index)
@@ -682,12 +684,11 @@ namespace UnityEngine
 
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
 		{
-			_level = Mathf.Clamp(index, 0, Names.Length - 1);
+			PlayerPrefs.SetInt(LevelKey, Mathf.Clamp(index, 0, Names.Length - 1));
 		}
 
 		internal static void Reset()
 		{
-			_level = 2;
 			vSyncCount = 1;
 			antiAliasing = 0;
 		}

@@ -25,6 +25,16 @@ namespace Game.Tests
 			Directory = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 			System.IO.Directory.CreateDirectory(Directory);
 			System.IO.Directory.SetCurrentDirectory(Directory);
+			Restart();
+			_logHandler = (type, text) => Log.Add(type + ": " + text);
+			Debug.OnLog += _logHandler;
+			Engine.ClearScenes();
+			Scenes.Register();
+		}
+
+		/// <summary>A new start in the same working directory: the engine and the game's statics afresh, the files kept.</summary>
+		protected static void Restart()
+		{
 			Engine.Reset();
 			InControl.InputManager.Reset();
 			PlayerPrefs.Load();
@@ -40,10 +50,6 @@ namespace Game.Tests
 			OnlineMenu.useMultiplayer = false;
 			GenericSettings<RoomSetting>.ClearAllSettings();
 			GenericSettings<GameSetting>.ClearAllSettings();
-			_logHandler = (type, text) => Log.Add(type + ": " + text);
-			Debug.OnLog += _logHandler;
-			Engine.ClearScenes();
-			Scenes.Register();
 		}
 
 		/// <summary>Runs commands of the input script, as the start does.</summary>

@@ -40,6 +40,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void QualityAndScreenModeSavedInTheGraphicsTabComeBackAfterARestart()
+		{
+			OpenOptionsFromTheMainMenu();
+			// Quality Normal → High; the screen mode (three rows down) → Windowed; Escape asks to save: Yes; then quit.
+			Run("press RightArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press RightArrow");
+			Run("press Escape", "wait 0.5", "press Return", "wait 0.5", "quit");
+
+			Restart();
+			Engine.LoadScene(1);
+			Run("wait 0.5", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Assert.Equal("High", GraphicsOptions.Instance.qualitySetting.valueLabel.text);
+			Assert.Equal("Windowed", GraphicsOptions.Instance.fullscreenSetting.valueLabel.text);
+		}
+
+		[Fact]
 		public void VolumeSteppedPastFullAndBackShowsTheVolumeThatIsSaved()
 		{
 			OpenOptionsFromTheMainMenu();
