@@ -466,6 +466,8 @@ namespace UnityEngine
 			{
 				if (!b.destroyed) Messages.Call(b, "OnApplicationQuit");
 			}
+			// Then what is alive is destroyed (its OnDestroy runs), and the preferences are written.
+			foreach (GameObject go in Roots()) DestroyNow(go);
 			PlayerPrefs.Save();
 		}
 

@@ -47,6 +47,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ALobbyVisitIsSavedWhenTheGameQuitsInTheLobby()
+		{
+			OpenLobby();
+			Run("quit");
+			// The TutorialManager saves the visit count as it is destroyed after the quit message.
+			PlayerPrefs.Load();
+			Assert.Equal(1, PlayerPrefs.GetInt("Tutorial_TimesEnteredLobby"));
+		}
+
+		[Fact]
 		public void StartCountsDownAndLoadsTheChosenMap()
 		{
 			OpenLobby();
