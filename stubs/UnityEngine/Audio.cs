@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine's audio (AudioClip, AudioSource, AudioListener): nothing is heard; a source
 // "plays" its clip for the clip's length in scaled game time (divided by its pitch), or until stopped when it
-// loops. Written from the game's calls.
+// loops. Each clip that starts playing is logged, one line, with the volume it would be heard at. Written from
+// the game's calls.
 using System;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -101,6 +103,7 @@ namespace UnityEngine
 				Debug.LogWarning("Can not play a disabled audio source");
 				return;
 			}
+			Heard(clip, volume);
 			_playingClip = clip;
 			_playing = true;
 			_paused = false;
@@ -137,10 +140,20 @@ namespace UnityEngine
 		// A one-shot plays over whatever the source plays; nothing to keep.
 		public void PlayOneShot(AudioClip clip)
 		{
+			PlayOneShot(clip, 1f);
 		}
 
 		public void PlayOneShot(AudioClip clip, float volumeScale)
 		{
+			if (clip != null) Heard(clip, volume * volumeScale);
+		}
+
+		/// <summary>Logs a clip that starts playing with its effective volume: this source's (none when muted) times
+		/// the listener's.</summary>
+		private void Heard(AudioClip clip, float sourceVolume)
+		{
+			float heard = mute ? 0f : sourceVolume * AudioListener.volume;
+			Debug.Log("sound: " + clip.name + ", volume " + heard.ToString("0.00", CultureInfo.InvariantCulture));
 		}
 	}
 
