@@ -1,6 +1,6 @@
 // The start: registers the scenes and prefabs (scenes/Scenes.cs), runs the engine stand-in from scene 0 and drives
 // it with the commands of an input script (the file named by the first argument, else standard input):
-//   wait SECONDS | press KEY | hold KEY | release KEY | type TEXT | screen | quit
+//   wait SECONDS | press KEY | hold KEY | release KEY | type TEXT | mouse DX DY | screen | quit
 //   pad N press|hold|release CONTROL | pad N stick LEFT|RIGHT X Y
 // KEY is a KeyCode name, CONTROL an InputControlType name. At the end of the commands the run quits.
 using System;
@@ -67,6 +67,10 @@ public static class Program
 				break;
 			case "pad":
 				Pad(w);
+				break;
+			case "mouse":
+				Input.MoveMouse(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture));
+				Engine.RunFrame();
 				break;
 			case "screen":
 				Console.Write(Screen());

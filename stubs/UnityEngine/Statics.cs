@@ -1,6 +1,6 @@
 // Stand-in for the engine's static services: Time (simulated, 1/60 s a frame), Application (scene loading by name
 // and index from the registry, Quit), PlayerPrefs (a real store in a file in the working directory), Input (the
-// keyboard stand-in that the start feeds), Debug (one line a message), Resources and AsyncOperation.
+// keyboard and mouse that the start feeds), Debug (one line a message), Resources and AsyncOperation.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -284,12 +284,20 @@ namespace UnityEngine
 		private static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
 		private static string _typed = "";
 		private static string _pendingTyped = "";
+		private static Vector2 _mouseMoved;
+		private static Vector2 _pendingMouseMoved;
 
 		/// <summary>The start's keyboard: a key is held from SetKey(key, true) to SetKey(key, false).</summary>
 		public static void SetKey(KeyCode key, bool held)
 		{
 			if (held) WantHeld.Add(key);
 			else WantHeld.Remove(key);
+		}
+
+		/// <summary>The start's mouse: it moves by (dx, dy) in the next frame ("Mouse X", "Mouse Y"), then rests.</summary>
+		public static void MoveMouse(float dx, float dy)
+		{
+			_pendingMouseMoved += new Vector2(dx, dy);
 		}
 
 		/// <summary>Characters that arrive in the next frame's inputString.</summary>
@@ -314,6 +322,8 @@ namespace UnityEngine
 			Held.UnionWith(WantHeld);
 			_typed = _pendingTyped;
 			_pendingTyped = "";
+			_mouseMoved = _pendingMouseMoved;
+			_pendingMouseMoved = Vector2.zero;
 		}
 
 		internal static void Reset()
@@ -323,6 +333,7 @@ namespace UnityEngine
 			Down.Clear();
 			Up.Clear();
 			_typed = _pendingTyped = "";
+			_mouseMoved = _pendingMouseMoved = Vector2.zero;
 		}
 
 		public static string inputString
@@ -395,7 +406,7 @@ namespace UnityEngine
 			return GetKeyUp(KeyCode.Mouse0 + button);
 		}
 
-		/// <summary>"Horizontal"/"Vertical" from the arrows and WASD; the mouse never moves here.</summary>
+		/// <summary>"Horizontal"/"Vertical" from the arrows and WASD; "Mouse X"/"Mouse Y": the mouse's move this frame.</summary>
 		public static float GetAxisRaw(string axisName)
 		{
 			switch (axisName.ToLowerInvariant())
@@ -404,6 +415,10 @@ namespace UnityEngine
 					return (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f);
 				case "vertical":
 					return (GetKey(KeyCode.UpArrow) || GetKey(KeyCode.W) ? 1f : 0f) - (GetKey(KeyCode.DownArrow) || GetKey(KeyCode.S) ? 1f : 0f);
+				case "mouse x":
+					return _mouseMoved.x;
+				case "mouse y":
+					return _mouseMoved.y;
 			}
 			return 0f;
 		}
