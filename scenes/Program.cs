@@ -128,13 +128,25 @@ public static class Program
 		}
 	}
 
-	/// <summary>What a player would see: the active UI labels' texts in order, and the selected button.</summary>
+	/// <summary>What a player would see: the active UI labels' texts in order, the selected button, and in a match where
+	/// each player is, with his weapon and its shots loaded.</summary>
 	public static string Screen()
 	{
 		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		sb.AppendLine("---- screen [" + Application.loadedLevelName + ", t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "]");
 		foreach (string label in NGUIScreen.VisibleLabels()) sb.AppendLine("  " + label.Replace("\n", " / "));
 		sb.AppendLine("  selected: " + (NGUIScreen.SelectedButton() ?? "(none)"));
+		if (GameSystem.Instance != null)
+		{
+			foreach (Player p in GameSystem.Instance.players)
+			{
+				if (p == null) continue;
+				Vector3 at = p.transform.position;
+				string weapon = p.PlayerProperties.weapon.guiName;
+				sb.AppendLine("  player " + p.playerName + " at (" + Mathf.RoundToInt(at.x) + ", " + Mathf.RoundToInt(at.y) + ", " + Mathf.RoundToInt(at.z) + "): "
+					+ (string.IsNullOrEmpty(weapon) ? "no weapon" : weapon) + ", " + p.Weapon.ShotsLoaded + " loaded");
+			}
+		}
 		sb.AppendLine("----");
 		return sb.ToString();
 	}
