@@ -1,6 +1,6 @@
 // The start: registers the scenes and prefabs (scenes/Scenes.cs), runs the engine stand-in from scene 0 and drives
 // it with the commands of an input script (the file named by the first argument, else standard input):
-//   wait SECONDS | press KEY | hold KEY | release KEY | type TEXT | screen | quit
+//   wait SECONDS | press KEY | hold KEY | release KEY | type TEXT | mouse DX DY | screen | quit
 //   pad N press|hold|release CONTROL... | pad N stick LEFT|RIGHT X Y
 // KEY is a KeyCode name, CONTROL an InputControlType name; several CONTROLs act in the same frame. At the end of the
 // commands the run quits. A first argument --convention starts the convention build: the scenes without MainMenu.
@@ -71,6 +71,10 @@ public static class Program
 			case "pad":
 				Pad(w);
 				break;
+			case "mouse":
+				Input.MoveMouse(float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture));
+				Engine.RunFrame();
+				break;
 			case "screen":
 				Console.Write(Screen());
 				break;
@@ -127,13 +131,25 @@ public static class Program
 		}
 	}
 
-	/// <summary>What a player would see: the active UI labels' texts in order, and the selected button.</summary>
+	/// <summary>What a player would see: the active UI labels' texts in order, the selected button, and in a match where
+	/// each player is, with his weapon and its shots loaded.</summary>
 	public static string Screen()
 	{
 		System.Text.StringBuilder sb = new System.Text.StringBuilder();
 		sb.AppendLine("---- screen [" + Application.loadedLevelName + ", t=" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + "]");
 		foreach (string label in NGUIScreen.VisibleLabels()) sb.AppendLine("  " + label.Replace("\n", " / "));
 		sb.AppendLine("  selected: " + (NGUIScreen.SelectedButton() ?? "(none)"));
+		if (GameSystem.Instance != null)
+		{
+			foreach (Player p in GameSystem.Instance.players)
+			{
+				if (p == null) continue;
+				Vector3 at = p.transform.position;
+				string weapon = p.PlayerProperties.weapon.guiName;
+				sb.AppendLine("  player " + p.playerName + " at (" + Mathf.RoundToInt(at.x) + ", " + Mathf.RoundToInt(at.y) + ", " + Mathf.RoundToInt(at.z) + "): "
+					+ (string.IsNullOrEmpty(weapon) ? "no weapon" : weapon) + ", " + p.Weapon.ShotsLoaded + " loaded");
+			}
+		}
 		sb.AppendLine("----");
 		return sb.ToString();
 	}
