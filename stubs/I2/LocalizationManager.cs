@@ -1,7 +1,7 @@
 // Stand-in for I2 Localization's LocalizationManager, LanguageSource and LanguageData: the languages and
 // terms come from Localization.csv, shipped next to the program (header "Key,English [en],French [fr]",
-// then one term a line). Switching CurrentLanguage relocalises every Localize component and raises
-// OnLocalizeEvent. An unknown term reads as its own name. IsEnglish, IndexOfCurrentLanguage and
+// then one term a line). Switching CurrentLanguage keeps the language in PlayerPrefs ("I2 Language"), which the
+// next start begins in, relocalises every Localize component and raises OnLocalizeEvent. An unknown term reads as its own name. IsEnglish, IndexOfCurrentLanguage and
 // UsingAsianLanguage are the game's own additions.
 using System;
 using System.Collections.Generic;
@@ -184,6 +184,8 @@ namespace I2.Loc
 	public static class LocalizationManager
 	{
 		public const string FileName = "Localization.csv";
+		/// <summary>The PlayerPrefs key that keeps the chosen language for the next start.</summary>
+		public const string LanguagePrefsKey = "I2 Language";
 
 		public delegate void OnLocalizeCallback();
 
@@ -225,6 +227,7 @@ namespace I2.Loc
 				}
 				_currentLanguage = language.Name;
 				_currentLanguageCode = language.Code;
+				PlayerPrefs.SetString(LanguagePrefsKey, language.Name);
 				LocalizeAll();
 			}
 		}
@@ -304,23 +307,23 @@ namespace I2.Loc
 			return false;
 		}
 
-		/// <summary>Picks the language to start with: the first one of the file.</summary>
+		/// <summary>Picks the language to start with: the one kept in PlayerPrefs if the file has it, else the first.</summary>
 		public static void SelectStartupLanguage()
 		{
 			EnsureLoaded();
-			var first = _sources[0].mLanguages.FirstOrDefault();
-			if (first != null)
-			{
-				CurrentLanguage = first.Name;
-			}
+			CurrentLanguage = StartupLanguage().Name;
 		}
 
-		/// <summary>Back to the first language (the objects that listened are gone with their run).</summary>
+		private static LanguageData StartupLanguage()
+		{
+			return FindLanguage(PlayerPrefs.GetString(LanguagePrefsKey)) ?? _sources[0].mLanguages[0];
+		}
+
+		/// <summary>As before a start: the next use reads the file and starts in the kept language (the objects that
+		/// listened are gone with their run).</summary>
 		internal static void ResetStandIn()
 		{
-			EnsureLoaded();
-			_currentLanguage = _sources[0].mLanguages[0].Name;
-			_currentLanguageCode = _sources[0].mLanguages[0].Code;
+			_sources = null;
 		}
 
 		/// <summary>Updates every Localize component, then raises OnLocalizeEvent.</summary>
@@ -374,8 +377,9 @@ namespace I2.Loc
 				source.mLanguages.Add(new LanguageData { Name = "English", Code = "en" });
 			}
 			_sources.Add(source);
-			_currentLanguage = source.mLanguages[0].Name;
-			_currentLanguageCode = source.mLanguages[0].Code;
+			var language = StartupLanguage();
+			_currentLanguage = language.Name;
+			_currentLanguageCode = language.Code;
 		}
 
 		private static string FindFile()
