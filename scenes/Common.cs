@@ -49,8 +49,8 @@ public static class Common
 		prompt.alpha = View.Fade(go, 0f, 1f);
 		prompt.scale = View.Scale(go);
 		prompt.message = View.Label(go, "Message", "");
-		prompt.yesButton = View.Button(go, "Yes", "Yes", View.Call(prompt, "YesButtonPress"));
-		prompt.noButton = View.Button(go, "No", "No", View.Call(prompt, "NoButtonPress"));
+		prompt.yesButton = View.Button(go, "Yes", "Menu_Generic_ConfirmPromptYes", View.Call(prompt, "YesButtonPress"));
+		prompt.noButton = View.Button(go, "No", "Menu_Generic_ConfirmPromptNo", View.Call(prompt, "NoButtonPress"));
 		prompt.yesButtonObject = prompt.yesButton.gameObject;
 		View.Row(prompt.yesButton, prompt.noButton);
 		return prompt;
@@ -89,7 +89,7 @@ public static class Common
 		return w;
 	}
 
-	/// <summary>A row with a description and a value that Left/Right change.</summary>
+	/// <summary>A row with a description (its term, or none for the lists that set it) and a value that Left/Right change.</summary>
 	public static OptionListSetting OptionRow(GameObject parent, string name, string description = "")
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
@@ -134,9 +134,9 @@ public static class Common
 
 	/// <summary>
 	/// A checkbox row: a click on the row (Return) flips the box, whose change runs the setting; the tick (a label of
-	/// that name and text) shows while the box is on. A height of 0 leaves the sprite's own.
+	/// that name and term) shows while the box is on. A height of 0 leaves the sprite's own.
 	/// </summary>
-	public static CheckboxSetting CheckboxRow(GameObject parent, string name, string tick, string tickText, int height = 0)
+	public static CheckboxSetting CheckboxRow(GameObject parent, string name, string tick, string tickTerm, int height = 0)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
 		if (height > 0) go.GetComponent<UISprite>().height = height;
@@ -144,15 +144,15 @@ public static class Common
 		row.myButtonBackground = go.Add<UIButton>();
 		row.description = View.Label(go, "Description", "");
 		row.toggle = View.Obj<UIToggle>("Check", go);
-		row.toggle.activeSprite = View.Label(row.toggle.gameObject, tick, tickText);
+		row.toggle.activeSprite = View.Label(row.toggle.gameObject, tick, tickTerm);
 		row.toggle.onChange.Add(View.Call(row, "ToggleValue"));
 		go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 		return row;
 	}
 
 	/// <summary>The checkbox row as a prefab, for the option lists.</summary>
-	public static GameObject CheckboxRowPrefab(string tick, string tickText, int height = 0)
+	public static GameObject CheckboxRowPrefab(string tick, string tickTerm, int height = 0)
 	{
-		return Engine.Asset(() => CheckboxRow(null, "CheckboxRow", tick, tickText, height).gameObject);
+		return Engine.Asset(() => CheckboxRow(null, "CheckboxRow", tick, tickTerm, height).gameObject);
 	}
 }

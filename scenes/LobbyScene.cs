@@ -29,20 +29,23 @@ public static class LobbyScene
 		Common.Fader(ui);
 		Common.Defocus(ui);
 		View.Obj<LobbyBackgroundController>("LobbyBackground");
-		View.Label(ui, "Title", "LOBBY");
+		View.Label(ui, "Title", "Menu_Lobby_Title");
 
 		Slots(ui);
 		Info(ui);
 
 		// The menu, top to bottom; the lobby links Start below LobbySettings and above SelectMap once it is enabled.
 		GameObject menu = View.Obj("Menu", ui, typeof(UIWidget));
-		lobby.selectMap = LobbyViews.MenuButton(menu, "SelectMap", "MAP");
-		lobby.selectGameMode = LobbyViews.MenuButton(menu, "SelectGameMode", "GAME MODE");
+		lobby.selectMap = LobbyViews.MenuButton(menu, "SelectMap", "Menu_Lobby_MapButton");
+		// The mode and play buttons' labels are the lobby's to set.
+		lobby.selectGameMode = LobbyViews.MenuButton(menu, "SelectGameMode", "");
 		lobby.selectGameModeLabel = lobby.selectGameMode.GetComponentInChildren<UILabel>();
-		lobby.gameSettings = LobbyViews.MenuButton(menu, "GameSettings", "GAME SETTINGS");
-		lobby.botSettings = LobbyViews.MenuButton(menu, "BotSettings", "BOTS");
-		lobby.lobbySettings = LobbyViews.MenuButton(menu, "LobbySettings", "LOBBY SETTINGS");
-		lobby.startGame = LobbyViews.MenuButton(menu, "StartGame", "PLAY");
+		lobby.selectGameModeLabel.text = "GAME MODE";
+		lobby.gameSettings = LobbyViews.MenuButton(menu, "GameSettings", "Menu_Lobby_GameSettingsButton");
+		lobby.botSettings = LobbyViews.MenuButton(menu, "BotSettings", "Menu_Lobby_BotsButton");
+		lobby.lobbySettings = LobbyViews.MenuButton(menu, "LobbySettings", "Menu_Lobby_LobbySettingsButton");
+		lobby.startGame = LobbyViews.MenuButton(menu, "StartGame", "");
+		lobby.startGame.GetComponentInChildren<UILabel>().text = "PLAY";
 		View.Column(lobby.selectMap, lobby.selectGameMode, lobby.gameSettings, lobby.botSettings, lobby.lobbySettings, lobby.startGame);
 		lobby.startGame.GetComponent<UIKeyNavigation>().onDown = lobby.selectMap.gameObject;
 		// The menu sits right of the player slots: Left finds a joined slot by position, Up and Down keep to the links.
@@ -51,7 +54,7 @@ public static class LobbyScene
 		{
 			b.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Horizontal;
 		}
-		lobby.exitButton = View.Button(menu, "Exit", "BACK", View.Call(lobby, "ShowExitPrompt"));
+		lobby.exitButton = View.Button(menu, "Exit", "Menu_Lobby_BackButton", View.Call(lobby, "ShowExitPrompt"));
 		lobby.exitButton.GetComponent<UIKeyNavigation>().enabled = false;
 
 		GameObject countdown = View.Obj("Countdown", ui);
@@ -61,7 +64,7 @@ public static class LobbyScene
 		lobby.countdownSprite = countdown;
 
 		lobby.botsLeaveInfoBubble = View.Obj("BotsLeaveInfo", ui, typeof(UISprite));
-		View.Label(lobby.botsLeaveInfoBubble, "Label", "Bots leave when players join");
+		View.Label(lobby.botsLeaveInfoBubble, "Label", "Menu_Lobby_BotsLeaveInfo");
 
 		// The chat box's parent is the chat panel, which the game hides as a whole (ConventionModeOptions).
 		GameObject chat = View.Obj("ChatInput", View.Obj("Chat", ui), typeof(UISprite), typeof(BoxCollider));
@@ -142,9 +145,9 @@ public static class LobbyScene
 		modes.listPanel = panel;
 		modes.titleLabel = View.Label(go, "Title", "");
 		modes.description = View.Label(go, "Description", "");
-		modes.defaultTabButton = View.Button(go, "DefaultTab", "MODES", View.Call(modes, "SelectDefaultTabFromButton"));
-		modes.teamTabButton = View.Button(go, "TeamTab", "TEAM MODES", View.Call(modes, "SelectTeamTabFromButton"));
-		modes.customTabButton = View.Button(go, "CustomTab", "CUSTOM MODES", View.Call(modes, "SelectCustomTabFromButton"));
+		modes.defaultTabButton = View.Button(go, "DefaultTab", "Menu_Lobby_GamemodeSelect_DefaultTab", View.Call(modes, "SelectDefaultTabFromButton"));
+		modes.teamTabButton = View.Button(go, "TeamTab", "Menu_Lobby_GamemodeSelect_TeamTab", View.Call(modes, "SelectTeamTabFromButton"));
+		modes.customTabButton = View.Button(go, "CustomTab", "Menu_Lobby_GamemodeSelect_CustomModesTab", View.Call(modes, "SelectCustomTabFromButton"));
 		foreach (UIButton tab in new[] { modes.defaultTabButton, modes.teamTabButton, modes.customTabButton })
 		{
 			tab.GetComponent<UIKeyNavigation>().enabled = false;

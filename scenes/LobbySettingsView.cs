@@ -30,7 +30,7 @@ public static class LobbySettingsView
 	/// </summary>
 	private static void GameSettings(GameObject ui, GameObject buttonRow)
 	{
-		GameObject window = Window(ui, "LobbyGameSettings", 10, "Game settings", out UILabel title);
+		GameObject window = Window(ui, "LobbyGameSettings", 10, "Menu_GameSettings_Title", out UILabel title);
 
 		GameObject bar = Bar(window);
 		GameObject settingsObject = View.Obj("Settings", window);
@@ -47,26 +47,26 @@ public static class LobbySettingsView
 		settings.buttonPrefab = buttonRow;
 		settings.checkboxPrefab = CheckboxRowPrefab();
 
-		UIButton confirm = BarButton(bar, "Confirm", "Confirm", 0f, View.Call(settings, "ConfirmSettingsFromButton"));
+		UIButton confirm = BarButton(bar, "Confirm", "Menu_Generic_Confirm", 0f, View.Call(settings, "ConfirmSettingsFromButton"));
 		settings.confirmKeyNav = confirm.GetComponent<UIKeyNavigation>();
-		BarButton(bar, "Back", "Back", -250f, View.Call(settings, "CloseGameSettingsFromButton"));
+		BarButton(bar, "Back", "Menu_Generic_Back", -250f, View.Call(settings, "CloseGameSettingsFromButton"));
 
 		// Saving the settings as a custom mode, and deleting the custom mode being played (the controller's Y / X).
 		settings.customModeControls = View.Obj("CustomModeControls", bar);
-		UIButton save = BarButton(settings.customModeControls, "Save", "Save as a custom mode", 250f, View.Call(settings, "SaveCustomGameMode"));
+		UIButton save = BarButton(settings.customModeControls, "Save", "Menu_GameSettings_SaveCustomMode", 250f, View.Call(settings, "SaveCustomGameMode"));
 		settings.saveModeButton = save.GetComponent<UIWidget>();
 		settings.saveButtonLabel = save.GetComponentInChildren<UILabel>();
 		settings.saveButtonSprite = View.Sprite(save.gameObject, "ButtonIcon");
-		UIButton delete = BarButton(settings.customModeControls, "Delete", "Delete this mode", 500f, View.Call(settings, "DeleteGameMode"));
+		UIButton delete = BarButton(settings.customModeControls, "Delete", "Menu_GameSettings_DeleteMode", 500f, View.Call(settings, "DeleteGameMode"));
 		settings.deleteModeButton = delete.GetComponent<UIWidget>();
 		settings.deleteButtonLabel = delete.GetComponentInChildren<UILabel>();
 
 		// The submenus' own buttons: mutators all off, party mode's modes all on / off, movement back to the defaults.
-		settings.mutatorsAllOffButton = BarButton(bar, "MutatorsAllOff", "All off", -500f, View.Call(settings, "TurnOffAllMutators")).gameObject;
+		settings.mutatorsAllOffButton = BarButton(bar, "MutatorsAllOff", "Menu_GameSettings_AllOff", -500f, View.Call(settings, "TurnOffAllMutators")).gameObject;
 		settings.partyModeControls = View.Obj("PartyModeControls", bar);
-		BarButton(settings.partyModeControls, "AllOff", "All off", -500f, View.Call(settings, "TurnOffAllModes"));
-		BarButton(settings.partyModeControls, "AllOn", "All on", -750f, View.Call(settings, "TurnOnAllModes"));
-		settings.resetButton = BarButton(bar, "Reset", "Reset", -500f, View.Call(settings, "ResetPlayerMovementSettings")).gameObject;
+		BarButton(settings.partyModeControls, "AllOff", "Menu_GameSettings_AllOff", -500f, View.Call(settings, "TurnOffAllModes"));
+		BarButton(settings.partyModeControls, "AllOn", "Menu_GameSettings_AllOn", -750f, View.Call(settings, "TurnOnAllModes"));
+		settings.resetButton = BarButton(bar, "Reset", "Menu_GameSettings_Reset", -500f, View.Call(settings, "ResetPlayerMovementSettings")).gameObject;
 
 		// Dims the window while the save popup or the delete prompt is over it.
 		GameObject defocus = View.Obj("Defocus", window);
@@ -83,16 +83,16 @@ public static class LobbySettingsView
 		weapons.titleLabel = title;
 		// All on / all off (the controller's Y / X), hidden when the mode deals one weapon only.
 		weapons.hotkeys = View.Obj("Hotkeys", bar);
-		BarButton(weapons.hotkeys, "AllOn", "All on", 250f, View.Call(weapons, "EnableAll"));
-		BarButton(weapons.hotkeys, "AllOff", "All off", 500f, View.Call(weapons, "DisableAll"));
+		BarButton(weapons.hotkeys, "AllOn", "Menu_GameSettings_AllOn", 250f, View.Call(weapons, "EnableAll"));
+		BarButton(weapons.hotkeys, "AllOff", "Menu_GameSettings_AllOff", 500f, View.Call(weapons, "DisableAll"));
 	}
 
 	/// <summary>The maps a shuffled ("random") map picks from: a checkbox per map.</summary>
 	private static void MapSwitch(GameObject ui)
 	{
-		LobbyMapSwitch maps = Switch<LobbyMapSwitch, MapCheckbox>(ui, "LobbyMapSwitch", "Map switch", "Maps", out _, out GameObject bar);
-		BarButton(bar, "AllOn", "All on", 250f, View.Call(maps, "TurnOnAll"));
-		BarButton(bar, "AllOff", "All off", 500f, View.Call(maps, "TurnOffAll"));
+		LobbyMapSwitch maps = Switch<LobbyMapSwitch, MapCheckbox>(ui, "LobbyMapSwitch", "Menu_Lobby_MapSwitch_Title", "Maps", out _, out GameObject bar);
+		BarButton(bar, "AllOn", "Menu_GameSettings_AllOn", 250f, View.Call(maps, "TurnOnAll"));
+		BarButton(bar, "AllOff", "Menu_GameSettings_AllOff", 500f, View.Call(maps, "TurnOffAll"));
 	}
 
 	/// <summary>
@@ -112,8 +112,8 @@ public static class LobbySettingsView
 		objects.slotPrefab = CheckboxTilePrefab<TTile>(typeof(TTile).Name);
 
 		T switcher = window.Add<T>();
-		BarButton(bar, "Confirm", "Confirm", 0f, View.Call(switcher, "SaveAndClose"));
-		BarButton(bar, "Back", "Back", -250f, View.Call(switcher, "Cancel"));
+		BarButton(bar, "Confirm", "Menu_Generic_Confirm", 0f, View.Call(switcher, "SaveAndClose"));
+		BarButton(bar, "Back", "Menu_Generic_Back", -250f, View.Call(switcher, "Cancel"));
 		return switcher;
 	}
 
@@ -121,11 +121,11 @@ public static class LobbySettingsView
 	/// button); offline its list holds one button that turns the lobby into an eight (or back into a four) player one.</summary>
 	private static void OnlineSettings(GameObject ui, GameObject buttonRow)
 	{
-		GameObject window = Window(ui, "LobbyOnlineSettings", 10, "Lobby settings", out _);
+		GameObject window = Window(ui, "LobbyOnlineSettings", 10, "Menu_Lobby_LobbySettings_Title", out _);
 		UILabel serverName = View.Label(window, "ServerName", "");
 		serverName.transform.localPosition = new Vector3(0f, 270f, 0f);
 
-		UIInput password = Field(window, "Password", "Password", 200f, 20);
+		UIInput password = Field(window, "Password", "Menu_Lobby_Online_Password", 200f, 20);
 		password.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 
 		GameObject list = View.Obj("Options", window);
@@ -140,7 +140,7 @@ public static class LobbySettingsView
 		LobbyOnlineSettings settings = window.Add<LobbyOnlineSettings>();
 		settings.serverName = serverName;
 		settings.serverPassword = password;
-		UIButton confirm = View.Button(window, "Confirm", "Confirm", View.Call(settings, "SaveAndCloseOnlineSettings"));
+		UIButton confirm = View.Button(window, "Confirm", "Menu_Generic_Confirm", View.Call(settings, "SaveAndCloseOnlineSettings"));
 		confirm.transform.localPosition = new Vector3(0f, -200f, 0f);
 		settings.confirmButton = confirm.gameObject;
 	}
@@ -169,14 +169,14 @@ public static class LobbySettingsView
 	{
 		go.GetComponent<UIWidget>().depth = 30;
 		popup.promptLabel.transform.localPosition = new Vector3(0f, 150f, 0f);
-		popup.modeName = Field(go, "Name", "Name", 80f, 24);
-		popup.modeDescription = Field(go, "Description", "Description", 0f, 80);
+		popup.modeName = Field(go, "Name", "Menu_CustomGameMode_Name", 80f, 24);
+		popup.modeDescription = Field(go, "Description", "Menu_CustomGameMode_Description", 0f, 80);
 		popup.editNameLabel = View.Label(go, "EditHint", "");
 		popup.warning = Common.Warning(popup.modeName.gameObject);
 
-		UIButton save = View.Button(go, "Save", "Save", View.Call(popup, "SaveGamemode"));
+		UIButton save = View.Button(go, "Save", "Menu_Generic_Save", View.Call(popup, "SaveGamemode"));
 		save.transform.localPosition = new Vector3(-150f, -100f, 0f);
-		UIButton overwrite = View.Button(go, "Overwrite", "Overwrite", View.Call(popup, "OverwriteGamemode"));
+		UIButton overwrite = View.Button(go, "Overwrite", "Menu_CustomGameMode_Overwrite", View.Call(popup, "OverwriteGamemode"));
 		overwrite.transform.localPosition = new Vector3(150f, -100f, 0f);
 		popup.overwriteButton = overwrite.gameObject;
 
@@ -198,7 +198,7 @@ public static class LobbySettingsView
 		return Common.Notification(ui, "LobbyNotification", 40);
 	}
 
-	/// <summary>A window (View.Window) with its title at the top.</summary>
+	/// <summary>A window (View.Window) with its title (a term, or none for the script to set) at the top.</summary>
 	private static GameObject Window(GameObject ui, string name, int depth, string title, out UILabel titleLabel)
 	{
 		GameObject window = View.Window(ui, name, depth);
@@ -215,18 +215,18 @@ public static class LobbySettingsView
 		return bar;
 	}
 
-	private static UIButton BarButton(GameObject bar, string name, string text, float x, EventDelegate onClick)
+	private static UIButton BarButton(GameObject bar, string name, string term, float x, EventDelegate onClick)
 	{
-		UIButton button = View.Button(bar, name, text, onClick);
+		UIButton button = View.Button(bar, name, term, onClick);
 		button.transform.localPosition = new Vector3(x, 0f, 0f);
 		return button;
 	}
 
-	private static UIInput Field(GameObject parent, string name, string caption, float y, int limit)
+	private static UIInput Field(GameObject parent, string name, string captionTerm, float y, int limit)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
 		go.transform.localPosition = new Vector3(0f, y, 0f);
-		View.Label(go, "Caption", caption);
+		View.Label(go, "Caption", captionTerm);
 		UIInput input = go.Add<UIInput>();
 		input.characterLimit = limit;
 		input.label = View.Label(go, "Label", "");
@@ -249,7 +249,7 @@ public static class LobbySettingsView
 			row.toggle.onChange.Add(View.Call(row, "ToggleValue"));
 			row.myButtonBackground = View.Obj("Background", go, typeof(UISprite), typeof(BoxCollider)).Add<UIButton>();
 			row.description = View.Label(go, "Description", "");
-			row.toggle.activeSprite = View.Label(View.Obj("Check", go, typeof(UISprite)), "Mark", "ON");
+			row.toggle.activeSprite = View.Label(View.Obj("Check", go, typeof(UISprite)), "Mark", "Menu_Generic_CheckboxOn");
 			go.Add<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 			return go;
 		});
@@ -269,7 +269,7 @@ public static class LobbySettingsView
 			tile.label = View.Label(go, "Label", "");
 			UISprite labelFrame = View.Sprite(go, "LabelFrame");
 			UISprite checkboxFrame = View.Sprite(go, "CheckboxFrame");
-			toggle.activeSprite = View.Label(checkboxFrame.gameObject, "Mark", "ON");
+			toggle.activeSprite = View.Label(checkboxFrame.gameObject, "Mark", "Menu_Generic_CheckboxOn");
 			if (tile is WeaponCheckbox weapon)
 			{
 				weapon.labelFrame = labelFrame;

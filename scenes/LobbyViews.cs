@@ -38,7 +38,7 @@ public static class LobbyViews
 			tutorial.SetActive(false);
 			slot.hoverFrame = View.Obj("HoverFrame", go, typeof(UISprite));
 			slot.controllerDisconnected = View.Obj("ControllerDisconnected", go, typeof(UISprite));
-			View.Label(slot.controllerDisconnected, "Label", "Controller disconnected");
+			View.Label(slot.controllerDisconnected, "Label", "Menu_Lobby_PlayerSlot_ControllerDisconnected");
 			slot.controllerDisconnected.SetActive(false);
 			return go;
 		});
@@ -107,9 +107,9 @@ public static class LobbyViews
 	}
 
 	/// <summary>A lobby menu button: its label changes colour with the button's state.</summary>
-	public static UIButton MenuButton(GameObject parent, string name, string text, params EventDelegate[] onClick)
+	public static UIButton MenuButton(GameObject parent, string name, string term, params EventDelegate[] onClick)
 	{
-		UIButton button = View.Button(parent, name, text, onClick);
+		UIButton button = View.Button(parent, name, term, onClick);
 		LobbyOptionButton option = button.Add<LobbyOptionButton>();
 		option.label = button.GetComponentInChildren<UILabel>();
 		option.label.Add<TweenColor>().enabled = false;

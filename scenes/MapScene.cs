@@ -177,7 +177,7 @@ public static class MapScene
 		end.winnerLabel = View.Label(go, "Winner", "");
 		end.infoLabel = View.Label(go, "Info", "");
 		// Shown only for team games (EndGameScreen.ShowEndGame turns them on).
-		end.teamScoresLabel = View.Label(go, "TeamScoresTitle", "TEAM SCORES");
+		end.teamScoresLabel = View.Label(go, "TeamScoresTitle", "Menu_Game_TeamScores");
 		end.teamScoresLabel.enabled = false;
 		end.teamScoresContainer = View.Obj<UIWidget>("TeamScores", go);
 		end.teamScoresContainer.gameObject.SetActive(false);
@@ -187,20 +187,22 @@ public static class MapScene
 		end.scoresWidget = scores.Add<UIWidget>();
 		ColumnHeaders(scores, out end.scoreLabel);
 		end.levelProgressionContainer = View.Obj("LevelHeader", scores);
-		View.Label(end.levelProgressionContainer, "Label", "LEVEL");
+		View.Label(end.levelProgressionContainer, "Label", "Menu_Game_Scoreboard_Level");
 		end.scoreList = ScoreList(scores, MatchPrefabs.EndScoreSlot);
 
-		end.viewPlayerButton = View.Label(go, "ViewPlayer", "(Y) View player").gameObject;
-		UIButton restart = View.Button(go, "Restart", "(X) Restart", View.Call(end, "Restart"));
+		end.viewPlayerButton = View.Label(go, "ViewPlayer", "Menu_Game_ViewPlayer").gameObject;
+		UIButton restart = View.Button(go, "Restart", "Menu_Game_GameOver_Restart", View.Call(end, "Restart"));
 		Emote(restart.GetComponentInChildren<UILabel>(), "(X)", "F");
 		end.restartButton = restart.gameObject;
-		UIButton nextRound = View.Button(go, "NextRound", "(Y) Next round", View.Call(end, "NextRound"));
+		UIButton nextRound = View.Button(go, "NextRound", "Menu_Game_GameOver_NextRound", View.Call(end, "NextRound"));
 		View.Fade(nextRound.gameObject, 0f, 1f);
 		end.nextRoundButton = nextRound.gameObject;
 		end.nextRoundLabel = nextRound.GetComponentInChildren<UILabel>();
 		Emote(end.nextRoundLabel, "(Y)", "");
-		UIButton lobby = View.Button(go, "Lobby", "Lobby", View.Call(end, "Lobby"));
+		// The lobby button's label is the end screen's to set.
+		UIButton lobby = View.Button(go, "Lobby", "", View.Call(end, "Lobby"));
 		end.lobbyButtonLabel = lobby.GetComponentInChildren<UILabel>();
+		end.lobbyButtonLabel.text = "Lobby";
 		Emote(end.lobbyButtonLabel, "(B)", "ESC");
 		View.Row(restart, nextRound, lobby);
 
@@ -227,11 +229,11 @@ public static class MapScene
 	private static void ColumnHeaders(GameObject parent, out UILabel scoreLabel)
 	{
 		GameObject header = View.Obj("Header", parent);
-		View.Label(header, "Player", "PLAYER");
-		scoreLabel = View.Label(header, "Score", "SCORE");
-		View.Label(header, "Kills", "KILLS");
-		View.Label(header, "Deaths", "DEATHS");
-		View.Label(header, "Wins", "WINS");
+		View.Label(header, "Player", "Menu_Game_Scoreboard_Player");
+		scoreLabel = View.Label(header, "Score", "Menu_Game_Scoreboard_Score");
+		View.Label(header, "Kills", "Menu_Game_Scoreboard_Kills");
+		View.Label(header, "Deaths", "Menu_Game_Scoreboard_Deaths");
+		View.Label(header, "Wins", "Menu_Game_Scoreboard_Wins");
 	}
 
 	private static ObjectList ScoreList(GameObject parent, GameObject slotPrefab)
@@ -254,12 +256,12 @@ public static class MapScene
 		board.mainWidget.depth = 20;
 		board.titleLabel = View.Label(go, "Title", "");
 		board.gameInfoLabel = View.Label(go, "GameInfo", "");
-		board.teamScoresLabel = View.Label(go, "TeamScoresTitle", "TEAM SCORES");
+		board.teamScoresLabel = View.Label(go, "TeamScoresTitle", "Menu_Game_TeamScores");
 		board.teamScoresContainer = View.Obj<UIWidget>("TeamScores", go);
 		board.teamScorePrefab = MatchPrefabs.TeamScore;
 		ColumnHeaders(go, out board.scoreLabel);
 		board.scoreList = ScoreList(go, MatchPrefabs.ScoreSlot);
-		board.viewPlayerLabel = View.Label(go, "ViewPlayer", "(Y) View player");
+		board.viewPlayerLabel = View.Label(go, "ViewPlayer", "Menu_Game_ViewPlayer");
 	}
 
 	/// <summary>The pause menu: resume, controls, options, back to the lobby, restart (training) and quit.</summary>
@@ -272,18 +274,18 @@ public static class MapScene
 		View.Move(go);
 		View.Fade(go, 0f, 1f);
 		pause.pausedTitleSprite = View.Sprite(go, "TitleBar");
-		View.Label(pause.pausedTitleSprite.gameObject, "Title", "PAUSED");
+		View.Label(pause.pausedTitleSprite.gameObject, "Title", "Menu_Game_Paused_Title");
 		pause.pausedPlayerLabel = View.Label(pause.pausedTitleSprite.gameObject, "Player", "");
-		pause.resumeButton = View.Button(go, "Resume", "Resume", View.Call(pause, "UnPause"));
-		UIButton controls = View.Button(go, "Controls", "Controls", View.Call(pause, "Controls"));
+		pause.resumeButton = View.Button(go, "Resume", "Menu_Game_Paused_Resume", View.Call(pause, "UnPause"));
+		UIButton controls = View.Button(go, "Controls", "Menu_Game_Paused_Controls", View.Call(pause, "Controls"));
 		pause.controlsButton = controls.GetComponent<UIWidget>();
-		UIButton options = View.Button(go, "Options", "Options", View.Call(pause, "AudioOptions"));
+		UIButton options = View.Button(go, "Options", "Menu_Game_Paused_Options", View.Call(pause, "AudioOptions"));
 		UIButton lobby = View.Button(go, "Lobby", "", View.Call(pause, "ToLobby"));
 		pause.quitLabel = lobby.GetComponentInChildren<UILabel>();
-		UIButton restart = View.Button(go, "Restart", "Restart", View.Call(pause, "RestartLevel"));
+		UIButton restart = View.Button(go, "Restart", "Menu_Game_Paused_Restart", View.Call(pause, "RestartLevel"));
 		pause.restartButton = restart.gameObject;
 		restart.gameObject.SetActive(false);
-		UIButton quit = View.Button(go, "Quit", "Quit the game", View.Call(pause, "Quit"));
+		UIButton quit = View.Button(go, "Quit", "Menu_Game_Paused_QuitGame", View.Call(pause, "Quit"));
 		pause.exitGameButton = quit.gameObject;
 		pause.buttons = new[] { controls, options, lobby, restart, quit };
 		pause.buttonNavs = new UIKeyNavigation[pause.buttons.Length];

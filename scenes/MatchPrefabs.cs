@@ -34,7 +34,7 @@ public static class MatchPrefabs
 		TeamScore = Engine.Asset(() =>
 		{
 			UISprite badge = View.Obj<UISprite>("TeamScore");
-			View.Label(badge.gameObject, "Score", "0");
+			View.Label(badge.gameObject, "Score", "").text = "0";
 			return badge.gameObject;
 		});
 	}
@@ -131,7 +131,8 @@ public static class MatchPrefabs
 		screen.scoreBackground = View.Sprite(go, "ScoreBackground");
 		screen.scoreBackground.width = 98;
 		screen.scoreBackground.height = 60;
-		screen.scoreCounter = View.Label(screen.scoreBackground.gameObject, "Score", "0");
+		screen.scoreCounter = View.Label(screen.scoreBackground.gameObject, "Score", "");
+		screen.scoreCounter.text = "0";
 		GameObject popup = View.Obj("ScorePopup", go, typeof(UIWidget));
 		View.Scale(popup);
 		View.Fade(popup, 1f, 0f, 2f);
@@ -230,7 +231,7 @@ public static class MatchPrefabs
 		level.toNextLabel = View.Label(go, "ToNext", "");
 		level.expLabel = View.Label(go, "Exp", "");
 		level.expLabelAlpha = View.Fade(level.expLabel.gameObject, 0f, 1f);
-		level.levelUpLabel = View.Label(go, "LevelUp", "LEVEL UP!");
+		level.levelUpLabel = View.Label(go, "LevelUp", "Menu_Game_GameOver_LevelUp");
 		level.levelUpLabelAlpha = View.Fade(level.levelUpLabel.gameObject, 0f, 1f, 0.25f);
 		level.levelUpLabelPosition = View.Move(level.levelUpLabel.gameObject, 0.5f);
 		level.levelUpSound = View.Clip("LevelUp");

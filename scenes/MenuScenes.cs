@@ -9,7 +9,7 @@ public static class MenuScenes
 		View.Obj<SplashScreen>("Splash");
 		GameObject ui = View.UIRoot();
 		Common.Fader(ui);
-		View.Label(ui, "Title", "SCREENCHEAT");
+		View.Label(ui, "Title", "").text = "SCREENCHEAT";
 		Common.Persistent();
 	}
 
@@ -23,13 +23,13 @@ public static class MenuScenes
 
 		GameObject menu = View.Obj("Menu", ui);
 		MainMenuController main = menu.Add<MainMenuController>();
-		main.playButton = MenuButton(menu, "Play", "PLAY", View.Call(main, "Play"));
-		main.trainingButton = MenuButton(menu, "Training", "TRAINING", View.Call(main, "Training"));
-		main.onlineButton = MenuButton(menu, "Online", "ONLINE", View.Call(main, "PlayMatchmaking"));
-		main.hostGameButton = MenuButton(menu, "HostGame", "HOST GAME", View.Call(main, "PlayHostGame"));
-		main.optionsButton = MenuButton(menu, "Options", "OPTIONS");
-		main.creditsButton = MenuButton(menu, "Credits", "CREDITS");
-		main.exitButton = MenuButton(menu, "Exit", "EXIT", View.Call(main, "Exit"));
+		main.playButton = MenuButton(menu, "Play", "Menu_Main_Play", View.Call(main, "Play"));
+		main.trainingButton = MenuButton(menu, "Training", "Menu_Main_Training", View.Call(main, "Training"));
+		main.onlineButton = MenuButton(menu, "Online", "Menu_Main_Online", View.Call(main, "PlayMatchmaking"));
+		main.hostGameButton = MenuButton(menu, "HostGame", "Menu_Main_HostGame", View.Call(main, "PlayHostGame"));
+		main.optionsButton = MenuButton(menu, "Options", "Menu_Main_Options");
+		main.creditsButton = MenuButton(menu, "Credits", "Menu_Main_Credits");
+		main.exitButton = MenuButton(menu, "Exit", "Menu_Main_Exit", View.Call(main, "Exit"));
 		View.Column(main.playButton, main.trainingButton, main.onlineButton, main.hostGameButton, main.optionsButton, main.creditsButton, main.exitButton);
 		main.pitchTween = View.Fade(View.Obj("Pitch", menu), 0f, 1f);
 		main.primaryUserInfo = View.Obj("PrimaryUserInfo", menu);
@@ -39,13 +39,13 @@ public static class MenuScenes
 
 		GameObject prompt = View.Obj("NamePrompt", ui, typeof(UIWidget));
 		InitialProfile initial = prompt.Add<InitialProfile>();
-		View.Label(prompt, "Title", "ENTER YOUR NAME");
+		View.Label(prompt, "Title", "Menu_Main_EnterYourName");
 		GameObject field = View.Obj("NameInput", prompt, typeof(UISprite), typeof(BoxCollider));
 		initial.profileName = field.Add<UIInput>();
 		initial.profileName.label = View.Label(field, "Label", "");
 		initial.profileName.onSubmit.Add(View.Call(initial, "SubmitName"));
 		initial.profileName.onChange.Add(View.Call(initial, "NameChange"));
-		initial.confirmButton = View.Button(prompt, "Confirm", "OK", View.Call(initial, "Confirm"));
+		initial.confirmButton = View.Button(prompt, "Confirm", "Menu_Generic_ConfirmPromptOkay", View.Call(initial, "Confirm"));
 		View.Column(initial.profileName, initial.confirmButton);
 		initial.nameWarningLabel = Common.Warning(prompt);
 
@@ -57,9 +57,9 @@ public static class MenuScenes
 	}
 
 	/// <summary>A main-menu button: its label changes colour with the button's state.</summary>
-	private static UIButton MenuButton(GameObject parent, string name, string text, params EventDelegate[] onClick)
+	private static UIButton MenuButton(GameObject parent, string name, string term, params EventDelegate[] onClick)
 	{
-		UIButton button = View.Button(parent, name, text, onClick);
+		UIButton button = View.Button(parent, name, term, onClick);
 		MenuOptionButton option = button.Add<MenuOptionButton>();
 		option.label = button.GetComponentInChildren<UILabel>();
 		option.label.Add<TweenColor>().enabled = false;
@@ -71,6 +71,6 @@ public static class MenuScenes
 	{
 		View.Obj<LoadingController>("Loading");
 		GameObject ui = View.UIRoot();
-		View.Label(ui, "Loading", "LOADING");
+		View.Label(ui, "Loading", "Menu_Loading_Title");
 	}
 }

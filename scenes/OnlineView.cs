@@ -11,18 +11,18 @@ public static class OnlineView
 	public static void Build(GameObject ui, LobbyController lobby)
 	{
 		GameObject join = View.Obj("JoinSlotHint", ui);
-		View.Label(join, "Label", "Join a slot to play");
+		View.Label(join, "Label", "Menu_Lobby_JoinSlotToPlay");
 
 		GameObject go = View.Obj("OnlineMenu", ui, typeof(UIWidget));
 		OnlineMenu online = go.Add<OnlineMenu>();
 		online.joinSlotLabel = join;
-		View.Label(go, "Title", "ONLINE");
+		View.Label(go, "Title", "Menu_Main_Online");
 		// The lobby's own title shows the room's name once in a room (the online menu is hidden there).
 		online.titleLabel = ui.transform.Find("Title").GetComponent<UILabel>();
-		online.matchmakingButton = LobbyViews.MenuButton(go, "QuickMatch", "QUICK MATCH");
-		online.createRoomButton = LobbyViews.MenuButton(go, "CreateRoom", "CREATE ROOM");
-		lobby.lobbyBrowserButton = LobbyViews.MenuButton(go, "BrowseRooms", "BROWSE ROOMS");
-		online.joinLANButton = LobbyViews.MenuButton(go, "JoinLAN", "JOIN LAN GAME");
+		online.matchmakingButton = LobbyViews.MenuButton(go, "QuickMatch", "Menu_Lobby_OnlineMenu_QuickMatch");
+		online.createRoomButton = LobbyViews.MenuButton(go, "CreateRoom", "Menu_Lobby_OnlineMenu_CreateRoom");
+		lobby.lobbyBrowserButton = LobbyViews.MenuButton(go, "BrowseRooms", "Menu_Lobby_OnlineMenu_BrowseRooms");
+		online.joinLANButton = LobbyViews.MenuButton(go, "JoinLAN", "Menu_Lobby_OnlineMenu_JoinLAN");
 		View.Column(online.matchmakingButton, online.createRoomButton, lobby.lobbyBrowserButton, online.joinLANButton);
 		online.selectOnStart = online.matchmakingButton.gameObject;
 		online.KickedReturnDefaultbutton = online.matchmakingButton.gameObject;
@@ -51,16 +51,16 @@ public static class OnlineView
 		slide.to = Vector3.zero;
 		View.Fade(go, 0f, 1f);
 		LobbyBrowser browser = go.Add<LobbyBrowser>();
-		View.Label(go, "Title", "ROOMS");
+		View.Label(go, "Title", "Menu_Lobby_Browser_Title");
 		GameObject list = View.Obj("List", go);
 		list.Add<UIWidget>().width = 800;
 		browser.lobbyList = list.Add<ObjectList>();
 		browser.lobbyList.type = ObjectList.ListType.Generic;
 		browser.lobbyList.incOffset = 60f;
 		browser.lobbyList.slotPrefab = LobbyViews.ServerSlot();
-		browser.friendsOnly = Toggle(go, "FriendsOnly", "Friends only");
+		browser.friendsOnly = Toggle(go, "FriendsOnly", "Menu_Lobby_Online_FriendsOnly");
 		browser.friendsOnly.transform.localPosition = new Vector3(-200f, 300f, 0f);
-		browser.hideLocked = Toggle(go, "HideLocked", "Hide locked rooms");
+		browser.hideLocked = Toggle(go, "HideLocked", "Menu_Lobby_Browser_HideLocked");
 		browser.hideLocked.transform.localPosition = new Vector3(200f, 300f, 0f);
 		// Either filter lists the rooms again.
 		browser.friendsOnly.onChange.Add(View.Call(browser, "ToggleFriendsOnly"));
@@ -68,19 +68,19 @@ public static class OnlineView
 		browser.serverPage = View.Label(go, "Page", "");
 		browser.pageLeft = View.Label(go, "PageLeft", "");
 		browser.pageRight = View.Label(go, "PageRight", "");
-		UIButton create = View.Button(go, "Create", "CREATE ROOM");
+		UIButton create = View.Button(go, "Create", "Menu_Lobby_OnlineMenu_CreateRoom");
 		create.transform.localPosition = new Vector3(0f, -1000f, 0f);
 		browser.createButton = create.GetComponent<UIWidget>();
 		lobby.lobbyBrowserCreateButton = create;
 	}
 
 	/// <summary>A checkbox that a click flips; "(ON)" shows while it is on.</summary>
-	internal static UIToggle Toggle(GameObject parent, string name, string text)
+	internal static UIToggle Toggle(GameObject parent, string name, string term)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider), typeof(UIKeyNavigation));
 		UIToggle toggle = go.Add<UIToggle>();
-		View.Label(go, "Label", text);
-		toggle.activeSprite = View.Label(go, "Check", "(ON)");
+		View.Label(go, "Label", term);
+		toggle.activeSprite = View.Label(go, "Check", "Menu_Lobby_Online_CheckboxOn");
 		return toggle;
 	}
 }

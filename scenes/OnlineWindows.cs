@@ -13,11 +13,11 @@ public static class OnlineWindows
 	public static OnlineOptions CreateRoom(GameObject ui)
 	{
 		GameObject go = View.Window(ui, "OnlineOptions", 20);
-		UILabel title = View.Label(go, "Title", "CREATE ROOM");
+		UILabel title = View.Label(go, "Title", "Menu_Lobby_OnlineMenu_CreateRoom");
 		title.transform.localPosition = new Vector3(0f, 420f, 0f);
 
-		UIInput serverName = Field(go, "ServerName", "Room name", 300f);
-		UIInput serverPassword = Field(go, "ServerPassword", "Password (optional)", 180f);
+		UIInput serverName = Field(go, "ServerName", "Menu_Lobby_Online_EmptyServerNameField", 300f);
+		UIInput serverPassword = Field(go, "ServerPassword", "Menu_Lobby_Online_PasswordOptional", 180f);
 
 		// The lobby size row (OnlineOptionsList), then friends only, then the bot rows (ServerBotSettings).
 		GameObject options = View.Obj("Options", go);
@@ -27,7 +27,7 @@ public static class OnlineWindows
 		sizeList.Add<UIWidget>().width = 600;
 		OnlineOptionsList optionsList = sizeList.Add<OnlineOptionsList>();
 		optionsList.settingPrefab = Common.OptionRowPrefab();
-		optionsList.friendsOnly = OnlineView.Toggle(go, "FriendsOnly", "Friends only");
+		optionsList.friendsOnly = OnlineView.Toggle(go, "FriendsOnly", "Menu_Lobby_Online_FriendsOnly");
 		optionsList.friendsOnly.transform.localPosition = new Vector3(0f, -60f, 0f);
 		optionsList.friendsOnly.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 
@@ -39,7 +39,7 @@ public static class OnlineWindows
 		botList.botSettingsTitle = View.Label(go, "BotsTitle", "");
 		botList.botSettingsTitle.transform.localPosition = new Vector3(-400f, -180f, 0f);
 
-		UIButton confirm = View.Button(go, "Create", "CREATE");
+		UIButton confirm = View.Button(go, "Create", "Menu_Lobby_Online_CreateButton");
 		confirm.transform.localPosition = new Vector3(0f, -420f, 0f);
 
 		GameObject info = View.Obj("ConnectionInfo", go);
@@ -75,10 +75,10 @@ public static class OnlineWindows
 	public static OnlinePasswordEntry Password(GameObject ui)
 	{
 		GameObject go = View.Window(ui, "OnlinePasswordEntry", 30);
-		View.Label(go, "Title", "PASSWORD").transform.localPosition = new Vector3(0f, 120f, 0f);
+		View.Label(go, "Title", "Menu_Lobby_Password_Title").transform.localPosition = new Vector3(0f, 120f, 0f);
 		OnlinePasswordEntry entry = go.Add<OnlinePasswordEntry>();
-		entry.serverPassword = Field(go, "Password", "Enter the room's password", 0f);
-		UIButton ok = View.Button(go, "Join", "JOIN", View.Call(entry, "SubmitPassword"));
+		entry.serverPassword = Field(go, "Password", "Menu_Lobby_Password_EnterPassword", 0f);
+		UIButton ok = View.Button(go, "Join", "Menu_Lobby_Online_JoinButton", View.Call(entry, "SubmitPassword"));
 		ok.transform.localPosition = new Vector3(0f, -120f, 0f);
 		entry.serverPassword.onSubmit.Add(View.Call(entry, "SubmitPassword"));
 		entry.warning = Common.Warning(go);
@@ -90,11 +90,11 @@ public static class OnlineWindows
 	public static LobbyJoinLAN JoinLAN(GameObject ui)
 	{
 		GameObject go = View.Window(ui, "LobbyJoinLAN", 20);
-		View.Label(go, "Title", "JOIN LAN GAME").transform.localPosition = new Vector3(0f, 240f, 0f);
+		View.Label(go, "Title", "Menu_Lobby_OnlineMenu_JoinLAN").transform.localPosition = new Vector3(0f, 240f, 0f);
 		LobbyJoinLAN window = go.Add<LobbyJoinLAN>();
-		window.ipAddress = Field(go, "IpAddress", "IP address", 120f);
-		window.port = Field(go, "Port", "Port", 0f);
-		UIButton join = View.Button(go, "Join", "JOIN", View.Call(window, "JoinLobby"));
+		window.ipAddress = Field(go, "IpAddress", "Menu_Lobby_LAN_IpAddress", 120f);
+		window.port = Field(go, "Port", "Menu_Lobby_LAN_Port", 0f);
+		UIButton join = View.Button(go, "Join", "Menu_Lobby_Online_JoinButton", View.Call(window, "JoinLobby"));
 		join.transform.localPosition = new Vector3(0f, -120f, 0f);
 		window.ipAddress.onSubmit.Add(View.Call(window, "JoinLobby"));
 		window.port.onSubmit.Add(View.Call(window, "JoinLobby"));
@@ -102,14 +102,14 @@ public static class OnlineWindows
 		return window;
 	}
 
-	/// <summary>A text field with its caption (the field's label shows the value, or the hint while empty).</summary>
+	/// <summary>A text field with its hint's term (the field's label shows the value, or the hint while empty).</summary>
 	private static UIInput Field(GameObject parent, string name, string hint, float y)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
 		go.transform.localPosition = new Vector3(0f, y, 0f);
 		UIInput input = go.Add<UIInput>();
 		input.label = View.Label(go, "Label", "");
-		input.defaultText = hint;
+		View.Term(input, hint);
 		input.characterLimit = 32;
 		UIKeyNavigation nav = go.Add<UIKeyNavigation>();
 		nav.constraint = UIKeyNavigation.Constraint.Vertical;

@@ -27,22 +27,22 @@ public static class OptionsView
 		options.tabActiveColor = Color.white;
 		options.tabInactiveColor = new Color(0.5f, 0.5f, 0.5f, 1f);
 
-		View.Label(go, "Title", "OPTIONS").transform.localPosition = new Vector3(0f, 300f, 0f);
+		View.Label(go, "Title", "Menu_Options_Title").transform.localPosition = new Vector3(0f, 300f, 0f);
 		options.primaryUserLabel = View.Label(go, "PrimaryUser", "");
 
 		// The tab buttons, in CycleTab's order; a click opens the tab, the bumpers cycle through them.
-		options.graphicsTabButton = TabButton(options, "GraphicsTabButton", "GRAPHICS", -240f, "SelectGraphicsTab", out options.graphicsTabSprite);
-		options.gameTabButton = TabButton(options, "GameTabButton", "GAME", -80f, "SelectGameTab", out options.gameTabSprite);
-		options.audioTabButton = TabButton(options, "AudioTabButton", "AUDIO", 80f, "SelectAudioTab", out options.audioTabSprite);
-		options.controlsTabButton = TabButton(options, "ControlsTabButton", "CONTROLS", 240f, "SelectControlsTab", out options.controlsTabSprite);
-		View.Label(go, "Hint", "Q / E: tabs   Esc: back").transform.localPosition = new Vector3(0f, -280f, 0f);
+		options.graphicsTabButton = TabButton(options, "GraphicsTabButton", "Menu_Options_Tab_Graphics", -240f, "SelectGraphicsTab", out options.graphicsTabSprite);
+		options.gameTabButton = TabButton(options, "GameTabButton", "Menu_Options_Tab_Game", -80f, "SelectGameTab", out options.gameTabSprite);
+		options.audioTabButton = TabButton(options, "AudioTabButton", "Menu_Options_Tab_Audio", 80f, "SelectAudioTab", out options.audioTabSprite);
+		options.controlsTabButton = TabButton(options, "ControlsTabButton", "Menu_Options_Tab_Controls", 240f, "SelectControlsTab", out options.controlsTabSprite);
+		View.Label(go, "Hint", "Menu_Options_TabsHint").transform.localPosition = new Vector3(0f, -280f, 0f);
 
 		options.graphicsTab = Graphics(go, options);
 		options.audioTab = Audio(go, options);
 		// The game tab's list (split, names, colourblind, shake, chat, language) and the controls tab's (mouse look, key
 		// bindings, pad options) make their rows when the window opens them.
 		GameObject settingRow = Common.OptionRowPrefab();
-		GameObject checkboxRow = Common.CheckboxRowPrefab("On", "ON", RowHeight);
+		GameObject checkboxRow = Common.CheckboxRowPrefab("On", "Menu_Generic_CheckboxOn", RowHeight);
 		options.gameTab = ListTab<ConventionModeOptions>(go, "GameTab", settingRow, checkboxRow).gameObject;
 		ControlOptions controls = ListTab<ControlOptions>(go, "ControlsTab", settingRow, checkboxRow);
 		controls.buttonPrefab = Common.ButtonRowPrefab(RowHeight);
@@ -57,15 +57,15 @@ public static class OptionsView
 	private static GameObject Graphics(GameObject window, GraphicsOptions options)
 	{
 		GameObject tab = View.Obj("GraphicsTab", window);
-		options.qualitySetting = Row(tab, "Quality", "Quality", 0);
-		options.aaSetting = Row(tab, "AntiAliasing", "Anti-aliasing", 1);
-		options.vsyncSetting = Row(tab, "VSync", "VSync", 2);
-		options.fullscreenSetting = Row(tab, "Fullscreen", "Screen mode", 3);
-		options.resolutionSetting = Row(tab, "Resolution", "Resolution", 4);
-		options.fovSetting = Row(tab, "FieldOfView", "Field of view", 5);
-		options.ragdollSetting = Row(tab, "Ragdolls", "Ragdoll limit", 6);
+		options.qualitySetting = Row(tab, "Quality", "Menu_Options_Graphics_Quality", 0);
+		options.aaSetting = Row(tab, "AntiAliasing", "Menu_Options_Graphics_AntiAliasing", 1);
+		options.vsyncSetting = Row(tab, "VSync", "Menu_Options_Graphics_VSync", 2);
+		options.fullscreenSetting = Row(tab, "Fullscreen", "Menu_Options_Graphics_ScreenMode", 3);
+		options.resolutionSetting = Row(tab, "Resolution", "Menu_Options_Graphics_Resolution", 4);
+		options.fovSetting = Row(tab, "FieldOfView", "Menu_Options_Graphics_FieldOfView", 5);
+		options.ragdollSetting = Row(tab, "Ragdolls", "Menu_Options_Graphics_RagdollLimit", 6);
 		// The ragdoll limit row turns ragdoll clearing on and off itself; the older checkbox for it is not shown.
-		options.ragdollCheckboxSetting = Checkbox(tab, "RagdollClearing", "Clear ragdolls", 7);
+		options.ragdollCheckboxSetting = Checkbox(tab, "RagdollClearing", "Menu_Options_Graphics_ClearRagdolls", 7);
 		options.ragdollCheckboxSetting.gameObject.SetActive(false);
 		View.Column(options.qualitySetting, options.aaSetting, options.vsyncSetting, options.fullscreenSetting,
 			options.resolutionSetting, options.fovSetting, options.ragdollSetting);
@@ -76,13 +76,13 @@ public static class OptionsView
 	private static GameObject Audio(GameObject window, GraphicsOptions options)
 	{
 		GameObject tab = View.Obj("AudioTab", window);
-		options.globalVolumeSlider = Slider(tab, "GlobalVolume", "Master volume", 0);
-		options.musicSlider = Slider(tab, "MusicVolume", "Music volume", 1);
-		options.sfxSlider = Slider(tab, "SfxVolume", "Sound effects volume", 2);
-		options.announcerSlider = Slider(tab, "AnnouncerVolume", "Announcer volume", 3);
-		options.announcerSetting = Row(tab, "Announcer", "Announcer", 4);
+		options.globalVolumeSlider = Slider(tab, "GlobalVolume", "Menu_Options_Audio_MasterVolume", 0);
+		options.musicSlider = Slider(tab, "MusicVolume", "Menu_Options_Audio_MusicVolume", 1);
+		options.sfxSlider = Slider(tab, "SfxVolume", "Menu_Options_Audio_SoundEffectsVolume", 2);
+		options.announcerSlider = Slider(tab, "AnnouncerVolume", "Menu_Options_Audio_AnnouncerVolume", 3);
+		options.announcerSetting = Row(tab, "Announcer", "Menu_Options_Audio_Announcer", 4);
 		// Hidden by the window when it wakes (the pad speaker is a console feature).
-		options.speakerSetting = Checkbox(tab, "ControllerSpeaker", "Controller speaker", 5);
+		options.speakerSetting = Checkbox(tab, "ControllerSpeaker", "Menu_Options_Audio_ControllerSpeaker", 5);
 		View.Column(options.globalVolumeSlider, options.musicSlider, options.sfxSlider, options.announcerSlider, options.announcerSetting);
 		return tab;
 	}
@@ -101,9 +101,9 @@ public static class OptionsView
 
 	/// <summary>A tab's button, whose click runs the window's select method, and its sprite, in the inactive colour (the
 	/// window colours the open tab's).</summary>
-	private static UIButton TabButton(GraphicsOptions options, string name, string text, float x, string select, out UISprite sprite)
+	private static UIButton TabButton(GraphicsOptions options, string name, string term, float x, string select, out UISprite sprite)
 	{
-		UIButton button = View.Button(options.gameObject, name, text, View.Call(options, select));
+		UIButton button = View.Button(options.gameObject, name, term, View.Call(options, select));
 		button.transform.localPosition = new Vector3(x, 250f, 0f);
 		// Tabs are switched with the bumpers (or a click), not reached with the arrows.
 		button.GetComponent<UIKeyNavigation>().enabled = false;
@@ -121,7 +121,7 @@ public static class OptionsView
 		sprite.height = RowHeight;
 	}
 
-	/// <summary>A row whose value Left/Right change: its description and its value.</summary>
+	/// <summary>A row whose value Left/Right change: its description (a term) and its value.</summary>
 	private static OptionListSetting Row(GameObject tab, string name, string description, int index)
 	{
 		OptionListSetting row = Common.OptionRow(tab, name, description);
@@ -145,11 +145,11 @@ public static class OptionsView
 		return setting;
 	}
 
-	/// <summary>A checkbox row: Return flips it; "ON" shows while it is on.</summary>
+	/// <summary>A checkbox row (its description a term): Return flips it; "ON" shows while it is on.</summary>
 	private static CheckboxSetting Checkbox(GameObject tab, string name, string description, int index)
 	{
-		CheckboxSetting setting = Common.CheckboxRow(tab, name, "On", "ON", RowHeight);
-		setting.description.text = description;
+		CheckboxSetting setting = Common.CheckboxRow(tab, name, "On", "Menu_Generic_CheckboxOn", RowHeight);
+		View.Term(setting.description, description);
 		Place(setting, index);
 		return setting;
 	}

@@ -19,13 +19,13 @@ public static class ProfileView
 		GameObject custom = View.Window(ui, "ControlCustomisation", 12);
 		ControlCustomisation customisation = custom.Add<ControlCustomisation>();
 		customisation.titleBackgroundSprite = View.Sprite(custom, "TitleBar");
-		View.Label(customisation.titleBackgroundSprite.gameObject, "Title", "CONTROLS");
+		View.Label(customisation.titleBackgroundSprite.gameObject, "Title", "Menu_Options_Tab_Controls");
 		customisation.controlContainer = View.Obj("Controls", custom);
-		customisation.lookInversion = Toggle(customisation.controlContainer, "LookInversion", "Inverted look");
-		customisation.lookSensitivity = Common.OptionRow(customisation.controlContainer, "LookSensitivity", "Look sensitivity");
+		customisation.lookInversion = Toggle(customisation.controlContainer, "LookInversion", "Menu_Lobby_ProfileMenu_LookInversion");
+		customisation.lookSensitivity = Common.OptionRow(customisation.controlContainer, "LookSensitivity", "Menu_Lobby_ProfileMenu_LookSensitivity");
 		// The advanced button's click is hooked by ControlCustomisation itself (the controller presets).
-		customisation.advancedSettingsButton = View.Button(customisation.controlContainer, "Advanced", "Controller presets");
-		customisation.keyBindingButton = View.Button(customisation.controlContainer, "KeyBindings", "Key bindings", View.Call(keyMenu, "Activate"));
+		customisation.advancedSettingsButton = View.Button(customisation.controlContainer, "Advanced", "ControlSettings_ControlPresets");
+		customisation.keyBindingButton = View.Button(customisation.controlContainer, "KeyBindings", "Menu_KeyBinding_Button", View.Call(keyMenu, "Activate"));
 		View.Column(customisation.lookInversion, customisation.lookSensitivity, customisation.advancedSettingsButton, customisation.keyBindingButton);
 	}
 
@@ -90,7 +90,7 @@ public static class ProfileView
 		profile.profileNameUneditable = fixedName;
 		profile.nameWarningLabel = Common.Warning(nameBox.gameObject);
 		profile.ragdollLockedWarning = Common.Warning(list);
-		profile.tempWarning = View.Label(go, "TempWarning", "Guest profiles are not saved").gameObject;
+		profile.tempWarning = View.Label(go, "TempWarning", "Menu_Lobby_ProfileMenu_GuestNotSaved").gameObject;
 		profile.levelInfo = level;
 		profile.levelLabel = levelLabel;
 		profile.levelProgress = progress;
@@ -102,15 +102,15 @@ public static class ProfileView
 		nameInput.onSubmit.Add(View.Call(profile, "SubmitName"));
 		nameInput.onSubmit.Add(View.Call(options, "SelectFirst"));
 
-		UIButton confirm = View.Button(buttons, "Confirm", "Confirm", View.Call(profile, "CreateProfileFromButton"));
-		UIButton back = View.Button(buttons, "Back", "Back", View.Call(profile, "CloseMenu"));
+		UIButton confirm = View.Button(buttons, "Confirm", "Menu_Generic_Confirm", View.Call(profile, "CreateProfileFromButton"));
+		UIButton back = View.Button(buttons, "Back", "Menu_Generic_Back", View.Call(profile, "CloseMenu"));
 		back.transform.localPosition = new Vector3(200f, 0f, 0f);
-		profile.deleteProfile = View.Button(buttons, "Delete", "Delete profile", View.Call(profile, "DeleteProfile"));
+		profile.deleteProfile = View.Button(buttons, "Delete", "Menu_Lobby_ProfileMenu_DeleteProfile", View.Call(profile, "DeleteProfile"));
 		profile.deleteProfile.transform.localPosition = new Vector3(-200f, 0f, 0f);
 		profile.deleteButtonLabel = profile.deleteProfile.GetComponentInChildren<UILabel>();
 		View.Row(profile.deleteProfile, confirm, back);
 		// The key bindings (the keyboard's), which return to this button when they close.
-		UIButton keyConfig = View.Button(buttons, "KeyBindings", "Key bindings", View.Call(keys, "Activate"));
+		UIButton keyConfig = View.Button(buttons, "KeyBindings", "Menu_KeyBinding_Button", View.Call(keys, "Activate"));
 		keyConfig.transform.localPosition = new Vector3(0f, 80f, 0f);
 		options.keyConfigButton = keyConfig.gameObject;
 		// Up from the buttons: the key bindings, then the last option row above them.
@@ -155,7 +155,7 @@ public static class ProfileView
 		// Return leaves the name for the first row, as the name field of the profile editor does.
 		options.botName.onSubmit.Add(View.Call(options, "SelectFirst"));
 
-		UIButton confirm = View.Button(go, "Confirm", "Confirm", View.Call(playerOptions, "ConfirmPlayerOptions"));
+		UIButton confirm = View.Button(go, "Confirm", "Menu_Generic_Confirm", View.Call(playerOptions, "ConfirmPlayerOptions"));
 		confirm.transform.localPosition = new Vector3(0f, -300f, 0f);
 		confirm.GetComponent<UIKeyNavigation>().constraint = UIKeyNavigation.Constraint.Vertical;
 		options.confirmButton = confirm.gameObject;
@@ -166,36 +166,36 @@ public static class ProfileView
 	public static KeyBindingMenu KeyBindings(GameObject ui)
 	{
 		GameObject go = View.Window(ui, "KeyBindingMenu", 25);
-		View.Label(go, "Title", "KEY BINDINGS");
+		View.Label(go, "Title", "Menu_KeyBinding_Title");
 		KeyBindingMenu menu = go.Add<KeyBindingMenu>();
-		menu.presetSetting = Common.OptionRow(go, "Preset", "Preset");
+		menu.presetSetting = Common.OptionRow(go, "Preset", "Menu_KeyBinding_Preset");
 		BoxCollider blocker = View.Obj<BoxCollider>("MouseBlocker", go);
 		blocker.enabled = false;
 		menu.mouseBlockerCollider = blocker;
 
-		menu.upBinding = Binding(go, "Up", "Move forward");
-		menu.downBinding = Binding(go, "Down", "Move back");
-		menu.leftBinding = Binding(go, "Left", "Move left");
-		menu.rightBinding = Binding(go, "Right", "Move right");
-		menu.jumpBinding = Binding(go, "Jump", "Jump");
-		menu.shootBinding = Binding(go, "Shoot", "Shoot");
-		menu.switchLBinding = Binding(go, "SwitchL", "Previous weapon");
-		menu.switchRBinding = Binding(go, "SwitchR", "Next weapon");
-		menu.interactBinding = Binding(go, "Interact", "Interact");
-		menu.scoreboardBinding = Binding(go, "Scoreboard", "Scoreboard");
-		menu.chatBinding = Binding(go, "Chat", "Chat");
-		menu.chatAlternateBinding = Binding(go, "ChatAlternate", "Chat (alternate)");
-		menu.cluesBinding = Binding(go, "Clues", "Clues");
-		UIButton save = View.Button(go, "Save", "Save", View.Call(menu, "SaveBindings"));
-		UIButton reset = View.Button(go, "Reset", "Reset to defaults", View.Call(menu, "ResetToDefaults"));
-		UIButton back = View.Button(go, "Back", "Back", View.Call(menu, "TryCloseWithoutSaving"));
+		menu.upBinding = Binding(go, "Up", "Menu_KeyBinding_MoveForward");
+		menu.downBinding = Binding(go, "Down", "Menu_KeyBinding_MoveBack");
+		menu.leftBinding = Binding(go, "Left", "Menu_KeyBinding_MoveLeft");
+		menu.rightBinding = Binding(go, "Right", "Menu_KeyBinding_MoveRight");
+		menu.jumpBinding = Binding(go, "Jump", "Menu_KeyBinding_Jump");
+		menu.shootBinding = Binding(go, "Shoot", "Menu_KeyBinding_Shoot");
+		menu.switchLBinding = Binding(go, "SwitchL", "Menu_KeyBinding_PreviousWeapon");
+		menu.switchRBinding = Binding(go, "SwitchR", "Menu_KeyBinding_NextWeapon");
+		menu.interactBinding = Binding(go, "Interact", "Menu_KeyBinding_Interact");
+		menu.scoreboardBinding = Binding(go, "Scoreboard", "Menu_KeyBinding_Scoreboard");
+		menu.chatBinding = Binding(go, "Chat", "Menu_KeyBinding_Chat");
+		menu.chatAlternateBinding = Binding(go, "ChatAlternate", "Menu_KeyBinding_ChatAlternate");
+		menu.cluesBinding = Binding(go, "Clues", "Menu_KeyBinding_Clues");
+		UIButton save = View.Button(go, "Save", "Menu_Generic_Save", View.Call(menu, "SaveBindings"));
+		UIButton reset = View.Button(go, "Reset", "Menu_KeyBinding_ResetToDefaults", View.Call(menu, "ResetToDefaults"));
+		UIButton back = View.Button(go, "Back", "Menu_Generic_Back", View.Call(menu, "TryCloseWithoutSaving"));
 		View.Column(menu.presetSetting, menu.upBinding, menu.downBinding, menu.leftBinding, menu.rightBinding, menu.jumpBinding,
 			menu.shootBinding, menu.switchLBinding, menu.switchRBinding, menu.interactBinding, menu.scoreboardBinding,
 			menu.chatBinding, menu.chatAlternateBinding, menu.cluesBinding, save, reset, back);
 		return menu;
 	}
 
-	/// <summary>One action's binding: its name, and a button showing the key that waits for a new one when clicked.</summary>
+	/// <summary>One action's binding: its name (a term), and a button showing the key that waits for a new one when clicked.</summary>
 	private static KeyBindingButton Binding(GameObject parent, string name, string action)
 	{
 		GameObject row = View.Obj(name, parent);
@@ -212,7 +212,7 @@ public static class ProfileView
 	private static void Presets(GameObject ui, GameObject settingRow)
 	{
 		GameObject go = View.Window(ui, "ControlPresetMenu", 25);
-		View.Label(go, "Title", "CONTROLLER PRESETS");
+		View.Label(go, "Title", "Menu_ControllerPreset_Title");
 		GameObject list = View.Obj("Presets", go);
 		list.Add<UIWidget>().width = 600;
 		ControlPresetOptionsList presets = list.Add<ControlPresetOptionsList>();
@@ -224,8 +224,8 @@ public static class ProfileView
 			out presets.leftStickLabelPS4, out presets.rightStickLabelPS4);
 		Diagram(go, "XONE", out presets.containerXONE, out presets.leftTriggerLabelXONE, out presets.rightTriggerLabelXONE,
 			out presets.leftStickLabelXONE, out presets.rightStickLabelXONE);
-		presets.pcPS4ViewScoreboard = View.Label(presets.containerPS4, "ViewScoreboardPC", "Touch pad: scoreboard").gameObject;
-		presets.ps4PS4ViewScoreboard = View.Label(presets.containerPS4, "ViewScoreboardPS4", "Options: scoreboard").gameObject;
+		presets.pcPS4ViewScoreboard = View.Label(presets.containerPS4, "ViewScoreboardPC", "Menu_ControllerPreset_TouchPadScoreboard").gameObject;
+		presets.ps4PS4ViewScoreboard = View.Label(presets.containerPS4, "ViewScoreboardPS4", "Menu_ControllerPreset_OptionsScoreboard").gameObject;
 		presets.ps4PS4ViewScoreboard.SetActive(false);
 		// The first layout's labels until the window picks the pad's layout.
 		presets.leftTriggerLabel = presets.leftTriggerLabel360;
@@ -252,21 +252,21 @@ public static class ProfileView
 		out GameObject rightTrigger, out UILabel leftStick, out UILabel rightStick)
 	{
 		container = View.Obj("Pad" + name, parent, typeof(UISprite));
-		leftTrigger = View.Label(container, "LeftTrigger", "Shoot").gameObject;
-		rightTrigger = View.Label(container, "RightTrigger", "Shoot").gameObject;
+		leftTrigger = View.Label(container, "LeftTrigger", "Menu_KeyBinding_Shoot").gameObject;
+		rightTrigger = View.Label(container, "RightTrigger", "Menu_KeyBinding_Shoot").gameObject;
 		leftStick = View.Label(View.Obj("LeftStick", container, typeof(UISprite)), "Label", "");
 		rightStick = View.Label(View.Obj("RightStick", container, typeof(UISprite)), "Label", "");
 		container.SetActive(false);
 	}
 
 	/// <summary>A checkbox that a click flips (the controller set-up's look inversion).</summary>
-	private static UIToggle Toggle(GameObject parent, string name, string text)
+	private static UIToggle Toggle(GameObject parent, string name, string term)
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
 		UIToggle toggle = go.Add<UIToggle>();
-		View.Label(go, "Label", text);
+		View.Label(go, "Label", term);
 		// The tick, shown while the box is on.
-		toggle.activeSprite = View.Label(go, "Check", "On");
+		toggle.activeSprite = View.Label(go, "Check", "Menu_GameSettings_On");
 		go.Add<UIKeyNavigation>();
 		return toggle;
 	}
@@ -281,6 +281,6 @@ public static class ProfileView
 	/// <summary>The option lists' checkbox row: a click on the row flips the box, whose change runs the setting.</summary>
 	private static GameObject CheckboxRowPrefab()
 	{
-		return Common.CheckboxRowPrefab("Tick", "On");
+		return Common.CheckboxRowPrefab("Tick", "Menu_GameSettings_On");
 	}
 }

@@ -29,14 +29,14 @@ public static class TrainingView
 		end.trainingMedalNew = View.Sprite(panel, "NewMedal");
 		View.Fade(end.trainingMedalNew.gameObject, 0f, 1f, 0.5f);
 		View.Scale(end.trainingMedalNew.gameObject, 0.5f).from = new Vector3(2f, 2f, 1f);
-		end.trainingTimeNewBest = View.Label(panel, "NewBest", "NEW BEST!").gameObject;
+		end.trainingTimeNewBest = View.Label(panel, "NewBest", "Training_GameOver_NewBest").gameObject;
 		View.Fade(end.trainingTimeNewBest, 0f, 1f, 0.5f);
 		View.Move(end.trainingTimeNewBest, 0.5f);
 		end.trainingPreviousTime = View.Label(panel, "PreviousTime", "");
 		end.trainingBest = View.Label(panel, "Best", "");
 		end.trainingNext = View.Label(panel, "Next", "");
 		View.Fade(end.trainingNext.gameObject, 0f, 1f);
-		end.trainingNextUnlocked = View.Label(panel, "NextUnlocked", "NEXT MISSION UNLOCKED!");
+		end.trainingNextUnlocked = View.Label(panel, "NextUnlocked", "Training_GameOver_NextMissionUnlocked");
 		View.Fade(end.trainingNextUnlocked.gameObject, 0f, 1f);
 		end.medalUnlockClip = View.Clip("MedalUnlock");
 	}

@@ -44,11 +44,21 @@ public static class View
 		return root;
 	}
 
-	public static UILabel Label(GameObject parent, string name, string text)
+	/// <summary>A label with its term (see Term); a label whose text a script sets takes none (an empty term).</summary>
+	public static UILabel Label(GameObject parent, string name, string term)
 	{
-		UILabel label = Obj<UILabel>(name, parent);
-		label.text = text;
-		return label;
+		return Term(Obj<UILabel>(name, parent), term);
+	}
+
+	/// <summary>
+	/// Gives a fixed label (or a text field, for its hint) I2's Localize component with its term, a row of
+	/// stubs/I2/Localization.csv, as in the game: it shows the term's text in the current language and follows a change
+	/// of language. An empty term adds nothing.
+	/// </summary>
+	public static T Term<T>(T target, string term) where T : Component
+	{
+		if (!string.IsNullOrEmpty(term)) target.Add<I2.Loc.Localize>().SetTerm(term);
+		return target;
 	}
 
 	public static UISprite Sprite(GameObject parent, string name)
@@ -56,13 +66,14 @@ public static class View
 		return Obj<UISprite>(name, parent);
 	}
 
-	/// <summary>A button: sprite, collider, UIButton wired to the handlers, key navigation, and a label child.</summary>
-	public static UIButton Button(GameObject parent, string name, string text, params EventDelegate[] onClick)
+	/// <summary>A button: sprite, collider, UIButton wired to the handlers, key navigation, and a label child (with the
+	/// term, as Label).</summary>
+	public static UIButton Button(GameObject parent, string name, string term, params EventDelegate[] onClick)
 	{
 		GameObject go = Obj(name, parent, typeof(UISprite), typeof(BoxCollider));
 		UIButton button = go.Add<UIButton>();
 		go.Add<UIKeyNavigation>();
-		Label(go, "Label", text);
+		Label(go, "Label", term);
 		button.onClick.AddRange(onClick);
 		return button;
 	}

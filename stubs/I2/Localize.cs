@@ -1,6 +1,6 @@
 // Stand-in for I2 Localization's Localize component: it writes the translation of its term into the
-// UILabel (NGUI) of its GameObject when enabled and whenever the language changes, then raises
-// LocalizeEvent. With no term set, the label's own text is taken as the term.
+// UILabel (NGUI) of its GameObject, or the hint of its UIInput, when enabled and whenever the language
+// changes, then raises LocalizeEvent. With no term set, the label's own text is taken as the term.
 using System;
 using UnityEngine;
 
@@ -10,7 +10,7 @@ namespace I2.Loc
 	{
 		/// <summary>The term (serialised, so a copy keeps it).</summary>
 		public string mTerm = string.Empty;
-		/// <summary>What is written to: the GameObject's UILabel unless set.</summary>
+		/// <summary>What is written to: the GameObject's UILabel (else its UIInput) unless set.</summary>
 		public UnityEngine.Object mTarget;
 
 		/// <summary>Raised after each localisation, once the target has its new text.</summary>
@@ -45,7 +45,7 @@ namespace I2.Loc
 		{
 			if (mTarget == null)
 			{
-				mTarget = GetComponent<UILabel>();
+				mTarget = (UnityEngine.Object)GetComponent<UILabel>() ?? GetComponent<UIInput>();
 			}
 			return mTarget != null;
 		}
@@ -74,6 +74,10 @@ namespace I2.Loc
 			if (label != null)
 			{
 				label.text = LocalizationManager.GetTermTranslation(term);
+			}
+			else if (mTarget is UIInput input)
+			{
+				input.defaultText = LocalizationManager.GetTermTranslation(term);
 			}
 			if (LocalizeEvent != null)
 			{

@@ -1,4 +1,5 @@
-// The language: every term that the scripts and the views read has its English and French rows.
+// The language: every term that the scripts and the views read has its English and French rows, and the language
+// picked in the options is the one the next start shows, down to the views' own labels.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -6,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using I2.Loc;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -35,7 +37,31 @@ namespace Game.Tests
 				if (m.Success) rows[m.Groups[1].Value] = new[] { m.Groups[2].Value, m.Groups[3].Value };
 			}
 			Assert.Contains("Menu_Lobby_LobbySlots_Guest", terms);
+			Assert.Contains("Menu_Main_Play", terms);
 			Assert.Equal(Array.Empty<string>(), terms.Where(t => !rows.ContainsKey(t) || rows[t].Any(string.IsNullOrWhiteSpace)));
+		}
+
+		/// <summary>Options > Game > Language (its seventh row) to Français relabels the open menu; the next start in the same
+		/// working directory begins in French, the main menu's own buttons included.</summary>
+		[Fact]
+		public void FrenchPickedInTheOptionsIsTheLanguageOfTheNextStart()
+		{
+			Engine.LoadScene(0);
+			Run("wait 5", "type Alice", "press Return", "press Return", "wait 1");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5", "press E", "wait 0.5");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press RightArrow", "wait 0.5");
+			Assert.Equal("JOUER", MainMenuController.Instance.playButton.GetComponentInChildren<UILabel>().text);
+			Run("quit");
+
+			// The next start: the engine, the stand-ins and the stored preferences afresh, from the splash screen.
+			Engine.Reset();
+			PlayerPrefs.Load();
+			Scenes.Register();
+			Engine.LoadScene(0);
+			Run("wait 5");
+			Assert.Equal("French", LocalizationManager.CurrentLanguage);
+			Assert.Equal("JOUER", MainMenuController.Instance.playButton.GetComponentInChildren<UILabel>().text);
+			Assert.Contains(NGUIScreen.VisibleLabels(), l => l.Trim() == "QUITTER");
 		}
 	}
 }
