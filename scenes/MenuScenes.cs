@@ -3,14 +3,18 @@ using UnityEngine;
 
 public static class MenuScenes
 {
-	/// <summary>Fades, then goes on to the main menu; the kept singletons are born here.</summary>
+	/// <summary>
+	/// Fades, then goes on to the main menu; the kept singletons are born here, and the options window, hidden, applies
+	/// the stored volumes and graphics (GraphicsOptions does that where there is a SplashScreen). The title is blank art.
+	/// </summary>
 	public static void Splash()
 	{
 		View.Obj<SplashScreen>("Splash");
 		GameObject ui = View.UIRoot();
 		Common.Fader(ui);
-		View.Label(ui, "Title", "SCREENCHEAT");
+		View.Sprite(ui, "Title");
 		Common.Persistent();
+		OptionsView.Build(ui).GetComponent<UIWidget>().alpha = 0f;
 	}
 
 	public static void MainMenu()
