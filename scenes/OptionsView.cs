@@ -154,8 +154,9 @@ public static class OptionsView
 		return setting;
 	}
 
-	/// <summary>The announcer, on the kept AudioManager (where the options find it): two voice packs, each with a start
-	/// call (a blank clip) for every game mode's announcement; the other calls are left empty.</summary>
+	/// <summary>The announcer, on the kept AudioManager (where the options find it): two voice packs, each with a blank
+	/// clip for every line it says: the start of every game mode, scores and time left, killstreaks, suicides, team
+	/// kills, the hill and a denied win.</summary>
 	public static Announcer AddAnnouncer(GameObject audioManager)
 	{
 		Announcer announcer = audioManager.Add<Announcer>();
@@ -172,25 +173,45 @@ public static class OptionsView
 		foreach (GameMode.GameModeInfo.AnnouncementType type in types)
 		{
 			if (type == GameMode.GameModeInfo.AnnouncementType.None) continue;
-			starts[i++] = new AnnouncerVoice.GameStart { type = type, clip = new[] { View.Clip(name + "_" + type, 1.5f) } };
+			starts[i++] = new AnnouncerVoice.GameStart { type = type, clip = Lines(name + "_" + type) };
+		}
+		Array scoreTypes = Enum.GetValues(typeof(GameMode.GameModeInfo.ScoreType));
+		AnnouncerVoice.ScoresToWin[] scoresToWin = new AnnouncerVoice.ScoresToWin[scoreTypes.Length];
+		i = 0;
+		foreach (GameMode.GameModeInfo.ScoreType type in scoreTypes)
+		{
+			// "3, 2, 1 to win".
+			scoresToWin[i++] = new AnnouncerVoice.ScoresToWin { scoreType = type, announcements = Amounts(name + "_ToWin_" + type, 3, 2, 1) };
 		}
 		return new AnnouncerVoice
 		{
 			name = name,
-			scoreToWinAnnouncement = new AnnouncerVoice.ScoresToWin[0],
-			timeRemainingAnnouncement = new AnnouncerVoice.ClipValuePair[0],
-			killstreakAnnouncement = new AnnouncerVoice.ClipValuePair[0],
-			suicideAnnouncements = new AudioClip[0],
-			teamkillAnnouncements = new AudioClip[0],
+			scoreToWinAnnouncement = scoresToWin,
+			timeRemainingAnnouncement = Amounts(name + "_TimeLeft", 60, 30, 10),
+			killstreakAnnouncement = Amounts(name + "_Killstreak", 2, 3, 4, 5),
+			suicideAnnouncements = Lines(name + "_Suicide"),
+			teamkillAnnouncements = Lines(name + "_TeamKill"),
 			gameStartAnnouncements = starts,
 			teamGameStartAnnouncements = starts,
 			kingOfTheHill = new AnnouncerVoice.KingOfTheHill
 			{
-				hillMoved = new AudioClip[0],
-				hillControlled = new AudioClip[0],
-				hillContested = new AudioClip[0]
+				hillMoved = Lines(name + "_HillMoved"),
+				hillControlled = Lines(name + "_HillControlled"),
+				hillContested = Lines(name + "_HillContested")
 			},
-			deniedWin = new AudioClip[0]
+			deniedWin = Lines(name + "_DeniedWin")
 		};
+	}
+
+	/// <summary>One line of a voice pack: a blank clip.</summary>
+	private static AudioClip[] Lines(string name)
+	{
+		return new[] { View.Clip(name, 1.5f) };
+	}
+
+	/// <summary>A line for each amount (of score to win, seconds left, kills in a row).</summary>
+	private static AnnouncerVoice.ClipValuePair[] Amounts(string name, params int[] amounts)
+	{
+		return Array.ConvertAll(amounts, a => new AnnouncerVoice.ClipValuePair { amount = a, clip = Lines(name + "_" + a) });
 	}
 }
