@@ -27,6 +27,9 @@ public static class MapScene
 		game.Add<PhotonView>();
 		game.Add<NetworkView>();
 		game.Add<NetView>();
+		// The match begin and end events; the grenade that Martyrdom drops where a player dies.
+		game.Add<GameSystemAnalytics>();
+		system.matyrdomGrenade = Resources.Load<GameObject>("Grenade");
 
 		Hill centreHill = null;
 		Vector3 trainingOrigin = Vector3.zero, trainingScale = Vector3.one;

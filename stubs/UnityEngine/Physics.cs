@@ -1,5 +1,5 @@
 // Stand-in for the engine's physics, plain: sphere, box and capsule colliders; Physics.Raycast/RaycastAll against
-// them with layer masks; trigger enter/stay/exit and collision enter/stay when colliders overlap (one of them with a
+// them with layer masks (not those the ray starts inside); trigger enter/stay/exit and collision enter/stay when colliders overlap (one of them with a
 // rigidbody, as in the engine); a Rigidbody moves by its velocity and gravity and rests on box colliders. No other
 // collision response.
 using System;
@@ -661,7 +661,8 @@ namespace UnityEngine
 			{
 				if ((layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				if (c.isTrigger && !triggers) continue;
-				if (c.Intersect(origin, dir, maxDistance, out float t, out Vector3 n))
+				// As in the engine, a ray does not hit a collider that it starts inside (the shapes give those 0).
+				if (c.Intersect(origin, dir, maxDistance, out float t, out Vector3 n) && t > 0f)
 				{
 					hits.Add(new RaycastHit { point = origin + dir * t, normal = n, distance = t, collider = c });
 				}

@@ -69,6 +69,32 @@ namespace Game.Tests
 			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
 		}
 
+		[Fact]
+		public void WithMartyrdomADeadPlayersGrenadeKillsTheOneBesideHim()
+		{
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob", "Carl");
+			Player alice = players[0], bob = players[1], carl = players[2];
+			Place(alice, new Vector3(-10f, 1.05f, 0f), bob, new Vector3(5f, 1.05f, 0f));
+			carl.transform.position = new Vector3(6.5f, 1.05f, 0f);
+			MutatorManager.UpdateMutatorsEnabled(1 << (int)Mutator.Matyrdom);
+			try
+			{
+				// Past the spawn protection of the match start.
+				Run("wait 2");
+				bob.GotHit(alice, bob.Position, true);
+				Run("wait 0.5");
+				Assert.True(carl.Alive);
+				Run("wait 2");
+				Assert.False(carl.Alive);
+				Assert.True(alice.Alive);
+				Assert.Equal(1, bob.kills);
+			}
+			finally
+			{
+				MutatorManager.UpdateMutatorsEnabled(0);
+			}
+		}
+
 		#endregion
 
 		[Fact]
@@ -110,6 +136,8 @@ namespace Game.Tests
 			Assert.Equal(GameSystem.GameState.GameOver, GameSystem.Instance.state);
 			Assert.Equal(4, GameSystem.Instance.players.Length);
 			Assert.True(GameSystem.Instance.Winner.score >= GameSystem.gameMode.info.score.score);
+			Assert.Contains(Log, l => l.Contains("GameMode:Begin:Deathmatch:Offline:4Players"));
+			Assert.Contains(Log, l => l.Contains("GameMode:End:ScoreDiff:Deathmatch"));
 			Profile.profiles = null;
 			Profile.LoadProfiles();
 			Assert.Equal("Alice", Profile.profiles[0].name);
