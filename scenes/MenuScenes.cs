@@ -32,7 +32,7 @@ public static class MenuScenes
 		main.onlineButton = MenuButton(menu, "Online", "ONLINE", View.Call(main, "PlayMatchmaking"));
 		main.hostGameButton = MenuButton(menu, "HostGame", "HOST GAME", View.Call(main, "PlayHostGame"));
 		main.optionsButton = MenuButton(menu, "Options", "OPTIONS");
-		main.creditsButton = MenuButton(menu, "Credits", "CREDITS");
+		main.creditsButton = MenuButton(menu, "Credits", "CREDITS", View.Call(Credits(ui), "Show"));
 		main.exitButton = MenuButton(menu, "Exit", "EXIT", View.Call(main, "Exit"));
 		View.Column(main.playButton, main.trainingButton, main.onlineButton, main.hostGameButton, main.optionsButton, main.creditsButton, main.exitButton);
 		main.pitchTween = View.Fade(View.Obj("Pitch", menu), 0f, 1f);
@@ -58,6 +58,21 @@ public static class MenuScenes
 		ProfileView.KeyBindings(ui);
 		GraphicsOptions options = OptionsView.Build(ui);
 		main.optionsButton.onClick.Add(View.Call(options, "Activate"));
+	}
+
+	/// <summary>
+	/// The credits window (it hides itself when it starts): the text scrolls up by itself or by the left stick, and
+	/// Escape closes it. The text and the Photon logo are blank placeholders.
+	/// </summary>
+	private static Credits Credits(GameObject ui)
+	{
+		GameObject go = View.Window(ui, "Credits", 20);
+		Credits credits = go.Add<Credits>();
+		View.Label(go, "Title", "CREDITS");
+		credits.photonSprite = View.Sprite(go, "PhotonLogo");
+		GameObject scroll = View.Obj("Scroll", go, typeof(UIPanel), typeof(UIScrollView), typeof(CreditsScroll));
+		View.Label(scroll, "Text", "");
+		return credits;
 	}
 
 	/// <summary>A main-menu button: its label changes colour with the button's state.</summary>

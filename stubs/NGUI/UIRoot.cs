@@ -1,5 +1,6 @@
 // Stands in for NGUI's UIRoot: the top of a UI hierarchy, which decides how many virtual pixels high the screen is
-// (the screen's own height, kept between a minimum and maximum, or a fixed manual height).
+// (the screen's own height, kept between a minimum and maximum, or a fixed manual height), and scales itself so that
+// this height spans 2 world units.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -32,6 +33,7 @@ public class UIRoot : MonoBehaviour
 	protected void OnEnable()
 	{
 		if (!list.Contains(this)) list.Add(this);
+		transform.localScale = Vector3.one * (2f / activeHeight);
 	}
 
 	protected void OnDisable()

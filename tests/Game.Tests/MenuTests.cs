@@ -1,5 +1,6 @@
 // The splash screen, the main menu and its first-run name prompt, through the scenes the start registers.
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,26 @@ namespace Game.Tests
 			Assert.False(Profile.needsUserName);
 			Assert.True(File.Exists("profiles/profiles.dat"));
 			Assert.Equal("Play", UICamera.selectedObject.name);
+		}
+
+		[Fact]
+		public void CreditsOpenFromTheMainMenuScrollUpAndCloseWithEscape()
+		{
+			Engine.LoadScene(1);
+			Run("wait 0.5", "type Alice", "press Return", "press Return", "wait 0.5");
+			for (int i = 0; i < 5; i++) Run("press DownArrow");
+			Assert.Equal("Credits: CREDITS", NGUIScreen.SelectedButton());
+
+			Run("press Return", "wait 1");
+			CreditsScroll scroll = Find<CreditsScroll>();
+			Assert.Contains("CREDITS", NGUIScreen.VisibleLabels().Skip(7));
+			float y = scroll.transform.localPosition.y;
+			Run("wait 5");
+			Assert.True(scroll.transform.localPosition.y > y + 100f);
+
+			Run("press Escape", "wait 0.5");
+			Assert.False(scroll.gameObject.activeInHierarchy);
+			Assert.Equal("Credits: CREDITS", NGUIScreen.SelectedButton());
 		}
 
 		[Fact]
