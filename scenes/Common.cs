@@ -1,5 +1,6 @@
 // The objects that several scenes hold alike: the kept singletons (audio, input, platform), the screen fader, the
-// black defocus, the confirm prompt, notifications and the option rows that lists are made of.
+// black defocus, the confirm prompt, notifications, the special XP day banner and the option rows that lists are made
+// of.
 using System;
 using UnityEngine;
 
@@ -87,6 +88,21 @@ public static class Common
 		w.positionTween = View.Move(go);
 		w.alphaTween = View.Fade(go, 0f, 1f);
 		return w;
+	}
+
+	/// <summary>
+	/// The special XP day banner of the main menu and the online lobby: it asks a time server whether today is the day
+	/// (it can't here, so the day is off) and fades in with its message; the badge shows only on the day.
+	/// </summary>
+	public static SpecialXPDayController SpecialXPDay(GameObject uiRoot)
+	{
+		GameObject go = View.Obj("SpecialXPDay", uiRoot);
+		SpecialXPDayController day = go.Add<SpecialXPDayController>();
+		day.bgSprite = View.Sprite(go, "Background");
+		day.alphaTween = View.Fade(day.bgSprite.gameObject, 0f, 1f);
+		day.mainText = View.Label(day.bgSprite.gameObject, "Message", "");
+		day.badge = View.Sprite(day.bgSprite.gameObject, "Badge").gameObject;
+		return day;
 	}
 
 	/// <summary>A row with a description and a value that Left/Right change.</summary>

@@ -72,6 +72,7 @@ public static class LobbyScene
 		// The save popup takes the first notification of the scene: the lobby's own, not the online menu's.
 		LobbySettingsView.Notification(ui);
 		OnlineView.Build(ui, lobby);
+		Common.SpecialXPDay(ui);
 		MapList maps = Maps(ui);
 		Bots(ui);
 		LobbySettingsView.Build(ui, lobby);

@@ -53,6 +53,7 @@ public static class MenuScenes
 		View.Column(initial.profileName, initial.confirmButton);
 		initial.nameWarningLabel = Common.Warning(prompt);
 
+		Common.SpecialXPDay(ui);
 		Common.Prompt(ui);
 		// The options' controls open the key bindings, and the options look at them when Start is pressed.
 		ProfileView.KeyBindings(ui);
