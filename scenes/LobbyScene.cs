@@ -63,11 +63,7 @@ public static class LobbyScene
 		lobby.botsLeaveInfoBubble = View.Obj("BotsLeaveInfo", ui, typeof(UISprite));
 		View.Label(lobby.botsLeaveInfoBubble, "Label", "Bots leave when players join");
 
-		// The chat box's parent is the chat panel, which the game hides as a whole (ConventionModeOptions).
-		GameObject chat = View.Obj("ChatInput", View.Obj("Chat", ui), typeof(UISprite), typeof(BoxCollider));
-		chat.Add<UIInput>().label = View.Label(chat, "Label", "");
-		lobby.chatNavigation = chat.Add<ControllerTextField>();
-		lobby.lobbyChatbox = chat;
+		Chat(ui, lobby);
 
 		// The save popup takes the first notification of the scene: the lobby's own, not the online menu's.
 		LobbySettingsView.Notification(ui);
@@ -85,6 +81,30 @@ public static class LobbyScene
 		OptionsView.Build(ui);
 		// In the hierarchy the mode list sits with the other windows, over the lobby.
 		modes.transform.SetSiblingIndex(maps.transform.GetSiblingIndex() + 1);
+	}
+
+	/// <summary>
+	/// The chat panel (LobbyChat), which the game hides as a whole (LobbyChat, ConventionModeOptions): the messages, and
+	/// the box that T selects, with its hint; Return sends what is typed there.
+	/// </summary>
+	private static void Chat(GameObject ui, LobbyController lobby)
+	{
+		GameObject panel = View.Obj("Chat", ui, typeof(PhotonView), typeof(NetworkView), typeof(NetView));
+		UIPlaySound sound = panel.Add<UIPlaySound>();
+		sound.trigger = UIPlaySound.Trigger.Custom;
+		sound.audioClip = View.Clip("ChatMessage", 0.3f);
+		LobbyChat lobbyChat = panel.Add<LobbyChat>();
+		UILabel messages = View.Label(panel, "Messages", "");
+		lobbyChat.textList = messages.Add<UITextList>();
+		lobbyChat.textList.textLabel = messages;
+		GameObject chat = View.Obj("ChatInput", panel, typeof(UISprite), typeof(BoxCollider));
+		lobbyChat.Input = chat.Add<UIInput>();
+		lobbyChat.Input.label = lobbyChat.label = View.Label(chat, "Label", "");
+		lobbyChat.Input.onSubmit.Add(View.Call(lobbyChat, "OnSubmit"));
+		lobbyChat.Input.onChange.Add(View.Call(lobbyChat, "OnChange"));
+		lobbyChat.defaultLabel = View.Label(chat, "Hint", "");
+		lobby.chatNavigation = chat.Add<ControllerTextField>();
+		lobby.lobbyChatbox = chat;
 	}
 
 	/// <summary>The four player slots (LobbySlots lays them out from the slot prefab).</summary>

@@ -27,6 +27,8 @@ public static class MapScene
 		game.Add<PhotonView>();
 		game.Add<NetworkView>();
 		game.Add<NetView>();
+		// The players' chat messages, shown on their screens.
+		game.Add<GameChatManager>();
 		// The match begin and end events; the grenade that Martyrdom drops where a player dies.
 		game.Add<GameSystemAnalytics>();
 		system.matyrdomGrenade = Resources.Load<GameObject>("Grenade");

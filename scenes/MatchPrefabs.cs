@@ -120,7 +120,7 @@ public static class MatchPrefabs
 		return label.gameObject;
 	}
 
-	/// <summary>One player's quarter of the screen: score, name, crosshair, respawn countdown, prompts and messages.</summary>
+	/// <summary>One player's quarter of the screen: score, name, crosshair, respawn countdown, prompts, messages and chat.</summary>
 	private static GameObject BuildPlayerGameScreen(GameObject messagePrefab)
 	{
 		GameObject go = View.Obj("PlayerGameScreen", null, typeof(UIWidget));
@@ -179,6 +179,13 @@ public static class MatchPrefabs
 		View.Label(clues, "Label", "");
 
 		WeaponPrefabs.SwitchPanel(go);
+
+		// The chat bubble: the keyboard player's T (or Return) opens it to type in, Return sends; a message shows in its
+		// sender's bubble for a while. The box is beside the bubble so that it can be selected while the bubble is hidden.
+		QuadrantChatManager chat = go.Add<QuadrantChatManager>();
+		chat.chatSprite = View.Sprite(go, "ChatBubble").gameObject;
+		chat.enterSprite = View.Sprite(chat.chatSprite, "Enter");
+		View.Obj<UIInput>("ChatInput", go).label = View.Label(chat.chatSprite, "Text", "");
 		return go;
 	}
 

@@ -47,6 +47,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AChatMessageTypedInTheLobbyShowsInItsListAndTheBoxClears()
+		{
+			OpenLobby();
+			Run("press Space", "press Return", "wait 0.5");
+			Run("press T", "wait 0.2", "type Hello", "press Return", "wait 0.2");
+			LobbyChat chat = Find<LobbyChat>();
+			Assert.Equal("", chat.Input.value);
+			Assert.Contains("ALICE: Hello", NGUIScreen.VisibleLabels());
+		}
+
+		[Fact]
 		public void StartCountsDownAndLoadsTheChosenMap()
 		{
 			OpenLobby();

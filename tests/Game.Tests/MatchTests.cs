@@ -70,6 +70,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AChatMessageShowsOnTheSendersScreenUnlessTextChatIsDisabled()
+		{
+			StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob");
+			ConventionModeOptions.DisableTextChat = true;
+			try
+			{
+				Run("press T", "wait 0.2", "type Hi", "press Return", "wait 0.2");
+				Assert.DoesNotContain("Hi", NGUIScreen.VisibleLabels());
+			}
+			finally
+			{
+				ConventionModeOptions.DisableTextChat = false;
+			}
+			Run("press T", "wait 0.2", "type Hello", "press Return", "wait 0.2");
+			Assert.Contains("Hello", NGUIScreen.VisibleLabels());
+			Run("wait 3.5");
+			Assert.DoesNotContain("Hello", NGUIScreen.VisibleLabels());
+		}
+
+		[Fact]
 		public void WithMartyrdomADeadPlayersGrenadeKillsTheOneBesideHim()
 		{
 			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob", "Carl");
