@@ -60,7 +60,7 @@ public static class MatchPrefabs
 		go.Add<NetView>();
 		Weapon weapon = go.Add<Weapon>();
 		weapon.weapons = weapons;
-		go.Add<PlayerDLC>().dlcPackages = new PlayerDLC.DLC[0];
+		go.Add<PlayerDLC>().dlcPackages = WeaponPrefabs.Skins();
 		go.Add<PlayerInteractManager>();
 		go.Add<Moveable>();
 		go.Add<PlayerInput>();

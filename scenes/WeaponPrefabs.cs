@@ -2,8 +2,8 @@
 // WeaponProperties layer over the player's base values), its animator's states (shoot; reload, with the half-way point
 // where a reload without spare rounds waits; the charge states of the weapons that charge) and the parts its own
 // scripts read: the projectiles and their origin, the charge effects and movement, the scope, the shells, the smoke
-// trails, the crate a crate mode shows it in, and the pooled effects (muzzle smoke, explosions). Also the HUD's weapon
-// switch panel.
+// trails, the crate a crate mode shows it in, and the pooled effects (muzzle smoke, explosions). Also the weapon skins
+// (the player's PlayerDLC packs) and the HUD's weapon switch panel.
 // Models are blank placeholders; a prefab is built as an asset and copied by the pool.
 using UnityEngine;
 
@@ -185,6 +185,29 @@ public static class WeaponPrefabs
 		WallhackerScope scope = anim.Add<WallhackerScope>();
 		scope.sightOrigin = Origin(anim.gameObject, "SightOrigin");
 		return anim.gameObject;
+	}
+
+	// ---------------------------------------------------------------- skins
+
+	/// <summary>
+	/// The weapon skins (PlayerDLC.dlcPackages), one weapon a pack: a free pack (id -1, everyone's) with a golden
+	/// blunderbuss, which lights itself, and the holiday pack, owned only where the platform says so (its DLC id), with a
+	/// candelabra. A skin is the weapon again under another object name; its look is a blank placeholder.
+	/// </summary>
+	public static PlayerDLC.DLC[] Skins()
+	{
+		GameObject golden = Engine.Asset(() => Blunderbuss(Engine.Asset(MuzzleSmoke)));
+		golden.name = "GoldenBlunderbuss";
+		golden.GetComponent<WeaponAnimator>().useGoldenLight = true;
+		GameObject holiday = Engine.Asset(CandleStick);
+		holiday.name = "HolidayCandelabra";
+		return new[] { Skin("Golden weapons", -1, golden, global::Weapon.Index.Blunderbuss, "Golden"), Skin("Holiday pack", 337020, holiday, global::Weapon.Index.CandleStick, "Holiday") };
+	}
+
+	private static PlayerDLC.DLC Skin(string pack, int id, GameObject weapon, global::Weapon.Index index, string skinName)
+	{
+		PlayerDLC.DLC.WeaponReplacement replacement = new PlayerDLC.DLC.WeaponReplacement { newWeapon = weapon, index = (int)index, replacementID = 1, skinName = skinName };
+		return new PlayerDLC.DLC { name = pack, id = id, weaponReplacements = new[] { replacement } };
 	}
 
 	// ---------------------------------------------------------------- projectiles and effects

@@ -47,7 +47,7 @@ namespace Game.Tests
 			Assert.Equal(CustomiseProfile.Instance.profileName.gameObject, UICamera.selectedObject);
 
 			// The name, then the ragdoll row: Right → the first ragdoll; down past the rows and the key bindings to Confirm.
-			Run("type Bob", "press Return", "press RightArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Run("type Bob", "press Return", "press RightArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
 			Assert.False(CustomiseProfile.Instance.gameObject.activeSelf);
 			LobbyCharacter slot = LobbyCharacter.characters[0];
 			Assert.True(slot.Ready && slot.keyboardPlayer);
@@ -67,7 +67,7 @@ namespace Game.Tests
 			Assert.Equal("A profile already has this name.", CustomiseProfile.Instance.nameWarningLabel.label.text);
 
 			// Confirm keeps the editor open and saves nothing; Escape cancels and leaves the slot.
-			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.2");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.2");
 			Assert.True(CustomiseProfile.Instance.gameObject.activeSelf);
 			Assert.Single(Profile.profiles, p => string.Equals(p.name, "alice", System.StringComparison.OrdinalIgnoreCase));
 			Run("press Escape", "wait 0.5");
@@ -89,14 +89,14 @@ namespace Game.Tests
 
 			// Up from the first row → the name: three Backspaces, "Rob", Return; down to Confirm.
 			Run("press UpArrow", "press Backspace", "press Backspace", "press Backspace", "type Rob", "press Return");
-			for (int i = 0; i < 4; i++) Run("press DownArrow");
+			for (int i = 0; i < 5; i++) Run("press DownArrow");
 			Run("press Return", "wait 0.5");
 			Assert.Equal("Rob", LobbyCharacter.characters[0].profile.name);
 			Assert.NotNull(Saved("Rob"));
 
 			// Again: Delete is left of Confirm; the prompt selects No, Left → Yes.
 			Run("press LeftArrow", "press RightArrow", "press Return", "wait 0.5");
-			for (int i = 0; i < 4; i++) Run("press DownArrow");
+			for (int i = 0; i < 5; i++) Run("press DownArrow");
 			Run("press LeftArrow", "press Return", "wait 0.5", "press LeftArrow", "press Return", "wait 0.5");
 			Assert.False(CustomiseProfile.Instance.gameObject.activeSelf);
 			Assert.True(LobbyCharacter.characters[0].Closed);
@@ -105,12 +105,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AFreeWeaponSkinPickedInTheEditorIsSavedAndHeldInTheMatch()
+		{
+			OpenLobby();
+			JoinAndEditKeyboardProfile();
+			// Weapon skins, two below the ragdoll: the blunderbuss's free skin is offered; the unowned pack's are not.
+			Run("press DownArrow", "press DownArrow", "press Return", "wait 0.5", "press RightArrow");
+			Assert.Contains("Golden", NGUIScreen.VisibleLabels());
+			Assert.DoesNotContain("Candelabra skin", NGUIScreen.VisibleLabels());
+			// Confirm (below the key bindings) keeps the skin; Confirm again saves the profile.
+			Run("press DownArrow", "press DownArrow", "press Return", "wait 0.5", "press Return", "wait 0.5");
+			Assert.Equal(1, Saved("Alice").weaponReplacements[(int)Weapon.Index.Blunderbuss]);
+
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob");
+			Run("wait 0.1");
+			Assert.True(players[0].Weapon.Animator.useGoldenLight);
+			Assert.False(players[1].Weapon.Animator.useGoldenLight);
+			Assert.Contains(Log, l => l.Contains("DLC 'Holiday pack' not installed"));
+		}
+
+		[Fact]
 		public void ReboundJumpKeyIsSavedAndPressesActionOne()
 		{
 			OpenLobby();
 			JoinAndEditKeyboardProfile();
-			// The editor's key bindings (below the three rows) → the window on its preset; Jump is the fifth binding.
-			Run("press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			// The editor's key bindings (below the four rows) → the window on its preset; Jump is the fifth binding.
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
 			Assert.True(KeyBindingMenu.Instance.gameObject.activeSelf);
 			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return");
 			Assert.Equal("...", KeyBindingMenu.Instance.jumpBinding.label.text);
@@ -141,8 +161,8 @@ namespace Game.Tests
 			Assert.False(pad.keyboardPlayer);
 			Assert.Equal(LobbyController.SubMenu.ProfileOptions, LobbyController.Instance.CurrentSubMenu);
 
-			// Ragdoll, weapon, look inversion, sensitivity, then the presets: Right → left-handed; B keeps and saves it.
-			Run("pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press Action1", "wait 0.5");
+			// Ragdoll, weapon, skins, look inversion, sensitivity, then the presets: Right → left-handed; B keeps and saves it.
+			Run("pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press DPadDown", "pad 1 press Action1", "wait 0.5");
 			Assert.Equal(LobbyController.SubMenu.ControlCustomisation, LobbyController.Instance.CurrentSubMenu);
 			Run("pad 1 press DPadRight", "pad 1 press Action2", "wait 0.5");
 			Assert.False(ControlPresetMenu.Instance.gameObject.activeSelf);

@@ -73,14 +73,14 @@ namespace Game.Tests
 			UILabel ragdoll = Find<ProfileOptionsList>().ragdollSetting.GetComponent<OptionListSetting>().valueLabel;
 			Run("press RightArrow", "press RightArrow", "press RightArrow");
 			Assert.Equal("(PADLOCK) Robot", ragdoll.text);
-			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
 			Assert.True(editor.gameObject.activeSelf);
 			Assert.Equal(-1, Saved("Alice").ragdoll);
 
 			// The refusal's prompt closes back onto the row: Left → the Skeleton, which is saved.
 			Run("press Return", "wait 0.5", "press LeftArrow");
 			Assert.Equal("Skeleton", ragdoll.text);
-			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			Run("press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5");
 			Assert.False(editor.gameObject.activeSelf);
 			Assert.Equal(1, Saved("Alice").ragdoll);
 			Assert.Equal(1, LobbyCharacter.characters[0].Ragdoll);
