@@ -1,7 +1,8 @@
 // The profile and control windows: the profile editor (CustomiseProfile with its ProfileOptionsList), the player
 // options of a lobby slot (PlayerOptions), the key bindings (KeyBindingMenu), the controller presets
-// (ControlPresetMenu with its ControlPresetOptionsList) and, in the maps, the pause menu's controller set-up
-// (ControlCustomisation, which needs the pause screen); and the rows that their lists are made of.
+// (ControlPresetMenu with its ControlPresetOptionsList), the lobby's set-up of an unrecognised pad (ControllerConfig)
+// and, in the maps, the pause menu's controller set-up (ControlCustomisation, which needs the pause screen); and the
+// rows that their lists are made of.
 using UnityEngine;
 
 public static class ProfileView
@@ -29,9 +30,10 @@ public static class ProfileView
 		View.Column(customisation.lookInversion, customisation.lookSensitivity, customisation.advancedSettingsButton, customisation.keyBindingButton);
 	}
 
-	/// <summary>The lobby's profile editor, player options, key bindings and controller presets. The lobby has no
-	/// pause screen, so no ControlCustomisation: there the profile editor's own rows (look inversion, sensitivity,
-	/// controller presets) set up a controller, and the preset window is the lobby's "control customisation" submenu.</summary>
+	/// <summary>The lobby's profile editor, player options, key bindings, controller presets and the set-up of an
+	/// unrecognised pad. The lobby has no pause screen, so no ControlCustomisation: there the profile editor's own rows
+	/// (look inversion, sensitivity, controller presets) set up a controller, and the preset window is the lobby's
+	/// "control customisation" submenu.</summary>
 	public static void Lobby(GameObject ui, LobbyController lobby)
 	{
 		GameObject settingRow = SettingRowPrefab(), buttonRow = Common.ButtonRowPrefab(), checkboxRow = CheckboxRowPrefab();
@@ -39,6 +41,26 @@ public static class ProfileView
 		Presets(ui, settingRow);
 		Editor(ui, keys, settingRow, buttonRow, checkboxRow);
 		Options(ui, settingRow, buttonRow, checkboxRow);
+		Calibration(ui);
+	}
+
+	/// <summary>
+	/// The set-up of a pad that no profile recognises (ControllerConfig): a notice names it, and holding one of its
+	/// buttons opens the window that asks for each button and stick in turn; the mapping goes to CustomControls.txt.
+	/// </summary>
+	private static void Calibration(GameObject ui)
+	{
+		GameObject go = View.Obj("ControllerConfig", ui);
+		ControllerConfig config = go.Add<ControllerConfig>();
+		config.detectionNotification = View.Obj("UnrecognisedController", go, typeof(UIWidget));
+		View.Label(config.detectionNotification, "Title", "Unrecognised controller");
+		config.detectionControllerName = View.Label(config.detectionNotification, "ControllerName", "");
+		config.holdToConfigureLabel = View.Label(config.detectionNotification, "Hint", "Hold one of its buttons to set it up");
+		config.configMenu = View.Window(go, "ControllerSetup", 30);
+		View.Label(config.configMenu, "Title", "CONTROLLER SET-UP");
+		config.controllerNameLabel = View.Label(config.configMenu, "ControllerName", "");
+		config.calibrationStageLabel = View.Label(config.configMenu, "Stage", "");
+		config.configMenu.SetActive(false);
 	}
 
 	/// <summary>The profile editor: name, level, the option rows (ragdoll, favourite weapon, skins, controls), and

@@ -1,8 +1,9 @@
 // The start: registers the scenes and prefabs (scenes/Scenes.cs), runs the engine stand-in from scene 0 and drives
 // it with the commands of an input script (the file named by the first argument, else standard input):
 //   wait SECONDS | press KEY | hold KEY | release KEY | type TEXT | screen | quit
-//   pad N press|hold|release CONTROL | pad N stick LEFT|RIGHT X Y
-// KEY is a KeyCode name, CONTROL an InputControlType name. At the end of the commands the run quits.
+//   pad N press|hold|release CONTROL | pad N stick LEFT|RIGHT X Y | pad N unknown
+// KEY is a KeyCode name, CONTROL an InputControlType name. `pad N unknown` attaches gamepad N as a pad that InControl
+// does not recognise (before any other command for it). At the end of the commands the run quits.
 using System;
 using System.Globalization;
 using System.IO;
@@ -95,6 +96,12 @@ public static class Program
 	private static void Pad(string[] w)
 	{
 		int n = int.Parse(w[1], CultureInfo.InvariantCulture);
+		if (w[2] == "unknown")
+		{
+			InControl.StandInGamepads.Unknown(n);
+			Engine.RunFrame();
+			return;
+		}
 		if (w[2] == "stick")
 		{
 			bool left = w[3].Equals("LEFT", StringComparison.OrdinalIgnoreCase);
@@ -120,7 +127,7 @@ public static class Program
 				Engine.RunFrame();
 				break;
 			default:
-				throw new FormatException("pad N press|hold|release CONTROL or pad N stick LEFT|RIGHT X Y");
+				throw new FormatException("pad N press|hold|release CONTROL, pad N stick LEFT|RIGHT X Y or pad N unknown");
 		}
 	}
 

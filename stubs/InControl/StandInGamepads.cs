@@ -2,7 +2,9 @@
 // Joystick N (1-based) is created on first use as a UnityInputDevice with StandInGamepadProfile and
 // attached through InputManager (which raises OnDeviceAttached). The profile maps the joystick's
 // buttons and axes to controls as a pad's profile does, so the game reads it like a real pad.
-// A `press` holds the control down for one InputManager.Update and lets it up before the next.
+// `pad N unknown` attaches it instead as a joystick that no profile recognises: InControl reads it
+// through UnityUnknownDeviceProfile, and its controls sit on the joystick as StandInUnknownGamepadLayout
+// says. A `press` holds the control down for one InputManager.Update and lets it up before the next.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +19,8 @@ namespace InControl
 		private class Pad
 		{
 			public UnityInputDevice device;
+			// Where the pad's controls sit on its joystick's buttons and axes.
+			public StandInGamepadProfile layout;
 			public readonly bool[] buttons = new bool[ButtonCount];
 			public readonly float[] analogs = new float[AnalogCount];
 			// Button indexes (>= 0) and analog indexes (encoded as -1 - index) to let go after the next update.
@@ -26,6 +30,8 @@ namespace InControl
 		private static readonly Dictionary<int, Pad> Pads = new Dictionary<int, Pad>();
 
 		private static readonly StandInGamepadProfile Layout = new StandInGamepadProfile();
+
+		private static readonly StandInGamepadProfile UnknownLayout = new StandInUnknownGamepadLayout();
 
 		/// <summary>Gamepad n (1-based), created and attached on first use.</summary>
 		public static InputDevice Device(int n)
@@ -56,18 +62,22 @@ namespace InControl
 			pad.releaseAfterUpdate.Remove(key);
 		}
 
+		/// <summary>Attaches gamepad n as a joystick that no profile recognises (before any other use of it).</summary>
+		public static void Unknown(int n)
+		{
+			if (Pads.ContainsKey(n))
+			{
+				throw new ArgumentException("Gamepad " + n + " is attached already.");
+			}
+			Attach(n, new UnityUnknownDeviceProfile(UnknownLayout.Name), UnknownLayout);
+		}
+
 		/// <summary>Moves the left or right stick to (x, y), each -1..1, y up; it stays there until moved again.</summary>
 		public static void Stick(int n, bool left, float x, float y)
 		{
 			Pad pad = GetPad(n);
-			InputControlType xTarget = left ? InputControlType.LeftStickX : InputControlType.RightStickX;
-			InputControlType yTarget = left ? InputControlType.LeftStickY : InputControlType.RightStickY;
-			int xIndex = Layout.AnalogFor(xTarget);
-			int yIndex = Layout.AnalogFor(yTarget);
-			pad.analogs[xIndex] = Mathf.Clamp(x, -1f, 1f);
-			pad.analogs[yIndex] = Mathf.Clamp(y, -1f, 1f);
-			pad.releaseAfterUpdate.Remove(-1 - xIndex);
-			pad.releaseAfterUpdate.Remove(-1 - yIndex);
+			SetAxis(pad, left ? InputControlType.LeftStickX : InputControlType.RightStickX, Mathf.Clamp(x, -1f, 1f));
+			SetAxis(pad, left ? InputControlType.LeftStickY : InputControlType.RightStickY, Mathf.Clamp(y, -1f, 1f));
 		}
 
 		internal static bool GetButton(int joystick, int button)
@@ -114,20 +124,22 @@ namespace InControl
 				throw new ArgumentOutOfRangeException("n", "Gamepads are numbered from 1.");
 			}
 			Pad pad;
-			if (!Pads.TryGetValue(n, out pad))
-			{
-				pad = new Pad();
-				Pads[n] = pad;
-				pad.device = new UnityInputDevice(new StandInGamepadProfile(), n);
-				InputManager.AttachDevice(pad.device);
-			}
+			return Pads.TryGetValue(n, out pad) ? pad : Attach(n, new StandInGamepadProfile(), Layout);
+		}
+
+		private static Pad Attach(int n, UnityInputDeviceProfile profile, StandInGamepadProfile layout)
+		{
+			Pad pad = new Pad { layout = layout };
+			Pads[n] = pad;
+			pad.device = new UnityInputDevice(profile, n);
+			InputManager.AttachDevice(pad.device);
 			return pad;
 		}
 
 		/// <summary>Sets the button or axis behind a control; returns its key for releaseAfterUpdate.</summary>
 		private static int Set(Pad pad, InputControlType control, bool down)
 		{
-			int button = Layout.ButtonFor(control);
+			int button = pad.layout.ButtonFor(control);
 			if (button >= 0)
 			{
 				pad.buttons[button] = down;
@@ -146,12 +158,20 @@ namespace InControl
 				case InputControlType.RightStickRight: axis = InputControlType.RightStickX; break;
 				case InputControlType.RightStickLeft: axis = InputControlType.RightStickX; direction = -1f; break;
 			}
-			int analog = Layout.AnalogFor(axis);
-			if (analog < 0)
+			return SetAxis(pad, axis, down ? direction : 0f);
+		}
+
+		/// <summary>Sets the joystick axis behind a control to give it that value; returns its key for releaseAfterUpdate.</summary>
+		private static int SetAxis(Pad pad, InputControlType control, float value)
+		{
+			InputControlMapping mapping = pad.layout.AnalogFor(control);
+			if (mapping == null)
 			{
 				throw new ArgumentException("The stand-in gamepad has no control " + control + ".");
 			}
-			pad.analogs[analog] = down ? direction : 0f;
+			int analog = ((UnityAnalogSource)mapping.Source).AnalogId;
+			pad.analogs[analog] = mapping.Invert ? -value : value;
+			pad.releaseAfterUpdate.Remove(-1 - analog);
 			return -1 - analog;
 		}
 	}
@@ -222,18 +242,50 @@ namespace InControl
 			return -1;
 		}
 
-		/// <summary>The joystick axis behind a control, or -1.</summary>
-		internal int AnalogFor(InputControlType target)
+		/// <summary>The mapping of a control from a joystick axis, or null.</summary>
+		internal InputControlMapping AnalogFor(InputControlType target)
 		{
 			foreach (InputControlMapping mapping in AnalogMappings)
 			{
-				UnityAnalogSource source = mapping.Source as UnityAnalogSource;
-				if (mapping.Target == target && source != null)
+				if (mapping.Target == target && mapping.Source is UnityAnalogSource)
 				{
-					return source.AnalogId;
+					return mapping;
 				}
 			}
-			return -1;
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// Where the controls of a pad that no profile recognises (`pad N unknown`) sit on its joystick, as a plain
+	/// DirectInput pad reports them: the buttons as StandInGamepadProfile's; axes 0/1 the left stick X/Y and 3/4 the
+	/// right stick X/Y, Y down; both triggers on axis 2, the left one positive, the right one negative. Only the stand-in
+	/// reads it, to move the joystick; the game sees the pad through UnityUnknownDeviceProfile.
+	/// </summary>
+	public class StandInUnknownGamepadLayout : StandInGamepadProfile
+	{
+		public StandInUnknownGamepadLayout()
+		{
+			Name = "Stand-in Unknown Gamepad";
+			Meta = "A gamepad that no profile recognises, driven by the start's pad commands.";
+			JoystickNames = new[] { Name };
+			AnalogMappings = new[]
+			{
+				new InputControlMapping { Handle = "Left Stick X", Target = InputControlType.LeftStickX, Source = Analog(0) },
+				new InputControlMapping { Handle = "Left Stick Y", Target = InputControlType.LeftStickY, Source = Analog(1), Invert = true },
+				new InputControlMapping
+				{
+					Handle = "Left Trigger", Target = InputControlType.LeftTrigger, Source = Analog(2),
+					SourceRange = InputControlMapping.Range.Positive, TargetRange = InputControlMapping.Range.Positive
+				},
+				new InputControlMapping
+				{
+					Handle = "Right Trigger", Target = InputControlType.RightTrigger, Source = Analog(2),
+					SourceRange = InputControlMapping.Range.Negative, TargetRange = InputControlMapping.Range.Negative, Invert = true
+				},
+				new InputControlMapping { Handle = "Right Stick X", Target = InputControlType.RightStickX, Source = Analog(3) },
+				new InputControlMapping { Handle = "Right Stick Y", Target = InputControlType.RightStickY, Source = Analog(4), Invert = true }
+			};
 		}
 	}
 }

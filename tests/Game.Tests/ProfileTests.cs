@@ -1,6 +1,7 @@
 // Profiles and controls from the lobby: the profile editor, the key bindings, a pad's controller preset and a bot's
 // player options, through the scenes the start registers, driven by keys and pads as a player drives them.
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using InControl;
 using UnityEngine;
@@ -169,6 +170,52 @@ namespace Game.Tests
 			Assert.Equal(LobbyController.SubMenu.ProfileOptions, LobbyController.Instance.CurrentSubMenu);
 			Assert.Equal(Profile.ControllerPreset.LeftieFlip, pad.profile.controllerPreset);
 			Assert.Equal(Profile.ControllerPreset.LeftieFlip, Saved("Alice").controllerPreset);
+		}
+
+		[Fact]
+		public void AnUnrecognisedPadSetUpInTheLobbyJoinsWithItsSavedMappingAtTheNextStart()
+		{
+			// The set-up needs XInput off, which the game takes at its start.
+			ConventionModeOptions.UseXInput = false;
+			try
+			{
+				Run("pad 1 unknown");
+				OpenLobby();
+				Assert.Contains("Stand-in Unknown Gamepad", NGUIScreen.VisibleLabels());
+
+				// A second's hold starts the set-up; then each button held in turn, and each stick swept along its axes.
+				Run("pad 1 hold Action1", "wait 1.2", "pad 1 release Action1");
+				Assert.Contains("Hold (A)", NGUIScreen.VisibleLabels());
+				foreach (string control in new[] { "Action1", "Action2", "Action3", "Action4", "LeftBumper", "RightBumper", "Start", "Back", "RightTrigger" })
+				{
+					Run("pad 1 hold " + control, "wait 0.6", "pad 1 release " + control);
+				}
+				Run("wait 0.5");
+				foreach (string stick in new[] { "LEFT", "RIGHT" })
+				{
+					Run($"pad 1 stick {stick} -1 0", $"pad 1 stick {stick} 1 0", $"pad 1 stick {stick} 0 0", "wait 0.6");
+					Run($"pad 1 stick {stick} 0 -1", $"pad 1 stick {stick} 0 1", $"pad 1 stick {stick} 0 0", "wait 0.6");
+				}
+				// Leaving the lobby keeps the mapping.
+				Run("press Escape", "press Return", "wait 2");
+				Assert.Equal("MainMenu", Application.loadedLevelName);
+				Assert.Equal("Stand-in Unknown Gamepad|b0b1b2b3b4b5b7b6a2a0a1a3a4", File.ReadAllText("CustomControls.txt").Trim());
+
+				// The next start: the pad, unrecognised again, joins the lobby with (A) and shoots with its trigger.
+				Engine.Reset();
+				InputManager.Reset();
+				Run("pad 1 unknown");
+				Engine.LoadScene(1);
+				Run("wait 0.5", "press Return", "wait 1.5", "pad 1 press Action1", "wait 0.2", "pad 1 press Action1", "wait 0.5");
+				LobbyCharacter pad = LobbyCharacter.characters[0];
+				Assert.True(pad.Ready && !pad.keyboardPlayer);
+				Run("pad 1 hold RightTrigger", "wait 0.1");
+				Assert.True(pad.Controller.RightTrigger.IsPressed);
+			}
+			finally
+			{
+				ConventionModeOptions.UseXInput = true;
+			}
 		}
 
 		[Fact]
