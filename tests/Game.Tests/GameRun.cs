@@ -51,6 +51,11 @@ namespace Game.Tests
 			GenericSettings<RoomSetting>.ClearAllSettings();
 			GenericSettings<GameSetting>.ClearAllSettings();
 			ConventionModeOptions.InitSettings();
+			// The lobby's modes keep the rules they were first selected with as their defaults (GameMode.DefaultModeInfo).
+			for (int i = 0; i < LobbyController.GameModes.Length; i++)
+			{
+				LobbyController.GameModes[i] = (GameMode)Activator.CreateInstance(LobbyController.GameModes[i].GetType());
+			}
 		}
 
 		/// <summary>Runs commands of the input script, as the start does.</summary>
