@@ -61,6 +61,7 @@ public static class MapScene
 		GameObject cover = View.Obj("JoinMidgameTransition", ui);
 		cover.Add<UISprite>().alpha = 0f;
 		cover.Add<JoinMidgameTransition>();
+		View.Label(ui, "JoinMidgameBanner", "").Add<JoinMidgameBanner>();
 		TrainingView.Map(ui, trainingOrigin, trainingScale);
 	}
 

@@ -65,6 +65,7 @@ public static class MatchPrefabs
 		go.Add<Moveable>();
 		go.Add<PlayerInput>();
 		photonView.observed = go.Add<NetworkedPlayer>();
+		photonView.synchronization = ViewSynchronization.UnreliableOnChange;
 
 		GameObject head = View.Obj("Head", go);
 		head.layer = 8;

@@ -23,6 +23,12 @@ public class JoinMidgameBanner : MonoBehaviour
 		Update();
 	}
 
+	/// <summary>Each frame, as the spectators and the players' slots change.</summary>
+	protected void LateUpdate()
+	{
+		Update();
+	}
+
 	protected void OnDestroy()
 	{
 		if (_instance == this)

@@ -568,6 +568,11 @@ public class OnlineMenu : MonoBehaviour
 			else
 			{
 				lobby.OnRoomPropertiesChanged();
+				// The room's match runs: join it in its map, the room's messages held until the map is loaded.
+				if (RoomSetting.GetProperty(RoomSetting.Setting.Started, 0) != 0)
+				{
+					lobby.JoinRunning();
+				}
 			}
 			if (!NetworkManager.UsePhoton)
 			{

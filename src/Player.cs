@@ -272,13 +272,24 @@ public class Player : MonoBehaviour
 		ApplyLobbyCharacter(LobbyCharacter.characters[slot]);
 		if (NetworkManager.InRoom && IsLocal)
 			NetView.RPC("RemoteSetLobbyCharacter", PhotonTargets.OthersBuffered, slot);
+		// One joining the running match in a room is taken in by GameSystem.FixOverflow (the round's set-up places its
+		// players itself).
+		if (NetworkManager.InRoom && GameSystem.Instance != null && GameSystem.Instance.state != GameSystem.GameState.ShowObjective)
+			GameSystem.Instance.overflowPlayers.Add(this);
 	}
 
+	/// <summary>Another machine's player learns its character here and is taken in by GameSystem.FixOverflow, also in the
+	/// match that a spectator who joined it watches (GameSystem.EnsureSetup).</summary>
 	[RPC]
 	protected void RemoteSetLobbyCharacter(int slot)
 	{
-		if (LobbyCharacter.characters != null && slot >= 0 && slot < LobbyCharacter.characters.Length)
-			ApplyLobbyCharacter(LobbyCharacter.characters[slot]);
+		if (LobbyCharacter.characters == null || slot < 0 || slot >= LobbyCharacter.characters.Length)
+			return;
+		ApplyLobbyCharacter(LobbyCharacter.characters[slot]);
+		if (GameSystem.Instance == null)
+			return;
+		GameSystem.Instance.EnsureSetup();
+		GameSystem.Instance.overflowPlayers.Add(this);
 	}
 
 	private void ApplyLobbyCharacter(LobbyCharacter character)

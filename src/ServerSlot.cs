@@ -47,7 +47,7 @@ public class ServerSlot : MonoBehaviour
             else if (team)
                 modeName = gameMode.info.teamInfo.Name;
 
-            string mapName = roomInfo.customProperties[PhotonPropertyStrings.RandomMapMask] != null ? 
+            string mapName = roomInfo.customProperties[PhotonPropertyStrings.RandomMapMask] != null && (int)roomInfo.customProperties[PhotonPropertyStrings.RandomMapMask] != 0 ? 
                 ScriptLocalization.Menu_Generic_Random : 
                 map.Name;
             mapModeLabel.text = string.Format(ScriptLocalization.Menu_Lobby_Browser_MapModeFormat, modeName, mapName);

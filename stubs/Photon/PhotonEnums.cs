@@ -1,7 +1,7 @@
 // Stand-in for the enums of Photon PUN (PhotonTargets, ViewSynchronization, OnSerializeTransform,
 // OnSerializeRigidBody, ConnectionState, PeerState, LobbyType).
 
-/// <summary>Who an RPC reaches. Only this process is in its room, so Others reaches nobody.</summary>
+/// <summary>Who an RPC reaches.</summary>
 public enum PhotonTargets
 {
 	All,

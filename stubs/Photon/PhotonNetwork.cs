@@ -1,13 +1,16 @@
-// Stand-in for Photon PUN's PhotonNetwork, with the game server replaced by one in-process stand-in
-// (PhotonServer below): connect, lobby, rooms created here, join by name, leave, room and
-// player properties, network instantiation. This process is the only player of any room, so it is
-// the master client of its room. Callbacks (OnJoinedLobby, OnJoinedRoom, ...) are sent to the scene's
-// objects when the server answers, at the start of the next frame; in offline mode at once.
+// Stand-in for Photon PUN's PhotonNetwork: the client (PhotonServer below) of the game server stand-in
+// (stubs/Photon/PhotonRelay.cs: in this process, or shared by this machine's processes when PHOTON_PORT is set):
+// connect, lobby and room list, rooms created or joined by name, leave, room properties, the master client,
+// network instantiation and destruction. Callbacks (OnJoinedLobby, OnJoinedRoom, ...) are sent to the scene's
+// objects when the server's answer is handled, at the start of a frame; in offline mode at once.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using ExitGames.Client.Photon;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public static class PhotonNetwork
 {
@@ -107,7 +110,7 @@ public static class PhotonNetwork
 		get { return PhotonServer.currentRoom; }
 	}
 
-	/// <summary>The local player: actor number -1 in no room, 1 in a room it created.</summary>
+	/// <summary>The local player: actor number -1 in no room, else the one the room gave it.</summary>
 	public static PhotonPlayer player
 	{
 		get { return PhotonServer.localPlayer; }
@@ -140,10 +143,10 @@ public static class PhotonNetwork
 		get { return !isMasterClient && room != null; }
 	}
 
-	/// <summary>Seconds of server time; 0 while disconnected.</summary>
+	/// <summary>Seconds of server time (this machine's clock when the server is shared); 0 while disconnected.</summary>
 	public static double time
 	{
-		get { return connected ? (double)Time.time : 0d; }
+		get { return !connected ? 0d : PhotonServer.shared ? Environment.TickCount64 / 1000d : Time.time; }
 	}
 
 	/// <summary>The result of the last FindFriends; null before the first answer.</summary>
@@ -192,7 +195,7 @@ public static class PhotonNetwork
 		{
 			return new RoomInfo[0];
 		}
-		return PhotonServer.rooms.Where(r => r.visible).Select(r => r.ToListing()).ToArray();
+		return PhotonServer.roomList;
 	}
 
 	/// <summary>
@@ -205,7 +208,7 @@ public static class PhotonNetwork
 		return PhotonServer.FindFriends(friendsToFind);
 	}
 
-	/// <summary>Round trip time to the server in ms: the server is in this process.</summary>
+	/// <summary>Round trip time to the server in ms: the server is on this machine.</summary>
 	public static int GetPing()
 	{
 		return 0;
@@ -217,8 +220,9 @@ public static class PhotonNetwork
 	}
 
 	/// <summary>
-	/// Creates the prefab of that name (from Resources) here, owned by the local player; its
-	/// PhotonViews get view ids of the local player's range. It needs a room (or offline mode).
+	/// Creates the prefab of that name (from Resources) here and on the room's other clients (and later
+	/// joiners), owned by the local player; its PhotonViews get view ids of the local player's range.
+	/// It needs a room (or offline mode).
 	/// </summary>
 	public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
 	{
@@ -238,19 +242,12 @@ public static class PhotonNetwork
 			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Prefab must have a PhotonView component.");
 			return null;
 		}
-		var go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
-		var views = go.GetComponentsInChildren<PhotonView>(true);
-		foreach (var view in views)
-		{
-			view.ownerId = player.ID;
-			view.viewID = PhotonView.AllocateViewID(player.ID);
-		}
-		PhotonServer.instantiated.Add(go);
-		go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(player, time, views.Length > 0 ? views[0] : null), SendMessageOptions.DontRequireReceiver);
+		var go = PhotonServer.Spawn(prefab, position, rotation, player.ID, null);
+		PhotonServer.Post("inst", prefabName, position, rotation, go.GetComponentsInChildren<PhotonView>(true).Select(v => v.viewID).ToArray());
 		return go;
 	}
 
-	/// <summary>Destroys a networked object: its owner or the master client may. Out of a room, locally.</summary>
+	/// <summary>Destroys a networked object here and for the room: its owner or the master client may. Out of a room, locally.</summary>
 	public static void Destroy(GameObject targetGo)
 	{
 		if (targetGo == null)
@@ -271,7 +268,10 @@ public static class PhotonNetwork
 				return;
 			}
 		}
-		PhotonServer.instantiated.Remove(targetGo);
+		if (PhotonServer.instantiated.Remove(targetGo))
+		{
+			PhotonServer.Post("destroy", targetGo.GetComponent<PhotonView>().viewID);
+		}
 		UnityEngine.Object.Destroy(targetGo);
 	}
 
@@ -284,10 +284,11 @@ public static class PhotonNetwork
 			return;
 		}
 		PhotonServer.DestroyInstantiated();
+		PhotonServer.Post("destroyAll");
 	}
 }
 
-/// <summary>The in-process game server and the client's state.</summary>
+/// <summary>The client's state and its operations on the game server (PhotonRelay), through its PhotonLink.</summary>
 internal static class PhotonServer
 {
 	public static PeerState state = PeerState.PeerCreated;
@@ -296,12 +297,19 @@ internal static class PhotonServer
 	public static Room currentRoom;
 	public static int masterClientId = -1;
 	public static readonly PhotonPlayer localPlayer = new PhotonPlayer(true, -1, "");
-	/// <summary>The rooms that exist on the server (not the offline room).</summary>
-	public static readonly List<Room> rooms = new List<Room>();
+	/// <summary>The server's visible rooms as it last listed them.</summary>
+	public static RoomInfo[] roomList = new RoomInfo[0];
 	public static readonly List<GameObject> instantiated = new List<GameObject>();
 
-	private static readonly Dictionary<Room, int> NextActor = new Dictionary<Room, int>();
+	private static PhotonLink _link;
 	private static StandInQueue _queue;
+	private static Stopwatch _clock;
+	private static float _clockStart;
+
+	static PhotonServer()
+	{
+		Engine.PreUpdate += Pump;
+	}
 
 	private static StandInQueue Queue
 	{
@@ -315,23 +323,24 @@ internal static class PhotonServer
 		}
 	}
 
+	/// <summary>Whether the server is the one shared by this machine's processes.</summary>
+	public static bool shared
+	{
+		get { return _link != null && _link.Shared; }
+	}
+
 	internal static void Reset()
 	{
 		if (_queue != null)
 		{
 			_queue.Clear();
 		}
+		CloseLink();
 		state = PeerState.PeerCreated;
 		offline = false;
-		insideLobby = false;
-		currentRoom = null;
-		masterClientId = -1;
-		localPlayer.SetID(-1);
 		localPlayer.name = "";
-		localPlayer.customProperties.Clear();
-		rooms.Clear();
+		roomList = new RoomInfo[0];
 		instantiated.Clear();
-		NextActor.Clear();
 		_roomNames = 0;
 		PhotonNetwork.Friends = null;
 		PhotonNetwork.isMessageQueueRunning = true;
@@ -339,7 +348,7 @@ internal static class PhotonServer
 		PhotonNetwork.gameVersion = null;
 	}
 
-	/// <summary>Runs the server's answer at the start of the next frame.</summary>
+	/// <summary>Runs the answer at the start of the next frame.</summary>
 	public static void Enqueue(Action answer)
 	{
 		Queue.Enqueue(answer);
@@ -363,6 +372,186 @@ internal static class PhotonServer
 		StandInMessages.SendToAll(methodName, argument);
 	}
 
+	/// <summary>Sends a message about the current room to the server (not offline, where there is none).</summary>
+	public static void Post(params object[] message)
+	{
+		if (!offline && _link != null && currentRoom != null)
+		{
+			_link.Send(message);
+		}
+	}
+
+	/// <summary>
+	/// Each frame: keeps pace with real time while the server is shared, sends the owned views' streams (10 a second)
+	/// and handles the server's messages, as long as the message queue runs.
+	/// </summary>
+	private static void Pump()
+	{
+		if (_link == null)
+		{
+			return;
+		}
+		if (_link.Shared)
+		{
+			KeepPace();
+		}
+		if (currentRoom != null && PhotonNetwork.isMessageQueueRunning && Time.frameCount % 6 == 0)
+		{
+			PhotonView.SerializeViews();
+		}
+		object[] message;
+		while (_link != null && PhotonNetwork.isMessageQueueRunning && _link.TryReceive(out message))
+		{
+			try
+			{
+				Handle(message);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+		}
+	}
+
+	private static void KeepPace()
+	{
+		if (_clock == null)
+		{
+			_clock = Stopwatch.StartNew();
+			_clockStart = Time.realtimeSinceStartup;
+		}
+		double ahead = Time.realtimeSinceStartup - _clockStart - _clock.Elapsed.TotalSeconds;
+		if (ahead > 0d)
+		{
+			Thread.Sleep(TimeSpan.FromSeconds(ahead));
+		}
+	}
+
+	private static void Handle(object[] m)
+	{
+		switch ((string)m[0])
+		{
+			case "welcome":
+				state = PeerState.ConnectedToMaster;
+				Deliver("OnConnectedToPhoton");
+				ArriveOnMaster();
+				return;
+			case "rooms":
+				roomList = ((object[])m[1]).Select(r => new RoomInfo((object[])r)).ToArray();
+				if (insideLobby)
+				{
+					Deliver("OnReceivedRoomListUpdate");
+				}
+				return;
+			case "failed":
+				state = MasterState;
+				Deliver((bool)m[1] ? "OnPhotonCreateRoomFailed" : "OnPhotonJoinRoomFailed", new object[] { m[2], m[3] });
+				return;
+			case "joined":
+				Joined(m);
+				return;
+			case "left":
+				state = PeerState.ConnectedToMaster;
+				Deliver("OnLeftRoom");
+				ArriveOnMaster();
+				return;
+			case "lost":
+				Debug.LogWarning("Photon: the game server is gone.");
+				Disconnected(CloseLink());
+				return;
+		}
+		if (currentRoom == null)
+		{
+			return;
+		}
+		PhotonPlayer player;
+		switch ((string)m[0])
+		{
+			case "enter":
+				player = new PhotonPlayer(false, (int)m[1], (string)m[2]);
+				currentRoom.players.Add(player);
+				Deliver("OnPhotonPlayerConnected", player);
+				break;
+			case "exit":
+				player = PhotonPlayer.Find((int)m[1]);
+				currentRoom.players.Remove(player);
+				DestroyInstantiated(player.ID);
+				Deliver("OnPhotonPlayerDisconnected", player);
+				break;
+			case "master":
+				masterClientId = (int)m[1];
+				Deliver("OnMasterClientSwitched", PhotonPlayer.Find(masterClientId));
+				break;
+			case "room":
+				currentRoom.ApplyChanges((Hashtable)m[1], (int)m[2], (bool)m[3], (bool)m[4]);
+				if (m[1] != null)
+				{
+					Deliver("OnPhotonCustomRoomPropertiesChanged", m[1]);
+				}
+				break;
+			case "rpc":
+				PhotonView.ReceiveRpc((int)m[1], (int)m[2], (string)m[3], (object[])m[4]);
+				break;
+			case "inst":
+				var prefab = Resources.Load((string)m[2]) as GameObject;
+				if (prefab == null)
+				{
+					Debug.LogError("Failed to Instantiate prefab: " + m[2] + ". Verify the Prefab is in a Resources folder.");
+					break;
+				}
+				Spawn(prefab, (Vector3)m[3], (Quaternion)m[4], (int)m[1], (int[])m[5]);
+				break;
+			case "destroy":
+				PhotonView view = PhotonView.Find((int)m[1]);
+				if (view != null)
+				{
+					instantiated.Remove(view.gameObject);
+					UnityEngine.Object.Destroy(view.gameObject);
+				}
+				break;
+			case "destroyAll":
+				DestroyInstantiated();
+				break;
+			case "ser":
+				PhotonView.ReceiveStream((int)m[1], (int)m[2], (object[])m[3]);
+				break;
+		}
+	}
+
+	/// <summary>
+	/// Creates a prefab's network copy for its owner: the views are the owner's before any of the copy's Awakes runs,
+	/// and get the given view ids (or new ones of the owner's range); OnPhotonInstantiate follows.
+	/// </summary>
+	public static GameObject Spawn(GameObject prefab, Vector3 position, Quaternion rotation, int owner, int[] viewIDs)
+	{
+		PhotonView[] prefabViews = prefab.GetComponentsInChildren<PhotonView>(true);
+		int[] prefabOwners = prefabViews.Select(v => v.ownerId).ToArray();
+		GameObject go;
+		try
+		{
+			foreach (PhotonView v in prefabViews)
+			{
+				v.ownerId = owner;
+			}
+			go = (GameObject)UnityEngine.Object.Instantiate(prefab, position, rotation);
+		}
+		finally
+		{
+			for (int i = 0; i < prefabViews.Length; i++)
+			{
+				prefabViews[i].ownerId = prefabOwners[i];
+			}
+		}
+		PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
+		for (int i = 0; i < views.Length; i++)
+		{
+			views[i].viewID = viewIDs != null ? viewIDs[i] : PhotonView.AllocateViewID(owner);
+		}
+		instantiated.Add(go);
+		go.SendMessage("OnPhotonInstantiate", new PhotonMessageInfo(PhotonPlayer.Find(owner), PhotonNetwork.time, views.Length > 0 ? views[0] : null), SendMessageOptions.DontRequireReceiver);
+		return go;
+	}
+
 	/// <summary>Merges changes into target (null removes a key); returns a copy of the changes.</summary>
 	public static Hashtable MergeProperties(Hashtable target, Hashtable changes)
 	{
@@ -380,6 +569,15 @@ internal static class PhotonServer
 			}
 		}
 		return copy;
+	}
+
+	/// <summary>Tells the server the current room's new size, state or (when not null) changed properties.</summary>
+	public static void RoomChanged(Room room, Hashtable changes)
+	{
+		if (room == currentRoom)
+		{
+			Post("room", changes, room.maxPlayers, room.open, room.visible);
+		}
 	}
 
 	private static int _roomNames;
@@ -445,12 +643,13 @@ internal static class PhotonServer
 			return false;
 		}
 		state = PeerState.ConnectingToMasterserver;
-		Enqueue(() =>
+		_link = PhotonLink.Open();
+		if (_link == null)
 		{
-			state = PeerState.ConnectedToMaster;
-			Deliver("OnConnectedToPhoton");
-			ArriveOnMaster();
-		});
+			Enqueue(() => state = PeerState.Disconnected);
+			return true;
+		}
+		_link.Send("hello");
 		return true;
 	}
 
@@ -504,22 +703,37 @@ internal static class PhotonServer
 			return;
 		}
 		Queue.Clear();
+		bool wasInRoom = CloseLink();
+		state = PeerState.Disconnecting;
+		Enqueue(() => Disconnected(wasInRoom));
+	}
+
+	/// <summary>Leaves the room and the lobby and closes the line to the server; returns whether it was in a room.</summary>
+	private static bool CloseLink()
+	{
 		bool wasInRoom = currentRoom != null;
 		if (wasInRoom)
 		{
 			LeaveCurrentRoom();
 		}
 		insideLobby = false;
-		state = PeerState.Disconnecting;
-		Enqueue(() =>
+		if (_link != null)
 		{
-			state = PeerState.Disconnected;
-			if (wasInRoom)
-			{
-				Deliver("OnLeftRoom");
-			}
-			Deliver("OnDisconnectedFromPhoton");
-		});
+			_link.Close();
+		}
+		_link = null;
+		_clock = null;
+		return wasInRoom;
+	}
+
+	private static void Disconnected(bool wasInRoom)
+	{
+		state = PeerState.Disconnected;
+		if (wasInRoom)
+		{
+			Deliver("OnLeftRoom");
+		}
+		Deliver("OnDisconnectedFromPhoton");
 	}
 
 	private static bool CheckReadyForRoomOperation(string operation)
@@ -558,22 +772,11 @@ internal static class PhotonServer
 		}
 		if (offline)
 		{
-			EnterRoom(new Room(roomName, options), true);
+			EnterOfflineRoom(new Room(roomName, options), true);
 			return true;
 		}
 		state = PeerState.Joining;
-		Enqueue(() =>
-		{
-			if (FindRoom(roomName) != null)
-			{
-				state = MasterState;
-				Deliver("OnPhotonCreateRoomFailed", new object[] { (short)32766, "A game with the specified id already exist." });
-				return;
-			}
-			var created = new Room(roomName, options);
-			rooms.Add(created);
-			EnterRoom(created, true);
-		});
+		_link.Send("create", roomName, options.maxPlayers, options.isOpen, options.isVisible, options.customRoomProperties, options.customRoomPropertiesForLobby ?? new string[0], localPlayer.name);
 		return true;
 	}
 
@@ -591,61 +794,38 @@ internal static class PhotonServer
 		}
 		if (offline)
 		{
-			EnterRoom(new Room(roomName, null), true);
+			EnterOfflineRoom(new Room(roomName, null), true);
 			return true;
 		}
 		state = PeerState.Joining;
-		Enqueue(() =>
-		{
-			var target = FindRoom(roomName);
-			var error = JoinError(target);
-			if (error != null)
-			{
-				state = MasterState;
-				Deliver("OnPhotonJoinRoomFailed", error);
-				return;
-			}
-			EnterRoom(target, false);
-		});
+		_link.Send("join", roomName, localPlayer.name);
 		return true;
 	}
 
-	private static object[] JoinError(Room target)
+	private static void EnterOfflineRoom(Room target, bool created)
 	{
-		if (target == null)
-		{
-			return new object[] { (short)32758, "Game does not exist" };
-		}
-		if (!target.open)
-		{
-			return new object[] { (short)32764, "Game closed" };
-		}
-		if (target.maxPlayers > 0 && target.playerCount >= target.maxPlayers)
-		{
-			return new object[] { (short)32765, "Game full" };
-		}
-		return null;
+		localPlayer.SetID(1);
+		target.players.Add(localPlayer);
+		masterClientId = 1;
+		EnterRoom(target, created);
 	}
 
-	private static Room FindRoom(string roomName)
+	/// <summary>The server's answer to a create or join: the room as it is, its players and master, this player's actor.</summary>
+	private static void Joined(object[] m)
 	{
-		return rooms.FirstOrDefault(r => r.name == roomName);
+		// ["joined", created, name, maxPlayers, open, visible, properties, lobbyKeys, actor, master, players]
+		var target = new Room((string)m[2], new RoomOptions { maxPlayers = (int)m[3], isOpen = (bool)m[4], isVisible = (bool)m[5], customRoomProperties = (Hashtable)m[6], customRoomPropertiesForLobby = (string[])m[7] });
+		localPlayer.SetID((int)m[8]);
+		foreach (object[] p in (object[])m[10])
+		{
+			target.players.Add((int)p[0] == localPlayer.ID ? localPlayer : new PhotonPlayer(false, (int)p[0], (string)p[1]));
+		}
+		masterClientId = (int)m[9];
+		EnterRoom(target, (bool)m[1]);
 	}
 
 	private static void EnterRoom(Room target, bool created)
 	{
-		int actor;
-		if (!NextActor.TryGetValue(target, out actor))
-		{
-			actor = 1;
-		}
-		NextActor[target] = actor + 1;
-		localPlayer.SetID(actor);
-		target.players.Add(localPlayer);
-		if (target.players.Count == 1)
-		{
-			masterClientId = actor;
-		}
 		currentRoom = target;
 		insideLobby = false;
 		state = PeerState.Joined;
@@ -656,33 +836,30 @@ internal static class PhotonServer
 		Deliver("OnJoinedRoom");
 	}
 
-	/// <summary>Takes the local player out of its room at once; an emptied room closes.</summary>
+	/// <summary>Takes the local player out of its room at once, with what it instantiated there.</summary>
 	private static void LeaveCurrentRoom()
 	{
-		var left = currentRoom;
 		currentRoom = null;
-		left.players.Remove(localPlayer);
-		if (left.players.Count == 0)
-		{
-			rooms.Remove(left);
-			NextActor.Remove(left);
-		}
 		localPlayer.SetID(-1);
 		localPlayer.customProperties.Clear();
 		masterClientId = -1;
 		DestroyInstantiated();
 	}
 
-	public static void DestroyInstantiated()
+	/// <summary>Destroys what PhotonNetwork.Instantiate made here: all of it, or the given owner's.</summary>
+	public static void DestroyInstantiated(int owner = -1)
 	{
 		foreach (var go in instantiated.ToList())
 		{
-			if (go != null)
+			if (owner == -1 || go == null || go.GetComponent<PhotonView>().ownerId == owner)
 			{
-				UnityEngine.Object.Destroy(go);
+				instantiated.Remove(go);
+				if (go != null)
+				{
+					UnityEngine.Object.Destroy(go);
+				}
 			}
 		}
-		instantiated.Clear();
 	}
 
 	public static bool LeaveRoom()
@@ -700,12 +877,7 @@ internal static class PhotonServer
 			return true;
 		}
 		state = PeerState.Leaving;
-		Enqueue(() =>
-		{
-			state = PeerState.ConnectedToMaster;
-			Deliver("OnLeftRoom");
-			ArriveOnMaster();
-		});
+		_link.Send("leave");
 		return true;
 	}
 
@@ -735,18 +907,17 @@ internal static class PhotonServer
 		return true;
 	}
 
+	/// <summary>Asks the server to make another player of the room the master client; everybody hears it when it does.</summary>
 	public static bool SetMasterClient(PhotonPlayer newMaster)
 	{
 		if (currentRoom == null || !PhotonNetwork.isMasterClient || newMaster == null || !currentRoom.players.Contains(newMaster))
 		{
 			return false;
 		}
-		if (newMaster.ID == masterClientId)
+		if (newMaster.ID != masterClientId)
 		{
-			return true;
+			Post("master", newMaster.ID);
 		}
-		masterClientId = newMaster.ID;
-		Send("OnMasterClientSwitched", newMaster);
 		return true;
 	}
 }

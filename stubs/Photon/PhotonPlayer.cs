@@ -1,4 +1,4 @@
-// Stand-in for Photon PUN's PhotonPlayer: a player of the room. Only the local player exists here.
+// Stand-in for Photon PUN's PhotonPlayer: a player of the room (the local one, or another client's).
 using ExitGames.Client.Photon;
 
 public class PhotonPlayer

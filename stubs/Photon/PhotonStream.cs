@@ -28,6 +28,12 @@ public class PhotonStream
 		get { return !_write; }
 	}
 
+	/// <summary>The values written, in order.</summary>
+	internal object[] ToArray()
+	{
+		return _data.ToArray();
+	}
+
 	private void Serialize<T>(ref T value)
 	{
 		if (_write)

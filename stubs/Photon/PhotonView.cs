@@ -1,5 +1,7 @@
-// Stand-in for Photon PUN's PhotonView: the network identity of a GameObject, and its RPCs.
+// Stand-in for Photon PUN's PhotonView: the network identity of a GameObject, its RPCs and its serialised stream.
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 public class PhotonView : Photon.MonoBehaviour
@@ -17,7 +19,8 @@ public class PhotonView : Photon.MonoBehaviour
 	private int _viewID;
 
 	/// <summary>
-	/// A view made in a scene (or copied by a plain Instantiate) is given a scene id below 1000;
+	/// A view made in a scene (or copied by a plain Instantiate) is given a scene id below 1000, counted
+	/// from 1 in each scene that loads, so the same scene's views have the same ids in every process;
 	/// PhotonNetwork.Instantiate gives owner * 1000 + n.
 	/// </summary>
 	public int viewID
@@ -66,10 +69,23 @@ public class PhotonView : Photon.MonoBehaviour
 
 	protected void Awake()
 	{
-		if (_viewID == 0)
+		// A network copy (owned) gets its ids once it is made.
+		if (_viewID == 0 && ownerId == 0)
 		{
 			viewID = AllocateSceneViewID();
 		}
+	}
+
+	/// <summary>A scene loads: its views count their ids from 1 again.</summary>
+	internal static void SceneLoading()
+	{
+		_lastSceneViewID = 0;
+	}
+
+	internal static PhotonView Find(int viewID)
+	{
+		PhotonView view;
+		return Views.TryGetValue(viewID, out view) && view != null ? view : null;
 	}
 
 	protected void OnDestroy()
@@ -115,10 +131,10 @@ public class PhotonView : Photon.MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs the [RPC] method methodName on this view's GameObject for the targets that include this
-	/// process: All, AllBuffered and MasterClient at once, AllViaServer and AllBufferedViaServer when
-	/// the server sends it back (next frame; offline at once). Others and OthersBuffered reach nobody, since no other
-	/// player is in the room.
+	/// Runs the [RPC] method methodName on this view's GameObject for the targets: here at once for All,
+	/// AllBuffered and (on the master client) MasterClient; the server takes it to the room's other
+	/// clients that the target names, and keeps the buffered ones for later joiners. AllViaServer and
+	/// AllBufferedViaServer run here too when the server sends them back (offline at once).
 	/// </summary>
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
@@ -129,40 +145,23 @@ public class PhotonView : Photon.MonoBehaviour
 		}
 		object[] args = RpcInvoker.CopyArguments(parameters);
 		var info = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
-		switch (target)
+		bool viaServer = target == PhotonTargets.AllViaServer || target == PhotonTargets.AllBufferedViaServer;
+		if (target == PhotonTargets.All || target == PhotonTargets.AllBuffered || (viaServer && PhotonNetwork.offlineMode) || (target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient))
 		{
-			case PhotonTargets.All:
-			case PhotonTargets.AllBuffered:
-				ExecuteRpc(methodName, args, info);
-				break;
-			case PhotonTargets.MasterClient:
-				if (PhotonNetwork.isMasterClient)
-				{
-					ExecuteRpc(methodName, args, info);
-				}
-				break;
-			case PhotonTargets.AllViaServer:
-			case PhotonTargets.AllBufferedViaServer:
-				if (PhotonNetwork.offlineMode)
-				{
-					ExecuteRpc(methodName, args, info);
-					break;
-				}
-				PhotonServer.Enqueue(() =>
-				{
-					if (this != null)
-					{
-						ExecuteRpc(methodName, args, info);
-					}
-				});
-				break;
-			case PhotonTargets.Others:
-			case PhotonTargets.OthersBuffered:
-				break;
+			ExecuteRpc(methodName, args, info);
+		}
+		else if (target == PhotonTargets.MasterClient)
+		{
+			PhotonServer.Post("rpc", "master", false, viewID, methodName, args);
+		}
+		if (target != PhotonTargets.MasterClient)
+		{
+			bool buffered = target == PhotonTargets.AllBuffered || target == PhotonTargets.OthersBuffered || target == PhotonTargets.AllBufferedViaServer;
+			PhotonServer.Post("rpc", viaServer ? "all" : "others", buffered, viewID, methodName, args);
 		}
 	}
 
-	/// <summary>Runs the RPC here when targetPlayer is the local player; nobody else is in the room.</summary>
+	/// <summary>Runs the RPC here when targetPlayer is the local player; the server takes it to another player of the room.</summary>
 	public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
 	{
 		if (!PhotonNetwork.inRoom)
@@ -182,6 +181,63 @@ public class PhotonView : Photon.MonoBehaviour
 		else if (!PhotonNetwork.room.players.Contains(targetPlayer))
 		{
 			Debug.LogWarning("RPC \"" + methodName + "\" was sent to " + targetPlayer + ", who is not in the room.");
+		}
+		else
+		{
+			PhotonServer.Post("rpc", targetPlayer.ID, false, viewID, methodName, RpcInvoker.CopyArguments(parameters));
+		}
+	}
+
+	/// <summary>An RPC from another client of the room, as the server passes it on.</summary>
+	internal static void ReceiveRpc(int sender, int viewID, string methodName, object[] args)
+	{
+		PhotonView view = Find(viewID);
+		if (view == null)
+		{
+			Debug.LogWarning("Received RPC \"" + methodName + "\" for viewID " + viewID + " but this PhotonView does not exist!");
+			return;
+		}
+		view.ExecuteRpc(methodName, args, new PhotonMessageInfo(PhotonPlayer.Find(sender), PhotonNetwork.time, view));
+	}
+
+	/// <summary>
+	/// Writes the stream of each view this process controls that is synchronised and observes a
+	/// component (its OnPhotonSerializeView), for the server to pass on to the room's other clients.
+	/// </summary>
+	internal static void SerializeViews()
+	{
+		foreach (PhotonView view in Views.Values.ToList())
+		{
+			if (view == null || view.synchronization == ViewSynchronization.Off || view.observed == null || !view.isMine || !view.gameObject.activeInHierarchy)
+			{
+				continue;
+			}
+			var stream = new PhotonStream(true, null);
+			view.Serialize(stream, PhotonNetwork.player);
+			PhotonServer.Post("ser", view.viewID, stream.ToArray());
+		}
+	}
+
+	/// <summary>Another client's stream of a view, as the server passes it on: read by the observed component.</summary>
+	internal static void ReceiveStream(int sender, int viewID, object[] data)
+	{
+		PhotonView view = Find(viewID);
+		if (view != null && view.observed != null)
+		{
+			view.Serialize(new PhotonStream(false, data), PhotonPlayer.Find(sender));
+		}
+	}
+
+	private void Serialize(PhotonStream stream, PhotonPlayer sender)
+	{
+		MethodInfo method = observed.GetType().GetMethod("OnPhotonSerializeView", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		try
+		{
+			method.Invoke(observed, new object[] { stream, new PhotonMessageInfo(sender, PhotonNetwork.time, this) });
+		}
+		catch (TargetInvocationException e)
+		{
+			Debug.LogException(e.InnerException ?? e);
 		}
 	}
 

@@ -20,6 +20,15 @@ public class RoomInfo
 		nameField = roomName;
 	}
 
+	/// <summary>A room as the server lists it: name, size, open, players, the lobby-listed properties.</summary>
+	internal RoomInfo(object[] listing) : this((string)listing[0])
+	{
+		maxPlayersField = (int)listing[1];
+		openField = (bool)listing[2];
+		playerCountField = (int)listing[3];
+		PhotonServer.MergeProperties(customPropertiesField, (Hashtable)listing[4]);
+	}
+
 	public string name
 	{
 		get { return nameField; }
@@ -51,31 +60,13 @@ public class RoomInfo
 		get { return customPropertiesField; }
 	}
 
-	/// <summary>Takes the room's state as the lobby lists it: only the lobby-listed custom properties.</summary>
-	internal void CopyFrom(Room room)
-	{
-		maxPlayersField = room.maxPlayers;
-		openField = room.open;
-		visibleField = room.visible;
-		playerCountField = room.playerCount;
-		customPropertiesField.Clear();
-		foreach (var key in room.propertiesListedInLobby)
-		{
-			object value;
-			if (key != null && room.customProperties.TryGetValue(key, out value))
-			{
-				customPropertiesField[key] = value;
-			}
-		}
-	}
-
 	public override string ToString()
 	{
 		return string.Format("Room: '{0}' {1},{2} {4}/{3} players.", nameField, visibleField ? "visible" : "hidden", openField ? "open" : "closed", maxPlayersField, playerCountField);
 	}
 }
 
-/// <summary>The room this process is in (PhotonNetwork.room).</summary>
+/// <summary>The room this process is in (PhotonNetwork.room), as the server last told it.</summary>
 public class Room : RoomInfo
 {
 	internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
@@ -121,6 +112,7 @@ public class Room : RoomInfo
 				value = 0;
 			}
 			maxPlayersField = value;
+			PhotonServer.RoomChanged(this, null);
 		}
 	}
 
@@ -132,6 +124,7 @@ public class Room : RoomInfo
 			if (PhotonNetwork.isMasterClient)
 			{
 				openField = value;
+				PhotonServer.RoomChanged(this, null);
 			}
 		}
 	}
@@ -144,6 +137,7 @@ public class Room : RoomInfo
 			if (PhotonNetwork.isMasterClient)
 			{
 				visibleField = value;
+				PhotonServer.RoomChanged(this, null);
 			}
 		}
 	}
@@ -161,7 +155,8 @@ public class Room : RoomInfo
 	/// <summary>
 	/// Merges the given properties into the room's (a null value removes its key). The merge is
 	/// immediate; the scene's objects hear OnPhotonCustomRoomPropertiesChanged(Hashtable changes)
-	/// when the server's answer comes, a frame later.
+	/// when the server's answer comes, a frame later; the room's other clients when the server
+	/// passes the changes on.
 	/// </summary>
 	public void SetCustomProperties(Hashtable propertiesToSet)
 	{
@@ -173,15 +168,20 @@ public class Room : RoomInfo
 		if (PhotonNetwork.room == this)
 		{
 			PhotonServer.Send("OnPhotonCustomRoomPropertiesChanged", changes);
+			PhotonServer.RoomChanged(this, changes);
 		}
 	}
 
-	/// <summary>What the lobby's room list shows of this room.</summary>
-	internal RoomInfo ToListing()
+	/// <summary>Takes what another client of the room changed, as the server passes it on.</summary>
+	internal void ApplyChanges(Hashtable changes, int maxPlayers, bool open, bool visible)
 	{
-		var info = new RoomInfo(nameField);
-		info.CopyFrom(this);
-		return info;
+		if (changes != null)
+		{
+			PhotonServer.MergeProperties(customPropertiesField, changes);
+		}
+		maxPlayersField = maxPlayers;
+		openField = open;
+		visibleField = visible;
 	}
 
 	public override string ToString()

@@ -350,6 +350,7 @@ namespace UnityEngine
 			}
 			Application.SetLoaded(index, Scenes[index].name);
 			Time.LevelLoaded();
+			PhotonView.SceneLoading();
 			Deferring<object>(() =>
 			{
 				Scenes[index].build();

@@ -1,7 +1,12 @@
-// Online play as far as one process goes (the game server is in this process, which is the master client of its
+// Online play: as far as one process goes (the game server is in this process, which is the master client of its
 // room): HOST GAME's room creation window and a match played in the room, joining a LAN address, and a locked
-// room's password prompt in the lobby browser.
+// room's password prompt in the lobby browser; and with the server shared on a local port, a room that another
+// process of the program hosts, found in the lobby browser and joined.
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using UnityEngine;
 using Xunit;
 
@@ -55,6 +60,64 @@ namespace Game.Tests
 			Assert.Equal(1, winner.wins);
 			Assert.Equal(0, LobbyCharacter.characters.Where(c => c != winner).Sum(c => c.wins));
 			Assert.Equal("Alice's room", OnlineMenu.Instance.titleLabel.text);
+		}
+
+		[Fact]
+		public void ARoomHostedByAnotherProcessIsListedJoinedAndShowsItsHostsPlayer()
+		{
+			// A free port of this machine for the shared server (other test runs may be going on at the same time).
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
+			probe.Stop();
+
+			// The other process: a first run named Carol, HOST GAME, CREATE (no password), Carol takes a slot, then waits.
+			string hostDirectory = System.IO.Directory.CreateDirectory(Path.Combine(Directory, "host")).FullName;
+			File.WriteAllLines(Path.Combine(hostDirectory, "host.txt"), new[]
+			{
+				"wait 5", "type Carol", "press Return", "press Return", "wait 1", "press DownArrow", "press DownArrow", "press DownArrow",
+				"press Return", "wait 2", "press Return", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow",
+				"press Return", "wait 1", "press Space", "press Space", "wait 60"
+			});
+			var start = new ProcessStartInfo("dotnet") { WorkingDirectory = hostDirectory, RedirectStandardOutput = true };
+			start.ArgumentList.Add(typeof(Program).Assembly.Location);
+			start.ArgumentList.Add("host.txt");
+			start.Environment["PHOTON_PORT"] = port;
+			System.Environment.SetEnvironmentVariable("PHOTON_PORT", port);
+			using Process host = Process.Start(start);
+			host.OutputDataReceived += (sender, line) => { };
+			host.BeginOutputReadLine();
+			try
+			{
+				// This game: HOST GAME, back to the online menu, BROWSE ROOMS (below CREATE ROOM) until Carol's room is listed.
+				HostGame();
+				Run("press Escape", "wait 0.5", "press DownArrow", "press Return");
+				ServerSlot slot = null;
+				for (int i = 0; i < 60 && slot == null; i++)
+				{
+					Run("wait 0.5");
+					slot = LobbyBrowser.Instance.GetComponentsInChildren<ServerSlot>().FirstOrDefault(s => s.lobbyName.text == "Carol's room");
+				}
+				Assert.NotNull(slot);
+				Assert.False(slot.lockedIcon.enabled);
+
+				// Its Join button (right of the row); in the room the host's slotted player shows in this lobby.
+				Run("press DownArrow", "press RightArrow", "press Return");
+				for (int i = 0; i < 20 && !(PhotonNetwork.inRoom && LobbyCharacter.characters[0].Name == "CAROL"); i++)
+				{
+					Run("wait 0.5");
+				}
+				Assert.Equal("Carol's room", PhotonNetwork.room.name);
+				Assert.Equal(2, PhotonNetwork.playerList.Length);
+				Assert.False(PhotonNetwork.isMasterClient);
+				Assert.Equal("CAROL", LobbyCharacter.characters[0].Name);
+				Assert.Equal(PhotonNetwork.masterClient.ID, LobbyCharacter.characters[0].PlayerID);
+			}
+			finally
+			{
+				System.Environment.SetEnvironmentVariable("PHOTON_PORT", null);
+				host.Kill();
+			}
 		}
 
 		private static int StartedAsListed()
