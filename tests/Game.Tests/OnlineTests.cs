@@ -71,13 +71,13 @@ namespace Game.Tests
 			string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
 			probe.Stop();
 
-			// The other process: a first run named Carol, HOST GAME, CREATE (no password), Carol takes a slot, then waits.
+			// The other process: a first run named Carol, HOST GAME, CREATE with the password "pw", Carol takes a slot, waits.
 			string hostDirectory = System.IO.Directory.CreateDirectory(Path.Combine(Directory, "host")).FullName;
 			File.WriteAllLines(Path.Combine(hostDirectory, "host.txt"), new[]
 			{
 				"wait 5", "type Carol", "press Return", "press Return", "wait 1", "press DownArrow", "press DownArrow", "press DownArrow",
-				"press Return", "wait 2", "press Return", "press DownArrow", "press DownArrow", "press DownArrow", "press DownArrow",
-				"press Return", "wait 1", "press Space", "press Space", "wait 60"
+				"press Return", "wait 2", "press Return", "press UpArrow", "type pw", "press Return", "press DownArrow", "press DownArrow",
+				"press DownArrow", "press DownArrow", "press Return", "wait 1", "press Space", "press Space", "wait 60"
 			});
 			var start = new ProcessStartInfo("dotnet") { WorkingDirectory = hostDirectory, RedirectStandardOutput = true };
 			start.ArgumentList.Add(typeof(Program).Assembly.Location);
@@ -99,10 +99,10 @@ namespace Game.Tests
 					slot = LobbyBrowser.Instance.GetComponentsInChildren<ServerSlot>().FirstOrDefault(s => s.lobbyName.text == "Carol's room");
 				}
 				Assert.NotNull(slot);
-				Assert.False(slot.lockedIcon.enabled);
+				Assert.True(slot.lockedIcon.enabled);
 
-				// Its Join button (right of the row); in the room the host's slotted player shows in this lobby.
-				Run("press DownArrow", "press RightArrow", "press Return");
+				// Its Join button (right of the row), the password; in the room the host's slotted player shows in this lobby.
+				Run("press DownArrow", "press RightArrow", "press Return", "wait 0.5", "type pw", "press Return");
 				for (int i = 0; i < 20 && !(PhotonNetwork.inRoom && LobbyCharacter.characters[0].Name == "CAROL"); i++)
 				{
 					Run("wait 0.5");
