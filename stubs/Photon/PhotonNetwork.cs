@@ -382,8 +382,8 @@ internal static class PhotonServer
 	}
 
 	/// <summary>
-	/// Each frame: keeps pace with real time while the server is shared, sends the owned views' streams (10 a second)
-	/// and handles the server's messages, as long as the message queue runs.
+	/// Each frame: keeps pace with real time while the server is shared, sends the owned views' streams (10 a second,
+	/// when the room has other players) and handles the server's messages, as long as the message queue runs.
 	/// </summary>
 	private static void Pump()
 	{
@@ -395,7 +395,7 @@ internal static class PhotonServer
 		{
 			KeepPace();
 		}
-		if (currentRoom != null && PhotonNetwork.isMessageQueueRunning && Time.frameCount % 6 == 0)
+		if (currentRoom != null && currentRoom.players.Count > 1 && PhotonNetwork.isMessageQueueRunning && Time.frameCount % 6 == 0)
 		{
 			PhotonView.SerializeViews();
 		}
