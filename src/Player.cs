@@ -278,14 +278,15 @@ public class Player : MonoBehaviour
 			GameSystem.Instance.overflowPlayers.Add(this);
 	}
 
-	/// <summary>Another machine's player learns its character here and is taken in by GameSystem.FixOverflow, also in the
-	/// match that a spectator who joined it watches (GameSystem.EnsureSetup).</summary>
+	/// <summary>Another machine's player learns its character (name and colour as its owner gives them) here and is taken
+	/// in by GameSystem.FixOverflow, also in the match that a spectator who joined it watches (GameSystem.EnsureSetup).</summary>
 	[RPC]
 	protected void RemoteSetLobbyCharacter(int slot)
 	{
 		if (LobbyCharacter.characters == null || slot < 0 || slot >= LobbyCharacter.characters.Length)
 			return;
 		ApplyLobbyCharacter(LobbyCharacter.characters[slot]);
+		SetPlayerNameAndColor(LobbyCharacter.characters[slot]);
 		if (GameSystem.Instance == null)
 			return;
 		GameSystem.Instance.EnsureSetup();
