@@ -231,10 +231,9 @@ public static class PhotonNetwork
 			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Client should be in a room. Current connectionStateDetailed: " + connectionStateDetailed);
 			return null;
 		}
-		var prefab = Resources.Load(prefabName) as GameObject;
+		var prefab = PhotonServer.LoadPrefab(prefabName);
 		if (prefab == null)
 		{
-			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder.");
 			return null;
 		}
 		if (prefab.GetComponent<PhotonView>() == null)
@@ -268,11 +267,10 @@ public static class PhotonNetwork
 				return;
 			}
 		}
-		if (PhotonServer.instantiated.Remove(targetGo))
+		if (PhotonServer.Remove(targetGo))
 		{
 			PhotonServer.Post("destroy", targetGo.GetComponent<PhotonView>().viewID);
 		}
-		UnityEngine.Object.Destroy(targetGo);
 	}
 
 	/// <summary>Destroys every object made by PhotonNetwork.Instantiate; the master client only.</summary>
@@ -493,10 +491,9 @@ internal static class PhotonServer
 				PhotonView.ReceiveRpc((int)m[1], (int)m[2], (string)m[3], (object[])m[4]);
 				break;
 			case "inst":
-				var prefab = Resources.Load((string)m[2]) as GameObject;
+				var prefab = LoadPrefab((string)m[2]);
 				if (prefab == null)
 				{
-					Debug.LogError("Failed to Instantiate prefab: " + m[2] + ". Verify the Prefab is in a Resources folder.");
 					break;
 				}
 				Spawn(prefab, (Vector3)m[3], (Quaternion)m[4], (int)m[1], (int[])m[5]);
@@ -505,8 +502,7 @@ internal static class PhotonServer
 				PhotonView view = PhotonView.Find((int)m[1]);
 				if (view != null)
 				{
-					instantiated.Remove(view.gameObject);
-					UnityEngine.Object.Destroy(view.gameObject);
+					Remove(view.gameObject);
 				}
 				break;
 			case "destroyAll":
@@ -813,14 +809,14 @@ internal static class PhotonServer
 	/// <summary>The server's answer to a create or join: the room as it is, its players and master, this player's actor.</summary>
 	private static void Joined(object[] m)
 	{
-		// ["joined", created, name, maxPlayers, open, visible, properties, lobbyKeys, actor, master, players]
-		var target = new Room((string)m[2], new RoomOptions { maxPlayers = (int)m[3], isOpen = (bool)m[4], isVisible = (bool)m[5], customRoomProperties = (Hashtable)m[6], customRoomPropertiesForLobby = (string[])m[7] });
-		localPlayer.SetID((int)m[8]);
-		foreach (object[] p in (object[])m[10])
+		// ["joined", created, name, maxPlayers, open, visible, properties, actor, master, players]
+		var target = new Room((string)m[2], new RoomOptions { maxPlayers = (int)m[3], isOpen = (bool)m[4], isVisible = (bool)m[5], customRoomProperties = (Hashtable)m[6] });
+		localPlayer.SetID((int)m[7]);
+		foreach (object[] p in (object[])m[9])
 		{
 			target.players.Add((int)p[0] == localPlayer.ID ? localPlayer : new PhotonPlayer(false, (int)p[0], (string)p[1]));
 		}
-		masterClientId = (int)m[9];
+		masterClientId = (int)m[8];
 		EnterRoom(target, (bool)m[1]);
 	}
 
@@ -841,9 +837,30 @@ internal static class PhotonServer
 	{
 		currentRoom = null;
 		localPlayer.SetID(-1);
-		localPlayer.customProperties.Clear();
 		masterClientId = -1;
 		DestroyInstantiated();
+	}
+
+	/// <summary>A networked prefab by its resource name, or null (logged).</summary>
+	public static GameObject LoadPrefab(string prefabName)
+	{
+		var prefab = Resources.Load(prefabName) as GameObject;
+		if (prefab == null)
+		{
+			Debug.LogError("Failed to Instantiate prefab: " + prefabName + ". Verify the Prefab is in a Resources folder.");
+		}
+		return prefab;
+	}
+
+	/// <summary>Takes an object that PhotonNetwork.Instantiate made out of the list and destroys it.</summary>
+	public static bool Remove(GameObject go)
+	{
+		bool listed = instantiated.Remove(go);
+		if (go != null)
+		{
+			UnityEngine.Object.Destroy(go);
+		}
+		return listed;
 	}
 
 	/// <summary>Destroys what PhotonNetwork.Instantiate made here: all of it, or the given owner's.</summary>
@@ -853,11 +870,7 @@ internal static class PhotonServer
 		{
 			if (owner == -1 || go == null || go.GetComponent<PhotonView>().ownerId == owner)
 			{
-				instantiated.Remove(go);
-				if (go != null)
-				{
-					UnityEngine.Object.Destroy(go);
-				}
+				Remove(go);
 			}
 		}
 	}

@@ -1,11 +1,9 @@
 // Stand-in for Photon PUN's PhotonPlayer: a player of the room (the local one, or another client's).
-using ExitGames.Client.Photon;
 
 public class PhotonPlayer
 {
 	private int _id;
 	private string _name = "";
-	private readonly Hashtable _customProperties = new Hashtable();
 
 	public readonly bool isLocal;
 
@@ -38,14 +36,13 @@ public class PhotonPlayer
 		get { return PhotonNetwork.masterClient == this; }
 	}
 
-	public Hashtable customProperties
-	{
-		get { return _customProperties; }
-	}
-
 	internal static PhotonPlayer Find(int ID)
 	{
-		foreach (var p in PhotonNetwork.playerList)
+		if (PhotonServer.currentRoom == null)
+		{
+			return null;
+		}
+		foreach (var p in PhotonServer.currentRoom.players)
 		{
 			if (p.ID == ID)
 			{

@@ -177,7 +177,7 @@ internal sealed class PhotonRelay
 		SendToRoom(room, null, new object[] { "enter", from.actor, playerName });
 		room.players.Add(from);
 		object[] players = room.players.Select(p => (object)new object[] { p.actor, p.name }).ToArray();
-		from.Send(new object[] { "joined", created, room.name, room.maxPlayers, room.open, room.visible, room.properties, room.lobbyKeys, from.actor, room.master, players });
+		from.Send(new object[] { "joined", created, room.name, room.maxPlayers, room.open, room.visible, room.properties, from.actor, room.master, players });
 		foreach (object[] cached in room.cache)
 		{
 			from.Send(cached);
@@ -225,14 +225,13 @@ internal sealed class PhotonRelay
 			room.cache.Add(rpc);
 		}
 		string target = m[1] as string;
-		foreach (Peer p in room.players.ToList())
+		if (target == "all" || target == "others")
 		{
-			bool reached = target == "all" || (target == "others" && p != from) || (target == "master" && p.actor == room.master) || (target == null && p.actor == (int)m[1]);
-			if (reached)
-			{
-				p.Send(rpc);
-			}
+			SendToRoom(room, target == "others" ? from : null, rpc);
+			return;
 		}
+		int actor = target == "master" ? room.master : (int)m[1];
+		room.players.FirstOrDefault(p => p.actor == actor)?.Send(rpc);
 	}
 
 	/// <summary>Drops the instantiation holding this view and the buffered RPCs of its views.</summary>
@@ -327,13 +326,7 @@ internal sealed class PhotonRelay
 
 		public override void Send(object[] message)
 		{
-			try
-			{
-				PhotonWire.Write(_stream, message);
-			}
-			catch (IOException)
-			{
-			}
+			PhotonWire.Send(_stream, message);
 		}
 
 		public void Serve()
@@ -429,13 +422,7 @@ internal sealed class PhotonLink
 			_relay.Receive(_peer, PhotonWire.Copy(message));
 			return;
 		}
-		try
-		{
-			PhotonWire.Write(_stream, message);
-		}
-		catch (IOException)
-		{
-		}
+		PhotonWire.Send(_stream, message);
 	}
 
 	public bool TryReceive(out object[] message)
@@ -443,16 +430,10 @@ internal sealed class PhotonLink
 		return _incoming.TryDequeue(out message);
 	}
 
+	/// <summary>Ends the line; an in-process server, this link's own, goes with it.</summary>
 	public void Close()
 	{
-		if (_relay != null)
-		{
-			_relay.Drop(_peer);
-		}
-		else
-		{
-			_client.Close();
-		}
+		_client?.Close();
 	}
 
 	private sealed class LocalPeer : PhotonRelay.Peer
@@ -484,12 +465,24 @@ internal static class PhotonWire
 	public static object[] Copy(object[] message)
 	{
 		var buffer = new MemoryStream();
-		Write(buffer, message);
+		WriteValue(new BinaryWriter(buffer), message);
 		buffer.Position = 0;
-		return Read(buffer);
+		return (object[])ReadValue(new BinaryReader(buffer));
 	}
 
-	public static void Write(Stream stream, object[] message)
+	/// <summary>Writes the message; a line that the other end closed takes nothing (its reader sees the end).</summary>
+	public static void Send(Stream stream, object[] message)
+	{
+		try
+		{
+			Write(stream, message);
+		}
+		catch (IOException)
+		{
+		}
+	}
+
+	private static void Write(Stream stream, object[] message)
 	{
 		var body = new MemoryStream();
 		var w = new BinaryWriter(body);

@@ -101,7 +101,7 @@ public class PhotonView : Photon.MonoBehaviour
 		for (int i = 0; i < 999; i++)
 		{
 			_lastSceneViewID = _lastSceneViewID % 999 + 1;
-			if (!Views.TryGetValue(_lastSceneViewID, out var v) || v == null)
+			if (Find(_lastSceneViewID) == null)
 			{
 				return _lastSceneViewID;
 			}
@@ -116,7 +116,7 @@ public class PhotonView : Photon.MonoBehaviour
 		for (int n = 1; n < 1000; n++)
 		{
 			int id = actor * 1000 + n;
-			if (!Views.TryGetValue(id, out var v) || v == null)
+			if (Find(id) == null)
 			{
 				return id;
 			}

@@ -70,7 +70,6 @@ public class RoomInfo
 public class Room : RoomInfo
 {
 	internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
-	internal string[] propertiesListedInLobbyField = new string[0];
 
 	internal Room(string roomName, RoomOptions options) : base(roomName)
 	{
@@ -84,10 +83,6 @@ public class Room : RoomInfo
 		if (options.customRoomProperties != null)
 		{
 			PhotonServer.MergeProperties(customPropertiesField, options.customRoomProperties);
-		}
-		if (options.customRoomPropertiesForLobby != null)
-		{
-			propertiesListedInLobbyField = (string[])options.customRoomPropertiesForLobby.Clone();
 		}
 	}
 
@@ -145,11 +140,6 @@ public class Room : RoomInfo
 	public new int playerCount
 	{
 		get { return players.Count; }
-	}
-
-	public string[] propertiesListedInLobby
-	{
-		get { return propertiesListedInLobbyField; }
 	}
 
 	/// <summary>
