@@ -1,6 +1,6 @@
 // The objects that several scenes hold alike: the kept singletons (audio, input, platform), the screen fader, the
-// black defocus, the confirm prompt, notifications, the special XP day banner and the option rows that lists are made
-// of.
+// black defocus, the confirm prompt, notifications, the special XP day banner and the option rows that lists are
+// made of.
 using System;
 using UnityEngine;
 
@@ -105,7 +105,7 @@ public static class Common
 		return day;
 	}
 
-		/// <summary>A row with a description (its term, or none for the lists that set it) and a value that Left/Right change.</summary>
+	/// <summary>A row with a description (its term, or none for the lists that set it) and a value that Left/Right change.</summary>
 	public static OptionListSetting OptionRow(GameObject parent, string name, string description = "")
 	{
 		GameObject go = View.Obj(name, parent, typeof(UISprite), typeof(BoxCollider));

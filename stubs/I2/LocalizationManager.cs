@@ -1,8 +1,8 @@
 // Stand-in for I2 Localization's LocalizationManager, LanguageSource and LanguageData: the languages and
 // terms come from Localization.csv, shipped next to the program (header "Key,English [en],French [fr]",
 // then one term a line). Switching CurrentLanguage keeps the language in PlayerPrefs ("I2 Language"), which the
-// next start begins in, relocalises every Localize component and raises OnLocalizeEvent. An unknown term reads as its own name. IsEnglish, IndexOfCurrentLanguage and
-// UsingAsianLanguage are the game's own additions.
+// next start begins in, relocalises every Localize component and raises OnLocalizeEvent. An unknown term reads as
+// its own name. IsEnglish, IndexOfCurrentLanguage and UsingAsianLanguage are the game's own additions.
 using System;
 using System.Collections.Generic;
 using System.IO;

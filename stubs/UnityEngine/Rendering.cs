@@ -656,9 +656,8 @@ namespace UnityEngine
 	}
 
 	// Quality levels by name: the game's project has four (its options name levels 0-3 "very low" to "high" and wrap
-	// after the fourth), starting at "Normal".
-	// The quality levels; the engine keeps the chosen one between runs in its own preferences (its own key in the
-	// PlayerPrefs store), Normal at the first run.
+	// after the fourth), starting at "Normal" at the first run. The engine keeps the chosen one between runs in its own
+	// preferences (its own key in the PlayerPrefs store).
 	public static class QualitySettings
 	{
 		private static readonly string[] Names = { "Very Low", "Low", "Normal", "High" };

@@ -28,7 +28,6 @@ namespace Game.Tests
 			Restart();
 			_logHandler = (type, text) => Log.Add(type + ": " + text);
 			Debug.OnLog += _logHandler;
-			Engine.ClearScenes();
 			Scenes.Register();
 		}
 

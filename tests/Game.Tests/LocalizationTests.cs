@@ -54,9 +54,7 @@ namespace Game.Tests
 			Run("quit");
 
 			// The next start: the engine, the stand-ins and the stored preferences afresh, from the splash screen.
-			Engine.Reset();
-			PlayerPrefs.Load();
-			Scenes.Register();
+			Restart();
 			Engine.LoadScene(0);
 			Run("wait 5");
 			Assert.Equal("French", LocalizationManager.CurrentLanguage);

@@ -202,8 +202,7 @@ namespace Game.Tests
 				Assert.Equal("Stand-in Unknown Gamepad|b0b1b2b3b4b5b7b6a2a0a1a3a4", File.ReadAllText("CustomControls.txt").Trim());
 
 				// The next start: the pad, unrecognised again, joins the lobby with (A) and shoots with its trigger.
-				Engine.Reset();
-				InputManager.Reset();
+				Restart();
 				Run("pad 1 unknown");
 				Engine.LoadScene(1);
 				Run("wait 0.5", "press Return", "wait 1.5", "pad 1 press Action1", "wait 0.2", "pad 1 press Action1", "wait 0.5");
