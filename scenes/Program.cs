@@ -154,10 +154,25 @@ public static class Program
 				Vector3 at = p.transform.position;
 				string weapon = p.PlayerProperties.weapon.guiName;
 				sb.AppendLine("  player " + p.playerName + " at (" + Mathf.RoundToInt(at.x) + ", " + Mathf.RoundToInt(at.y) + ", " + Mathf.RoundToInt(at.z) + "): "
-					+ (string.IsNullOrEmpty(weapon) ? "no weapon" : weapon) + ", " + p.Weapon.ShotsLoaded + " loaded");
+					+ (string.IsNullOrEmpty(weapon) ? "no weapon" : weapon + SkinHeld(p)) + ", " + p.Weapon.ShotsLoaded + " loaded");
 			}
 		}
 		sb.AppendLine("----");
 		return sb.ToString();
+	}
+
+	/// <summary>" (MODEL)" when the player holds a weapon skin (a DLC pack's model in his weapon's place), else "".</summary>
+	private static string SkinHeld(Player p)
+	{
+		if (p.Weapon.Pickup) return "";
+		GameObject held = p.Weapon.weapons[p.Weapon.WeaponIndex];
+		foreach (PlayerDLC.DLC pack in p.GetComponent<PlayerDLC>().dlcPackages)
+		{
+			foreach (PlayerDLC.DLC.WeaponReplacement replacement in pack.weaponReplacements)
+			{
+				if (replacement.newWeapon == held) return " (" + held.name + ")";
+			}
+		}
+		return "";
 	}
 }

@@ -86,6 +86,18 @@ namespace InControl
 			return Pads.TryGetValue(joystick, out pad) && button >= 0 && button < ButtonCount && pad.buttons[button];
 		}
 
+		/// <summary>The buttons held on every pad.</summary>
+		internal static IEnumerable<int> HeldButtons()
+		{
+			foreach (Pad pad in Pads.Values)
+			{
+				for (int button = 0; button < ButtonCount; button++)
+				{
+					if (pad.buttons[button]) yield return button;
+				}
+			}
+		}
+
 		internal static float GetAnalog(int joystick, int analog)
 		{
 			Pad pad;

@@ -308,18 +308,21 @@ namespace UnityEngine
 
 		internal static void BeginFrame()
 		{
+			// The engine counts a joystick's buttons as keys: a button held on a stand-in pad is its JoystickButton key.
+			HashSet<KeyCode> wantHeld = new HashSet<KeyCode>(WantHeld);
+			foreach (int button in InControl.StandInGamepads.HeldButtons()) wantHeld.Add(KeyCode.JoystickButton0 + button);
 			Down.Clear();
 			Up.Clear();
-			foreach (KeyCode k in WantHeld)
+			foreach (KeyCode k in wantHeld)
 			{
 				if (!Held.Contains(k)) Down.Add(k);
 			}
 			foreach (KeyCode k in Held)
 			{
-				if (!WantHeld.Contains(k)) Up.Add(k);
+				if (!wantHeld.Contains(k)) Up.Add(k);
 			}
 			Held.Clear();
-			Held.UnionWith(WantHeld);
+			Held.UnionWith(wantHeld);
 			_typed = _pendingTyped;
 			_pendingTyped = "";
 			_mouseMoved = _pendingMouseMoved;

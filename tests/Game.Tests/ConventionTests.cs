@@ -1,5 +1,6 @@
 // The convention build (the scenes without MainMenu): from the splash to the lobby, a match of two pads, X and Y in
-// the pause menu hand the match to bots (attract mode), whose end screen goes on by itself, until a key is pressed.
+// the pause menu hand the match to bots (attract mode), whose end screen goes on by itself, until a key (a
+// pad's button too) is pressed.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,7 +10,7 @@ namespace Game.Tests
 	public class ConventionTests : GameRun
 	{
 		[Fact]
-		public void XAndYHandTheMatchToBotsThatPlayOnUntilAKeyBringsThePlayersBack()
+		public void XAndYHandTheMatchToBotsThatPlayOnUntilAPadsButtonBringsThePlayersBack()
 		{
 			Scenes.Register(mainMenu: false);
 			Engine.LoadScene(0);
@@ -29,7 +30,7 @@ namespace Game.Tests
 			Run("wait 3");
 			Assert.Equal(GameSystem.GameState.MainGame, GameSystem.Instance.state);
 
-			Run("press Space", "wait 1");
+			Run("pad 2 press Action1", "wait 1");
 			Assert.False(PlatformUtils.ConventionAttractMode);
 			Assert.Equal(players, LobbyCharacter.characters);
 			Run("wait 13");
