@@ -50,8 +50,8 @@ public static class Common
 		prompt.alpha = View.Fade(go, 0f, 1f);
 		prompt.scale = View.Scale(go);
 		prompt.message = View.Label(go, "Message", "");
-		prompt.yesButton = View.Button(go, "Yes", "Menu_Generic_ConfirmPromptYes", View.Call(prompt, "YesButtonPress"));
-		prompt.noButton = View.Button(go, "No", "Menu_Generic_ConfirmPromptNo", View.Call(prompt, "NoButtonPress"));
+		prompt.yesButton = View.Button(go, "Yes", "", View.Call(prompt, "YesButtonPress"));
+		prompt.noButton = View.Button(go, "No", "", View.Call(prompt, "NoButtonPress"));
 		prompt.yesButtonObject = prompt.yesButton.gameObject;
 		View.Row(prompt.yesButton, prompt.noButton);
 		return prompt;

@@ -163,7 +163,8 @@ public static class LobbySettingsView
 	/// <summary>
 	/// The save popup's parts (LobbyScene makes the popup): the mode's name and description fields, the hint of the
 	/// controller's edit button, the warning of an empty name, and Save / Overwrite. Return in the name field moves on
-	/// to the description, Return there on to Save, Up from Save back to the name; Escape closes the popup (the lobby's back key).
+	/// to the description, Return there on to Save, Left/Right between Save and Overwrite, Up from them back to the
+	/// name; Escape closes the popup (the lobby's back key).
 	/// </summary>
 	public static void SavePopup(GameObject go, SaveGamemodePopup popup)
 	{
@@ -180,7 +181,8 @@ public static class LobbySettingsView
 		overwrite.transform.localPosition = new Vector3(150f, -100f, 0f);
 		popup.overwriteButton = overwrite.gameObject;
 
-		// Up from the buttons goes back to the name.
+		// Save and Overwrite lead to each other; up from them goes back to the name.
+		View.Row(save, overwrite);
 		UIInput name = popup.modeName;
 		UIInput description = popup.modeDescription;
 		save.GetComponent<UIKeyNavigation>().onUp = name.gameObject;

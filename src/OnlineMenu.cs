@@ -178,7 +178,8 @@ public class OnlineMenu : MonoBehaviour
 
 	/// <summary>
 	/// Waits for the lobby's Start, which puts it in the OnlineMenu sub-menu, then opens what the
-	/// main menu asked for.
+	/// main menu asked for. A prompt showing then (the kicked notice) keeps the selection; its
+	/// closing enables the menu.
 	/// </summary>
 	private IEnumerator OpenNextFrame()
 	{
@@ -197,7 +198,7 @@ public class OnlineMenu : MonoBehaviour
 			openInCustomGame = false;
 			OpenCreateRoom();
 		}
-		else
+		else if (!ConfirmPrompt.IsActive)
 		{
 			SetOnlineMenuEnabled(true);
 			SelectDefaultButton();

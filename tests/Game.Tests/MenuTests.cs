@@ -53,6 +53,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FirstPromptOfASceneShowsTheButtonTextItIsGiven()
+		{
+			Engine.LoadScene(1);
+			Run("wait 0.5");
+			ConfirmPrompt.ShowInfo("Note");
+			Run("wait 0.5");
+			Assert.Equal("Yes: OK", NGUIScreen.SelectedButton());
+		}
+
+		[Fact]
 		public void CountdownPromptCountsRealSecondsWhilePaused()
 		{
 			Engine.LoadScene(1);
