@@ -567,7 +567,7 @@ public class OnlineMenu : MonoBehaviour
 			}
 			else
 			{
-				lobby.OnRoomPropertiesChanged();
+				NetworkManager.RoomPropertiesChanged();
 				// The room's match runs: join it in its map, the room's messages held until the map is loaded.
 				if (RoomSetting.GetProperty(RoomSetting.Setting.Started, 0) != 0)
 				{

@@ -65,7 +65,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ARoomHostedByAnotherProcessIsListedJoinedAndShowsItsHostsPlayer()
+		public void ARoomHostedByAnotherProcessIsListedJoinedAndShowsItsHostsPlayerAndScoreToWin()
 		{
 			// A free port of this machine for the shared server (other test runs may be going on at the same time).
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -73,13 +73,15 @@ namespace Game.Tests
 			string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString();
 			probe.Stop();
 
-			// The other process: a first run named Carol, HOST GAME, CREATE with the password "pw", Carol takes a slot, waits.
+			// The other process: a first run named Carol, HOST GAME, CREATE with the password "pw", GAME SETTINGS: score to
+			// win 7, Confirm; Carol takes a slot, waits.
 			string hostDirectory = System.IO.Directory.CreateDirectory(Path.Combine(Directory, "host")).FullName;
 			File.WriteAllLines(Path.Combine(hostDirectory, "host.txt"), new[]
 			{
 				"wait 5", "type Carol", "press Return", "press Return", "wait 1", "press DownArrow", "press DownArrow", "press DownArrow",
 				"press Return", "wait 2", "press Return", "press UpArrow", "type pw", "press Return", "press DownArrow", "press DownArrow",
-				"press DownArrow", "press DownArrow", "press Return", "wait 1", "press Space", "press Space", "wait 60"
+				"press DownArrow", "press DownArrow", "press Return", "wait 1", "press DownArrow", "press DownArrow", "press Return", "wait 0.5",
+				"press RightArrow", "press RightArrow", "press UpArrow", "press Return", "wait 0.5", "press Space", "press Space", "wait 60"
 			});
 			var start = new ProcessStartInfo("dotnet") { WorkingDirectory = hostDirectory, RedirectStandardOutput = true };
 			start.ArgumentList.Add(typeof(Program).Assembly.Location);
@@ -103,8 +105,9 @@ namespace Game.Tests
 				Assert.NotNull(slot);
 				Assert.True(slot.lockedIcon.enabled);
 
-				// Its Join button (right of the row), the password; in the room the host's slotted player shows in this lobby.
-				Run("press DownArrow", "press RightArrow", "press Return", "wait 0.5", "type pw", "press Return");
+				// Once Carol has set the score, its Join button (right of the row), the password; in the room the host's
+				// slotted player and score to win show in this lobby.
+				Run("wait 2", "press DownArrow", "press RightArrow", "press Return", "wait 0.5", "type pw", "press Return");
 				for (int i = 0; i < 20 && !(PhotonNetwork.inRoom && LobbyCharacter.characters[0].Name == "CAROL"); i++)
 				{
 					Run("wait 0.5");
@@ -114,6 +117,7 @@ namespace Game.Tests
 				Assert.False(PhotonNetwork.isMasterClient);
 				Assert.Equal("CAROL", LobbyCharacter.characters[0].Name);
 				Assert.Equal(PhotonNetwork.masterClient.ID, LobbyCharacter.characters[0].PlayerID);
+				Assert.Equal("First to 7 kills wins", Find<LobbyGameInfo>().scoreToWin.text);
 			}
 			finally
 			{
