@@ -14,6 +14,10 @@ public static class Common
 		audio.menuMusic = new AudioManager.TrackPair { mainLoop = View.Clip("MenuMusic", 60f) };
 		audio.killConfirmed = View.Clip("KillConfirmed");
 		audio.killConfirmedNegative = View.Clip("KillConfirmedNegative");
+		audio.wilhelmScream = View.Clip("WilhelmScream");
+		// The Australian mutator's sounds: its music, and the clip that every other sound becomes.
+		audio.aussieMode = new[] { View.Clip("AussieMode") };
+		audio.aussieModeMusic = View.Clip("AussieModeMusic", 60f);
 		OptionsView.AddAnnouncer(audio.gameObject);
 		View.Obj<InputManagerController>("InputManagerController");
 		View.Obj<PlatformManager>("PlatformManager");

@@ -32,6 +32,9 @@ public static class MapScene
 		// The match begin and end events; the grenade that Martyrdom drops where a player dies.
 		game.Add<GameSystemAnalytics>();
 		system.matyrdomGrenade = Resources.Load<GameObject>("Grenade");
+		// The Australian mutator's textures, put on the map's materials and the sky (blank placeholders).
+		system.australiaTexture = new Texture2D(1, 1) { name = "Australia" };
+		system.australiaColTexture = new Texture2D(1, 1) { name = "AustraliaCol" };
 
 		Hill centreHill = null;
 		Vector3 trainingOrigin = Vector3.zero, trainingScale = Vector3.one;

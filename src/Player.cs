@@ -173,6 +173,7 @@ public class Player : MonoBehaviour
 	private bool _delayRespawn;
 	private Vector3? _potentialSpawn;
 	private int _randomRagdoll = -1;
+	private Ragdoll _visualRagdoll;
 	private bool _winCamera;
 	private bool _camping;
 	private Vector3 _campAnchor;
@@ -200,8 +201,29 @@ public class Player : MonoBehaviour
 	{
 		if (RespawnCamera != null)
 			Destroy(RespawnCamera.gameObject);
+		if (_visualRagdoll != null)
+			Destroy(_visualRagdoll.gameObject);
 		if (GameSystem.Instance != null)
 			GameSystem.Instance.PlayerWasDestroyed(this);
+	}
+
+	/// <summary>
+	/// With the Ragdolls mutator a living player carries the body he leaves at his death (DropRagdoll) as a kinematic
+	/// visual ragdoll, snapped to him each step with the velocity of his move.
+	/// </summary>
+	protected void FixedUpdate()
+	{
+		if (_visualRagdoll == null && MutatorManager.Active(Mutator.Ragdolls))
+		{
+			_visualRagdoll = NewRagdoll();
+			if (_visualRagdoll == null)
+				return;
+			_visualRagdoll.kinematicVisualRag = true;
+			_visualRagdoll.GetComponentInChildren<Rigidbody>().isKinematic = true;
+			_visualRagdoll.SetColor(col);
+		}
+		if (_visualRagdoll != null)
+			_visualRagdoll.SnapToPos(transform.position, transform.rotation, 1f / Time.fixedDeltaTime);
 	}
 
 	protected void Update()
@@ -672,8 +694,21 @@ public class Player : MonoBehaviour
 
 	private void DropRagdoll(Vector3 point, Vector3 velocity)
 	{
+		// The body he carried, if any, is the one he leaves.
+		Ragdoll ragdoll = _visualRagdoll != null ? _visualRagdoll : NewRagdoll();
+		_visualRagdoll = null;
+		if (ragdoll != null)
+		{
+			ragdoll.SetColor(col);
+			ragdoll.Activate(point, velocity);
+		}
+	}
+
+	/// <summary>The player's ragdoll at his place: the profile's choice, or one picked at random for the match.</summary>
+	private Ragdoll NewRagdoll()
+	{
 		if (ragdolls == null || ragdolls.Length == 0)
-			return;
+			return null;
 		int index = LobbyCharacter != null ? LobbyCharacter.Ragdoll : -1;
 		if (index < 0 || index >= ragdolls.Length || !HasRagdoll(index))
 		{
@@ -688,21 +723,16 @@ public class Player : MonoBehaviour
 						available.Add(i);
 				}
 				if (available.Count == 0)
-					return;
+					return null;
 				_randomRagdoll = available[UnityEngine.Random.Range(0, available.Count)];
 			}
 			index = _randomRagdoll;
 		}
 		if (ragdolls[index].ragdoll == null)
-			return;
+			return null;
 
 		var body = (GameObject)Instantiate(ragdolls[index].ragdoll, transform.position, transform.rotation);
-		var ragdoll = body.GetComponent<Ragdoll>();
-		if (ragdoll != null)
-		{
-			ragdoll.SetColor(col);
-			ragdoll.Activate(point, velocity);
-		}
+		return body.GetComponent<Ragdoll>();
 	}
 
 	/// <summary>

@@ -1,7 +1,7 @@
 // Stand-in for the engine's physics, plain: sphere, box and capsule colliders; Physics.Raycast/RaycastAll against
 // them with layer masks (not those the ray starts inside); trigger enter/stay/exit and collision enter/stay when
 // colliders overlap (one of them with a rigidbody, as in the engine); a Rigidbody moves by its velocity and gravity
-// and rests on box colliders. No other collision response.
+// (a kinematic one by its transform only) and rests on box colliders. No other collision response.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,6 +95,7 @@ namespace UnityEngine
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
+			if (isKinematic) return;
 			switch (mode)
 			{
 				case ForceMode.Force:

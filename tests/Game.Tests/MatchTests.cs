@@ -115,6 +115,43 @@ namespace Game.Tests
 			}
 		}
 
+		[Fact]
+		public void WithRagdollsAPlayersVisualRagdollFollowsHimAndIsTheBodyLeftAtHisDeath()
+		{
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob");
+			Player alice = players[0], bob = players[1];
+			MutatorManager.UpdateMutatorsEnabled(1 << (int)Mutator.Ragdolls);
+			try
+			{
+				// Past the spawn protection of the match start; Bob (on no device) is moved and stands there.
+				Run("wait 2");
+				Place(alice, new Vector3(0f, 1.05f, -5f), bob, new Vector3(0f, 1.05f, 5f));
+				Run("wait 0.5");
+				// Each carries one; Bob's hip is at his place, a little up and back as SnapToPos puts it.
+				Ragdoll[] carried = UnityEngine.Object.FindObjectsOfType<Ragdoll>();
+				Assert.Equal(2, carried.Length);
+				Vector3 hipPlace = bob.Position + bob.transform.rotation * new Vector3(0f, 0.1f, -0.2f);
+				Rigidbody hip = carried.Select(r => r.GetComponentInChildren<Rigidbody>()).Single(h => (h.position - hipPlace).magnitude < 0.01f);
+				Assert.True(hip.isKinematic);
+
+				bob.GotHit(alice, bob.Position, true);
+				Run("wait 1");
+				// No second body: the one he carried is let go and lies where he died.
+				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ragdoll>().Length);
+				Assert.False(hip.isKinematic);
+				Assert.True(new Vector2(hip.position.x, hip.position.z - 5f).magnitude < 0.3f && hip.position.y < 0.5f);
+
+				// Respawned, he carries a new one.
+				Run("wait " + Seconds(GameSystem.gameMode.info.respawnTime));
+				Assert.True(bob.Alive);
+				Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Ragdoll>().Length);
+			}
+			finally
+			{
+				MutatorManager.UpdateMutatorsEnabled(0);
+			}
+		}
+
 		#endregion
 
 		[Fact]
