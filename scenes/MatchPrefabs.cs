@@ -100,6 +100,8 @@ public static class MatchPrefabs
 		GameObject go = View.Obj(name + "Ragdoll");
 		Ragdoll ragdoll = go.Add<Ragdoll>();
 		GameObject hip = View.Obj("Hip", go);
+		// Layer 8, as the player's: the bots' and weapons' line-of-sight rays pass through it.
+		hip.layer = 8;
 		Rigidbody hipBody = hip.Add<Rigidbody>();
 		hipBody.drag = 3f;
 		hip.Add<SphereCollider>().radius = 0.3f;

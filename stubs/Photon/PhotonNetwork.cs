@@ -449,6 +449,7 @@ internal static class PhotonServer
 				Joined(m);
 				return;
 			case "left":
+				LeaveCurrentRoom();
 				state = PeerState.ConnectedToMaster;
 				Deliver("OnLeftRoom");
 				ArriveOnMaster();
@@ -882,13 +883,14 @@ internal static class PhotonServer
 			Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one. State: " + state);
 			return false;
 		}
-		LeaveCurrentRoom();
 		if (offline)
 		{
+			LeaveCurrentRoom();
 			state = PeerState.ConnectedToMaster;
 			Deliver("OnLeftRoom");
 			return true;
 		}
+		// Online, the room and what was instantiated in it stay until the server's reply ("left").
 		state = PeerState.Leaving;
 		_link.Send("leave");
 		return true;

@@ -1,6 +1,6 @@
 // The engine stand-in's loop (not an engine API): the scene and resource registries, object lifetimes, the order of
-// the messages in a frame, Destroy at the end of the frame, Invoke, scene loading and quitting. The start
-// (scenes/Program.cs) and the tests drive it.
+// the messages in a frame, Destroy after LateUpdate (before the cameras render), Invoke, scene loading and quitting.
+// The start (scenes/Program.cs) and the tests drive it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -404,6 +404,8 @@ namespace UnityEngine
 			RunInvocations();
 			Coroutines.Run(Coroutine.Wait.Frame);
 			CallAll("LateUpdate");
+			// As in the engine, what is due to be destroyed goes before the cameras render.
+			DestroyDue();
 			SendRenderMessages();
 			Coroutines.Run(Coroutine.Wait.EndOfFrame);
 			EndOfFrame();

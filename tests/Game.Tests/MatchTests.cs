@@ -31,7 +31,7 @@ namespace Game.Tests
 		#region The rules a player rests on
 
 		[Fact]
-		public void SuicideAndFriendlyFireScoreAsTheModeSaysAndSpawnProtectionStopsAHit()
+		public void SuicideAndFriendlyFireScoreAsTheModeSaysSpawnProtectionStopsAHitAndATeamWinRestarts()
 		{
 			// Teams of two by slot (Alice and Bob, Carl and Dan), as the lobby makes them.
 			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], true, null, "Alice", "Bob", "Carl", "Dan");
@@ -52,6 +52,16 @@ namespace Game.Tests
 			dan.GotHit(alice, dan.Position, true);
 			Assert.True(dan.Alive);
 			Assert.Equal(2 * mode.info.killScore, alice.score);
+
+			// One more kill wins it for Alice's team; Restart (F) on the end screen starts a new round with no exception.
+			mode.info.score.score = 3 * mode.info.killScore;
+			carl.GotHit(alice, carl.Position, true);
+			for (int i = 0; i < 20 && GameSystem.Instance.state != GameSystem.GameState.GameOver; i++) Run("wait 0.5");
+			Run("wait 3");
+			int logged = Log.Count;
+			Run("press F", "wait 1");
+			Assert.Contains(Log.Skip(logged), l => l.Contains("Starting game TeamDeathmatch on Museum"));
+			Assert.DoesNotContain(Log.Skip(logged), l => l.StartsWith("Exception"));
 		}
 
 		[Fact]
@@ -116,34 +126,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void WithRagdollsAPlayersVisualRagdollFollowsHimAndIsTheBodyLeftAtHisDeath()
+		public void WithRagdollsABotSeesAndKillsAPlayerWhoseVisualRagdollFollowsHimAndIsTheBodyLeftAtHisDeath()
 		{
-			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "Bob");
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], false, null, "Alice", "BotBob");
 			Player alice = players[0], bob = players[1];
 			MutatorManager.UpdateMutatorsEnabled(1 << (int)Mutator.Ragdolls);
 			try
 			{
-				// Past the spawn protection of the match start; Bob (on no device) is moved and stands there.
-				Run("wait 2");
+				// Still in the spawn protection of the match start; Alice (no key pressed) stands where she is put.
 				Place(alice, new Vector3(0f, 1.05f, -5f), bob, new Vector3(0f, 1.05f, 5f));
 				Run("wait 0.5");
-				// Each carries one; Bob's hip is at his place, a little up and back as SnapToPos puts it.
+				// Each carries one; Alice's hip is at her place, a little up and back as SnapToPos puts it.
 				Ragdoll[] carried = UnityEngine.Object.FindObjectsOfType<Ragdoll>();
 				Assert.Equal(2, carried.Length);
-				Vector3 hipPlace = bob.Position + bob.transform.rotation * new Vector3(0f, 0.1f, -0.2f);
+				Vector3 hipPlace = alice.Position + alice.transform.rotation * new Vector3(0f, 0.1f, -0.2f);
 				Rigidbody hip = carried.Select(r => r.GetComponentInChildren<Rigidbody>()).Single(h => (h.position - hipPlace).magnitude < 0.01f);
 				Assert.True(hip.isKinematic);
 
-				bob.GotHit(alice, bob.Position, true);
+				// Once it is over, the bot sees her through the body she carries, and shoots her from afar.
+				for (int i = 0; i < 50 && alice.Alive; i++) Run("wait 0.1");
+				Assert.False(alice.Alive);
+				Assert.True((bob.Position - alice.Position).magnitude > 2f);
+				Assert.Equal(1, bob.kills);
 				Run("wait 1");
-				// No second body: the one he carried is let go and lies where he died.
+				// No second body: the one she carried is let go and lies where she died.
 				Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Ragdoll>().Length);
 				Assert.False(hip.isKinematic);
-				Assert.True(new Vector2(hip.position.x, hip.position.z - 5f).magnitude < 0.3f && hip.position.y < 0.5f);
+				Assert.True(new Vector2(hip.position.x, hip.position.z + 5f).magnitude < 0.3f && hip.position.y < 0.5f);
 
-				// Respawned, he carries a new one.
+				// Respawned, she carries a new one.
 				Run("wait " + Seconds(GameSystem.gameMode.info.respawnTime));
-				Assert.True(bob.Alive);
+				Assert.True(alice.Alive);
 				Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<Ragdoll>().Length);
 			}
 			finally

@@ -1,7 +1,7 @@
 // Online play: as far as one process goes (the game server is in this process, which is the master client of its
 // room): HOST GAME's room creation window and a match played in the room, joining a LAN address, and a locked
 // room's password prompt in the lobby browser; and with the server shared on a local port, a room that another
-// process of the program hosts, found in the lobby browser and joined.
+// process of the program hosts, found in the lobby browser and joined, and its match left.
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -65,7 +65,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ARoomHostedByAnotherProcessIsListedJoinedAndShowsItsHostsPlayerAndScoreToWin()
+		public void ARoomHostedByAnotherProcessIsListedJoinedShowsItsHostsPlayerAndScoreToWinAndItsMatchIsLeft()
 		{
 			// A free port of this machine for the shared server (other test runs may be going on at the same time).
 			var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -74,14 +74,15 @@ namespace Game.Tests
 			probe.Stop();
 
 			// The other process: a first run named Carol, HOST GAME, CREATE with the password "pw", GAME SETTINGS: score to
-			// win 7, Confirm; Carol takes a slot, waits.
+			// win 7, Confirm; Carol takes a slot, and 10 s later Play (three below GAME SETTINGS).
 			string hostDirectory = System.IO.Directory.CreateDirectory(Path.Combine(Directory, "host")).FullName;
 			File.WriteAllLines(Path.Combine(hostDirectory, "host.txt"), new[]
 			{
 				"wait 5", "type Carol", "press Return", "press Return", "wait 1", "press DownArrow", "press DownArrow", "press DownArrow",
 				"press Return", "wait 2", "press Return", "press UpArrow", "type pw", "press Return", "press DownArrow", "press DownArrow",
 				"press DownArrow", "press DownArrow", "press Return", "wait 1", "press DownArrow", "press DownArrow", "press Return", "wait 0.5",
-				"press RightArrow", "press RightArrow", "press UpArrow", "press Return", "wait 0.5", "press Space", "press Space", "wait 60"
+				"press RightArrow", "press RightArrow", "press UpArrow", "press Return", "wait 0.5", "press Space", "press Space", "wait 10", "press DownArrow",
+				"press DownArrow", "press DownArrow", "press Return", "wait 60"
 			});
 			var start = new ProcessStartInfo("dotnet") { WorkingDirectory = hostDirectory, RedirectStandardOutput = true };
 			start.ArgumentList.Add(typeof(Program).Assembly.Location);
@@ -118,6 +119,17 @@ namespace Game.Tests
 				Assert.Equal("CAROL", LobbyCharacter.characters[0].Name);
 				Assert.Equal(PhotonNetwork.masterClient.ID, LobbyCharacter.characters[0].PlayerID);
 				Assert.Equal("First to 7 kills wins", Find<LobbyGameInfo>().scoreToWin.text);
+
+				// This player takes a slot; Carol plays. Just spawned (the weapon switch window open), he leaves the match.
+				Run("press Space", "press Space");
+				for (int i = 0; i < 400 && !(GameSystem.Instance != null && GameSystem.Instance.state == GameSystem.GameState.MainGame); i++)
+				{
+					Run("wait 0.1");
+				}
+				int logged = Log.Count;
+				Run("press Escape", "press DownArrow", "press DownArrow", "press DownArrow", "press Return", "wait 0.5", "press LeftArrow", "press Return", "wait 3");
+				Assert.False(PhotonNetwork.inRoom);
+				Assert.DoesNotContain(Log.Skip(logged), l => l.StartsWith("Exception"));
 			}
 			finally
 			{
