@@ -124,6 +124,13 @@ public class AIPathFollower : MonoBehaviour {
 			return;
 		}
 
+		// A special link being traversed keeps its path; periodic replanning supplies a new one
+		// after the traversal.
+		if (TraversingSpecialPath && rp != null && rp.GetCurrentPart() is RichSpecial) {
+			p.Release(this);
+			return;
+		}
+
 		if (rp == null) {
 			rp = new RichPath();
 		}
