@@ -33,7 +33,7 @@ public class AIWaypointSet : MonoBehaviour
 	public static AIWaypointSet GetASet()
 	{
 		// Endless mode wraps round to the first set; otherwise null means every set is taken.
-		if (claimedSet >= _sets.Count)
+		if (claimedSet >= (GameSystem.gameMode.info.targetDummyUsePartialSet ? (_sets.Count + 1) / 2 : _sets.Count))
 		{
 			if (GameSystem.gameMode.info.targetDummyEndlessMode)
 			{
