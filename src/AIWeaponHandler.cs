@@ -573,6 +573,7 @@ public class AIWeaponHandler : MonoBehaviour
 				Transform closestTransform = null;
 				
 				foreach (Player player in GameSystem.Instance.players) {
+					if (player == null) continue;
 					if (player == _player || (GameSystem.gameMode.info.useTeams && player.team == _player.team))
 						continue;
 					if (controller.HasPickup(player)) {

@@ -40,6 +40,7 @@ public class Bearpocalypse : GameMode
         {
             foreach (Player p in GameSystem.Instance.players)
             {
+                if (p == null) continue;
                 if (p != victim) p.ScoreUp(1, true);
             }
         }

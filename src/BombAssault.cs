@@ -164,6 +164,7 @@ public class BombAssault : GameMode
                 score = float.MaxValue;
                 foreach (var att in gameSystem.players)
                 {
+                    if (att == null) continue;
                     if (att != player)
                     {
                         score = Mathf.Min(score, (att.Position - spawnPoint.transform.position).sqrMagnitude);

@@ -362,6 +362,7 @@ public class EndGameScreen : MonoBehaviour
 	{
 		foreach (Player player in GameSystem.Instance.players)
 		{
+			if (player == null) continue;
 			if (player.team == teamID)
 				return player.LobbyCharacter.teamColor;
 		}

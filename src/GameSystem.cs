@@ -1353,6 +1353,7 @@ public class GameSystem : MonoBehaviour
         var teamHasPlayers = 0;
         foreach (var player in players)
         {
+            if (player == null) continue;
             teamHasPlayers = teamHasPlayers | (1 << player.team);
             if (teamHasPlayers != (1 << player.team))
             {
@@ -1385,6 +1386,7 @@ public class GameSystem : MonoBehaviour
         WinningTeam = winner;
         foreach (Player player in players)
         {
+            if (player == null) continue;
             if (player.team == winner)
             {
                 if (Winner == null || Winner.LastScoreTime < player.LastScoreTime)
@@ -2306,6 +2308,7 @@ public class GameSystem : MonoBehaviour
         {
             foreach (Player player in players)
             {
+                if (player == null) continue;
                 if (LobbyChat.PlayerNames.ContainsKey(playerID))
                     player.ShowMessage(string.Format(ScriptLocalization.Futureproof_LeftServer, LobbyChat.PlayerNames[playerID]), true);
             }

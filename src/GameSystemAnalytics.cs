@@ -92,6 +92,7 @@ public class GameSystemAnalytics : MonoBehaviour
             System.Collections.Generic.List<int> allScores = new System.Collections.Generic.List<int>();
             foreach (Player p in GameSystem.Instance.players)
             {
+                if (p == null) continue;
                 if(p.score < highestScore)
                     highestScore = p.score;
                 if(p.score > lowestScore)

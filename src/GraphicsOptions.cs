@@ -1090,6 +1090,7 @@ public class GraphicsOptions : MonoBehaviour
         {
             foreach (Player p in GameSystem.Instance.players)
             {
+                if (p == null) continue;
                 p.SetCameraFOV(_fieldOfView);
             }
         }

@@ -80,6 +80,7 @@ public class KingOfTheHill : GameMode
 
                             foreach (Player p in gameSystem.players)
                             {
+                                if (p == null) continue;
                                 p.ShowMessage(Player.MessageType.HillMoved);
                             }
                         }

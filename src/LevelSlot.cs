@@ -107,6 +107,7 @@ public class LevelSlot : MonoBehaviour
             // the player included, so that player counts twice.
             foreach (var p in GameSystem.Instance.players)
             {
+                if (p == null) continue;
                 if (p.team == _player.team)
                 {
                     playerScore += p.score;
@@ -129,6 +130,7 @@ public class LevelSlot : MonoBehaviour
                     var score = 0;
                     foreach (var p in GameSystem.Instance.players)
                     {
+                        if (p == null) continue;
                         if (p.team == i)
                         {
                             score += p.score;
@@ -145,6 +147,7 @@ public class LevelSlot : MonoBehaviour
             {
                 foreach (var p in GameSystem.Instance.players)
                 {
+                    if (p == null) continue;
                     if (p.score > defaultScore)
                     {
                         defaultScore = p.score;

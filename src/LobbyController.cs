@@ -3752,6 +3752,7 @@ public class LobbyController : MonoBehaviour
 			{
 				foreach (Player item in GameSystem.Instance.players)
 				{
+					if (item == null) continue;
 					if (item.IsBot)
 					{
 						item.playerName = item.LobbyCharacter.profile.name.ToUpper();

@@ -56,6 +56,7 @@ public class MurderMystery : GameMode {
 
     private void PlayerDied(Player victim) {
         foreach (Player player in GameSystem.Instance.players) {
+            if (player == null) continue;
             // A new target is rolled when the current one dies, but not if a reset is already
             // queued for the next frame. The weapon is kept.
             if (player.IsLocal && this.goals[player].targetPlayer == victim && !this._resetNextFrame.ContainsKey(player)) {
@@ -131,6 +132,7 @@ public class MurderMystery : GameMode {
 
         int maxGoalPoints = 1;
         foreach (Player goalPlayer in gameSystem.players) {
+            if (goalPlayer == null) continue;
             if (goalPlayer.score > maxGoalPoints) {
                 maxGoalPoints = goalPlayer.score;
             }

@@ -253,6 +253,7 @@ public class PauseScreen : MonoBehaviour
         pausedPlayer = null;
         foreach (Player p in GameSystem.Instance.players)
         {
+            if (p == null) continue;
             // The last matching player wins when several match; if none match, pausedPlayer stays
             // null and SetTitleBar greys out the first button and the controls entry.
             if ((!pausedFromKeyboard && p.PlayerInput.InputDevice == InputManagerController.LastPressed) || (pausedFromKeyboard && p.LobbyCharacter.keyboardPlayer))

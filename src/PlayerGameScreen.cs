@@ -1010,6 +1010,7 @@ public class PlayerGameScreen : MonoBehaviour
             score = 0;
             foreach (var player in GameSystem.Instance.players)
             {
+                if (player == null) continue;
                 if (player.team == Player.team) score += player.score;
             }
         }

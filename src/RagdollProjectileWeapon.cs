@@ -30,6 +30,7 @@ public class RagdollProjectileWeapon : ProjectileWeapon {
         }
 
         foreach (var other in GameSystem.Instance.players) {
+            if (other == null) continue;
             if (other != player) {
                 var diff = other.transform.position - transform.position;
                 var mag = diff.magnitude;

@@ -25,6 +25,7 @@ public class RubberBanding : MonoBehaviour {
         _player.Weapon.OnShotReady += (ready) => { if (ready == false) _lastShot = Time.time; };
 
         foreach (var pl in GameSystem.Instance.players) {
+            if (pl == null) continue;
             if (pl != _player)
                 _others.Add(pl.GetComponentInChildren<RubberBanding>());
         }

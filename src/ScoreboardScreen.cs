@@ -54,6 +54,7 @@ public class ScoreboardScreen : MonoBehaviour
 
         foreach (var player in GameSystem.Instance.players)
         {
+            if (player == null) continue;
             player.OnScoreChange += RefreshScoreboard;
             player.OnDeath += RefreshScoreboardOnDeath;
         }
@@ -107,6 +108,7 @@ public class ScoreboardScreen : MonoBehaviour
         AudioManager.CancelSound();
         foreach (var player in GameSystem.Instance.players)
         {
+            if (player == null) continue;
             player.OnScoreChange -= RefreshScoreboard;
             player.OnDeath -= RefreshScoreboardOnDeath;
         }
@@ -128,6 +130,7 @@ public class ScoreboardScreen : MonoBehaviour
         List<EndGameScreen.TeamScore> tempTeamScores = new List<EndGameScreen.TeamScore>();
         foreach (var p in GameSystem.Instance.players)
         {
+            if (p == null) continue;
             teamScores[p.team] += p.score;
             teamColors[p.team] = p.LobbyCharacter.teamColor;
             // A bitmask of the teams present, e.g. teams 0 and 2 give 0b101.
