@@ -262,10 +262,10 @@ public class AudioManager : MonoBehaviour
 
 	public void SetVolume( float vol )
 	{
-		_volume = vol * Volumes[2];
+		_volume = vol;
 		if( _mainLoopSource != null )
 		{
-			_mainLoopSource.volume = _volume;
+			_mainLoopSource.volume = _volume * Volumes[2];
 		}
 		else
 		{
