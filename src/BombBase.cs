@@ -365,7 +365,7 @@ public class BombBase : MonoBehaviour {
 			Player affectedPlayer = players[i];
 			// Everyone but the owner is hit, but only on the owner's client to avoid duplicate
 			// kills.
-			if (affectedPlayer != Owner && Owner.IsLocal)
+			if (affectedPlayer != Owner && Owner != null && Owner.IsLocal)
 			{
 				affectedPlayer.GotHit(player, transform.position, true);
 				//In this case this player belonged to the affected player, so remove it
@@ -382,7 +382,7 @@ public class BombBase : MonoBehaviour {
 			//Kill each player on the same team
 			foreach (Player otherPlayer in GameSystem.Instance.players)
 			{
-				if (otherPlayer != null && otherPlayer.team == Owner.team)
+				if (otherPlayer != null && Owner != null && otherPlayer.team == Owner.team)
 				{
 					// Lives are zeroed before the hit so the whole team is eliminated, not just
 					// respawned.
