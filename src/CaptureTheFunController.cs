@@ -478,11 +478,11 @@ public class CaptureTheFunController : MonoBehaviour
             _pickupTime[pickupIndex] = time;
             _nextScoreAt = time + 1;
 
-            if (_funParticles != null)
+            if (_funParticles != null && player != null)
             {
                 _funParticles.SetActive(true);
 
-                // Relies on player being non-null here; the particles follow the newest holder.
+                // The particles follow the newest holder.
                 _funParticles.transform.parent = player.transform;
                 _funParticles.transform.localPosition = Vector3.zero;
             }
