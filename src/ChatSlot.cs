@@ -31,6 +31,7 @@ public class ChatSlot : MonoBehaviour
 		if( talkMode == LobbyCharacter.ChatTalkingMode.TalkingOverKinect || talkMode == LobbyCharacter.ChatTalkingMode.TalkingOverHeadset )  
         {
 			micLabel.text = "(MIC)";
+			_expiryTimer = -1f;
 		}
 		else if( talkMode == LobbyCharacter.ChatTalkingMode.Muted ) 
         {
@@ -44,8 +45,8 @@ public class ChatSlot : MonoBehaviour
         {
 			micLabel.text = string.Empty;
 			// Only starts the countdown once, so a user who stays idle is not given a fresh 1.5
-			// seconds every frame. Talking again does not reset it, so the slot is still removed
-			// once the timer runs out.
+			// seconds every frame. Talking again clears it, so the slot is only removed after
+			// an unbroken idle period.
 			if( _expiryTimer == -1f )
             {
 				_expiryTimer = 1.5f;
