@@ -33,6 +33,10 @@ public class ChatSlotList : MonoBehaviour
             gameObject.SetActive(false);
             if (_chatSlots != null)
             {
+                foreach (ChatSlot c in _chatSlots)
+                {
+                    Destroy(c.gameObject);
+                }
                 _chatSlots.Clear();
             }
         }
