@@ -161,14 +161,15 @@ public class ControlPresetOptionsList : OptionsList
 		// The preset is captured before any increments so that RevertPresetsOnCancel can restore
 		// it.
 		_initialControllerPreset = GetProfile().controllerPreset;
-		GetSlot(0).GetComponent<OptionListSetting>().RefreshText();
 		profile = GetProfile();
+		GetSlot(0).GetComponent<OptionListSetting>().RefreshText();
 		// With no lobby character bound to this profile, there is no device to inspect, so the 360
 		// layout is used.
 		var lobbyCharacterWithProfile = LobbyCharacter.GetLobbyCharacterWithProfile(profile);
 		if (lobbyCharacterWithProfile == null)
 		{
 			SetDefault360();
+			OnIncrementController();
 			return;
 		}
 		var type = ControllerEmoteButton.PlatformEmoteType();
