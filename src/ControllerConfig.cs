@@ -348,9 +348,8 @@ public class ControllerConfig : MonoBehaviour
             }
 
             GA.API.Design.NewEvent("Menu:Input:CalibrateController:" + joystickName + ":" + _calibrationString);
-            // Add throws if this name is already saved, which ends the coroutine before the menu
-            // closes.
-            _calibrationSaves.Add(joystickName, _calibrationString);
+            // A mapping already saved under this name is replaced by the new one.
+            _calibrationSaves[joystickName] = _calibrationString;
             SetControllerCalibration(inputDevice, _calibrationString);
         }
 
