@@ -261,12 +261,17 @@ public class ControllerEmoteButton : MonoBehaviour {
     }
 
     public void SetKeyboardEmote(string emote) {
+        string oldEmote = keyboardEmote;
         keyboardEmote = emote;
 
         // While the glyph is showing the new text is only stored and appears at the next switch to
         // keyboard.
         if(_showingControllerEmote) return;
 
-        label.text = keyboardEmote;
+        if(_emoteOnly || String.IsNullOrEmpty(oldEmote) || label.text == oldEmote) {
+            label.text = keyboardEmote;
+        } else {
+            label.text = label.text.Replace(oldEmote, keyboardEmote);
+        }
     }
 }
