@@ -473,8 +473,8 @@ public class ConventionModeOptions : OptionsList
 
     public static void UpdateLanguage(int language = -1)
     {
-        // With -1 the saved name is looked up; if it isn't found, language stays -1 and the
-        // indexing below throws.
+        // With -1 the saved name is looked up; if it isn't found, the current language is kept,
+        // or the first language if that has no index either.
         if (language == -1)
         {
             string savedLanguage = CustomPlayerPrefs.GetString(CustomPlayerPrefs.Setting.I2Language, LocalizationManager.CurrentLanguage);
@@ -486,6 +486,10 @@ public class ConventionModeOptions : OptionsList
                     language = i;
                     break;
                 }
+            }
+            if (language == -1)
+            {
+                language = Mathf.Max(0, LocalizationManager.IndexOfCurrentLanguage);
             }
         }
 
