@@ -177,7 +177,7 @@ public class CustomiseProfile : MonoBehaviour {
 			var term = (_ragdoll>=playerPrefab.ragdolls.Length ? ScriptLocalization.Menu_Lobby_Browser_Unknown : LocalizationManager.GetTermTranslation("Ragdoll_" + playerPrefab.ragdolls[_ragdoll].displayName));
 			// Locked ragdolls stay selectable here; CreateProfile refuses to save one above the
 			// profile's level.
-			var rl = playerPrefab.ragdolls[_ragdoll].UnlockLevel;
+			var rl = (_ragdoll>=playerPrefab.ragdolls.Length ? 0 : playerPrefab.ragdolls[_ragdoll].UnlockLevel);
 			if (Profile.level < rl) {
 				ragdollLockedWarning.gameObject.SetActive(true);
 				ragdollLockedWarning.ShowWarning(string.Format(ScriptLocalization.Menu_Lobby_ProfileMenu_RagdollUnlockWarning, rl));
@@ -227,7 +227,7 @@ public class CustomiseProfile : MonoBehaviour {
 		}
 
 		// Random ragdoll (-1) has no level requirement.
-		int ragdollLevel = (_ragdoll == -1 ? 0 : playerPrefab.ragdolls[_ragdoll].UnlockLevel);
+		int ragdollLevel = (_ragdoll == -1 || _ragdoll >= playerPrefab.ragdolls.Length ? 0 : playerPrefab.ragdolls[_ragdoll].UnlockLevel);
 		if (Profile.level < ragdollLevel) {
 			ConfirmPrompt.ShowInfo(ScriptLocalization.Menu_Lobby_ProfileMenu_RagdollUnlockError, _profileOptionsList.ragdollSetting);
 			return;
