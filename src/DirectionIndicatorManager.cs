@@ -289,8 +289,8 @@ public class DirectionIndicatorManager : MonoBehaviour
 				}
 			}
 		}
-		// Camping markers are not kept in _playerIndicators, so a repeated Init leaves the earlier
-		// ones in place.
+		// Camping markers are kept in _playerIndicators as well, so a repeated Init destroys the
+		// earlier ones.
 		if (GameSystem.gameMode.info.showCampers)
 		{
 			foreach (Player player3 in GameSystem.Instance.players)
@@ -301,6 +301,7 @@ public class DirectionIndicatorManager : MonoBehaviour
 				{
 					DirectionIndicator directionIndicator2 = Track(campingIndicatorPrefab, player, player3.transform, true);
 					directionIndicator2.InitCamping(player3);
+					_playerIndicators.Add(directionIndicator2.gameObject);
 				}
 			}
 		}
