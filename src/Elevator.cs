@@ -161,7 +161,7 @@ public class Elevator : MonoBehaviour
 			// by the next step.
 			float amt = GoTweenUtils.easeFunctionForType(easeType)(t+Time.fixedDeltaTime, 0, 1, duration);
 
-			Vector3 targetPos = Vector3.Lerp(start, end, amt);
+			Vector3 targetPos = Vector3.Lerp(start, end, amt) + _offset;
 
 			// Moved by velocity rather than position, so riders on the platform are carried by
 			// physics.
