@@ -505,7 +505,7 @@ public class EndGameScreen : MonoBehaviour
 				{
 					// A second player level with the winner makes it a tie, and the win already
 					// credited to the winner is taken back, clamped so it never goes below zero.
-					if (player != null && player != winner && player.score == winner.score && player.score >= 0)
+					if (player != null && winner != null && player != winner && player.score == winner.score && player.score >= 0)
 					{
 						GameSystem.Instance.Winner.LobbyCharacter.wins = Mathf.Max(0,GameSystem.Instance.Winner.LobbyCharacter.wins - 1);
 						winningPlayerLabel = ScriptLocalization.Menu_Game_GameOver_GameTied;
@@ -671,7 +671,9 @@ public class EndGameScreen : MonoBehaviour
 			infoLabel.topAnchor.absolute = 79;
 			infoLabel.bottomAnchor.absolute = 19;
 			infoLabel.fontSize = 22;
-			// Each call starts a new countdown; ReturnToLobby only stops the latest one.
+			// Each call restarts the countdown, stopping any earlier one; ReturnToLobby stops it.
+			if (nextRoundCoroutine != null)
+				StopCoroutine(nextRoundCoroutine);
 			nextRoundCoroutine = MatchmakingCountdown();
 			StartCoroutine(nextRoundCoroutine);
 		}
