@@ -508,7 +508,10 @@ public abstract class GameMode {
                     }
                 }
             }
-            gameSystem.PlayerWon(high_player);
+            if (info.useTeams)
+                gameSystem.TeamWon(high_player);
+            else
+                gameSystem.PlayerWon(high_player);
         } else {
             // Runs one more Update before the restart, so any win caused by the
             // last-player-standing bonus is settled first.
