@@ -200,8 +200,10 @@ public class GameSystem : MonoBehaviour
                 foreach (Player player in players)
                 {
                     if (player != null && player.LobbyCharacter == character)
+                    {
                         player.ControllerDisconnected(false);
-                    player.PlayerInput.SetInputDevice(player.LobbyCharacter.Controller);
+                        player.PlayerInput.SetInputDevice(player.LobbyCharacter.Controller);
+                    }
                 }
                 break;
             }
@@ -360,7 +362,9 @@ public class GameSystem : MonoBehaviour
     {
         get
         {
-            return gameMode.info.useTeams ? lobbyControllerPrefab.teamPlayers[Winner.team].players[0].color : Winner.col;
+            if (gameMode.info.useTeams)
+                return lobbyControllerPrefab.teamPlayers[Winner != null ? Winner.team : WinningTeam].players[0].color;
+            return Winner != null ? Winner.col : Color.white;
         }
     }
 
@@ -813,10 +817,10 @@ public class GameSystem : MonoBehaviour
         yield return StartCoroutine(CoroutineUtil.WaitForRealSeconds(0.5f));
         AllowSpectatorJoin();
         yield return StartCoroutine(CoroutineUtil.WaitForRealSeconds(0.5f));
-        float waitingTimeout = Time.time + 5.0f;
+        float waitingTimeout = Time.realtimeSinceStartup + 5.0f;
         while (JoinMidgameTransition.Instance.WaitingForPlayers)
         {
-            if (NumPlayersWaitingToJoin <= 0 || Time.time > waitingTimeout)
+            if (NumPlayersWaitingToJoin <= 0 || Time.realtimeSinceStartup > waitingTimeout)
                 JoinMidgameTransition.Instance.WaitingForPlayers = false;
             yield return null;
         }
@@ -1271,6 +1275,7 @@ public class GameSystem : MonoBehaviour
                             newPlayer = null;
                             wasOverflow = false;
                             realOverflows++;
+                            break;
                         }
                     }
                 }
