@@ -132,7 +132,7 @@ public class Hill : MonoBehaviour {
         Player player = other.GetComponent<Player>();
         if (player != null && !this.players.Contains(player)) {
             this.players.Add(player);
-            // Hooked once per entry, guarded by Contains, and unhooked in Remove.
+            // Hooked once per entry, guarded by Contains, and unhooked on exit or in Remove.
             player.OnDeath += OnPlayerDeath;
             this.UpdateColor();
         }
@@ -152,6 +152,7 @@ public class Hill : MonoBehaviour {
         Player player = other.GetComponent<Player>();
         if (player != null && this.players.Contains(player)) {
             this.players.Remove(player);
+            player.OnDeath -= OnPlayerDeath;
             this.UpdateColor();
         }
     }
