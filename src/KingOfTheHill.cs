@@ -105,6 +105,8 @@ public class KingOfTheHill : GameMode
                                 // Remove shrinks the list, so the index steps back to avoid
                                 // skipping the next player.
                                 --i;
+                                --len;
+                                continue;
                             }
                             if (p.transform.position.y < h.transform.position.y)
                             {
