@@ -103,12 +103,12 @@ public class LevelSlot : MonoBehaviour
         var playerScore = _player.score;
         if (info.useTeams)
         {
-            // The team total starts from the player's own score and then adds every team member,
-            // the player included, so that player counts twice.
+            // The team total starts from the player's own score and then adds every other team
+            // member.
             foreach (var p in GameSystem.Instance.players)
             {
                 if (p == null) continue;
-                if (p.team == _player.team)
+                if (p.team == _player.team && p != _player)
                 {
                     playerScore += p.score;
                 }
@@ -173,12 +173,13 @@ public class LevelSlot : MonoBehaviour
         if (_expGained > 3000) _expGained = 3000;
         if (_expGained < 0) _expGained = 0;
 
-        // A name already in this set gets nothing, though nothing shown adds names to it;
+        // A name already in this set gets nothing; the name is added after this check and
         // ClearExpTracking empties it.
         if (EndGameScreen.PlayersJoiningAtEndGame || _playersGainedExp.Contains(_player.playerName))
         {
             _expGained = 0;
         }
+        _playersGainedExp.Add(_player.playerName);
     }
 
     public static void ClearExpTracking()
