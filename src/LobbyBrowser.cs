@@ -236,7 +236,7 @@ public class LobbyBrowser : MonoBehaviour
         {
             foreach (var slot in lobbyList.slots)
             {
-                if (slot.GetComponent<UIKeyNavigation>().enabled)
+                if (slot.activeSelf && slot.GetComponent<UIKeyNavigation>().enabled)
                 {
                     if (top == null)
                         top = slot;
