@@ -78,6 +78,7 @@ public class LobbyChat : MonoBehaviour
         //Tell everyone that the player left
         if (NetworkManager.IsAuthority && PlayerNames.ContainsKey(otherPlayer.ID))
             _netView.RPC("ChatMessage", PhotonTargets.All, string.Format(ScriptLocalization.Menu_Lobby_Online_Chat_Left, PlayerNames[otherPlayer.ID]));
+        PlayerNames.Remove(otherPlayer.ID);
     }
 
     protected void OnDestroy()
