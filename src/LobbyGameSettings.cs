@@ -30,6 +30,8 @@ public class LobbyGameSettings : OptionsList
 	private GameMode.GameModeInfo.WeaponSwapType _weaponSwapType;
 	
 	private event Action	_onConfirm;
+	private Action			_onConfirmBeforeSubmenu;
+	private bool			_partyConfirmSetBeforeSubmenu;
 	
 	public UILabel 			titleLabel;
 	
@@ -132,7 +134,8 @@ public class LobbyGameSettings : OptionsList
 	
 	private void InitMenu()
 	{
-		// Handlers accumulate across submenus and are cleared only when the menu is rebuilt here.
+		// Handlers accumulate across confirmed submenus (a cancelled one's are dropped again) and are
+		// cleared when the menu is rebuilt here.
 		_onConfirm = null;
 		_partyConfirmSet = false;
 		
@@ -318,6 +321,8 @@ public class LobbyGameSettings : OptionsList
 		StackMenu();
 		
 		titleLabel.text = ScriptLocalization.Settings_PlayerMovement_Title;
+		_onConfirmBeforeSubmenu = _onConfirm;
+		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		customModeControls.SetActive(false);
 		mutatorsAllOffButton.SetActive(false);
 
@@ -387,6 +392,8 @@ public class LobbyGameSettings : OptionsList
 
 		StackMenu();
 
+		_onConfirmBeforeSubmenu = _onConfirm;
+		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		_mutatorMask = MutatorManager.MutatorsEnabled;
 
 		var widgets = new List<MutatorWidget>();
@@ -477,6 +484,8 @@ public class LobbyGameSettings : OptionsList
 		StackMenu();
 
 		// Config for party mode toggles
+		_onConfirmBeforeSubmenu = _onConfirm;
+		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		_partyModeMask = LobbyController.partyMode;
 
 		// Mode Checkboxes
@@ -548,6 +557,8 @@ public class LobbyGameSettings : OptionsList
 	{
 		customModeControls.SetActive(false);
 		titleLabel.text = ScriptLocalization.Menu_GameSettings_TitleAdvanced;
+		_onConfirmBeforeSubmenu = _onConfirm;
+		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		
 		StackMenu();
 		
@@ -964,6 +975,10 @@ public class LobbyGameSettings : OptionsList
 	{
 		if (IsMenuStacked)
 		{
+			_onConfirm = _onConfirmBeforeSubmenu;
+			_partyConfirmSet = _partyConfirmSetBeforeSubmenu;
+			_mutatorMask = MutatorManager.MutatorsEnabled;
+			_partyModeMask = LobbyController.partyMode;
 			titleLabel.text = ScriptLocalization.Menu_GameSettings_Title;
 			UnstackMenu(usedController);
 			RefreshMenu();
