@@ -12,6 +12,7 @@ public class LobbyOnlineSettings : MonoBehaviour {
 
     private TweenPosition _windowTween;
     private TweenAlpha _alphaTween;
+    private int _fullHeight;
 
     public GameObject confirmButton;
 
@@ -21,6 +22,7 @@ public class LobbyOnlineSettings : MonoBehaviour {
     protected void Awake() {
         _windowTween = GetComponent<TweenPosition>();
         _alphaTween = GetComponent<TweenAlpha>();
+        _fullHeight = GetComponent<UIWidget>().height;
         _optionsList = GetComponentInChildren<LobbyOnlineSettingsOptionsList>();
     }
 
@@ -41,6 +43,8 @@ public class LobbyOnlineSettings : MonoBehaviour {
        
         if (!OnlineMenu.useMultiplayer || !NetworkManager.UsePhoton) {
             GetComponent<UIWidget>().height = 328;
+        } else {
+            GetComponent<UIWidget>().height = _fullHeight;
         }
     }
 
@@ -71,6 +75,9 @@ public class LobbyOnlineSettings : MonoBehaviour {
         LobbyController.Instance.SetMainMenuEnabled(false);
 
         if (UsePhotonOptions) {
+            serverPassword.gameObject.SetActive(true);
+            serverName.enabled = true;
+            confirmButton.SetActive(CanConfirm);
             // Uses the current room's name, or outside a room, a localized default formatted with
             // the user's name.
             serverName.text = PhotonNetwork.room != null ? PhotonNetwork.room.name : string.Format(I2.Loc.ScriptLocalization.Menu_Lobby_Online_DefaultServerName, PlatformUtils.DefaultUserName);

@@ -7,10 +7,12 @@ public class LobbyOnlineSettingsOptionsList : OptionsList {
     public GameObject convertButton;
 
     private int _playerCount;
+    private int _fullTopAnchor;
         
 
     protected override void Awake() {
         _myWidget = GetComponent<UIWidget>();
+        _fullTopAnchor = _myWidget.topAnchor.absolute;
         _lobbySettings = FindObjectOfType<LobbyOnlineSettings>();
         base.Awake();
     }
@@ -20,6 +22,8 @@ public class LobbyOnlineSettingsOptionsList : OptionsList {
             // Without the Photon rows, the list moves up to 65 from the top to fill the space left
             // by the hidden fields.
             _myWidget.topAnchor.absolute = 65;
+        } else {
+            _myWidget.topAnchor.absolute = _fullTopAnchor;
         }
 
         // Outside multiplayer, one button switches between the 4- and 8-player layouts. In
