@@ -165,6 +165,9 @@ public class MapList : MonoBehaviour
     /// </summary>
     public void SetInitial(int index)
     {
+      // Practice mode has no random slot, so the first map is selected instead.
+      if (index == -1 && LobbyController.trainingMode)
+        index = 0;
       UpdateInfo(true, index == -1 ? _lobbyController.randomMapInfo : _lobbyController.maps[index]);
       if (index == -1)
         index = _lobbyController.maps.Length;
