@@ -165,8 +165,8 @@ public class MurderMystery : GameMode {
         this._startCrate = null;
         if (killer != null && killer != victim) {
             if (info.useTeams && killer.team == victim.team) {
-                NewGoal(victim, null, true);
-                victim.ScoreUp(this.info.teamkillScore, true);
+                NewGoal(killer, null, true);
+                killer.ScoreUp(this.info.teamkillScore, true);
             }
             // Throws if the killer has no goal yet.
             MurderGoal goal = this.goals[killer];
