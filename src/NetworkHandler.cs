@@ -26,11 +26,11 @@ public class NetworkHandler : MonoBehaviour
 
     protected void Awake()
     {
-        // A handler that already exists wins; the newly created one destroys the old one's object
+        // A handler that already exists wins; the newly created one destroys its own object
         // and returns without registering itself.
         if (Instance != null && Instance != this && Instance.gameObject != null)
         {
-            DestroyImmediate(Instance.gameObject);
+            DestroyImmediate(gameObject);
             return;
         }
 
