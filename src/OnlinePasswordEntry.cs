@@ -25,6 +25,7 @@ public class OnlinePasswordEntry : MonoBehaviour
         gameObject.SetActive(true);
         UICamera.selectedObject = serverPassword.gameObject;
         LobbyController.Instance.CurrentSubMenu = LobbyController.SubMenu.PasswordEntry;
+        LobbyController.Instance.OnClosePasswordEntry -= this.Close;
         LobbyController.Instance.OnClosePasswordEntry += this.Close;
         _windowTween.ResetToBeginning();
         _alphaTween.ResetToBeginning();
