@@ -59,9 +59,9 @@ public class OptionsList : MonoBehaviour {
     }
 
     protected SliderSetting AddSlider(string sliderName, Action<float> increment, Action<float> setValue) {
-	    // The slider is instantiated from settingPrefab, so that prefab must carry a SliderSetting
+	    // The slider is instantiated from sliderPrefab, so that prefab must carry a SliderSetting
 	    // component or this returns null.
-	    SliderSetting setting = AddObject(settingPrefab).GetComponent<SliderSetting>();
+	    SliderSetting setting = AddObject(sliderPrefab).GetComponent<SliderSetting>();
 	    setting.myIncrement += increment;
 	    setting.mySetValue += setValue;
 
