@@ -2,6 +2,11 @@ using UnityEngine;
 
 public class PlatformDiffedGameobject : MonoBehaviour
 {
+	private void Awake()
+	{
+		OnAwake();
+	}
+
 	private void OnAwake()
 	{
 		base.gameObject.SetActive(false);
