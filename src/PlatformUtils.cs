@@ -176,7 +176,11 @@ public static class PlatformUtils
         UnityEngine.Debug.Log("Saving non-steam file " + fileName);
         // Creates the parent folders before File.Create, which fails when they are missing; this
         // overwrites any existing file.
-        Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+        string directoryName = Path.GetDirectoryName(fileName);
+        if (!string.IsNullOrEmpty(directoryName))
+        {
+            Directory.CreateDirectory(directoryName);
+        }
         FileStream writeStream = File.Create(fileName);
         writeStream.Write(byteArray, 0, byteArray.Length);
         writeStream.Close();
