@@ -238,7 +238,7 @@ public class Profile
 					{
 						flag = false;
 					}
-					else if (num3 > num4)
+					else if (profile3.levelProgress == profile2.levelProgress && num3 > num4)
 					{
 						flag = false;
 					}
