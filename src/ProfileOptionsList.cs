@@ -62,11 +62,11 @@ public class ProfileOptionsList : OptionsList
         if(PlatformUtils.ConventionSettings)
         {
             ragdollSetting.GetComponent<UISprite>().alpha = 0.5f;
-            skinPickerButton.GetComponent<UISprite>().alpha = 0.5f;
+            if (skinPickerButton != null) skinPickerButton.GetComponent<UISprite>().alpha = 0.5f;
             _favouriteWeaponSetting.GetComponent<UISprite>().alpha = 0.5f;
 
             ragdollSetting.GetComponent<UIKeyNavigation>().enabled = false;
-            skinPickerButton.GetComponent<UIKeyNavigation>().enabled = false;
+            if (skinPickerButton != null) skinPickerButton.GetComponent<UIKeyNavigation>().enabled = false;
             _favouriteWeaponSetting.GetComponent<UIKeyNavigation>().enabled = false;
         }
     }
