@@ -55,6 +55,10 @@ public class Projectile : MonoBehaviour
 
 	private float _startSize;
 
+	private float _baseTimeToLive;
+
+	private bool _baseTimeToLiveSet;
+
 	private float _shootStartTime;
 
 	private bool _wasDisabled;
@@ -394,9 +398,14 @@ public class Projectile : MonoBehaviour
 		base.transform.parent = null;
 		base.transform.position = position;
 		shooter = player;
-		// The charge scales the fuse, so timeToLive is multiplied each time Init runs on the same
-		// instance.
-		timeToLive *= chargeAmount;
+		// The charge scales the fuse, starting on every Init from the fuse length set before the
+		// first Init.
+		if (!_baseTimeToLiveSet)
+		{
+			_baseTimeToLive = timeToLive;
+			_baseTimeToLiveSet = true;
+		}
+		timeToLive = _baseTimeToLive * chargeAmount;
 		if (multiRigidbodies)
 		{
 			Rigidbody[] componentsInChildren = GetComponentsInChildren<Rigidbody>();
