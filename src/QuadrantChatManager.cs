@@ -250,8 +250,9 @@ public class QuadrantChatManager : MonoBehaviour
         _uiInput.isSelected = true;
         _isTyping = true;
         SetVisible(true);
-        // Assumes a local keyboard player; _playerInput is null for non-local players.
-        _playerInput.enabled = false;
+        // _playerInput is null unless a local human's lobby character owns the player.
+        if (_playerInput != null)
+            _playerInput.enabled = false;
         Typing = true;
     }
 
@@ -262,7 +263,8 @@ public class QuadrantChatManager : MonoBehaviour
         print("Text submitted= " + s);
         _uiInput.value = string.Empty;
         _uiInput.isSelected = false;
-        _playerInput.enabled = true;
+        if (_playerInput != null)
+            _playerInput.enabled = true;
         enterSprite.enabled = false;
         _isTyping = false;
         _uiLabel.alignment = NGUIText.Alignment.Center;
