@@ -14,6 +14,8 @@ public class QuadrantNotification : MonoBehaviour
 
 	public GameObject progressSpinner;
 
+	private Coroutine closeRoutine;
+
 	public IEnumerator EliminatedNotification(string text)
 	{
 		// Returns at once while the panel is already active, so a second call never restarts the
@@ -61,6 +63,11 @@ public class QuadrantNotification : MonoBehaviour
 
 	public void ShowPriorityNotification(string text)
 	{
+		if (closeRoutine != null)
+		{
+			StopCoroutine(closeRoutine);
+			closeRoutine = null;
+		}
 		if (LobbyController.Instance != null)
 		{
 			// Every close method clears this flag again; a new close path must do the same.
@@ -120,7 +127,7 @@ public class QuadrantNotification : MonoBehaviour
 		}
 		// The fade runs after this returns, so the submenu block is lifted before the notice has
 		// faded.
-		StartCoroutine(CloseAnimation(keepFade, holdTime));
+		closeRoutine = StartCoroutine(CloseAnimation(keepFade, holdTime));
 
 		if (LobbyController.Instance != null)
 		{
