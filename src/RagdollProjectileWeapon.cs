@@ -23,7 +23,7 @@ public class RagdollProjectileWeapon : ProjectileWeapon {
             proj = shot.GetComponentInChildren<Rigidbody>().gameObject.AddComponent<Projectile>();
             proj.multiRigidbodies = true;
             proj.timeToLive = -1;
-            proj.coloredRenderer = proj.GetComponentInChildren<SkinnedMeshRenderer>();
+            proj.coloredRenderer = shot.GetComponentInChildren<SkinnedMeshRenderer>();
             // Unlike the base class, the spawn point is not pulled back against walls, and half
             // the player velocity is always inherited.
             proj.Init(player, chargeAmount, forceToApply, projectileOrigin.position);
