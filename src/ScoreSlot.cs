@@ -77,13 +77,12 @@ public class ScoreSlot : MonoBehaviour
         }
 
         deaths.text = player.deaths.ToString(CultureInfo.InvariantCulture);
-        // Assumes the player has a lobby character; the name fallback above does not cover this
-        // line.
-        wins.text = player.LobbyCharacter.wins.ToString(CultureInfo.InvariantCulture);
+        // Without a lobby character there is no win count, so the label is left blank.
+        wins.text = player.LobbyCharacter != null ? player.LobbyCharacter.wins.ToString(CultureInfo.InvariantCulture) : string.Empty;
 
         if (levelSlot != null)
         {
-            if (ConventionModeOptions.UseLevelProgression && !player.LobbyCharacter.isBot)
+            if (ConventionModeOptions.UseLevelProgression && player.LobbyCharacter != null && !player.LobbyCharacter.isBot)
             {
                 levelSlot.LevelProgress(player);
             }
@@ -93,7 +92,7 @@ public class ScoreSlot : MonoBehaviour
             }
 
             // Players who joined at the end of the game show blank stats instead of zeros.
-            if (player.LobbyCharacter.joinedAtEndGame)
+            if (player.LobbyCharacter != null && player.LobbyCharacter.joinedAtEndGame)
             {
                 wins.text = string.Empty;
                 kills.text = string.Empty;
@@ -108,7 +107,7 @@ public class ScoreSlot : MonoBehaviour
         EnableButton(true);
 
         latencySprite.enabled = true;
-        SetPingIndicator(_lobbyCharacter.isBot ? SPRITE_BOT : SPRITE_COUCH);
+        SetPingIndicator(_lobbyCharacter != null && _lobbyCharacter.isBot ? SPRITE_BOT : SPRITE_COUCH);
     }
 
     public void EnableButton(bool on)
