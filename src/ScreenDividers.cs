@@ -122,6 +122,7 @@ public class ScreenDividers : MonoBehaviour
         if (GameSystem.gameMode.info.useTeams || GameSystem.gameMode is Juggernaut)
         {
             HideDividers();
+            _showing = true;
             SetAll(p5TeamDividers, pc == 5);
             SetAll(p7TeamDividers, pc == 7);
         }
