@@ -97,6 +97,7 @@ public class ScreenFader : MonoBehaviour
 
 	public void FadeIn()
 	{
+		_fadingOut = false;
 		sprite.enabled = true;
 		tween.ResetToBeginning();
 		tween.PlayForward();
@@ -104,6 +105,7 @@ public class ScreenFader : MonoBehaviour
 
 	public void FadeIn(float time)
 	{
+		_fadingOut = false;
 		sprite.enabled = true;
 		tween.duration = time;
 		tween.ResetToBeginning();
