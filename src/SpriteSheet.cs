@@ -50,6 +50,7 @@ public class SpriteSheet : MonoBehaviour
 	public void StartAnimation()
 	{
 		base.GetComponent<Renderer>().enabled = true;
+		base.StopAllCoroutines();
 		base.StartCoroutine(this.UpdateTiling());
 	}
 
