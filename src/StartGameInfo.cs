@@ -85,8 +85,8 @@ public class StartGameInfo : MonoBehaviour
             counter.text = countdown.ToString();
             counterDescription.text = GameSystem.Instance.Restarting?I2.Loc.ScriptLocalization.Menu_Game_NextRoundIn:I2.Loc.ScriptLocalization.Menu_Game_StartingIn;
         }
-        // Runs for every countdown value, including zero, after the Disable call above.
-        if (ChatSlotList.Instance != null)
+        // Runs for every positive countdown value; zero keeps the chat list disabled.
+        if (countdown > 0 && ChatSlotList.Instance != null)
             ChatSlotList.Instance.Enable();
     }
 
