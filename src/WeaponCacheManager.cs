@@ -137,12 +137,20 @@ public class WeaponCacheManager : MonoBehaviour
 		// Mask bits overwrite the default list from the front; defaults not overwritten stay
 		// available, and extra bits are added to the end.
 		int availableUsed = 0;
-		var weapons = new int[GameSystem.Instance.playerPrefab.GetComponent<Weapon>().weapons.Length];
-		for (int i = 0; i < weapons.Length; i++)
+		int weaponCount = GameSystem.Instance.playerPrefab.GetComponent<Weapon>().weapons.Length;
+		var weapons = new int[WeaponCaches.Length];
+		for (int i = 0; i < weaponCount; i++)
 		{
 			// Bit i of the mask allows weapon index i, for example mask 5 allows indices 0 and 2.
 			if ((GameSystem.gameMode.info.weaponCrateMask & 1 << i) != 0)
 			{
+				// A default named by a bit further on changes places with the slot it would
+				// overwrite, so it is not listed twice.
+				int at = available.IndexOf(i);
+				if (at > availableUsed)
+				{
+					available[at] = available[availableUsed];
+				}
 				if (availableUsed < available.Count)
 				{
 					available[availableUsed++] = i;
@@ -154,10 +162,15 @@ public class WeaponCacheManager : MonoBehaviour
 				}
 			}
 		}
+		var pool = new List<int>(available);
 		for (int i = 0; i < WeaponCaches.Length; i++)
 		{
-			// Draws without replacement, so more caches than available weapons empties the list
-			// and Random.Range(0, 0) makes the index invalid.
+			// Draws without replacement; when more caches than available weapons empty the list,
+			// it is refilled from the full pool.
+			if (available.Count == 0)
+			{
+				available.AddRange(pool);
+			}
 			weapons[i] = available[Random.Range(0, available.Count)];
 			available.Remove(weapons[i]);
 		}
