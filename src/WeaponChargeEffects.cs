@@ -38,6 +38,7 @@ public class WeaponChargeEffects : MonoBehaviour
 
     private float _lastRotation;
     private bool _chargePending;
+    private int _chargeSoundCount;
     private bool _interruptCooldown;
 
     protected void Awake()
@@ -152,6 +153,7 @@ public class WeaponChargeEffects : MonoBehaviour
             // An unpitched one starts at 1 and 1.
             _chargeAudioSource = AudioManager.PlayClip(chargeSound, AudioManager.ClipType.Sfx, (dontReload || !pitchAudio) ? 1 : 0, (dontReload || !pitchAudio) ? 1f : 0.6f);
             _chargeAudioSource.loop = true;
+            _chargeSoundCount++;
             _startTime = Time.time;
         }
         yield return null; // wait at least one frame before creating the trail from the barrel to muzzleOrigin
@@ -309,6 +311,8 @@ public class WeaponChargeEffects : MonoBehaviour
             yield return null;
         }
 
+        // A new charge's sound counts up _chargeSoundCount, so this fade leaves that sound alone.
+        int chargeSound = _chargeSoundCount;
         if (_chargeAudioSource != null)
         {
             float volume = _chargeAudioSource.volume, t = 0f;
@@ -320,15 +324,16 @@ public class WeaponChargeEffects : MonoBehaviour
                 _chargeAudioSource.volume = volume * (1f - t) * (Time.timeScale > 0.05f ? 1 : 0);
 
                 yield return null;
-                // OnDisable or a new charge may null the source between frames.
-                if (_chargeAudioSource == null)
+                // OnDisable may null the source, and a new charge replace it (the pool may hand
+                // back the same source), between frames.
+                if (_chargeAudioSource == null || _chargeSoundCount != chargeSound)
                 {
                     break;
                 }
                 t += Time.deltaTime / fadeOutTime;
             }
 
-            if (_chargeAudioSource != null)
+            if (_chargeAudioSource != null && _chargeSoundCount == chargeSound)
             {
                 _chargeAudioSource.loop = false;
                 _chargeAudioSource.Stop();
