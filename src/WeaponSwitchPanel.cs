@@ -397,7 +397,7 @@ public class WeaponSwitchPanel : MonoBehaviour
         _player.DelayRespawn(switching);
         _playerInput.SupressNonBasic = switching;
         UpdateSprites();
-        _player.SetSwitchingIndication(switching ? _selectedIndex : -1);
+        _player.SetSwitchingIndication(switching ? _selectedWeaponIndex : -1);
     }
 
     /// <summary>
@@ -434,7 +434,7 @@ public class WeaponSwitchPanel : MonoBehaviour
 
         SetSwitching(true);
 
-        _player.SetSwitchingIndication(_selectedIndex);
+        _player.SetSwitchingIndication(_selectedWeaponIndex);
     }
 
     protected void Update()
