@@ -218,6 +218,24 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnOlderProfileFileKeepsTheFurtherCopyOfATwiceSavedProfile()
+		{
+			// A file of version 10, whose loading weeds out copies of a name: Alice at level 3, progress 2, then 7.
+			var data = new List<byte> { (byte)'v' };
+			data.AddRange(System.BitConverter.GetBytes((short)10));
+			data.AddRange(System.BitConverter.GetBytes((short)10));
+			Profile.SaveProfile(new Profile { name = "Alice", level = 3, levelProgress = 2 }, data);
+			Profile.SaveProfile(new Profile { name = "Alice", level = 3, levelProgress = 7 }, data);
+			System.IO.Directory.CreateDirectory("profiles");
+			File.WriteAllBytes("profiles/profiles.dat", data.ToArray());
+
+			Engine.LoadScene(1);
+			Run("wait 0.5");
+			Assert.False(Profile.needsUserName);
+			Assert.Equal(7, Assert.Single(Profile.profiles, p => p.name == "Alice").levelProgress);
+		}
+
+		[Fact]
 		public void BotsNameAndDifficultyFromItsSlotsOptions()
 		{
 			OpenLobby();
