@@ -90,6 +90,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AMutatorTurnedOnAndCancelledIsNotSetByTheSettingsConfirm()
+		{
+			JoinLobby();
+
+			// Mutators: Low gravity on, then Escape back to the settings' list, and confirm the settings.
+			Run("press DownArrow", "press DownArrow", "press Return", "wait 0.5");
+			PressUntilSelected("DownArrow", "Mutators");
+			Run("press Return", "wait 0.5");
+			PressUntilSelected("DownArrow", "Low gravity");
+			Run("press Return", "press Escape", "wait 0.5");
+			PressUntilSelected("DownArrow", "Confirm");
+			Run("press Return", "wait 0.5");
+			Assert.Equal(LobbyController.SubMenu.None, LobbyController.Instance.CurrentSubMenu);
+			Assert.Equal(0, MutatorManager.MutatorsEnabled);
+		}
+
+		[Fact]
 		public void SavedSettingsBecomeACustomModeInTheFileAndTheCustomTab()
 		{
 			JoinLobby();
