@@ -192,6 +192,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AtTheRoundLimitTheLeadingTeamWinsTheMatch()
+		{
+			Player[] players = StartMatch("Museum", Mode<Elimination>(), true, info => info.roundLimit = 1, "Alice", "Bob", "Carl", "Dan");
+			Player alice = players[0], bob = players[1], carl = players[2];
+
+			alice.GotHit(carl, alice.Position, true);
+			bob.GotHit(carl, bob.Position, true);
+			Run("wait 0.1");
+			Assert.Equal(GameSystem.GameState.PreGameOver, GameSystem.Instance.state);
+			Assert.Equal(carl.team, GameSystem.Instance.WinningTeam);
+			Assert.Equal(carl.team, GameSystem.Instance.Winner.team);
+		}
+
+		[Fact]
 		public void InTheBearpocalypseAFallGivesEveryoneElseAPoint()
 		{
 			// Not in the lobby's list (its bears come with the mutator, which the game keeps off); the mode as defined.
