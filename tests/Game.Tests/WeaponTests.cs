@@ -94,6 +94,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CratesAllowingTwoWeaponsStillHoldFourDifferentOnes()
+		{
+			StartMatch("Garden", Mode<DeathMatch>(), false, info =>
+			{
+				info.weaponSwapType = GameMode.GameModeInfo.WeaponSwapType.WeaponCrates;
+				info.weaponCrateMask = 1 << (int)Weapon.Index.Blunderbuss | 1 << (int)Weapon.Index.Crossbow;
+			}, "Alice", "Bob");
+			int[] weapons = WeaponCacheManager.Instance.WeaponCaches.Select(c => c.weapon).ToArray();
+			Assert.Equal(4, weapons.Distinct().Count());
+		}
+
+		[Fact]
 		public void InOneShotReloadingARefillOfAHalfEmptyClipGivesNoEndlessAmmo()
 		{
 			// One Shot with the revolver rifle (six rounds), as party mode may pick it: nobody reloads until all wait
