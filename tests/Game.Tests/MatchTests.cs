@@ -65,6 +65,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TeammatesGainTheSameXpFromTheirTeamsTotal()
+		{
+			// Alice's kill wins it for her team; Bob, her teammate, scored nothing.
+			Player[] players = StartMatch("Museum", LobbyController.GameModes[0], true, info => info.score.score = info.killScore, "Alice", "Bob", "Carl", "Dan");
+			Player alice = players[0], bob = players[1];
+			players[2].GotHit(alice, players[2].Position, true);
+			for (int i = 0; i < 20 && GameSystem.Instance.state != GameSystem.GameState.GameOver; i++) Run("wait 0.5");
+
+			Assert.Equal(GameSystem.GameState.GameOver, GameSystem.Instance.state);
+			Assert.True(alice.LobbyCharacter.profile.levelProgress > 0);
+			Assert.Equal(bob.LobbyCharacter.profile.levelProgress, alice.LobbyCharacter.profile.levelProgress);
+		}
+
+		[Fact]
 		public void InEliminationAPlayerOutOfLivesStaysOut()
 		{
 			Player[] players = StartMatch("Garden", LobbyController.GameModes.OfType<Elimination>().First(), false, null, "Alice", "Bob", "Carl");
