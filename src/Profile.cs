@@ -165,23 +165,23 @@ public class Profile
 	/// </summary>
 	private static void LoadFromBytes(byte[] bytes)
 	{
-		int num = 0;
+		int index = 0;
 		string text = string.Empty;
 		foreach (byte b in bytes)
 		{
 			text += (char)((b == 0) ? 48 : b);
 		}
 		Debug.Log("Data loaded :" + text);
-		int num2 = 0;
+		int fileVersion = 0;
 		if (bytes.Length > 0 && bytes[0] == 118)
 		{
-			num++;
-			num2 = BitConverter.ToInt16(bytes, num);
-			num += 2;
-			if (num2 >= 2)
+			index++;
+			fileVersion = BitConverter.ToInt16(bytes, index);
+			index += 2;
+			if (fileVersion >= 2)
 			{
-				_firstVersion = BitConverter.ToInt16(bytes, num);
-				num += 2;
+				_firstVersion = BitConverter.ToInt16(bytes, index);
+				index += 2;
 			}
 		}
 		try
@@ -189,9 +189,9 @@ public class Profile
 			// Stops once fewer than six bytes remain, so trailing bytes too short to hold a
 			// profile are ignored. A truncated profile throws and is logged, and the profiles read
 			// before it are kept.
-			while (num < bytes.Length - 5)
+			while (index < bytes.Length - 5)
 			{
-				Profile profile = LoadProfileFromBytes(bytes, ref num, num2, new Profile());
+				Profile profile = LoadProfileFromBytes(bytes, ref index, fileVersion, new Profile());
 				profiles.Add(profile);
 			}
 		}
@@ -199,17 +199,17 @@ public class Profile
 		{
 			Debug.LogException(exception);
 		}
-		catch (IndexOutOfRangeException exception2)
+		catch (IndexOutOfRangeException exception)
 		{
-			Debug.LogException(exception2);
+			Debug.LogException(exception);
 		}
-		catch (ArgumentException exception3)
+		catch (ArgumentException exception)
 		{
-			Debug.LogException(exception3);
+			Debug.LogException(exception);
 		}
 		// Duplicate removal runs only for files older than version 11, or for version 11 inside
 		// the editor.
-		if (num2 >= 11 && (num2 != 11 || !Application.isEditor))
+		if (fileVersion >= 11 && (fileVersion != 11 || !Application.isEditor))
 		{
 			return;
 		}
@@ -220,7 +220,7 @@ public class Profile
 		for (int num3 = 0; num3 < profiles.Count; num3++)
 		{
 			Profile profile2 = profiles[num3];
-			bool flag = true;
+			bool keep = true;
 			for (int num4 = 0; num4 < profiles.Count; num4++)
 			{
 				Profile profile3 = profiles[num4];
@@ -230,21 +230,21 @@ public class Profile
 				}
 				if (profile3.level > profile2.level)
 				{
-					flag = false;
+					keep = false;
 				}
 				if (profile3.level == profile2.level)
 				{
 					if (profile3.levelProgress > profile2.levelProgress)
 					{
-						flag = false;
+						keep = false;
 					}
 					else if (profile3.levelProgress == profile2.levelProgress && num3 > num4)
 					{
-						flag = false;
+						keep = false;
 					}
 				}
 			}
-			if (flag)
+			if (keep)
 			{
 				list.Add(profile2);
 			}
@@ -274,15 +274,15 @@ public class Profile
 			}
 		}
 		Debug.Log(text);
-		int num = 0;
-		int num2 = index;
+		int bodyLength = 0;
+		int bodyStart = index;
 		// From version 4, a 32-bit length prefix gives the profile's body size. Bytes this reader
 		// does not understand can then be skipped.
 		if (fileVersion >= 4)
 		{
-			num = BitConverter.ToInt32(bytes, index);
+			bodyLength = BitConverter.ToInt32(bytes, index);
 			index += 4;
-			num2 = index;
+			bodyStart = index;
 		}
 		profile.inverted = (bytes[index] & 1) != 0;
 		profile.syncUserName = (bytes[index] & 2) != 0;
@@ -297,30 +297,30 @@ public class Profile
 		index++;
 		profile.lookSensitivity = BitConverter.ToSingle(bytes, index);
 		index += 4;
-		short num3 = BitConverter.ToInt16(bytes, index);
+		short nameLength = BitConverter.ToInt16(bytes, index);
 		index += 2;
 		// The length is in bytes of UTF-16 text, not characters, so the name "Bob" is stored as 6.
-		profile.name = Encoding.Unicode.GetString(bytes, index, num3);
-		index += num3;
-		uint num4 = 0u;
+		profile.name = Encoding.Unicode.GetString(bytes, index, nameLength);
+		index += nameLength;
+		uint legacyFlags = 0u;
 		if (fileVersion >= 3)
 		{
-			num4 = BitConverter.ToUInt32(bytes, index);
+			legacyFlags = BitConverter.ToUInt32(bytes, index);
 			if (fileVersion < 5)
 			{
 				// Before version 5, bit 1 of the flags is cleared and replaced by bit 2 shifted
 				// down. The first profile loaded then gets bit 1 forced on.
-				num4 = (num4 & 0xFFFFFFFDu) | ((num4 & 2) >> 2);
+				legacyFlags = (legacyFlags & 0xFFFFFFFDu) | ((legacyFlags & 2) >> 2);
 				if (profiles.Count == 0)
 				{
-					num4 |= 2u;
+					legacyFlags |= 2u;
 				}
 			}
 			index += 4;
 		}
 		else if (profiles.Count == 0)
 		{
-			num4 = uint.MaxValue;
+			legacyFlags = uint.MaxValue;
 		}
 		if (fileVersion >= 6)
 		{
@@ -341,16 +341,16 @@ public class Profile
 		}
 		if (fileVersion >= 9)
 		{
-			short num5 = BitConverter.ToInt16(bytes, index);
+			short trainingTimeCount = BitConverter.ToInt16(bytes, index);
 			index += 2;
 			// The arrays are reallocated only when the file holds more entries than they have, so
 			// shorter saved lists leave the remaining slots at their defaults.
-			if (profile.bestTrainingTime == null || num5 > profile.bestTrainingTime.Length)
+			if (profile.bestTrainingTime == null || trainingTimeCount > profile.bestTrainingTime.Length)
 			{
-				profile.bestTrainingTime = new float[num5];
-				profile.bestTrainingTimeAdvanced = new float[num5];
+				profile.bestTrainingTime = new float[trainingTimeCount];
+				profile.bestTrainingTimeAdvanced = new float[trainingTimeCount];
 			}
-			for (int j = 0; j < num5; j++)
+			for (int j = 0; j < trainingTimeCount; j++)
 			{
 				profile.bestTrainingTime[j] = BitConverter.ToSingle(bytes, index);
 				index += 4;
@@ -371,7 +371,7 @@ public class Profile
 			// flags. For example, flags 0b101 give {1,0,1,0,...}.
 			for (int l = 0; l < profile.weaponReplacements.Length; l++)
 			{
-				profile.weaponReplacements[l] = (((ulong)num4 & (ulong)(1L << l)) != 0L) ? ((byte)1) : ((byte)0);
+				profile.weaponReplacements[l] = (((ulong)legacyFlags & (ulong)(1L << l)) != 0L) ? ((byte)1) : ((byte)0);
 			}
 		}
 		if (fileVersion >= 11)
@@ -386,10 +386,10 @@ public class Profile
 		Debug.Log(string.Format("Loaded profile: {0} {1} {2}", profile.name, profile.lookSensitivity, profile.ragdoll));
 		// Jumps to the end given by the length prefix when this reader consumed fewer bytes than
 		// were written.
-		if (fileVersion >= 4 && num2 + num > index)
+		if (fileVersion >= 4 && bodyStart + bodyLength > index)
 		{
-			Debug.Log("Skipped " + (num2 + num - index) + " Bytes of unknown profile data");
-			index = num2 + num;
+			Debug.Log("Skipped " + (bodyStart + bodyLength - index) + " Bytes of unknown profile data");
+			index = bodyStart + bodyLength;
 		}
 		// Each profile should end with byte 10. Any other value is only logged, and one byte is
 		// still skipped.
@@ -413,7 +413,7 @@ public class Profile
 			Debug.Log("Saving file");
 			List<byte> list = new List<byte>();
 			list.Add(118);
-			list.AddRange(BitConverter.GetBytes((short)11));
+			list.AddRange(BitConverter.GetBytes(FileVersion));
 			list.AddRange(BitConverter.GetBytes(_firstVersion));
 			foreach (Profile profile in profiles)
 			{
@@ -474,9 +474,7 @@ public class Profile
 	public Profile CreateGuest(int guestNumber = 1)
 	{
 		Profile profile = (Profile)MemberwiseClone();
-		Profile profile2 = profile;
-		string text = profile2.name;
-		profile2.name = text + " (" + guestNumber + ")";
+		profile.name = profile.name + " (" + guestNumber + ")";
 		profile.BaseProfile = this;
 		profile.tempProfile = true;
 		profile.weaponReplacements = (byte[])profile.weaponReplacements.Clone();
