@@ -147,9 +147,9 @@ public class Projectile : MonoBehaviour
 			system.playbackSpeed = 1000f;
 		}
 		yield return null;
-		foreach (ParticleSystem system2 in particleSystems)
+		foreach (ParticleSystem system in particleSystems)
 		{
-			system2.playbackSpeed = 1f;
+			system.playbackSpeed = 1f;
 		}
 	}
 
@@ -178,25 +178,25 @@ public class Projectile : MonoBehaviour
 			return;
 		}
 		_collider = false;
-		Player component = col.gameObject.GetComponent<Player>();
+		Player player = col.gameObject.GetComponent<Player>();
 		// The shooter can be hit only after the projectile has touched the ground or when
 		// immediate suicide is allowed. With teams on and no friendly fire, teammates are ignored
 		// but the shooter is not.
-		if (collideWithPlayer && component != null && (component != shooter || _hitGround || canSuicideImmediate) && (!GameSystem.gameMode.info.useTeams || GameSystem.gameMode.info.friendlyFire || !(component != shooter) || component.team != shooter.team))
+		if (collideWithPlayer && player != null && (player != shooter || _hitGround || canSuicideImmediate) && (!GameSystem.gameMode.info.useTeams || GameSystem.gameMode.info.friendlyFire || !(player != shooter) || player.team != shooter.team))
 		{
 			if (dontExplode)
 			{
 				// While charging, a kill is possible only one second after charging started. The
 				// line-of-sight ray then starts at the shooter's camera instead of the projectile.
-				if (_netView.IsLocal && (!_charging || _chargeStartTime + 1f < Time.time) && (component != shooter || (_shootStartTime + 0.1f < Time.time || canSuicideImmediate) && canSuicide) && component.Alive && !component.HasSpawnProtection && TestPlayerHit(component.transform, _charging ? shooter.Camera.transform.position : base.transform.position))
+				if (_netView.IsLocal && (!_charging || _chargeStartTime + 1f < Time.time) && (player != shooter || (_shootStartTime + 0.1f < Time.time || canSuicideImmediate) && canSuicide) && player.Alive && !player.HasSpawnProtection && TestPlayerHit(player.transform, _charging ? shooter.Camera.transform.position : base.transform.position))
 				{
 					if (Projectile.OnProjectileHit != null)
 					{
-						Projectile.OnProjectileHit(this, component);
+						Projectile.OnProjectileHit(this, player);
 					}
 					// The kill is delayed by one frame. The victim is checked again first, so a
 					// player killed in the meantime is not hit twice.
-					StartCoroutine(KillPlayerNextFrame(component));
+					StartCoroutine(KillPlayerNextFrame(player));
 				}
 			}
 			else
@@ -221,8 +221,7 @@ public class Projectile : MonoBehaviour
 
 	protected void FixedUpdate()
 	{
-		Rigidbody rigidbody = Rigidbody;
-		_lastVelocity = rigidbody.velocity;
+		_lastVelocity = Rigidbody.velocity;
 	}
 
 	/// <summary>
@@ -237,8 +236,7 @@ public class Projectile : MonoBehaviour
 		while (i < 10)
 		{
 			yield return new WaitForFixedUpdate();
-			Rigidbody rigidbody = Rigidbody;
-			rigidbody.velocity = velocity;
+			Rigidbody.velocity = velocity;
 			if (!Rigidbody.isKinematic)
 			{
 				base.transform.position = position + normVel * Vector3.Dot(normVel, base.transform.position - position);
@@ -281,8 +279,7 @@ public class Projectile : MonoBehaviour
 		}
 		if (!dontExplode)
 		{
-			Player[] array = GameSystem.Instance.players;
-			foreach (Player player in array)
+			foreach (Player player in GameSystem.Instance.players)
 			{
 				// Only the owning client applies damage, so each kill happens once across the
 				// network.
@@ -329,23 +326,22 @@ public class Projectile : MonoBehaviour
 	/// </summary>
 	public int PreviewKills()
 	{
-		int num = 0;
-		Player[] array = GameSystem.Instance.players;
-		foreach (Player player in array)
+		int kills = 0;
+		foreach (Player player in GameSystem.Instance.players)
 		{
 			if (!(player == null) && !(player.gameObject == base.gameObject) && player.Alive && !player.HasSpawnProtection && TestPlayerHit(player.transform, base.transform.position) && (!GameSystem.gameMode.info.useTeams || GameSystem.gameMode.info.friendlyFire || !(shooter != player) || player.team != shooter.team))
 			{
 				if (player == shooter)
 				{
-					num--;
+					kills--;
 				}
 				else
 				{
-					num++;
+					kills++;
 				}
 			}
 		}
-		return num;
+		return kills;
 	}
 
 	/// <summary>
@@ -375,14 +371,13 @@ public class Projectile : MonoBehaviour
 	/// </summary>
 	private bool TestPlayerHit(Transform target, Vector3 rayOrigin)
 	{
-		Vector3 vector = target.GetComponent<Collider>().ClosestPointOnBounds(base.transform.position);
-		if ((base.transform.position - vector).sqrMagnitude > radius * radius)
+		Vector3 closestPoint = target.GetComponent<Collider>().ClosestPointOnBounds(base.transform.position);
+		if ((base.transform.position - closestPoint).sqrMagnitude > radius * radius)
 		{
 			return false;
 		}
-		Vector3 vector2 = rayOrigin;
-		bool flag = (vector - vector2).sqrMagnitude > 0.01f && Physics.Raycast(vector2, vector - vector2, (vector - vector2).magnitude - 0.1f, 1) && Physics.Raycast(vector2 + Vector3.up * 0.1f, vector - vector2, (vector - vector2).magnitude - 0.1f, 1);
-		return !flag;
+		bool blocked = (closestPoint - rayOrigin).sqrMagnitude > 0.01f && Physics.Raycast(rayOrigin, closestPoint - rayOrigin, (closestPoint - rayOrigin).magnitude - 0.1f, 1) && Physics.Raycast(rayOrigin + Vector3.up * 0.1f, closestPoint - rayOrigin, (closestPoint - rayOrigin).magnitude - 0.1f, 1);
+		return !blocked;
 	}
 
 	protected void OnDrawGizmos()
@@ -408,8 +403,7 @@ public class Projectile : MonoBehaviour
 		timeToLive = _baseTimeToLive * chargeAmount;
 		if (multiRigidbodies)
 		{
-			Rigidbody[] componentsInChildren = GetComponentsInChildren<Rigidbody>();
-			foreach (Rigidbody rigidbody in componentsInChildren)
+			foreach (Rigidbody rigidbody in GetComponentsInChildren<Rigidbody>())
 			{
 				rigidbody.velocity = vel + UnityEngine.Random.onUnitSphere * 10f;
 			}
@@ -423,14 +417,12 @@ public class Projectile : MonoBehaviour
 			coloredRenderer.material.color = (MutatorManager.Active(Mutator.Australian) ? Color.white : player.col);
 		}
 		_charging = false;
-		ParticleSystem[] componentsInChildren2 = GetComponentsInChildren<ParticleSystem>();
-		foreach (ParticleSystem particleSystem in componentsInChildren2)
+		foreach (ParticleSystem particleSystem in GetComponentsInChildren<ParticleSystem>())
 		{
 			particleSystem.enableEmission = true;
 		}
 		SetChargeAmount(chargeAmount);
-		SphereCollider[] scaleColliders = _scaleColliders;
-		foreach (SphereCollider sphereCollider in scaleColliders)
+		foreach (SphereCollider sphereCollider in _scaleColliders)
 		{
 			if (!sphereCollider.isTrigger)
 			{
@@ -504,15 +496,13 @@ public class Projectile : MonoBehaviour
 			{
 				col[i] = Mathf.Max(col[i], 0.2f);
 			}
-			ParticleSystem[] componentsInChildren = GetComponentsInChildren<ParticleSystem>();
-			foreach (ParticleSystem particleSystem in componentsInChildren)
+			foreach (ParticleSystem particleSystem in GetComponentsInChildren<ParticleSystem>())
 			{
 				particleSystem.startColor = col;
 				particleSystem.enableEmission = true;
 			}
 		}
-		SphereCollider[] scaleColliders = _scaleColliders;
-		foreach (SphereCollider sphereCollider in scaleColliders)
+		foreach (SphereCollider sphereCollider in _scaleColliders)
 		{
 			if (!sphereCollider.isTrigger)
 			{
