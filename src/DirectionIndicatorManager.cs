@@ -60,12 +60,12 @@ public class DirectionIndicatorManager : MonoBehaviour
 		}
 		if (_captureTheFunController.Pickup != null)
 		{
-			int num = _captureTheFunController.Pickup.Length;
+			int pickupCount = _captureTheFunController.Pickup.Length;
 			// Pinata indicators are indexed by pickup position, so the array is sized once to the
 			// pickup count and slots fill lazily; OnPinataAppear does nothing until this array
 			// exists.
-			_pinataIndicator = new DirectionIndicator[num];
-			for (int i = 0; i < num; i++)
+			_pinataIndicator = new DirectionIndicator[pickupCount];
+			for (int i = 0; i < pickupCount; i++)
 			{
 				CaptureTheFunPickup captureTheFunPickup = _captureTheFunController.Pickup[i];
 				if (!captureTheFunPickup.Hidden)
@@ -76,8 +76,7 @@ public class DirectionIndicatorManager : MonoBehaviour
 		}
 		if (_weaponCacheManager != null && _weaponCacheManager.WeaponCaches != null)
 		{
-			WeaponCache[] weaponCaches = _weaponCacheManager.WeaponCaches;
-			foreach (WeaponCache weaponCache in weaponCaches)
+			foreach (WeaponCache weaponCache in _weaponCacheManager.WeaponCaches)
 			{
 				if (weaponCache.gameObject.activeSelf)
 				{
@@ -207,18 +206,18 @@ public class DirectionIndicatorManager : MonoBehaviour
 			// not in WeaponCaches gives index -1 and throws.
 			_cacheIndicators = new DirectionIndicator[_weaponCacheManager.WeaponCaches.Length];
 		}
-		int num = System.Array.IndexOf(_weaponCacheManager.WeaponCaches, cache);
-		if (_cacheIndicators[num] == null)
+		int cacheIndex = System.Array.IndexOf(_weaponCacheManager.WeaponCaches, cache);
+		if (_cacheIndicators[cacheIndex] == null)
 		{
-			_cacheIndicators[num] = Track(weaponCacheIndicatorPrefab, _player, cache.transform, false);
+			_cacheIndicators[cacheIndex] = Track(weaponCacheIndicatorPrefab, _player, cache.transform, false);
 		}
 		else
 		{
-			_cacheIndicators[num].TrackObject(_playerGameScreen, _player, cache.transform, false);
+			_cacheIndicators[cacheIndex].TrackObject(_playerGameScreen, _player, cache.transform, false);
 		}
 		// The icon sprite name is the weapon's guiName with "Icon" appended, so each weapon needs
 		// a matching sprite under that name.
-		_cacheIndicators[num].SetSprite((string)Weapon.WeaponPrefabProperties[cache.weapon].weaponProperties.weapon.guiName + "Icon");
+		_cacheIndicators[cacheIndex].SetSprite((string)Weapon.WeaponPrefabProperties[cache.weapon].weaponProperties.weapon.guiName + "Icon");
 	}
 
 	private void OnHillChangeColor(Color col)
@@ -271,18 +270,18 @@ public class DirectionIndicatorManager : MonoBehaviour
 		_player = player;
 		if (GameSystem.gameMode.info.useTeams)
 		{
-			foreach (Player player2 in GameSystem.Instance.players)
+			foreach (Player teammate in GameSystem.Instance.players)
 			{
-				if (player2 == null)
+				if (teammate == null)
 				{
 					Debug.LogError("Attempted to place team indicator on null player");
 				}
-				else if (!(player2 == player) && player2.team == player.team)
+				else if (!(teammate == player) && teammate.team == player.team)
 				{
-					DirectionIndicator directionIndicator = Track(teamIndicatorPrefab, player, player2.transform, false);
-					directionIndicator.Tint(player2.col);
-					directionIndicator.ShowText(player2.playerName);
-					directionIndicator.TrackingPlayer = player2;
+					DirectionIndicator directionIndicator = Track(teamIndicatorPrefab, player, teammate.transform, false);
+					directionIndicator.Tint(teammate.col);
+					directionIndicator.ShowText(teammate.playerName);
+					directionIndicator.TrackingPlayer = teammate;
 					// Team markers are held closer to the screen centre than the default, at 0.2.
 					directionIndicator.SetMaxDistFromCenter(0.2f);
 					_playerIndicators.Add(directionIndicator.gameObject);
@@ -315,14 +314,14 @@ public class DirectionIndicatorManager : MonoBehaviour
 
 	private DirectionIndicator Track(GameObject indicatorPrefab, Player player, Transform target, bool showOffScreen)
 	{
-		GameObject gameObject = Object.Instantiate(indicatorPrefab);
+		GameObject indicatorObject = Object.Instantiate(indicatorPrefab);
 		// Indicators are children of this screen object, placed at its origin, and keep the
 		// prefab's own scale.
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = indicatorPrefab.transform.localScale;
-		DirectionIndicator component = gameObject.GetComponent<DirectionIndicator>();
-		component.TrackObject(_playerGameScreen, player, target, showOffScreen);
-		return component;
+		indicatorObject.transform.parent = base.transform;
+		indicatorObject.transform.localPosition = Vector3.zero;
+		indicatorObject.transform.localScale = indicatorPrefab.transform.localScale;
+		DirectionIndicator indicator = indicatorObject.GetComponent<DirectionIndicator>();
+		indicator.TrackObject(_playerGameScreen, player, target, showOffScreen);
+		return indicator;
 	}
 }
