@@ -446,31 +446,31 @@ public class EndGameScreen : MonoBehaviour
 		// Players who joined at end of game sort after everyone else; among the rest, team games
 		// rank by team total, then team index, and free-for-all ranks by score, then fewer deaths
 		// first.
-		plist.Sort(delegate (Player player, Player player1)
+		plist.Sort(delegate (Player player, Player otherPlayer)
 			{
 				//if joining at endgame, put on bottom of list
 				int order = 0;
 			    if (player.LobbyCharacter != null && player.LobbyCharacter.joinedAtEndGame)
 			        ++order;
-			    if (player1.LobbyCharacter != null && player1.LobbyCharacter.joinedAtEndGame)
+			    if (otherPlayer.LobbyCharacter != null && otherPlayer.LobbyCharacter.joinedAtEndGame)
 			        --order;
 			    if (order != 0) return order;
 
-			    if (GameSystem.gameMode.info.useTeams && player.team != player1.team)
+			    if (GameSystem.gameMode.info.useTeams && player.team != otherPlayer.team)
 				{
 					// Base order on team scores
-					order = -(teamScores[player.team].CompareTo(teamScores[player1.team]));
+					order = -(teamScores[player.team].CompareTo(teamScores[otherPlayer.team]));
 					if (order != 0) return order;
 					// Break ties with team indexes
-					return player.team.CompareTo(player1.team);
+					return player.team.CompareTo(otherPlayer.team);
 				}
 				else
 				{
 					// Base order on scores
-					order = -(player.score.CompareTo(player1.score));
+					order = -(player.score.CompareTo(otherPlayer.score));
 					if (order != 0) return order;
 					// Break ties with number of deaths
-					return player.deaths.CompareTo(player1.deaths);
+					return player.deaths.CompareTo(otherPlayer.deaths);
 				}
 			});
             
@@ -556,9 +556,9 @@ public class EndGameScreen : MonoBehaviour
 			teamScoresLabel.enabled = true;
 
 			// Sort teams by score
-			activeTeams.Sort(delegate (TeamScore team, TeamScore team1)
+			activeTeams.Sort(delegate (TeamScore team, TeamScore otherTeam)
 			{
-				return (-team.score).CompareTo((-team1.score));
+				return (-team.score).CompareTo((-otherTeam.score));
 			});
 
 			int position = 0;
