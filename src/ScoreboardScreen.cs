@@ -117,13 +117,13 @@ public class ScoreboardScreen : MonoBehaviour
     /// <summary>
     /// Sorts teams by descending score through negation; a score of int.MinValue would overflow.
     /// </summary>
-    static Comparison<EndGameScreen.TeamScore> sb = new Comparison<EndGameScreen.TeamScore>((team, team1) => (-team.score).CompareTo((-team1.score)));
+    static Comparison<EndGameScreen.TeamScore> sb = new Comparison<EndGameScreen.TeamScore>((team, otherTeam) => (-team.score).CompareTo((-otherTeam.score)));
 
     public void ShowScores()
     {
         // Team indices must stay in 0 to 7, or the arrays below throw.
         int maxTeams = 8;
-        int numTeams = 0;
+        int teamsBitField = 0;
         int[] teamScores = new int[maxTeams];
         Color[] teamColors = new Color[maxTeams];
 
@@ -134,7 +134,7 @@ public class ScoreboardScreen : MonoBehaviour
             teamScores[p.team] += p.score;
             teamColors[p.team] = p.LobbyCharacter.teamColor;
             // A bitmask of the teams present, e.g. teams 0 and 2 give 0b101.
-            numTeams |= 1 << (p.team & 31);
+            teamsBitField |= 1 << (p.team & 31);
         }
 
         if (GameSystem.gameMode.info.useTeams)
@@ -148,7 +148,7 @@ public class ScoreboardScreen : MonoBehaviour
 
             for (int i = 0; i < maxTeams; ++i )
             {
-                if ((numTeams & (1 << i)) == 0)
+                if ((teamsBitField & (1 << i)) == 0)
                     continue; // number of teams conditions
                 EndGameScreen.TeamScore ts;
                 ts.teamID = i;
@@ -160,21 +160,21 @@ public class ScoreboardScreen : MonoBehaviour
 
         List<Player> players = new List<Player>(GameSystem.Instance.players);
         players.Sort(
-            delegate(Player player, Player player1)
+            delegate(Player player, Player otherPlayer)
             {
                 int c;
                 // In team modes players are grouped by team score, with ties broken by team ID so
                 // teams never interleave; inside a team, higher score wins, then fewer deaths.
-                if (GameSystem.gameMode.info.useTeams && player.team != player1.team)
+                if (GameSystem.gameMode.info.useTeams && player.team != otherPlayer.team)
                 {
-                    c = -teamScores[player.team].CompareTo(teamScores[player1.team]);
+                    c = -teamScores[player.team].CompareTo(teamScores[otherPlayer.team]);
                     if (c != 0) return c;
-                    return player.team.CompareTo(player1.team);
+                    return player.team.CompareTo(otherPlayer.team);
                 }
 
-                c = -player.score.CompareTo(player1.score);
+                c = -player.score.CompareTo(otherPlayer.score);
                 if (c != 0) return c;
-                return player.deaths.CompareTo(player1.deaths);
+                return player.deaths.CompareTo(otherPlayer.deaths);
             }
         );
 
