@@ -59,8 +59,8 @@ public class StickToWalls : MonoBehaviour
 		}
 		else if (col.rigidbody != null && ((1 << col.gameObject.layer) & this.rigidbodiesToStickTo) != 0)
 		{
-			Rigidbody rigidbody2 = base.GetComponent<Rigidbody>();
-			if (rigidbody2 != null && !rigidbody2.isKinematic)
+			Rigidbody rigidbody = base.GetComponent<Rigidbody>();
+			if (rigidbody != null && !rigidbody.isKinematic)
 			{
 				this.Stop(col.contacts[0].point, col.transform);
 			}
@@ -76,10 +76,10 @@ public class StickToWalls : MonoBehaviour
 		base.transform.parent = stickTo;
 		// Kinematic, trigger-only and disabled, it stops colliding and predicting.
 		base.GetComponent<Rigidbody>().isKinematic = true;
-		Collider[] components = base.GetComponents<Collider>();
-		for (int i = 0; i < components.Length; i++)
+		Collider[] colliders = base.GetComponents<Collider>();
+		for (int i = 0; i < colliders.Length; i++)
 		{
-			Collider collider = components[i];
+			Collider collider = colliders[i];
 			collider.isTrigger = true;
 		}
 		base.enabled = false;
