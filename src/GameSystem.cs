@@ -1297,7 +1297,7 @@ public class GameSystem : MonoBehaviour
             }
         }
 
-        System.Array.Sort(players, (player, player1) => ((player == null? 100 : player.playerNumber).CompareTo((player1 == null ? 100 : player1.playerNumber))));
+        System.Array.Sort(players, (player, otherPlayer) => ((player == null? 100 : player.playerNumber).CompareTo((otherPlayer == null ? 100 : otherPlayer.playerNumber))));
         if (realOverflows > 0)
         {
             System.Array.Resize(ref players, players.Length - realOverflows);
