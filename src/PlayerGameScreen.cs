@@ -1066,14 +1066,14 @@ public class PlayerGameScreen : MonoBehaviour
         StartCoroutine(ClearPendingScore());
     }
 
-    IEnumerator MLGSpin(Transform transform1)
+    IEnumerator MLGSpin(Transform target)
     {
-        transform1.localRotation = Quaternion.identity;
+        target.localRotation = Quaternion.identity;
         var t = 0f;
         
         while (t < 1)
         {
-            transform1.Rotate(transform.forward, 720f * Time.deltaTime);
+            target.Rotate(transform.forward, 720f * Time.deltaTime);
             yield return null;
             t += Time.deltaTime;
         }
