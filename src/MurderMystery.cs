@@ -65,9 +65,9 @@ public class MurderMystery : GameMode {
         }
     }
 
-    private int SpawnPointCompare(int i, int i1) {
-        return (gameSystem.SpawnPoints(0)[i].transform.position - this._startCrate.transform.position).sqrMagnitude <
-               (gameSystem.SpawnPoints(0)[i1].transform.position - this._startCrate.transform.position).sqrMagnitude ? -1 : 1;
+    private int SpawnPointCompare(int spawnIndex, int otherSpawnIndex) {
+        return (gameSystem.SpawnPoints(0)[spawnIndex].transform.position - this._startCrate.transform.position).sqrMagnitude <
+               (gameSystem.SpawnPoints(0)[otherSpawnIndex].transform.position - this._startCrate.transform.position).sqrMagnitude ? -1 : 1;
     }
 
     private void EndGame() {
