@@ -15,7 +15,7 @@ public class BaseManager : MonoBehaviour
 	public static void Register( BombBase bomb )
 	{
 		Bombs.Add( bomb );
-		Bombs.Sort( ( b1, b2 ) => b1.connectedPlayer.CompareTo( b2.connectedPlayer ) );
+		Bombs.Sort( ( bombBase, otherBombBase ) => bombBase.connectedPlayer.CompareTo( otherBombBase.connectedPlayer ) );
 	}
 
 	public static void Activate()
