@@ -167,7 +167,7 @@ public class GameModeList : MonoBehaviour
 		if (_tab == GameModeTab.Custom)
 			return CustomGamemodes.Gamemodes.Count;
 
-		int num = LobbyController.trainingMode ? 0 : 1;
+		int count = LobbyController.trainingMode ? 0 : 1;
 
 		foreach (var gameMode in _gameModes)
 		{
@@ -175,10 +175,10 @@ public class GameModeList : MonoBehaviour
 			if ((!_viewTeams && (gameMode.useTeams || gameMode.customModeIndex != -1)) || (_viewTeams && (gameMode.teamInfo == null || gameMode.customModeIndex != -1)))
 				continue;
 
-			num += 1;
+			count += 1;
 		}
 
-		return num;
+		return count;
 	}
 
 	/// <summary>
@@ -187,7 +187,7 @@ public class GameModeList : MonoBehaviour
 	/// </summary>
 	private void InitialiseList()
 	{
-		int num = GetNumberOfModes();
+		int slotCount = GetNumberOfModes();
 
 		if (_gameModesInList.Count != 0)
 		{
@@ -196,9 +196,9 @@ public class GameModeList : MonoBehaviour
 
 		// Slots are only rebuilt when the count changed, the list was invalidated or the first
 		// slot is gone, so listeners add up on reused slots across refreshes.
-		bool rebuilt = _objectList.slots == null || _objectList.slots.Length != num || invalidateGamemodes || (num > 0 && _objectList.slots[0] == null);
+		bool rebuilt = _objectList.slots == null || _objectList.slots.Length != slotCount || invalidateGamemodes || (slotCount > 0 && _objectList.slots[0] == null);
 		if (rebuilt)
-			_objectList.Init(num, true);
+			_objectList.Init(slotCount, true);
 
 		bool goWasActive = gameObject.activeSelf;
 
