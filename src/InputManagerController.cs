@@ -129,9 +129,9 @@ public class InputManagerController : MonoBehaviour
 	public static void IgnoreOtherControllersBesidesLastPressed()
 	{
 		InputManagerController.ignoreControllers.Clear();
-		foreach (InputDevice current in InputManager.Devices)
+		foreach (InputDevice device in InputManager.Devices)
 		{
-			InputManagerController.ignoreControllers.Add(current);
+			InputManagerController.ignoreControllers.Add(device);
 		}
 		InputManagerController.ignoreControllers.Remove(InputManagerController.LastPressed);
 	}
@@ -324,7 +324,7 @@ public class InputManagerController : MonoBehaviour
 		if (activeDevice != null)
 		{
 			UnityInputDevice unityInputDevice = activeDevice as UnityInputDevice;
-			bool flag = unityInputDevice != null && unityInputDevice.Profile is KeyboardProfile;
+			bool isKeyboard = unityInputDevice != null && unityInputDevice.Profile is KeyboardProfile;
 			ControllerEmoteButton.ControllerEmoteType controllerEmoteType = ControllerEmoteButton.ControllerEmoteType.Xbox360;
 			if (unityInputDevice != null)
 			{
@@ -338,7 +338,7 @@ public class InputManagerController : MonoBehaviour
 			// example, stick X 0.5 plus d-pad up 0.2 gives 0.7. Keyboard input turns prompts off.
 			if (Mathf.Abs(activeDevice.GetControl(InputControlType.LeftStickY)) + Mathf.Abs(activeDevice.GetControl(InputControlType.DPadUp)) + Mathf.Abs(activeDevice.GetControl(InputControlType.DPadDown)) + Mathf.Abs(activeDevice.GetControl(InputControlType.LeftStickX)) + Mathf.Abs(activeDevice.GetControl(InputControlType.DPadLeft)) + Mathf.Abs(activeDevice.GetControl(InputControlType.DPadRight)) > 0.6f)
 			{
-				if (!flag)
+				if (!isKeyboard)
 				{
 					ControllerEmoteButton.TurnOnControllerEmotes(controllerEmoteType);
 				}
@@ -351,11 +351,11 @@ public class InputManagerController : MonoBehaviour
 			{
 				// Without enough movement, any button pressed this frame switches prompts, and the
 				// first one found is enough.
-				foreach (InputControl current in activeDevice.Controls)
+				foreach (InputControl control in activeDevice.Controls)
 				{
-					if (current != null && current.WasPressed)
+					if (control != null && control.WasPressed)
 					{
-						if (!flag)
+						if (!isKeyboard)
 						{
 							ControllerEmoteButton.TurnOnControllerEmotes(controllerEmoteType);
 						}
