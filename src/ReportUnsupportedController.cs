@@ -10,23 +10,23 @@ public class ReportUnsupportedController : MonoBehaviour
 	/// </summary>
 	protected void Start()
 	{
-		HashSet<string> hashSet = new HashSet<string>();
+		HashSet<string> unsupportedNames = new HashSet<string>();
 		for (int i = 0; i < InControl.InputManager.Devices.Count && i < 4; i++)
 		{
 			InControl.UnityInputDevice unityInputDevice = InControl.InputManager.Devices[i] as InControl.UnityInputDevice;
-			bool flag = unityInputDevice != null && unityInputDevice.Profile is InControl.UnityUnknownDeviceProfile;
-			if (flag)
+			bool isUnknown = unityInputDevice != null && unityInputDevice.Profile is InControl.UnityUnknownDeviceProfile;
+			if (isUnknown)
 			{
-				hashSet.Add(unityInputDevice.Profile.Name);
+				unsupportedNames.Add(unityInputDevice.Profile.Name);
 			}
 		}
-		using (HashSet<string>.Enumerator enumerator = hashSet.GetEnumerator())
+		using (HashSet<string>.Enumerator enumerator = unsupportedNames.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				string current = enumerator.Current;
-				GA.API.Error.NewEvent(GA_Error.SeverityType.warning, "UnsupportedController:" + current);
-				print("Unsupported controller " + current);
+				string controllerName = enumerator.Current;
+				GA.API.Error.NewEvent(GA_Error.SeverityType.warning, "UnsupportedController:" + controllerName);
+				print("Unsupported controller " + controllerName);
 			}
 		}
 	}
