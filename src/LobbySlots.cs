@@ -507,8 +507,8 @@ public class LobbySlots : MonoBehaviour
         string profileString = string.Empty;
         // Shows two neighbouring profiles on each side, or one when more than six slots leave less
         // room.
-        int num = _playerCount <= 6 ? 2 : 1;
-        for (int j = -num; j <= num; ++j)
+        int neighbourCount = _playerCount <= 6 ? 2 : 1;
+        for (int j = -neighbourCount; j <= neighbourCount; ++j)
         {
             // Index 0 is the create profile entry and indexes 1 to Profile.profiles.Count map to
             // profiles[index - 1]; anything outside stays an empty line so the list keeps its
@@ -526,9 +526,9 @@ public class LobbySlots : MonoBehaviour
             {
                 name = Profile.profiles[index - 1].name;
             }
-            // Every row but the last ends with a newline; with num 2 that gives five rows, from j
+            // Every row but the last ends with a newline; showing 2 a side gives five rows, from j
             // -2 to 2.
-            profileString += string.Format("[{0}]{1}[-]{2}", LobbyChat.ColToHex(color), name.ToUpper(), j < num / 1 ? "\n" : string.Empty);
+            profileString += string.Format("[{0}]{1}[-]{2}", LobbyChat.ColToHex(color), name.ToUpper(), j < neighbourCount / 1 ? "\n" : string.Empty);
         }
 
         label.text = profileString;
