@@ -313,11 +313,11 @@ internal class PlayerAchievements
 		{
 			Vector3 victimPos = victim.transform.position;
 			Vector3 killerPos = killer.transform.position;
-			Vector3 vector = victimPos - killerPos;
-			vector.y = 0f;
+			Vector3 killerToVictim = victimPos - killerPos;
+			killerToVictim.y = 0f;
 			// Positive dot product with the victim's facing means the killer stood behind, with
 			// height ignored.
-			bool behind = Vector3.Dot(vector, victim.transform.forward) > 0f;
+			bool behind = Vector3.Dot(killerToVictim, victim.transform.forward) > 0f;
 
 			if (behind)
 			{
