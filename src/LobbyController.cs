@@ -384,19 +384,18 @@ public class LobbyController : MonoBehaviour
 			{
 				return LocalPlayersReady;
 			}
-			int num = 0;
+			int readyCount = 0;
 			if (LobbyCharacter.characters != null)
 			{
-				LobbyCharacter[] array = LobbyCharacter.characters;
-				foreach (LobbyCharacter lobbyCharacter in array)
+				foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 				{
 					if ((!trainingMode && lobbyCharacter != null && lobbyCharacter.Ready) || (trainingMode && lobbyCharacter != null && lobbyCharacter.Ready && !lobbyCharacter.isBot))
 					{
-						num++;
+						readyCount++;
 					}
 				}
 			}
-			return num;
+			return readyCount;
 		}
 	}
 
@@ -404,19 +403,18 @@ public class LobbyController : MonoBehaviour
 	{
 		get
 		{
-			int num = 0;
+			int readyCount = 0;
 			if (LobbyCharacter.characters != null)
 			{
-				LobbyCharacter[] array = LobbyCharacter.characters;
-				foreach (LobbyCharacter lobbyCharacter in array)
+				foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 				{
 					if (lobbyCharacter != null && lobbyCharacter.Ready && !lobbyCharacter.isBot)
 					{
-						num++;
+						readyCount++;
 					}
 				}
 			}
-			return num;
+			return readyCount;
 		}
 	}
 
@@ -424,19 +422,18 @@ public class LobbyController : MonoBehaviour
 	{
 		get
 		{
-			int num = 0;
+			int readyCount = 0;
 			if (LobbyCharacter.characters != null)
 			{
-				LobbyCharacter[] array = LobbyCharacter.characters;
-				foreach (LobbyCharacter lobbyCharacter in array)
+				foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 				{
 					if ((!trainingMode && lobbyCharacter != null && lobbyCharacter.Ready && lobbyCharacter.Local) || (trainingMode && lobbyCharacter != null && lobbyCharacter.Ready && !lobbyCharacter.isBot))
 					{
-						num++;
+						readyCount++;
 					}
 				}
 			}
-			return num;
+			return readyCount;
 		}
 	}
 
@@ -460,16 +457,16 @@ public class LobbyController : MonoBehaviour
 			{
 				return 0;
 			}
-			int num = 0;
+			int count = 0;
 			LobbyCharacter[] previousLobbyCharacters = Instance._previousLobbyCharacters;
 			foreach (LobbyCharacter lobbyCharacter in previousLobbyCharacters)
 			{
 				if (lobbyCharacter.Ready && lobbyCharacter.LocalHuman)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -575,27 +572,27 @@ public class LobbyController : MonoBehaviour
 		};
 		if (OnlineMenu.IsPS4 && OnlineMenu.useMultiplayer)
 		{
-			UISprite component = startGame.GetComponent<UISprite>();
+			UISprite startGameSprite = startGame.GetComponent<UISprite>();
 			lobbySettings.gameObject.SetActive(false);
-			component.topAnchor.target = botSettings.gameObject.transform;
-			component.topAnchor.Set(0f, 3f);
-			component.bottomAnchor.target = botSettings.gameObject.transform;
-			component.bottomAnchor.Set(0f, -72f);
+			startGameSprite.topAnchor.target = botSettings.gameObject.transform;
+			startGameSprite.topAnchor.Set(0f, 3f);
+			startGameSprite.bottomAnchor.target = botSettings.gameObject.transform;
+			startGameSprite.bottomAnchor.Set(0f, -72f);
 		}
 		if (!ShowBotSettings)
 		{
-			UISprite component2 = lobbySettings.GetComponent<UISprite>();
-			component2.topAnchor.absolute = 0;
-			component2.bottomAnchor.absolute = -51;
+			UISprite lobbySettingsSprite = lobbySettings.GetComponent<UISprite>();
+			lobbySettingsSprite.topAnchor.absolute = 0;
+			lobbySettingsSprite.bottomAnchor.absolute = -51;
 			botSettings.gameObject.SetActive(false);
 		}
 		if (trainingMode)
 		{
-			UISprite component3 = startGame.GetComponent<UISprite>();
-			component3.topAnchor.target = selectGameMode.gameObject.transform;
-			component3.topAnchor.Set(0f, 3f);
-			component3.bottomAnchor.target = selectGameMode.gameObject.transform;
-			component3.bottomAnchor.Set(0f, -72f);
+			UISprite startGameSprite = startGame.GetComponent<UISprite>();
+			startGameSprite.topAnchor.target = selectGameMode.gameObject.transform;
+			startGameSprite.topAnchor.Set(0f, 3f);
+			startGameSprite.bottomAnchor.target = selectGameMode.gameObject.transform;
+			startGameSprite.bottomAnchor.Set(0f, -72f);
 		}
 		if (OnlineMenu.useMultiplayer)
 		{
@@ -613,25 +610,24 @@ public class LobbyController : MonoBehaviour
 		}
 		OnSlotChange += UpdateStartButtonEnabled;
 		OnSlotChange += UpdateHostIcon;
-		List<Map> list = new List<Map>(maps);
-		bool flag = false;
-		Map[] array = maps;
-		foreach (Map map in array)
+		List<Map> loadableMaps = new List<Map>(maps);
+		bool anyMapUnloadable = false;
+		foreach (Map map in maps)
 		{
-			string text = map.sceneName;
-			if (text.Length == 0)
+			string sceneName = map.sceneName;
+			if (sceneName.Length == 0)
 			{
-				text = map.Name;
+				sceneName = map.Name;
 			}
-			if (!Application.CanStreamedLevelBeLoaded(text))
+			if (!Application.CanStreamedLevelBeLoaded(sceneName))
 			{
-				list.Remove(map);
-				flag = true;
+				loadableMaps.Remove(map);
+				anyMapUnloadable = true;
 			}
 		}
-		if (flag && list.Count > 0)
+		if (anyMapUnloadable && loadableMaps.Count > 0)
 		{
-			maps = list.ToArray();
+			maps = loadableMaps.ToArray();
 		}
 		if (LobbyCharacter.characters == null || LobbyCharacter.characters.Length < 4)
 		{
@@ -770,8 +766,7 @@ public class LobbyController : MonoBehaviour
 
 	private void OnDeviceAttached(InputDevice device)
 	{
-		LobbyCharacter[] array = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter in array)
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
 			if (lobbyCharacter.Local && lobbyCharacter.Controller == InputDevice.Null)
 			{
@@ -779,10 +774,9 @@ public class LobbyController : MonoBehaviour
 				return;
 			}
 		}
-		LobbyCharacter[] array2 = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter2 in array2)
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
-			if (lobbyCharacter2.Local && lobbyCharacter2.Controller == device)
+			if (lobbyCharacter.Local && lobbyCharacter.Controller == device)
 			{
 				return;
 			}
@@ -793,8 +787,7 @@ public class LobbyController : MonoBehaviour
 
 	private void OnDeviceDetatch(InputDevice device)
 	{
-		LobbyCharacter[] array = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter in array)
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
 			if (lobbyCharacter.Local && lobbyCharacter.Controller == device)
 			{
@@ -833,18 +826,18 @@ public class LobbyController : MonoBehaviour
 	{
 		if (GameMode.info.customModeIndex != -1 && GameMode.info.customModeIndex < CustomGamemodes.Gamemodes.Count)
 		{
-			object value;
-			if (!CustomGamemodes.Gamemodes[GameMode.info.customModeIndex].TryGetValue(GameSetting.Setting.Name, out value))
+			object nameValue;
+			if (!CustomGamemodes.Gamemodes[GameMode.info.customModeIndex].TryGetValue(GameSetting.Setting.Name, out nameValue))
 			{
-				value = "UNKNOWN";
+				nameValue = "UNKNOWN";
 			}
-			object value2;
-			if (!CustomGamemodes.Gamemodes[GameMode.info.customModeIndex].TryGetValue(GameSetting.Setting.CustomDescription, out value2))
+			object descriptionValue;
+			if (!CustomGamemodes.Gamemodes[GameMode.info.customModeIndex].TryGetValue(GameSetting.Setting.CustomDescription, out descriptionValue))
 			{
-				value2 = "UNKNOWN";
+				descriptionValue = "UNKNOWN";
 			}
-			GameMode.info.Name = (string)value;
-			GameMode.info.Description = (string)value2;
+			GameMode.info.Name = (string)nameValue;
+			GameMode.info.Description = (string)descriptionValue;
 			UpdateGameModeInfo();
 		}
 	}
@@ -938,27 +931,27 @@ public class LobbyController : MonoBehaviour
 		{
 			return;
 		}
-		int num = maps.Length - 1;
-		int num2 = 1;
+		int mapIndex = maps.Length - 1;
+		int gameModeIndex = 1;
 		for (int i = 0; i < maps.Length; i++)
 		{
-			float num3 = profile.bestTrainingTime[i];
-			if (num3 < 0.1f || num3 > maps[i].basicTrainingMode.bronzeTime)
+			float bestTime = profile.bestTrainingTime[i];
+			if (bestTime < 0.1f || bestTime > maps[i].basicTrainingMode.bronzeTime)
 			{
-				num = i;
-				num2 = 0;
+				mapIndex = i;
+				gameModeIndex = 0;
 				break;
 			}
-			float num4 = profile.bestTrainingTimeAdvanced[i];
-			if (num4 < 0.1f || num4 > maps[i].advancedTrainingMode.bronzeTime)
+			float bestAdvancedTime = profile.bestTrainingTimeAdvanced[i];
+			if (bestAdvancedTime < 0.1f || bestAdvancedTime > maps[i].advancedTrainingMode.bronzeTime)
 			{
-				num = i;
-				num2 = 1;
+				mapIndex = i;
+				gameModeIndex = 1;
 				break;
 			}
 		}
-		SelectMap(maps[num]);
-		SelectGameMode(num2);
+		SelectMap(maps[mapIndex]);
+		SelectGameMode(gameModeIndex);
 	}
 
 	public void Initialise()
@@ -975,15 +968,15 @@ public class LobbyController : MonoBehaviour
 			{
 				SetRandomMap(shuffleMaps);
 			}
-			GameMode[] array = (trainingMode ? TrainingGameModes : GameModes);
-			int num = Array.IndexOf(array, GameMode);
-			if (num == -1)
+			GameMode[] modes = (trainingMode ? TrainingGameModes : GameModes);
+			int modeIndex = Array.IndexOf(modes, GameMode);
+			if (modeIndex == -1)
 			{
-				num = GameMode.info.customModeIndex + array.Length;
+				modeIndex = GameMode.info.customModeIndex + modes.Length;
 			}
 			if (partyMode == 0)
 			{
-				SelectGameMode((num >= 0) ? num : 0, GameMode.info.useTeams);
+				SelectGameMode((modeIndex >= 0) ? modeIndex : 0, GameMode.info.useTeams);
 			}
 			else
 			{
@@ -1012,19 +1005,19 @@ public class LobbyController : MonoBehaviour
 		{
 			return;
 		}
-		int property = RoomSetting.GetProperty(RoomSetting.Setting.Gamemode, 0);
-		SelectGameModeInternal(property);
-		int property2 = RoomSetting.GetProperty(RoomSetting.Setting.Map, 0);
-		SelectMapInternal(property2);
-		int property3;
-		if (RoomSetting.TryGetProperty(RoomSetting.Setting.RandomModeMask, out property3))
+		int gameModeIndex = RoomSetting.GetProperty(RoomSetting.Setting.Gamemode, 0);
+		SelectGameModeInternal(gameModeIndex);
+		int mapIndex = RoomSetting.GetProperty(RoomSetting.Setting.Map, 0);
+		SelectMapInternal(mapIndex);
+		int randomModeMask;
+		if (RoomSetting.TryGetProperty(RoomSetting.Setting.RandomModeMask, out randomModeMask))
 		{
-			SetPartyModeInternal(property3);
+			SetPartyModeInternal(randomModeMask);
 		}
-		int property4;
-		if (RoomSetting.TryGetProperty(RoomSetting.Setting.RandomMapMask, out property4))
+		int randomMapMask;
+		if (RoomSetting.TryGetProperty(RoomSetting.Setting.RandomMapMask, out randomMapMask))
 		{
-			SetRandomMapInternal(property4);
+			SetRandomMapInternal(randomMapMask);
 		}
 		if (this.OnPostRoomPropertiesChangedOnce != null)
 		{
