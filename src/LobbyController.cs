@@ -1091,7 +1091,7 @@ public class LobbyController : MonoBehaviour
 		GameModeList.CloseMenu();
 		if (index == -1)
 		{
-			bool flag = GameMode.info.useTeams != useTeams;
+			bool teamsChanged = GameMode.info.useTeams != useTeams;
 			if (partyMode == 0)
 			{
 				GameMode = null;
@@ -1100,7 +1100,7 @@ public class LobbyController : MonoBehaviour
 			}
 			else
 			{
-				SetPartyMode((!flag) ? partyMode : (-1), useTeams);
+				SetPartyMode((!teamsChanged) ? partyMode : (-1), useTeams);
 			}
 			return;
 		}
@@ -1114,10 +1114,10 @@ public class LobbyController : MonoBehaviour
 				return;
 			}
 			GameMode.GameModeInfo gameModeInfo = CustomGamemodes.InfoFromMode(index);
-			int num = gameModeInfo.baseGameMode;
-			if (num == -1)
+			int baseGameMode = gameModeInfo.baseGameMode;
+			if (baseGameMode == -1)
 			{
-				num = 0;
+				baseGameMode = 0;
 			}
 			if (NetworkManager.InRoom)
 			{
@@ -1127,12 +1127,12 @@ public class LobbyController : MonoBehaviour
 					CustomGamemodes.ApplyGamemode(index);
 					GameMode.info.customModeIndex = index;
 				};
-				RoomSetting.SetProperty(RoomSetting.Setting.Gamemode, num);
+				RoomSetting.SetProperty(RoomSetting.Setting.Gamemode, baseGameMode);
 				RoomSetting.SetProperty(RoomSetting.Setting.TeamMode, useTeams ? 1 : 0);
 			}
 			else
 			{
-				SelectGameModeInternal(num);
+				SelectGameModeInternal(baseGameMode);
 				GameMode = GameMode.Clone();
 				CustomGamemodes.ApplyGamemode(index);
 				GameMode.info.customModeIndex = index;
@@ -1179,10 +1179,10 @@ public class LobbyController : MonoBehaviour
 			return;
 		}
 		_currentGamemode = index;
-		GameMode[] array = (trainingMode ? TrainingGameModes : GameModes);
-		bool flag = GameMode != array[index];
-		GameMode = array[index];
-		if (flag)
+		GameMode[] modes = (trainingMode ? TrainingGameModes : GameModes);
+		bool modeChanged = GameMode != modes[index];
+		GameMode = modes[index];
+		if (modeChanged)
 		{
 			GameMode.LobbySelected(this, false);
 		}
@@ -1194,11 +1194,11 @@ public class LobbyController : MonoBehaviour
 	{
 		if (modeMask != 0)
 		{
-			List<int> list = new List<int>();
+			List<int> allowedModes = new List<int>();
 			GameMode[] gameModes = GameModes;
 			for (int i = 0; i < gameModes.Length; i++)
 			{
-				int num = i;
+				int modeIndex = i;
 				GameMode.GameModeInfo info = gameModes[i].info;
 				if (useTeams && !info.useTeams)
 				{
@@ -1208,13 +1208,13 @@ public class LobbyController : MonoBehaviour
 				{
 					continue;
 				}
-				int num2 = Mathf.Max(2, PlayersReady);
-				if ((1 << num & modeMask) != 0 && num2 >= info.minPlayerCount && num2 <= info.maxPlayerCount)
+				int playerCount = Mathf.Max(2, PlayersReady);
+				if ((1 << modeIndex & modeMask) != 0 && playerCount >= info.minPlayerCount && playerCount <= info.maxPlayerCount)
 				{
-					list.Add(num);
+					allowedModes.Add(modeIndex);
 				}
 			}
-			SelectGameMode((list.Count <= 0) ? 0 : list[Random.Range(0, list.Count)], useTeams);
+			SelectGameMode((allowedModes.Count <= 0) ? 0 : allowedModes[Random.Range(0, allowedModes.Count)], useTeams);
 		}
 		if (NetworkManager.InRoom)
 		{
@@ -1240,15 +1240,15 @@ public class LobbyController : MonoBehaviour
 	{
 		if (mapMask != 0)
 		{
-			List<Map> list = new List<Map>();
+			List<Map> allowedMaps = new List<Map>();
 			for (int i = 0; i < maps.Length; i++)
 			{
 				if ((1 << i & mapMask) != 0)
 				{
-					list.Add(maps[i]);
+					allowedMaps.Add(maps[i]);
 				}
 			}
-			SelectMap((list.Count <= 0) ? null : list[Random.Range(0, list.Count)]);
+			SelectMap((allowedMaps.Count <= 0) ? null : allowedMaps[Random.Range(0, allowedMaps.Count)]);
 		}
 		if (NetworkManager.InRoom)
 		{
@@ -1271,8 +1271,8 @@ public class LobbyController : MonoBehaviour
 
 	public void SelectMap(Map map)
 	{
-		int num = Array.IndexOf(maps, map);
-		if (num == -1)
+		int mapIndex = Array.IndexOf(maps, map);
+		if (mapIndex == -1)
 		{
 			if (PlatformUtils.ConventionSettings)
 			{
@@ -1291,11 +1291,11 @@ public class LobbyController : MonoBehaviour
 		SetRandomMap(0);
 		if (NetworkManager.InRoom)
 		{
-			RoomSetting.SetProperty(RoomSetting.Setting.Map, num);
+			RoomSetting.SetProperty(RoomSetting.Setting.Map, mapIndex);
 		}
 		else
 		{
-			SelectMapInternal(num);
+			SelectMapInternal(mapIndex);
 		}
 		MapList.CloseMenu();
 	}
@@ -1391,16 +1391,15 @@ public class LobbyController : MonoBehaviour
 		{
 			StartCoroutine(LoadLevelSoon());
 		}
-		bool flag = false;
-		LobbyCharacter[] array = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter in array)
+		bool anyLocalReady = false;
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
 			if (lobbyCharacter.Local && lobbyCharacter.Ready)
 			{
-				flag = true;
+				anyLocalReady = true;
 			}
 		}
-		if (UICamera.selectedObject != null || !flag)
+		if (UICamera.selectedObject != null || !anyLocalReady)
 		{
 			_nonNullSelected = Time.time;
 		}
@@ -1412,21 +1411,21 @@ public class LobbyController : MonoBehaviour
 			}
 			else
 			{
-				float num = float.MaxValue;
-				UIKeyNavigation uIKeyNavigation = null;
-				foreach (UIKeyNavigation item in UIKeyNavigation.list)
+				float lowestXMinusY = float.MaxValue;
+				UIKeyNavigation topLeftKeyNavigation = null;
+				foreach (UIKeyNavigation keyNavigation in UIKeyNavigation.list)
 				{
-					Vector3 position = item.transform.position;
-					if (position.x - position.y < num)
+					Vector3 position = keyNavigation.transform.position;
+					if (position.x - position.y < lowestXMinusY)
 					{
-						num = position.x - position.y;
-						uIKeyNavigation = item;
+						lowestXMinusY = position.x - position.y;
+						topLeftKeyNavigation = keyNavigation;
 					}
 				}
-				if (uIKeyNavigation != null)
+				if (topLeftKeyNavigation != null)
 				{
-					Debug.Log("Nothing was selected, selecting " + uIKeyNavigation.gameObject.name, uIKeyNavigation);
-					UICamera.selectedObject = uIKeyNavigation.gameObject;
+					Debug.Log("Nothing was selected, selecting " + topLeftKeyNavigation.gameObject.name, topLeftKeyNavigation);
+					UICamera.selectedObject = topLeftKeyNavigation.gameObject;
 				}
 			}
 		}
@@ -1461,23 +1460,22 @@ public class LobbyController : MonoBehaviour
 				{
 					continue;
 				}
-				bool flag = false;
-				LobbyCharacter[] array = LobbyCharacter.characters;
-				foreach (LobbyCharacter lobbyCharacter2 in array)
+				bool alreadyJoined = false;
+				foreach (LobbyCharacter slottedCharacter in LobbyCharacter.characters)
 				{
-					if (lobbyCharacter2.Ready && lobbyCharacter2.Local && lobbyCharacter2.profile == lobbyCharacter.profile)
+					if (slottedCharacter.Ready && slottedCharacter.Local && slottedCharacter.profile == lobbyCharacter.profile)
 					{
-						flag = true;
+						alreadyJoined = true;
 					}
 				}
 				foreach (LobbyCharacter spectatorCharacter in SpectatorCharacters)
 				{
 					if (spectatorCharacter.Ready && spectatorCharacter.Local && spectatorCharacter.profile == lobbyCharacter.profile)
 					{
-						flag = true;
+						alreadyJoined = true;
 					}
 				}
-				if (!flag)
+				if (!alreadyJoined)
 				{
 					print("Spectating with " + lobbyCharacter.Name);
 					lobbyCharacter.lastSlotIndex = i;
@@ -1504,7 +1502,7 @@ public class LobbyController : MonoBehaviour
 		LobbyCharacter lobbyCharacter = LobbyCharacter.characters[slotIndex];
 		lobbyCharacter.isBot = isBot;
 		lobbyCharacter.SetOnlinePlayer(id);
-		bool flag = false;
+		bool dequeuedProfile = false;
 		if (lobbyCharacter.Local && !isBot)
 		{
 			if (_controllersJoining.Count > 0)
@@ -1514,7 +1512,7 @@ public class LobbyController : MonoBehaviour
 			if (_profilesJoining.Count > 0)
 			{
 				lobbyCharacter.profile = _profilesJoining.Dequeue();
-				flag = true;
+				dequeuedProfile = true;
 				print("Dequeued a profile");
 			}
 			else
@@ -1550,7 +1548,7 @@ public class LobbyController : MonoBehaviour
 		UpdatePresence();
 		lobbySlots.PlayJoinedAnimationForPlayer(slotIndex);
 		UpdateHostIcon();
-		if (flag)
+		if (dequeuedProfile)
 		{
 			SyncNames();
 		}
@@ -1575,13 +1573,13 @@ public class LobbyController : MonoBehaviour
 
 	private void UpdateHostIcon()
 	{
-		bool flag = false;
+		bool hostIconShown = false;
 		for (int i = 0; i < LobbyCharacter.characters.Length; i++)
 		{
 			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
-			if (!flag && lobbyCharacter.Ready && ((!NetworkManager.IsMatchmaking && lobbyCharacter.PlayerID == NetworkManager.MasterClientID) || (NetworkManager.IsMatchmaking && lobbyCharacter.mmPartyLeader)) && !lobbyCharacter.isBot)
+			if (!hostIconShown && lobbyCharacter.Ready && ((!NetworkManager.IsMatchmaking && lobbyCharacter.PlayerID == NetworkManager.MasterClientID) || (NetworkManager.IsMatchmaking && lobbyCharacter.mmPartyLeader)) && !lobbyCharacter.isBot)
 			{
-				flag = true;
+				hostIconShown = true;
 				lobbySlots.SetHostIcon(i, true);
 			}
 			else
@@ -1604,7 +1602,7 @@ public class LobbyController : MonoBehaviour
 		}
 		else if (UICamera.selectedObject == null || !UICamera.selectedObject.activeInHierarchy)
 		{
-			GameObject gameObject = selectMap.gameObject;
+			GameObject toSelect = selectMap.gameObject;
 			if (_currentSubMenu == SubMenu.None && (!NetworkManager.IsAuthority || NetworkManager.IsMatchmaking) && ControllerEmoteButton.UsingController)
 			{
 				lobbySlots.SelectFirstAvailableSlot();
@@ -1613,9 +1611,9 @@ public class LobbyController : MonoBehaviour
 			{
 				if (_currentSubMenu == SubMenu.OnlineMenu)
 				{
-					gameObject = _onlineMenu.selectOnStart;
+					toSelect = _onlineMenu.selectOnStart;
 				}
-				gameObject.GetComponent<LobbyOptionButton>().SetSelected();
+				toSelect.GetComponent<LobbyOptionButton>().SetSelected();
 			}
 		}
 	}
@@ -1650,14 +1648,14 @@ public class LobbyController : MonoBehaviour
 		{
 			return;
 		}
-		LobbyCharacter lobbyCharacter2 = LobbyCharacter.characters[slotIndex];
-		if (lobbyCharacter2.Closed || lobbyCharacter2.isBot)
+		LobbyCharacter slotCharacter = LobbyCharacter.characters[slotIndex];
+		if (slotCharacter.Closed || slotCharacter.isBot)
 		{
 			print("slot taken by player id = " + id);
-			lobbyCharacter2.SetOnlinePlayer(id);
-			lobbyCharacter2.SetReady(true);
-			lobbyCharacter2.keyboardPlayer = false;
-			lobbyCharacter2.isBot = false;
+			slotCharacter.SetOnlinePlayer(id);
+			slotCharacter.SetReady(true);
+			slotCharacter.keyboardPlayer = false;
+			slotCharacter.isBot = false;
 			_netView.RPC("TakeSlot", PhotonTargets.Others, slotIndex, isBot, id);
 			this.OnSlotChange();
 			UpdateBotSlotting();
@@ -1696,34 +1694,34 @@ public class LobbyController : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = NetworkManager.IsAuthority && !NetworkManager.IsMatchmaking;
+		bool showHostButtons = NetworkManager.IsAuthority && !NetworkManager.IsMatchmaking;
 		CurrentSubMenu = SubMenu.None;
-		gameSettings.gameObject.SetActive(flag);
-		selectMap.gameObject.SetActive(flag);
-		selectGameMode.gameObject.SetActive(flag);
-		lobbySettings.gameObject.SetActive(flag && OnlineMenu.ShowLobbySettings);
-		botSettings.gameObject.SetActive(flag && ShowBotSettings);
-		if (!flag)
+		gameSettings.gameObject.SetActive(showHostButtons);
+		selectMap.gameObject.SetActive(showHostButtons);
+		selectGameMode.gameObject.SetActive(showHostButtons);
+		lobbySettings.gameObject.SetActive(showHostButtons && OnlineMenu.ShowLobbySettings);
+		botSettings.gameObject.SetActive(showHostButtons && ShowBotSettings);
+		if (!showHostButtons)
 		{
-			UISprite component = startGame.GetComponent<UISprite>();
-			component.topAnchor.target = startGame.gameObject.transform.parent;
-			component.topAnchor.relative = 1f;
-			component.bottomAnchor.target = selectMap.gameObject.transform;
-			component.bottomAnchor.absolute = -60;
-			component.rightAnchor.absolute = 130;
-			component.ResetAnchors();
-			component.UpdateAnchors();
+			UISprite startGameSprite = startGame.GetComponent<UISprite>();
+			startGameSprite.topAnchor.target = startGame.gameObject.transform.parent;
+			startGameSprite.topAnchor.relative = 1f;
+			startGameSprite.bottomAnchor.target = selectMap.gameObject.transform;
+			startGameSprite.bottomAnchor.absolute = -60;
+			startGameSprite.rightAnchor.absolute = 130;
+			startGameSprite.ResetAnchors();
+			startGameSprite.UpdateAnchors();
 		}
 		else
 		{
-			UISprite component2 = startGame.GetComponent<UISprite>();
-			component2.bottomAnchor.target = (OnlineMenu.IsPS4 ? botSettings.gameObject.transform : lobbySettings.gameObject.transform);
-			component2.topAnchor.target = component2.bottomAnchor.target;
-			component2.topAnchor.relative = 0f;
-			component2.bottomAnchor.absolute = -72;
-			component2.rightAnchor.absolute = -20;
-			component2.ResetAnchors();
-			component2.UpdateAnchors();
+			UISprite startGameSprite = startGame.GetComponent<UISprite>();
+			startGameSprite.bottomAnchor.target = (OnlineMenu.IsPS4 ? botSettings.gameObject.transform : lobbySettings.gameObject.transform);
+			startGameSprite.topAnchor.target = startGameSprite.bottomAnchor.target;
+			startGameSprite.topAnchor.relative = 0f;
+			startGameSprite.bottomAnchor.absolute = -72;
+			startGameSprite.rightAnchor.absolute = -20;
+			startGameSprite.ResetAnchors();
+			startGameSprite.UpdateAnchors();
 			if (OnlineMenu.InPreJoinLobby)
 			{
 				StartCoroutine(_onlineMenu.selectOnStart.GetComponent<LobbyOptionButton>().SetSelectedNextFrame());
@@ -1739,22 +1737,22 @@ public class LobbyController : MonoBehaviour
 	{
 		if (!_startedCountdown && _currentSubMenu == SubMenu.None && HasPlayerSlotted() && !NetworkManager.IsMatchmaking)
 		{
-			bool flag = Ready();
+			bool ready = Ready();
 			if (GameMode != null && GameMode.info.useTeams)
 			{
-				startGame.isEnabled = TeamsReady() && flag && NetworkManager.IsAuthority;
+				startGame.isEnabled = TeamsReady() && ready && NetworkManager.IsAuthority;
 			}
 			else
 			{
-				startGame.isEnabled = flag && NetworkManager.IsAuthority;
+				startGame.isEnabled = ready && NetworkManager.IsAuthority;
 			}
 			startGame.GetComponent<UIKeyNavigation>().enabled = startGame.isEnabled;
-			UIButton uIButton = startGame;
+			UIButton buttonAboveMap = startGame;
 			if (startGame.isEnabled && startGame.gameObject.activeInHierarchy)
 			{
-				UILabel componentInChildren = startGame.GetComponentInChildren<UILabel>();
-				componentInChildren.maxLineCount = 1;
-				componentInChildren.text = ScriptLocalization.Menu_Lobby_PlayButton;
+				UILabel playLabel = startGame.GetComponentInChildren<UILabel>();
+				playLabel.maxLineCount = 1;
+				playLabel.text = ScriptLocalization.Menu_Lobby_PlayButton;
 				lobbySettings.GetComponent<UIKeyNavigation>().onDown = startGame.gameObject;
 				if (BotSettings.UseBots && OnlineMenu.useMultiplayer && BotSettings.UsingAtLeastOneBot)
 				{
@@ -1768,11 +1766,11 @@ public class LobbyController : MonoBehaviour
 			else
 			{
 				SetPlayButtonWaitingText();
-				uIButton = lobbySettings;
+				buttonAboveMap = lobbySettings;
 				botsLeaveInfoBubble.gameObject.SetActive(false);
 			}
-			selectMap.GetComponent<UIKeyNavigation>().onUp = uIButton.gameObject;
-			uIButton.GetComponent<UIKeyNavigation>().onDown = selectMap.gameObject;
+			selectMap.GetComponent<UIKeyNavigation>().onUp = buttonAboveMap.gameObject;
+			buttonAboveMap.GetComponent<UIKeyNavigation>().onDown = selectMap.gameObject;
 		}
 	}
 
@@ -1803,30 +1801,29 @@ public class LobbyController : MonoBehaviour
 
 	private int NumTeamsReady()
 	{
-		bool[] array = new bool[teamPlayers.Length];
+		bool[] teamReady = new bool[teamPlayers.Length];
 		for (int i = 0; i < teamPlayers.Length; i++)
 		{
 			LobbyCharacter[] characters = LobbyCharacter.characters;
 			foreach (LobbyCharacter lobbyCharacter in characters)
 			{
-				array[i] = false;
+				teamReady[i] = false;
 				if (lobbyCharacter.team == i && lobbyCharacter.Ready)
 				{
-					array[i] = true;
+					teamReady[i] = true;
 					break;
 				}
 			}
 		}
-		int num = 0;
-		bool[] array2 = array;
-		foreach (bool flag in array2)
+		int readyTeams = 0;
+		foreach (bool isTeamReady in teamReady)
 		{
-			if (flag)
+			if (isTeamReady)
 			{
-				num++;
+				readyTeams++;
 			}
 		}
-		return num;
+		return readyTeams;
 	}
 
 	private bool TeamsReady()
@@ -1891,19 +1888,19 @@ public class LobbyController : MonoBehaviour
 
 	private void SetMatchmakingPlayButtonText()
 	{
-		UILabel componentInChildren = startGame.GetComponentInChildren<UILabel>();
-		if (componentInChildren == null)
+		UILabel playLabel = startGame.GetComponentInChildren<UILabel>();
+		if (playLabel == null)
 		{
 			return;
 		}
-		componentInChildren.maxLineCount = 1;
+		playLabel.maxLineCount = 1;
 		if (_matchmakingCountdown > 0.5f)
 		{
-			componentInChildren.text = string.Format(ScriptLocalization.Menu_Game_StartingIn + " {0:0}", _matchmakingCountdown);
+			playLabel.text = string.Format(ScriptLocalization.Menu_Game_StartingIn + " {0:0}", _matchmakingCountdown);
 		}
 		else
 		{
-			componentInChildren.text = ScriptLocalization.Menu_Lobby_OnlineMenu_Matchmaking_GameReady;
+			playLabel.text = ScriptLocalization.Menu_Lobby_OnlineMenu_Matchmaking_GameReady;
 		}
 	}
 
@@ -1913,103 +1910,103 @@ public class LobbyController : MonoBehaviour
 		{
 			return;
 		}
-		UILabel componentInChildren = startGame.GetComponentInChildren<UILabel>();
-		if (componentInChildren == null)
+		UILabel playLabel = startGame.GetComponentInChildren<UILabel>();
+		if (playLabel == null)
 		{
 			return;
 		}
-		string text = string.Empty;
-		string text2 = ScriptLocalization.Menu_Lobby_PlayButton_PlayerPlural;
-		int num = 8;
-		int num2 = 2;
+		string neededCountText = string.Empty;
+		string playersWord = ScriptLocalization.Menu_Lobby_PlayButton_PlayerPlural;
+		int minPlayers = 8;
+		int maxPlayers = 2;
 		if (partyMode != 0)
 		{
 			for (int i = 0; i < GameModes.Length; i++)
 			{
 				if ((1 << i & partyMode) != 0)
 				{
-					num = Mathf.Min(num, GameModes[i].info.minPlayerCount);
-					num2 = Mathf.Max(num2, GameModes[i].info.maxPlayerCount);
+					minPlayers = Mathf.Min(minPlayers, GameModes[i].info.minPlayerCount);
+					maxPlayers = Mathf.Max(maxPlayers, GameModes[i].info.maxPlayerCount);
 				}
 			}
 		}
 		else if (GameMode != null)
 		{
-			num = GameMode.info.minPlayerCount;
-			num2 = GameMode.info.maxPlayerCount;
+			minPlayers = GameMode.info.minPlayerCount;
+			maxPlayers = GameMode.info.maxPlayerCount;
 		}
 		else
 		{
-			num = 2;
-			num2 = 8;
+			minPlayers = 2;
+			maxPlayers = 8;
 		}
-		int num3 = num - PlayersReady;
-		if (GameMode != null && num != 2)
+		int playersNeeded = minPlayers - PlayersReady;
+		if (GameMode != null && minPlayers != 2)
 		{
-			text = " " + num3;
+			neededCountText = " " + playersNeeded;
 		}
-		if (num3 == 1 && num > 2)
+		if (playersNeeded == 1 && minPlayers > 2)
 		{
-			text2 = ScriptLocalization.Menu_Lobby_PlayButton_PlayerSingular;
+			playersWord = ScriptLocalization.Menu_Lobby_PlayButton_PlayerSingular;
 		}
-		bool flag = TeamsReady();
-		int num4 = 1;
+		bool teamsReady = TeamsReady();
+		int lineCount = 1;
 		if (NetworkManager.IsAuthority)
 		{
-			if (num3 > 0)
+			if (playersNeeded > 0)
 			{
-				componentInChildren.text = string.Format(ScriptLocalization.Menu_Lobby_PlayButton_WaitingFor, text, text2);
+				playLabel.text = string.Format(ScriptLocalization.Menu_Lobby_PlayButton_WaitingFor, neededCountText, playersWord);
 			}
-			else if (GameMode != null && GameMode.info.useTeams && !flag)
+			else if (GameMode != null && GameMode.info.useTeams && !teamsReady)
 			{
-				componentInChildren.text = string.Empty;
-				num4 = 0;
+				playLabel.text = string.Empty;
+				lineCount = 0;
 			}
 			else
 			{
-				componentInChildren.text = string.Format(ScriptLocalization.Menu_Lobby_PlayButton_TooMany, PlayersReady, num2);
+				playLabel.text = string.Format(ScriptLocalization.Menu_Lobby_PlayButton_TooMany, PlayersReady, maxPlayers);
 			}
 		}
 		else
 		{
-			componentInChildren.text = ScriptLocalization.Menu_Lobby_PlayButton_WaitingHost;
+			playLabel.text = ScriptLocalization.Menu_Lobby_PlayButton_WaitingHost;
 		}
-		if (GameMode != null && GameMode.info.useTeams && !flag)
+		if (GameMode != null && GameMode.info.useTeams && !teamsReady)
 		{
-			componentInChildren.text += string.Format(((!string.IsNullOrEmpty(componentInChildren.text)) ? "\n" : string.Empty) + ScriptLocalization.Menu_Lobby_PlayButton_WaitingForTeams, 2);
-			num4++;
+			playLabel.text += string.Format(((!string.IsNullOrEmpty(playLabel.text)) ? "\n" : string.Empty) + ScriptLocalization.Menu_Lobby_PlayButton_WaitingForTeams, 2);
+			lineCount++;
 		}
-		UISprite component = startGame.GetComponent<UISprite>();
+		UISprite startGameSprite = startGame.GetComponent<UISprite>();
 		if (NetworkManager.IsAuthority)
 		{
-			if (num4 > 1)
+			if (lineCount > 1)
 			{
-				component.rightAnchor.absolute = 100;
-				component.bottomAnchor.absolute = -100;
-				component.ResetAnchors();
-				component.UpdateAnchors();
+				startGameSprite.rightAnchor.absolute = 100;
+				startGameSprite.bottomAnchor.absolute = -100;
+				startGameSprite.ResetAnchors();
+				startGameSprite.UpdateAnchors();
 			}
 			else
 			{
-				component.rightAnchor.absolute = -20;
-				component.bottomAnchor.absolute = -73;
-				component.ResetAnchors();
-				component.UpdateAnchors();
+				startGameSprite.rightAnchor.absolute = -20;
+				startGameSprite.bottomAnchor.absolute = -73;
+				startGameSprite.ResetAnchors();
+				startGameSprite.UpdateAnchors();
 			}
 		}
-		else if (num4 > 1)
+		else if (lineCount > 1)
 		{
-			component.bottomAnchor.absolute = -60;
-			component.ResetAnchors();
-			component.UpdateAnchors();
+			startGameSprite.bottomAnchor.absolute = -60;
+			startGameSprite.ResetAnchors();
+			startGameSprite.UpdateAnchors();
 		}
 		else
 		{
-			component.bottomAnchor.absolute = -13;
-			component.ResetAnchors();
-			component.UpdateAnchors();
+			startGameSprite.bottomAnchor.absolute = -13;
+			startGameSprite.ResetAnchors();
+			startGameSprite.UpdateAnchors();
 		}
-		componentInChildren.maxLineCount = ((num4 <= 1) ? 1 : 0);
+		playLabel.maxLineCount = ((lineCount <= 1) ? 1 : 0);
 	}
 
 	protected void OnGenericPlayerConnected(GenericNetworkPlayer newPlayer)
@@ -2020,13 +2017,13 @@ public class LobbyController : MonoBehaviour
 			return;
 		}
 		SyncedPlayers.Add(newPlayer.ID);
-		int num = 0;
+		int sentCount = 0;
 		for (int i = 0; i < LobbyCharacter.characters.Length; i++)
 		{
 			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
 			if (!lobbyCharacter.Closed && newPlayer.ID != lobbyCharacter.PlayerID)
 			{
-				num++;
+				sentCount++;
 				_netView.RPC("TakeSlot", newPlayer, i, lobbyCharacter.isBot, lobbyCharacter.PlayerID);
 				_netView.RPC("SetTeamForPlayer", newPlayer, i, lobbyCharacter.team);
 				_netView.RPC("SetTeamPlayerColor", newPlayer, i, lobbyCharacter.teamPlayer);
@@ -2038,7 +2035,7 @@ public class LobbyController : MonoBehaviour
 				}
 			}
 		}
-		Debug.LogFormat("Sent player {0} {1} sets of info", newPlayer.ID, num);
+		Debug.LogFormat("Sent player {0} {1} sets of info", newPlayer.ID, sentCount);
 		SyncNames();
 		lobbySlots.ResetKeyNavsAndSelectSlot();
 		if (!NetworkManager.UsePhoton && NetworkManager.InRoom && NetworkManager.IsAuthority)
