@@ -2108,12 +2108,12 @@ public class LobbyController : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = ConventionModeOptions.ConventionMode && !OnlineMenu.useMultiplayer;
-		List<InputDevice> list = new List<InputDevice>();
-		int num = Mathf.Min(lobbySize, LobbyCharacter.characters.Length);
+		bool conventionJoin = ConventionModeOptions.ConventionMode && !OnlineMenu.useMultiplayer;
+		List<InputDevice> unslottedDevices = new List<InputDevice>();
+		int slotCount = Mathf.Min(lobbySize, LobbyCharacter.characters.Length);
 		for (int i = 0; i < InputManager.Devices.Count; i++)
 		{
-			list.Add(InputManager.Devices[i]);
+			unslottedDevices.Add(InputManager.Devices[i]);
 			InputDevice inputDevice = InputManager.Devices[i];
 			if (!_startedCountdown)
 			{
@@ -2140,32 +2140,32 @@ public class LobbyController : MonoBehaviour
 		if (_previousLobbyCharacters != null)
 		{
 			LobbyCharacter[] previousLobbyCharacters = _previousLobbyCharacters;
-			foreach (LobbyCharacter lobbyCharacter in previousLobbyCharacters)
+			foreach (LobbyCharacter previousCharacter in previousLobbyCharacters)
 			{
-				if (!lobbyCharacter.Ready || !lobbyCharacter.Local)
+				if (!previousCharacter.Ready || !previousCharacter.Local)
 				{
 					continue;
 				}
-				bool flag3 = false;
-				for (int k = 0; k < num; k++)
+				bool joined = false;
+				for (int k = 0; k < slotCount; k++)
 				{
-					LobbyCharacter lobbyCharacter2 = LobbyCharacter.characters[k];
-					if (lobbyCharacter2.Closed || lobbyCharacter2.isBot)
+					LobbyCharacter slotCharacter = LobbyCharacter.characters[k];
+					if (slotCharacter.Closed || slotCharacter.isBot)
 					{
 						Debug.Log("Attempting to join previous character into slot " + k);
-						lobbyCharacter2.SetController(lobbyCharacter.Controller);
-						lobbyCharacter2.LastControllerID = lobbyCharacter.LastControllerID;
-						lobbyCharacter2.SetOnlinePlayer(NetworkManager.LocalID);
-						lobbyCharacter2.profileIndex = lobbyCharacter.profileIndex;
-						lobbyCharacter2.profile = lobbyCharacter.profile;
-						_profilesJoining.Enqueue(lobbyCharacter.profile);
-						_controllersJoining.Enqueue(lobbyCharacter.Controller);
+						slotCharacter.SetController(previousCharacter.Controller);
+						slotCharacter.LastControllerID = previousCharacter.LastControllerID;
+						slotCharacter.SetOnlinePlayer(NetworkManager.LocalID);
+						slotCharacter.profileIndex = previousCharacter.profileIndex;
+						slotCharacter.profile = previousCharacter.profile;
+						_profilesJoining.Enqueue(previousCharacter.profile);
+						_controllersJoining.Enqueue(previousCharacter.Controller);
 						TryTakeSlot(k, -1);
-						flag3 = true;
+						joined = true;
 						break;
 					}
 				}
-				if (!flag3)
+				if (!joined)
 				{
 					NetworkHandler.ResetOnline(ScreencheatErrorCode.SessionWasFull);
 				}
@@ -2174,31 +2174,31 @@ public class LobbyController : MonoBehaviour
 			_lastJoinedCharacterSet = _previousLobbyCharacters;
 			_previousLobbyCharacters = null;
 		}
-		for (int l = 0; l < num; l++)
+		for (int l = 0; l < slotCount; l++)
 		{
-			LobbyCharacter lobbyCharacter3 = LobbyCharacter.characters[l];
-			if (!lobbyCharacter3.Closed && !lobbyCharacter3.Remote)
+			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[l];
+			if (!lobbyCharacter.Closed && !lobbyCharacter.Remote)
 			{
-				list.Remove(lobbyCharacter3.Controller);
+				unslottedDevices.Remove(lobbyCharacter.Controller);
 			}
 		}
-		bool flag4 = false;
+		bool keyboardPlayerReady = false;
 		for (int m = 0; m < LobbyCharacter.characters.Length; m++)
 		{
-			LobbyCharacter lobbyCharacter4 = LobbyCharacter.characters[m];
-			if (allowJoinGame && lobbyCharacter4.localState == LobbyCharacter.LocalState.ProfileSelect)
+			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[m];
+			if (allowJoinGame && lobbyCharacter.localState == LobbyCharacter.LocalState.ProfileSelect)
 			{
-				if (lobbyCharacter4.keyboardPlayer && Input.GetKeyDown(KeyCode.Return) || lobbyCharacter4.Controller.Action1.WasPressed || lobbyCharacter4.Controller.MenuWasPressed)
+				if (lobbyCharacter.keyboardPlayer && Input.GetKeyDown(KeyCode.Return) || lobbyCharacter.Controller.Action1.WasPressed || lobbyCharacter.Controller.MenuWasPressed)
 				{
-					if (!LobbyChat.IsTyping || !lobbyCharacter4.keyboardPlayer)
+					if (!LobbyChat.IsTyping || !lobbyCharacter.keyboardPlayer)
 					{
 						JoinSlot(m);
 						return;
 					}
 				}
-				if (lobbyCharacter4.Controller.Action2.WasPressed || (lobbyCharacter4.keyboardPlayer && Input.GetKeyDown(KeyCode.Escape)))
+				if (lobbyCharacter.Controller.Action2.WasPressed || (lobbyCharacter.keyboardPlayer && Input.GetKeyDown(KeyCode.Escape)))
 				{
-					lobbyCharacter4.Reset();
+					lobbyCharacter.Reset();
 					UpdateBotSlotting();
 					return;
 				}
@@ -2206,100 +2206,99 @@ public class LobbyController : MonoBehaviour
 		}
 		if (allowJoinGame && !_startedCountdown)
 		{
-			foreach (InputDevice item in list)
+			foreach (InputDevice device in unslottedDevices)
 			{
-				InputDevice id = item;
-				if (_controllersJoining.Contains(id))
+				if (_controllersJoining.Contains(device))
 				{
 					Debug.LogWarning("Ignoring controller as it appears to be queued for joining");
 					continue;
 				}
-				bool flag5 = id is UnityInputDevice && ((UnityInputDevice)id).Profile is KeyboardProfile;
-				for (int n = 0; n < num; n++)
+				bool isKeyboard = device is UnityInputDevice && ((UnityInputDevice)device).Profile is KeyboardProfile;
+				for (int n = 0; n < slotCount; n++)
 				{
-					LobbyCharacter lobbyCharacter5 = LobbyCharacter.characters[n];
-					if (lobbyCharacter5.Closed && lobbyCharacter5.Controller == null)
+					LobbyCharacter lobbyCharacter = LobbyCharacter.characters[n];
+					if (lobbyCharacter.Closed && lobbyCharacter.Controller == null)
 					{
-						lobbyCharacter5.SetController(item);
+						lobbyCharacter.SetController(device);
 						break;
 					}
-					if (lobbyCharacter5.localState == LobbyCharacter.LocalState.ProfileSelect)
+					if (lobbyCharacter.localState == LobbyCharacter.LocalState.ProfileSelect)
 					{
 						break;
 					}
 				}
-				if (OnlineMenu.XboxAllowJoinGame && (id.Action1.WasPressed || id.MenuWasPressed) && (!LobbyChat.IsTyping || !flag5) && JoinFirstEmptySlot(item, flag))
+				if (OnlineMenu.XboxAllowJoinGame && (device.Action1.WasPressed || device.MenuWasPressed) && (!LobbyChat.IsTyping || !isKeyboard) && JoinFirstEmptySlot(device, conventionJoin))
 				{
 					return;
 				}
-				if ((_currentSubMenu == SubMenu.None || _currentSubMenu == SubMenu.OnlineMenu) && !flag5 && !InputManagerController.IgnoreAllInput && id.Action2.WasPressed)
+				if ((_currentSubMenu == SubMenu.None || _currentSubMenu == SubMenu.OnlineMenu) && !isKeyboard && !InputManagerController.IgnoreAllInput && device.Action2.WasPressed)
 				{
 					AudioManager.CancelSound();
 					ShowExitPrompt();
 				}
 			}
 		}
-		for (int num2 = 0; num2 < LobbyCharacter.characters.Length; num2++)
+		for (int slotIndex = 0; slotIndex < LobbyCharacter.characters.Length; slotIndex++)
 		{
-			LobbyCharacter lobbyCharacter6 = LobbyCharacter.characters[num2];
-			if (lobbyCharacter6.keyboardPlayer && lobbyCharacter6.Local && lobbyCharacter6.Ready)
+			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[slotIndex];
+			if (lobbyCharacter.keyboardPlayer && lobbyCharacter.Local && lobbyCharacter.Ready)
 			{
-				flag4 = true;
+				keyboardPlayerReady = true;
 			}
-			if (allowJoinGame && !NetworkManager.IsMatchmakingLockedProfiles && (!LobbyChat.IsTyping || !lobbyCharacter6.keyboardPlayer) && lobbyCharacter6.localState == LobbyCharacter.LocalState.ProfileSelect)
+			if (allowJoinGame && !NetworkManager.IsMatchmakingLockedProfiles && (!LobbyChat.IsTyping || !lobbyCharacter.keyboardPlayer) && lobbyCharacter.localState == LobbyCharacter.LocalState.ProfileSelect)
 			{
-				InputDevice controller = lobbyCharacter6.Controller;
+				InputDevice controller = lobbyCharacter.Controller;
 				if (Mathf.Abs(controller.Direction.y) > 0.5f)
 				{
-					if (Time.time - _lastVertInput[num2] > 0.2f)
+					if (Time.time - _lastVertInput[slotIndex] > 0.2f)
 					{
-						lobbyCharacter6.profileIndex += -(int)Mathf.Sign(controller.Direction.y);
-						int num3 = Profile.profiles.Count + 1;
-						lobbyCharacter6.profileIndex = (lobbyCharacter6.profileIndex + num3) % num3;
-						_lastVertInput[num2] = Time.time;
+						lobbyCharacter.profileIndex += -(int)Mathf.Sign(controller.Direction.y);
+						int profileChoiceCount = Profile.profiles.Count + 1;
+						lobbyCharacter.profileIndex = (lobbyCharacter.profileIndex + profileChoiceCount) % profileChoiceCount;
+						_lastVertInput[slotIndex] = Time.time;
 						this.OnSlotChange();
 					}
 					continue;
 				}
 				if (Mathf.Abs(controller.Direction.y) < 0.1f)
 				{
-					_lastVertInput[num2] = 0f;
+					_lastVertInput[slotIndex] = 0f;
 				}
 			}
-			if (!lobbyCharacter6.Local || lobbyCharacter6.localState != LobbyCharacter.LocalState.None || lobbyCharacter6.Controller == null)
+			if (!lobbyCharacter.Local || lobbyCharacter.localState != LobbyCharacter.LocalState.None || lobbyCharacter.Controller == null)
 			{
 				continue;
 			}
-			InputDevice controller2 = lobbyCharacter6.Controller;
-			if (controller2 == null)
+			InputDevice slotController = lobbyCharacter.Controller;
+			if (slotController == null)
 			{
 				continue;
 			}
 			if (allowJoinGame)
 			{
-				if (controller2.Action4.WasPressed)
+				if (slotController.Action4.WasPressed)
 				{
-					lobbyCharacter6.Inverted = !lobbyCharacter6.Inverted;
+					lobbyCharacter.Inverted = !lobbyCharacter.Inverted;
 					this.OnSlotChange();
 					AudioManager.ClickSound();
 				}
-				if (!_startedCountdown && lobbyCharacter6.Local && lobbyCharacter6.Ready && controller2.GetControl(InputControlType.Start).WasPressed)
+				if (!_startedCountdown && lobbyCharacter.Local && lobbyCharacter.Ready && slotController.GetControl(InputControlType.Start).WasPressed)
 				{
-					CustomiseProfile.Activate(lobbyCharacter6.profile);
+					CustomiseProfile.Activate(lobbyCharacter.profile);
 				}
 				if (GameMode != null && GameMode.info.useTeams && !LobbyChat.IsTyping)
 				{
-					if (controller2.LeftBumper.WasPressed)
+					if (slotController.LeftBumper.WasPressed)
 					{
-						IncrementTeamForPlayer(lobbyCharacter6, -1);
+						IncrementTeamForPlayer(lobbyCharacter, -1);
 					}
-					else if (controller2.RightBumper.WasPressed)
+					else if (slotController.RightBumper.WasPressed)
 					{
-						IncrementTeamForPlayer(lobbyCharacter6, 1);
+						IncrementTeamForPlayer(lobbyCharacter, 1);
 					}
 				}
 			}
-			if (controller2.Action2.WasPressed && !InputManagerController.IgnoreAllInput)
+			if (slotController.Action2.WasPressed && !InputManagerController.IgnoreAllInput)
 			{
 				if (_startedCountdown)
 				{
@@ -2307,13 +2306,13 @@ public class LobbyController : MonoBehaviour
 				}
 				else
 				{
-					_pressedBController = lobbyCharacter6.Controller;
+					_pressedBController = lobbyCharacter.Controller;
 					print("pressed B to close");
 					CloseCurrentSubMenu();
 					return;
 				}
 			}
-			if ((!lobbyCharacter6.keyboardPlayer && controller2.Action3.WasPressed) || (lobbyCharacter6.keyboardPlayer && Input.GetKeyDown(KeyCode.X) && !LobbyChat.IsTyping))
+			if ((!lobbyCharacter.keyboardPlayer && slotController.Action3.WasPressed) || (lobbyCharacter.keyboardPlayer && Input.GetKeyDown(KeyCode.X) && !LobbyChat.IsTyping))
 			{
 				if (!InputManagerController.IgnoreAllInput && (_currentSubMenu == SubMenu.None || _currentSubMenu == SubMenu.OnlineMenu))
 				{
@@ -2322,19 +2321,19 @@ public class LobbyController : MonoBehaviour
 						return;
 					}
 					AudioManager.CancelSound();
-					LeaveSlot(num2);
+					LeaveSlot(slotIndex);
 					return;
 				}
 			}
-			if (controller2.RightTrigger.WasPressed || controller2.LeftStickButton.WasPressed || controller2.RightStickButton.WasPressed)
+			if (slotController.RightTrigger.WasPressed || slotController.LeftStickButton.WasPressed || slotController.RightStickButton.WasPressed)
 			{
-				if (!lobbyCharacter6.keyboardPlayer)
+				if (!lobbyCharacter.keyboardPlayer)
 				{
-					TriggerFeedbackForPlayer(num2, true);
+					TriggerFeedbackForPlayer(slotIndex, true);
 				}
 			}
 		}
-		if (!flag4 && Input.GetKeyDown(KeyCode.Escape))
+		if (!keyboardPlayerReady && Input.GetKeyDown(KeyCode.Escape))
 		{
 			if (_startedCountdown && HumanPlayersReady == 0)
 			{
@@ -2401,8 +2400,8 @@ public class LobbyController : MonoBehaviour
 
 	public bool JoinFirstEmptySlot(InputDevice unusedController, bool conventionMode = false)
 	{
-		int num = Mathf.Min(lobbySize, LobbyCharacter.characters.Length);
-		for (int i = 0; i < num; i++)
+		int slotCount = Mathf.Min(lobbySize, LobbyCharacter.characters.Length);
+		for (int i = 0; i < slotCount; i++)
 		{
 			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
 			if (!lobbyCharacter.Closed && !lobbyCharacter.isBot)
@@ -2432,24 +2431,24 @@ public class LobbyController : MonoBehaviour
 
 	private void IncrementTeamForPlayer(LobbyCharacter lobbyChar, int increment)
 	{
-		int num = teamPlayers.Length;
-		int num2 = lobbyChar.team;
-		num2 += increment;
-		if (num2 > num - 1)
+		int teamCount = teamPlayers.Length;
+		int team = lobbyChar.team;
+		team += increment;
+		if (team > teamCount - 1)
 		{
-			num2 = 0;
+			team = 0;
 		}
-		else if (num2 < 0)
+		else if (team < 0)
 		{
-			num2 = num - 1;
+			team = teamCount - 1;
 		}
 		if (!NetworkManager.InRoom)
 		{
-			SetTeamForPlayer(Array.IndexOf(LobbyCharacter.characters, lobbyChar), num2);
+			SetTeamForPlayer(Array.IndexOf(LobbyCharacter.characters, lobbyChar), team);
 		}
 		else
 		{
-			_netView.RPC("SetTeamForPlayer", PhotonTargets.All, Array.IndexOf(LobbyCharacter.characters, lobbyChar), num2);
+			_netView.RPC("SetTeamForPlayer", PhotonTargets.All, Array.IndexOf(LobbyCharacter.characters, lobbyChar), team);
 		}
 	}
 
@@ -2481,22 +2480,22 @@ public class LobbyController : MonoBehaviour
 
 	private void UpdateJoinableSlots()
 	{
-		int num = -1;
-		bool flag = true;
+		int controllersInUse = -1;
+		bool keyboardUnavailable = true;
 		foreach (InputDevice device in InputManager.Devices)
 		{
 			UnityInputDevice unityInputDevice = device as UnityInputDevice;
 			if (unityInputDevice != null && unityInputDevice.Profile is KeyboardProfile)
 			{
-				flag = false;
-				num = 0;
+				keyboardUnavailable = false;
+				controllersInUse = 0;
 			}
 		}
-		foreach (InputDevice device2 in InputManager.Devices)
+		foreach (InputDevice device in InputManager.Devices)
 		{
-			if (ControllerConfig.Unrecognised(device2))
+			if (ControllerConfig.Unrecognised(device))
 			{
-				num++;
+				controllersInUse++;
 			}
 		}
 		LobbyCharacter[] characters = LobbyCharacter.characters;
@@ -2506,15 +2505,15 @@ public class LobbyController : MonoBehaviour
 			{
 				if (lobbyCharacter.keyboardPlayer)
 				{
-					flag = true;
+					keyboardUnavailable = true;
 				}
 				else
 				{
-					num++;
+					controllersInUse++;
 				}
 			}
 		}
-		int num2 = -1;
+		int lastControllerSlot = -1;
 		for (int j = 0; j < LobbyCharacter.characters.Length; j++)
 		{
 			if ((!LobbyCharacter.characters[j].Closed && (!LobbyCharacter.characters[j].isBot || trainingMode)) || (LobbyCharacter.characters[j].localState & (LobbyCharacter.LocalState.ProfileSelect | LobbyCharacter.LocalState.JoinPending)) != 0)
@@ -2522,21 +2521,21 @@ public class LobbyController : MonoBehaviour
 				continue;
 			}
 			LobbyCharacter.characters[j].localState = LobbyCharacter.LocalState.None;
-			if (num < InputManager.Devices.Count - 1)
+			if (controllersInUse < InputManager.Devices.Count - 1)
 			{
 				LobbyCharacter.characters[j].localState = LobbyCharacter.LocalState.CanJoinController;
-				num++;
-				num2 = j;
+				controllersInUse++;
+				lastControllerSlot = j;
 			}
-			else if (!flag)
+			else if (!keyboardUnavailable)
 			{
 				LobbyCharacter.characters[j].localState = LobbyCharacter.LocalState.CanJoinKeyboad;
-				flag = true;
+				keyboardUnavailable = true;
 			}
 		}
-		if (num2 != -1 && !flag)
+		if (lastControllerSlot != -1 && !keyboardUnavailable)
 		{
-			LobbyCharacter.characters[num2].localState |= LobbyCharacter.LocalState.CanJoinKeyboad;
+			LobbyCharacter.characters[lastControllerSlot].localState |= LobbyCharacter.LocalState.CanJoinKeyboad;
 		}
 		this.OnSlotChange();
 	}
@@ -2617,8 +2616,8 @@ public class LobbyController : MonoBehaviour
 					CompleteSignIn(lobbyIndex, conventionMode);
 					return;
 				}
-				bool flag = false;
-				int num = 0;
+				bool profileInUse = false;
+				int guestCount = 0;
 				for (int i = 0; i < LobbyCharacter.characters.Length; i++)
 				{
 					if (i == lobbyIndex)
@@ -2628,16 +2627,16 @@ public class LobbyController : MonoBehaviour
 					LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
 					if (lobbyCharacter.profile == profile)
 					{
-						flag = true;
+						profileInUse = true;
 					}
 					else if (lobbyCharacter.profile.BaseProfile == profile)
 					{
-						num++;
+						guestCount++;
 					}
 				}
-				if (flag && !thisChar.screencheatGuest)
+				if (profileInUse && !thisChar.screencheatGuest)
 				{
-					thisChar.profile = profile.CreateGuest(num + 1);
+					thisChar.profile = profile.CreateGuest(guestCount + 1);
 					LobbyCharacter.RenameGuestProfiles(profile);
 				}
 				else
@@ -2764,8 +2763,7 @@ public class LobbyController : MonoBehaviour
 	public void CustomiseKeyboardProfile()
 	{
 		Profile profile = null;
-		LobbyCharacter[] array = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter in array)
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
 			if (lobbyCharacter.keyboardPlayer && lobbyCharacter.Local)
 			{
@@ -2809,11 +2807,11 @@ public class LobbyController : MonoBehaviour
 			return;
 		}
 		print("Recieved player " + player + " name : " + playerName);
-		Profile profile2 = (LobbyCharacter.characters[player].profile = new Profile());
-		profile2.OnlineSyncName = playerName;
-		profile2.ragdoll = ragdoll;
-		profile2.level = level;
-		profile2.levelProgress = xp;
+		Profile profile = (LobbyCharacter.characters[player].profile = new Profile());
+		profile.OnlineSyncName = playerName;
+		profile.ragdoll = ragdoll;
+		profile.level = level;
+		profile.levelProgress = xp;
 		LobbyCharacter.characters[player].isBot = bot;
 		this.OnSlotChange();
 		StartCoroutine(EnableKeyNavsNextFrame());
@@ -3002,17 +3000,16 @@ public class LobbyController : MonoBehaviour
 		ReactivateMenu();
 		if (_pressedBController != null)
 		{
-			bool flag = false;
-			LobbyCharacter[] array = LobbyCharacter.characters;
-			foreach (LobbyCharacter lobbyCharacter in array)
+			bool controllerInUse = false;
+			foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 			{
 				if (lobbyCharacter.Local && lobbyCharacter.Ready && lobbyCharacter.Controller == _pressedBController)
 				{
-					flag = true;
+					controllerInUse = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!controllerInUse)
 			{
 				InputManagerController.ignoreControllers.Add(_pressedBController);
 			}
@@ -3195,10 +3192,10 @@ public class LobbyController : MonoBehaviour
 				}
 				if (_profilesJoining.Count > 0)
 				{
-					Profile profile2 = _profilesJoining.Peek();
-					if (profile2 != null)
+					Profile joiningProfile = _profilesJoining.Peek();
+					if (joiningProfile != null)
 					{
-						Debug.Log("JoiningProfile:" + profile2.name);
+						Debug.Log("JoiningProfile:" + joiningProfile.name);
 					}
 					else
 					{
