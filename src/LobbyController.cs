@@ -3283,9 +3283,9 @@ public class LobbyController : MonoBehaviour
 			{
 				UILabel uILabel = countdownLabel;
 				string menu_Lobby_Countdown = ScriptLocalization.Menu_Lobby_Countdown;
-				int num = timeLeft - 1;
-				timeLeft = num;
-				uILabel.text = string.Format(menu_Lobby_Countdown, num);
+				int newTimeLeft = timeLeft - 1;
+				timeLeft = newTimeLeft;
+				uILabel.text = string.Format(menu_Lobby_Countdown, newTimeLeft);
 				secondTimer = 0f;
 				AudioManager.ClickSound();
 				if (timeLeft == 1)
@@ -3345,10 +3345,10 @@ public class LobbyController : MonoBehaviour
 
 	public static void LoadLevel(Map map, int nextMap = -1)
 	{
-		string text = map.sceneName;
-		if (text.Length == 0)
+		string sceneName = map.sceneName;
+		if (sceneName.Length == 0)
 		{
-			text = map.Name;
+			sceneName = map.Name;
 		}
 		if (nextMap != -1)
 		{
@@ -3359,7 +3359,7 @@ public class LobbyController : MonoBehaviour
 			NetworkStateHandler.Instance.SetNextRoundData();
 		}
 		CurrentlyLoadedMap = map;
-		LoadLevel(text);
+		LoadLevel(sceneName);
 	}
 
 	public static void SetMapFromLoad(int map)
@@ -3410,13 +3410,13 @@ public class LobbyController : MonoBehaviour
 			{
 				LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
 				int team = lobbyCharacter.team;
-				string text = teamPlayers[team].players[0].name;
+				string teamName = teamPlayers[team].players[0].name;
 				if (lobbyCharacter.Local || (lobbyCharacter.isBot && NetworkManager.IsAuthority && !trainingMode))
 				{
 					for (int j = 0; j < i; j++)
 					{
-						LobbyCharacter lobbyCharacter2 = LobbyCharacter.characters[j];
-						if (lobbyCharacter2 != lobbyCharacter && lobbyCharacter2.team == lobbyCharacter.team && lobbyCharacter2.Ready && lobbyCharacter2.teamPlayer == lobbyCharacter.teamPlayer)
+						LobbyCharacter earlierCharacter = LobbyCharacter.characters[j];
+						if (earlierCharacter != lobbyCharacter && earlierCharacter.team == lobbyCharacter.team && earlierCharacter.Ready && earlierCharacter.teamPlayer == lobbyCharacter.teamPlayer)
 						{
 							lobbyCharacter.teamPlayer = -1;
 						}
@@ -3424,18 +3424,18 @@ public class LobbyController : MonoBehaviour
 				}
 				if (lobbyCharacter.teamPlayer == -1 && (lobbyCharacter.Local || (lobbyCharacter.isBot && NetworkManager.IsAuthority && !trainingMode)))
 				{
-					int num = 0;
+					int takenTeamPlayers = 0;
 					LobbyCharacter[] characters = LobbyCharacter.characters;
-					foreach (LobbyCharacter lobbyCharacter3 in characters)
+					foreach (LobbyCharacter teammate in characters)
 					{
-						if (lobbyCharacter3 != lobbyCharacter && lobbyCharacter3.team == lobbyCharacter.team && lobbyCharacter3.Ready)
+						if (teammate != lobbyCharacter && teammate.team == lobbyCharacter.team && teammate.Ready)
 						{
-							num |= 1 << lobbyCharacter3.teamPlayer;
+							takenTeamPlayers |= 1 << teammate.teamPlayer;
 						}
 					}
 					for (int k = 0; k < 8; k++)
 					{
-						if ((1 << k & num) == 0)
+						if ((1 << k & takenTeamPlayers) == 0)
 						{
 							lobbyCharacter.teamPlayer = k;
 							if (NetworkManager.InRoom)
@@ -3450,7 +3450,7 @@ public class LobbyController : MonoBehaviour
 				lobbyCharacter.teamColor = teamPlayers[team].players[0].color;
 				if (ConventionModeOptions.ConventionMode && !OnlineMenu.useMultiplayer && !trainingMode)
 				{
-					lobbyCharacter.profile.name = ScriptLocalization.Get("Quickplay_" + text) + " " + (lobbyCharacter.teamPlayer + 1);
+					lobbyCharacter.profile.name = ScriptLocalization.Get("Quickplay_" + teamName) + " " + (lobbyCharacter.teamPlayer + 1);
 				}
 			}
 			return;
@@ -3508,21 +3508,21 @@ public class LobbyController : MonoBehaviour
 		}
 		if (!_ignoreLocalCompact)
 		{
-			bool flag = false;
+			bool humanBeyondLimit = false;
 			for (int i = maxPlayers; i < LobbyCharacter.characters.Length; i++)
 			{
 				LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
 				if (!lobbyCharacter.Closed && !lobbyCharacter.isBot)
 				{
-					flag = true;
+					humanBeyondLimit = true;
 				}
 			}
-			if (flag && !trainingMode)
+			if (humanBeyondLimit && !trainingMode)
 			{
 				for (int j = 0; j < maxPlayers && j < LobbyCharacter.characters.Length; j++)
 				{
-					LobbyCharacter lobbyCharacter2 = LobbyCharacter.characters[j];
-					if (!lobbyCharacter2.Closed && !lobbyCharacter2.isBot)
+					LobbyCharacter lobbyCharacter = LobbyCharacter.characters[j];
+					if (!lobbyCharacter.Closed && !lobbyCharacter.isBot)
 					{
 						continue;
 					}
@@ -3539,12 +3539,12 @@ public class LobbyController : MonoBehaviour
 			}
 			for (int l = maxPlayers; l < LobbyCharacter.characters.Length; l++)
 			{
-				LobbyCharacter lobbyCharacter3 = LobbyCharacter.characters[l];
-				if (lobbyCharacter3.Local)
+				LobbyCharacter lobbyCharacter = LobbyCharacter.characters[l];
+				if (lobbyCharacter.Local)
 				{
-					InputManagerController.ignoreControllers.Add(lobbyCharacter3.Controller);
+					InputManagerController.ignoreControllers.Add(lobbyCharacter.Controller);
 				}
-				lobbyCharacter3.Reset();
+				lobbyCharacter.Reset();
 			}
 		}
 		lobbySize = maxPlayers;
@@ -3587,26 +3587,26 @@ public class LobbyController : MonoBehaviour
 
 	public int NumberOfGameModesEnabled(int modeMask)
 	{
-		int num = 0;
+		int enabledCount = 0;
 		for (int i = 0; i < GameModes.Length; i++)
 		{
-			int num2 = i;
+			int modeIndex = i;
 			GameMode.GameModeInfo info = GameModes[i].info;
 			if (info == null || (GameMode.info.useTeams && !info.useTeams && info.teamInfo == null))
 			{
 				continue;
 			}
-			if ((modeMask & (1 << num2)) != 0)
+			if ((modeMask & (1 << modeIndex)) != 0)
 			{
-				num++;
+				enabledCount++;
 			}
 		}
-		if (num <= 0)
+		if (enabledCount <= 0)
 		{
 			GameObject selectedObject = UICamera.selectedObject;
 			ConfirmPrompt.ShowInfo(ScriptLocalization.Menu_Lobby_PartyMode_GameModeError, selectedObject);
 		}
-		return num;
+		return enabledCount;
 	}
 
 	public void CallRoomPropertiesChanged()
@@ -3737,12 +3737,12 @@ public class LobbyController : MonoBehaviour
 			}
 			if (GameSystem.Instance != null)
 			{
-				foreach (Player item in GameSystem.Instance.players)
+				foreach (Player player in GameSystem.Instance.players)
 				{
-					if (item == null) continue;
-					if (item.IsBot)
+					if (player == null) continue;
+					if (player.IsBot)
 					{
-						item.playerName = item.LobbyCharacter.profile.name.ToUpper();
+						player.playerName = player.LobbyCharacter.profile.name.ToUpper();
 					}
 				}
 				GameSystem.Instance.SyncBotNames();
@@ -3768,24 +3768,24 @@ public class LobbyController : MonoBehaviour
 		}
 		Debug.Log("Update Bot Slotting");
 		_isUpdatingBotSlotting = true;
-		int num = RoomSetting.GetProperty(RoomSetting.Setting.BotCount, 0);
-		if (num == -1)
+		int botsToAdd = RoomSetting.GetProperty(RoomSetting.Setting.BotCount, 0);
+		if (botsToAdd == -1)
 		{
-			num = lobbySize;
+			botsToAdd = lobbySize;
 		}
-		int num2 = num;
+		int targetBotCount = botsToAdd;
 		for (int i = 0; i < LobbyCharacter.characters.Length; i++)
 		{
 			LobbyCharacter lobbyCharacter = LobbyCharacter.characters[i];
 			if (lobbyCharacter.isBot)
 			{
-				num--;
+				botsToAdd--;
 			}
 			else
 			{
 				continue;
 			}
-			if (num < 0)
+			if (botsToAdd < 0)
 			{
 				if (Instance != null)
 				{
@@ -3797,9 +3797,9 @@ public class LobbyController : MonoBehaviour
 				}
 			}
 		}
-		Debug.LogFormat("Adding bots: detected {0}, try adding {1}", num2 - num, num);
-		bool flag = false;
-		if (num > 0 && delaySlotting)
+		Debug.LogFormat("Adding bots: detected {0}, try adding {1}", targetBotCount - botsToAdd, botsToAdd);
+		bool addedBots = false;
+		if (botsToAdd > 0 && delaySlotting)
 		{
 			MonoBehaviour networkHandler = NetworkHandler.Instance;
 			if (networkHandler == null)
@@ -3808,22 +3808,22 @@ public class LobbyController : MonoBehaviour
 			}
 			networkHandler.StartCoroutine(UpdateBotSlottingDelayed());
 		}
-		else if (num > 0)
+		else if (botsToAdd > 0)
 		{
 			for (int j = 0; j < LobbyCharacter.characters.Length && j < lobbySize; j++)
 			{
-				LobbyCharacter lobbyCharacter2 = LobbyCharacter.characters[j];
-				if (!lobbyCharacter2.Closed)
+				LobbyCharacter lobbyCharacter = LobbyCharacter.characters[j];
+				if (!lobbyCharacter.Closed)
 				{
 					continue;
 				}
-				if (lobbyCharacter2.isBot && Time.time <= 5f + lobbyCharacter2.LastJoinGranted)
+				if (lobbyCharacter.isBot && Time.time <= 5f + lobbyCharacter.LastJoinGranted)
 				{
 					continue;
 				}
-				lobbyCharacter2.Reset();
-				lobbyCharacter2.profile.name = GetUniqueBotName();
-				lobbyCharacter2.profile.tempProfile = true;
+				lobbyCharacter.Reset();
+				lobbyCharacter.profile.name = GetUniqueBotName();
+				lobbyCharacter.profile.tempProfile = true;
 				if (Instance != null)
 				{
 					Instance.TryTakeSlot(j, -1, true);
@@ -3832,46 +3832,44 @@ public class LobbyController : MonoBehaviour
 				{
 					GameSystem.Instance.FillSlotAI(j, isHostMigration);
 				}
-				num--;
-				flag = true;
-				if (num <= 0)
+				botsToAdd--;
+				addedBots = true;
+				if (botsToAdd <= 0)
 				{
 					break;
 				}
 			}
-			Debug.Log("Finishd adding bots: still wanted to add " + num + " more");
+			Debug.Log("Finishd adding bots: still wanted to add " + botsToAdd + " more");
 		}
-		if (flag && Instance != null)
+		if (addedBots && Instance != null)
 		{
 			Instance.SyncNames();
 		}
 		if (NetworkManager.InRoom && NetworkManager.IsMatchmaking)
 		{
-			int num3 = 100;
-			LobbyCharacter[] array = LobbyCharacter.characters;
-			foreach (LobbyCharacter lobbyCharacter3 in array)
+			int lowestLevel = 100;
+			foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 			{
-				if (!lobbyCharacter3.Closed && !lobbyCharacter3.isBot && num3 > lobbyCharacter3.profile.level)
+				if (!lobbyCharacter.Closed && !lobbyCharacter.isBot && lowestLevel > lobbyCharacter.profile.level)
 				{
-					num3 = lobbyCharacter3.profile.level;
+					lowestLevel = lobbyCharacter.profile.level;
 				}
 			}
-			AIDifficulty aIDifficulty = (AIDifficulty)RoomSetting.GetProperty(RoomSetting.Setting.BotDifficulty, 0);
-			if (aIDifficulty == AIDifficulty.Easy != num3 < 16)
+			AIDifficulty difficulty = (AIDifficulty)RoomSetting.GetProperty(RoomSetting.Setting.BotDifficulty, 0);
+			if (difficulty == AIDifficulty.Easy != lowestLevel < 16)
 			{
-				aIDifficulty = ((num3 < 16) ? AIDifficulty.Easy : AIDifficulty.Hard);
-				RoomSetting.SetProperty(RoomSetting.Setting.BotDifficulty, (int)aIDifficulty);
+				difficulty = ((lowestLevel < 16) ? AIDifficulty.Easy : AIDifficulty.Hard);
+				RoomSetting.SetProperty(RoomSetting.Setting.BotDifficulty, (int)difficulty);
 				if (GameSystem.Instance != null && GameSystem.Instance.players != null)
 				{
-					Player[] array2 = GameSystem.Instance.players;
-					foreach (Player player in array2)
+					foreach (Player player in GameSystem.Instance.players)
 					{
 						if (player != null && player.IsBot)
 						{
-							AIWeaponHandler component = player.GetComponent<AIWeaponHandler>();
-							if (component != null)
+							AIWeaponHandler aiWeaponHandler = player.GetComponent<AIWeaponHandler>();
+							if (aiWeaponHandler != null)
 							{
-								component.difficulty = aIDifficulty;
+								aiWeaponHandler.difficulty = difficulty;
 							}
 						}
 					}
@@ -3888,44 +3886,44 @@ public class LobbyController : MonoBehaviour
 
 	private static string GetUniqueBotName()
 	{
-		string[] array;
+		string[] botNames;
 		if (LocalizationManager.CurrentLanguage.Contains("Russian"))
 		{
-			array = RussianBotNames;
+			botNames = RussianBotNames;
 		}
 		else if (LocalizationManager.CurrentLanguage.Contains("Chinese"))
 		{
-			array = ChineseBotNames;
+			botNames = ChineseBotNames;
 		}
 		else if (LocalizationManager.CurrentLanguage.Contains("Korean"))
 		{
-			array = KoreanBotNames;
+			botNames = KoreanBotNames;
 		}
 		else if (LocalizationManager.CurrentLanguage.Contains("Japanese"))
 		{
-			array = JapaneseBotNames;
+			botNames = JapaneseBotNames;
 		}
 		else
 		{
-			array = BotNames;
+			botNames = BotNames;
 		}
 		string translation = ScriptLocalization.Menu_Bots_BotName;
-		string text = string.Empty;
-		int num = 50;
-		while (num-- > 0)
+		string botName = string.Empty;
+		int triesLeft = 50;
+		while (triesLeft-- > 0)
 		{
-			text = array[UnityEngine.Random.Range(0, array.Length)];
+			botName = botNames[UnityEngine.Random.Range(0, botNames.Length)];
 			if (!string.IsNullOrEmpty(translation))
 			{
-				text = string.Format(translation, text);
+				botName = string.Format(translation, botName);
 			}
-			bool flag = false;
+			bool nameTaken = false;
 			LobbyCharacter[] characters = LobbyCharacter.characters;
 			foreach (LobbyCharacter lobbyCharacter in characters)
 			{
-				if (lobbyCharacter != null && lobbyCharacter.Name == text)
+				if (lobbyCharacter != null && lobbyCharacter.Name == botName)
 				{
-					flag = true;
+					nameTaken = true;
 				}
 			}
 			if (GameSystem.Instance != null)
@@ -3933,21 +3931,21 @@ public class LobbyController : MonoBehaviour
 				Queue<LobbyCharacter> pendingJoin = GameSystem.Instance.GetPendingJoin();
 				if (pendingJoin != null)
 				{
-					foreach (LobbyCharacter item in pendingJoin)
+					foreach (LobbyCharacter pendingCharacter in pendingJoin)
 					{
-						if (item != null && item.Name == text)
+						if (pendingCharacter != null && pendingCharacter.Name == botName)
 						{
-							flag = true;
+							nameTaken = true;
 						}
 					}
 				}
 			}
-			if (!flag)
+			if (!nameTaken)
 			{
 				break;
 			}
 		}
-		return text;
+		return botName;
 	}
 
 	public void UpdatePing(GenericNetworkPlayer player, int id, int lastPing)
