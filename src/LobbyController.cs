@@ -458,8 +458,7 @@ public class LobbyController : MonoBehaviour
 				return 0;
 			}
 			int count = 0;
-			LobbyCharacter[] previousLobbyCharacters = Instance._previousLobbyCharacters;
-			foreach (LobbyCharacter lobbyCharacter in previousLobbyCharacters)
+			foreach (LobbyCharacter lobbyCharacter in Instance._previousLobbyCharacters)
 			{
 				if (lobbyCharacter.Ready && lobbyCharacter.LocalHuman)
 				{
@@ -1668,8 +1667,7 @@ public class LobbyController : MonoBehaviour
 		_previousLobbyCharacters = LobbyCharacter.characters;
 		if (_previousLobbyCharacters != null)
 		{
-			LobbyCharacter[] previousLobbyCharacters = _previousLobbyCharacters;
-			foreach (LobbyCharacter lobbyCharacter in previousLobbyCharacters)
+			foreach (LobbyCharacter lobbyCharacter in _previousLobbyCharacters)
 			{
 				if (lobbyCharacter != null && lobbyCharacter.Ready && lobbyCharacter.Local)
 				{
@@ -1804,8 +1802,7 @@ public class LobbyController : MonoBehaviour
 		bool[] teamReady = new bool[teamPlayers.Length];
 		for (int i = 0; i < teamPlayers.Length; i++)
 		{
-			LobbyCharacter[] characters = LobbyCharacter.characters;
-			foreach (LobbyCharacter lobbyCharacter in characters)
+			foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 			{
 				teamReady[i] = false;
 				if (lobbyCharacter.team == i && lobbyCharacter.Ready)
@@ -2139,8 +2136,7 @@ public class LobbyController : MonoBehaviour
 		}
 		if (_previousLobbyCharacters != null)
 		{
-			LobbyCharacter[] previousLobbyCharacters = _previousLobbyCharacters;
-			foreach (LobbyCharacter previousCharacter in previousLobbyCharacters)
+			foreach (LobbyCharacter previousCharacter in _previousLobbyCharacters)
 			{
 				if (!previousCharacter.Ready || !previousCharacter.Local)
 				{
@@ -2498,8 +2494,7 @@ public class LobbyController : MonoBehaviour
 				controllersInUse++;
 			}
 		}
-		LobbyCharacter[] characters = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter in characters)
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
 			if (lobbyCharacter.Local && lobbyCharacter.Controller != null || (!trainingMode && lobbyCharacter.isBot && lobbyCharacter.localState == LobbyCharacter.LocalState.ProfileSelect))
 			{
@@ -2739,8 +2734,7 @@ public class LobbyController : MonoBehaviour
 			InputManagerController.ignoreControllers.Add(device);
 		}
 		_hasIgnoredControllers = true;
-		LobbyCharacter[] characters = LobbyCharacter.characters;
-		foreach (LobbyCharacter lobbyCharacter in characters)
+		foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 		{
 			if (lobbyCharacter.Local)
 			{
@@ -3281,11 +3275,8 @@ public class LobbyController : MonoBehaviour
 			secondTimer += Time.deltaTime;
 			if (secondTimer > 1f)
 			{
-				UILabel uILabel = countdownLabel;
-				string menu_Lobby_Countdown = ScriptLocalization.Menu_Lobby_Countdown;
-				int newTimeLeft = timeLeft - 1;
-				timeLeft = newTimeLeft;
-				uILabel.text = string.Format(menu_Lobby_Countdown, newTimeLeft);
+				timeLeft--;
+				countdownLabel.text = string.Format(ScriptLocalization.Menu_Lobby_Countdown, timeLeft);
 				secondTimer = 0f;
 				AudioManager.ClickSound();
 				if (timeLeft == 1)
@@ -3425,8 +3416,7 @@ public class LobbyController : MonoBehaviour
 				if (lobbyCharacter.teamPlayer == -1 && (lobbyCharacter.Local || (lobbyCharacter.isBot && NetworkManager.IsAuthority && !trainingMode)))
 				{
 					int takenTeamPlayers = 0;
-					LobbyCharacter[] characters = LobbyCharacter.characters;
-					foreach (LobbyCharacter teammate in characters)
+					foreach (LobbyCharacter teammate in LobbyCharacter.characters)
 					{
 						if (teammate != lobbyCharacter && teammate.team == lobbyCharacter.team && teammate.Ready)
 						{
@@ -3680,8 +3670,7 @@ public class LobbyController : MonoBehaviour
 		while (!namesConfirmed && Time.time - startWaitTime < 8f)
 		{
 			namesConfirmed = true;
-			LobbyCharacter[] characters = LobbyCharacter.characters;
-			foreach (LobbyCharacter lobbyCharacter in characters)
+			foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 			{
 				if (!lobbyCharacter.Closed && lobbyCharacter.Name.Length == 0)
 				{
@@ -3727,8 +3716,7 @@ public class LobbyController : MonoBehaviour
 			{
 				return;
 			}
-			LobbyCharacter[] characters = LobbyCharacter.characters;
-			foreach (LobbyCharacter lobbyCharacter in characters)
+			foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 			{
 				if (lobbyCharacter.isBot)
 				{
@@ -3918,8 +3906,7 @@ public class LobbyController : MonoBehaviour
 				botName = string.Format(translation, botName);
 			}
 			bool nameTaken = false;
-			LobbyCharacter[] characters = LobbyCharacter.characters;
-			foreach (LobbyCharacter lobbyCharacter in characters)
+			foreach (LobbyCharacter lobbyCharacter in LobbyCharacter.characters)
 			{
 				if (lobbyCharacter != null && lobbyCharacter.Name == botName)
 				{
