@@ -862,7 +862,7 @@ public class LobbyController : MonoBehaviour
 			}
 			RoomSetting.SetProperty(RoomSetting.Setting.Started, 0);
 			CurrentSubMenu = SubMenu.None;
-			if (partyMode != 0)
+			if (partyMode != PartyMode.Off)
 			{
 				SetPartyMode(partyMode, GameMode.info.useTeams);
 			}
@@ -887,7 +887,7 @@ public class LobbyController : MonoBehaviour
 			GameMode = null;
 			int maxPlayers = 4;
 			UpdatePlayerCount(maxPlayers);
-			partyMode = 0;
+			partyMode = PartyMode.Off;
 		}
 		SetMainMenuEnabled(true);
 		OnSlotChange += delegate
@@ -959,7 +959,7 @@ public class LobbyController : MonoBehaviour
 		if (!MainMenuController.hasVisitedMenu && GameSystem.gameMode != null)
 		{
 			GameMode = GameSystem.gameMode;
-			if (shuffleMaps == 0)
+			if (shuffleMaps == ShuffleMaps.Off)
 			{
 				SelectMap(maps[_lastMapIndex]);
 			}
@@ -973,7 +973,7 @@ public class LobbyController : MonoBehaviour
 			{
 				modeIndex = GameMode.info.customModeIndex + modes.Length;
 			}
-			if (partyMode == 0)
+			if (partyMode == PartyMode.Off)
 			{
 				SelectGameMode((modeIndex >= 0) ? modeIndex : 0, GameMode.info.useTeams);
 			}
@@ -1091,7 +1091,7 @@ public class LobbyController : MonoBehaviour
 		if (index == -1)
 		{
 			bool teamsChanged = GameMode.info.useTeams != useTeams;
-			if (partyMode == 0)
+			if (partyMode == PartyMode.Off)
 			{
 				GameMode = null;
 				SelectMap(null);
@@ -1277,7 +1277,7 @@ public class LobbyController : MonoBehaviour
 			{
 				shuffleMaps = 1027;
 			}
-			if (shuffleMaps == 0)
+			if (shuffleMaps == ShuffleMaps.Off)
 			{
 				SetRandomMap(-1);
 			}
@@ -1776,7 +1776,7 @@ public class LobbyController : MonoBehaviour
 	{
 		int charactersReady = LobbyCharacter.CharactersReady;
 		bool result = false;
-		if (partyMode != 0)
+		if (partyMode != PartyMode.Off)
 		{
 			for (int i = 0; i < GameModes.Length; i++)
 			{
@@ -1916,7 +1916,7 @@ public class LobbyController : MonoBehaviour
 		string playersWord = ScriptLocalization.Menu_Lobby_PlayButton_PlayerPlural;
 		int minPlayers = 8;
 		int maxPlayers = 2;
-		if (partyMode != 0)
+		if (partyMode != PartyMode.Off)
 		{
 			for (int i = 0; i < GameModes.Length; i++)
 			{
@@ -2813,7 +2813,7 @@ public class LobbyController : MonoBehaviour
 
 	public void UpdateGameModeInfo()
 	{
-		if (partyMode == 0 && this.OnUpdateGameMode != null)
+		if (partyMode == PartyMode.Off && this.OnUpdateGameMode != null)
 		{
 			this.OnUpdateGameMode(GameMode.info);
 		}
@@ -3253,7 +3253,7 @@ public class LobbyController : MonoBehaviour
 		{
 			CustomiseProfile.ForceCancel();
 		}
-		if (shuffleMaps != 0 && NetworkManager.IsAuthority)
+		if (shuffleMaps != ShuffleMaps.Off && NetworkManager.IsAuthority)
 		{
 			SetRandomMap(shuffleMaps);
 		}
