@@ -294,9 +294,8 @@ public class DirectionIndicatorManager : MonoBehaviour
 		{
 			foreach (Player player3 in GameSystem.Instance.players)
 			{
-				// Unlike the team loop, this loop has no null check, so a null entry in players
-				// reaches Track.
-				if (player3 != player)
+				// Like the team loop, this loop skips a null entry in players.
+				if (player3 != null && player3 != player)
 				{
 					DirectionIndicator directionIndicator2 = Track(campingIndicatorPrefab, player, player3.transform, true);
 					directionIndicator2.InitCamping(player3);
