@@ -410,14 +410,14 @@ public class Weapon : MonoBehaviour
     private void EnableOtherWeapons()
     {
         foreach (var player in GameSystem.Instance.players)
-            if (player != _player && player.Weapon.Animator != null)
+            if (player != null && player != _player && player.Weapon.Animator != null)
                 player.Weapon.Animator.EnableClearZ(true);
     }
 
     private void DisableOtherWeapons()
     {
         foreach (var player in GameSystem.Instance.players)
-            if (player != _player && player.Weapon.Animator != null)
+            if (player != null && player != _player && player.Weapon.Animator != null)
                 player.Weapon.Animator.EnableClearZ(false);
     }
 
