@@ -217,28 +217,28 @@ public class Profile
 		// For each name, keeps the copy with the highest level, then the highest progress. Among
 		// exact ties, the earliest in the list wins. Example: two "A" entries at level 3 with
 		// progress 5 and 5 keep only the first.
-		for (int num3 = 0; num3 < profiles.Count; num3++)
+		for (int profileIndex = 0; profileIndex < profiles.Count; profileIndex++)
 		{
-			Profile profile2 = profiles[num3];
+			Profile profile = profiles[profileIndex];
 			bool keep = true;
-			for (int num4 = 0; num4 < profiles.Count; num4++)
+			for (int otherIndex = 0; otherIndex < profiles.Count; otherIndex++)
 			{
-				Profile profile3 = profiles[num4];
-				if (profile3 == profile2 || !(profile3.name == profile2.name))
+				Profile otherProfile = profiles[otherIndex];
+				if (otherProfile == profile || !(otherProfile.name == profile.name))
 				{
 					continue;
 				}
-				if (profile3.level > profile2.level)
+				if (otherProfile.level > profile.level)
 				{
 					keep = false;
 				}
-				if (profile3.level == profile2.level)
+				if (otherProfile.level == profile.level)
 				{
-					if (profile3.levelProgress > profile2.levelProgress)
+					if (otherProfile.levelProgress > profile.levelProgress)
 					{
 						keep = false;
 					}
-					else if (profile3.levelProgress == profile2.levelProgress && num3 > num4)
+					else if (otherProfile.levelProgress == profile.levelProgress && profileIndex > otherIndex)
 					{
 						keep = false;
 					}
@@ -246,7 +246,7 @@ public class Profile
 			}
 			if (keep)
 			{
-				list.Add(profile2);
+				list.Add(profile);
 			}
 		}
 		Debug.LogFormat("Removed {0} duplicate profiles", profiles.Count - list.Count);
