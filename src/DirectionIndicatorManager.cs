@@ -292,14 +292,14 @@ public class DirectionIndicatorManager : MonoBehaviour
 		// earlier ones.
 		if (GameSystem.gameMode.info.showCampers)
 		{
-			foreach (Player player3 in GameSystem.Instance.players)
+			foreach (Player otherPlayer in GameSystem.Instance.players)
 			{
 				// Like the team loop, this loop skips a null entry in players.
-				if (player3 != null && player3 != player)
+				if (otherPlayer != null && otherPlayer != player)
 				{
-					DirectionIndicator directionIndicator2 = Track(campingIndicatorPrefab, player, player3.transform, true);
-					directionIndicator2.InitCamping(player3);
-					_playerIndicators.Add(directionIndicator2.gameObject);
+					DirectionIndicator campingIndicator = Track(campingIndicatorPrefab, player, otherPlayer.transform, true);
+					campingIndicator.InitCamping(otherPlayer);
+					_playerIndicators.Add(campingIndicator.gameObject);
 				}
 			}
 		}
