@@ -314,15 +314,21 @@ public class LobbyGameSettings : OptionsList
 		SetStackedMenuEntryButton(_playerSettingsButton);
 	}
 	
+	// Stacks a submenu; its cancel puts back the confirm handlers held before it.
+	private void StackSubmenu()
+	{
+		_onConfirmBeforeSubmenu = _onConfirm;
+		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
+		StackMenu();
+	}
+
 	private void PlayerMovementSettings()
 	{
 		TutorialManager.Instance.DismissTutorial(TutorialManager.Tutorial.PlayerSettings);
 
-		StackMenu();
+		StackSubmenu();
 		
 		titleLabel.text = ScriptLocalization.Settings_PlayerMovement_Title;
-		_onConfirmBeforeSubmenu = _onConfirm;
-		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		customModeControls.SetActive(false);
 		mutatorsAllOffButton.SetActive(false);
 
@@ -390,10 +396,8 @@ public class LobbyGameSettings : OptionsList
 		mutatorsAllOffButton.SetActive(true);
 		titleLabel.text = ScriptLocalization.Menu_GameSettings_TitleMutators;
 
-		StackMenu();
+		StackSubmenu();
 
-		_onConfirmBeforeSubmenu = _onConfirm;
-		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		_mutatorMask = MutatorManager.MutatorsEnabled;
 
 		var widgets = new List<MutatorWidget>();
@@ -481,11 +485,9 @@ public class LobbyGameSettings : OptionsList
 		partyModeControls.SetActive(true);
 
 		// Stack
-		StackMenu();
+		StackSubmenu();
 
 		// Config for party mode toggles
-		_onConfirmBeforeSubmenu = _onConfirm;
-		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		_partyModeMask = LobbyController.partyMode;
 
 		// Mode Checkboxes
@@ -557,10 +559,8 @@ public class LobbyGameSettings : OptionsList
 	{
 		customModeControls.SetActive(false);
 		titleLabel.text = ScriptLocalization.Menu_GameSettings_TitleAdvanced;
-		_onConfirmBeforeSubmenu = _onConfirm;
-		_partyConfirmSetBeforeSubmenu = _partyConfirmSet;
 		
-		StackMenu();
+		StackSubmenu();
 		
 		GameMode gameMode = LobbyController.Instance.GameMode;
 		GameMode.GameModeInfo info = gameMode.info;
