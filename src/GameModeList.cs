@@ -195,7 +195,7 @@ public class GameModeList : MonoBehaviour
 		}
 
 		// Slots are only rebuilt when the count changed, the list was invalidated or the first
-		// slot is gone, so listeners add up on reused slots across refreshes.
+		// slot is gone; a reused slot gets its listeners set afresh below.
 		bool rebuilt = _objectList.slots == null || _objectList.slots.Length != slotCount || invalidateGamemodes || (slotCount > 0 && _objectList.slots[0] == null);
 		if (rebuilt)
 			_objectList.Init(slotCount, true);
@@ -289,8 +289,9 @@ public class GameModeList : MonoBehaviour
 			UIEventListener uiEvent = UIEventListener.Get(_objectList.slots[i]);
 			// Each slot captures its own gameModeInfo, so hovering or selecting shows that mode's
 			// text.
-			uiEvent.onHover += (go, state) => { UpdateInfo(state, gameModeInfo); };
-			uiEvent.onSelect += (go, state) => { UpdateInfo(state, gameModeInfo); };
+			uiEvent.onHover = (go, state) => { UpdateInfo(state, gameModeInfo); };
+			uiEvent.onSelect = (go, state) => { UpdateInfo(state, gameModeInfo); };
+			uiEvent.onClick = null;
 
 			// Index sent to SelectGameMode; -1 stands for the party mode in slot 0.
 			int pass = i > 0 || _tab == GameModeTab.Custom || LobbyController.trainingMode ? index : -1;
@@ -444,7 +445,7 @@ public class GameModeList : MonoBehaviour
 			UICamera.selectedObject = _objectList.slots[modeIndex < 0 || modeIndex >= _objectList.slots.Length ? 0 : modeIndex];
 		}
 		else if (_objectList.slots.Length > 0)
-			UICamera.selectedObject = _objectList.slots[index];
+			UICamera.selectedObject = _objectList.slots[index < 0 ? 0 : index];
 	}
 
 	private void UpdateInfo(bool state, GameMode.GameModeInfo gameModeInfo)

@@ -24,6 +24,7 @@ namespace Game.Tests
 		{
 			MutatorManager.UpdateMutatorsEnabled(0);
 			LobbyController.lobbySize = 4;
+			LobbyController.partyMode = LobbyController.PartyMode.Off;
 			Dispose();
 		}
 
@@ -148,6 +149,21 @@ namespace Game.Tests
 			Assert.Equal("Six to win", saved.Description);
 			Assert.Equal(6, saved.score.score);
 			Assert.Equal(0, saved.baseGameMode);
+		}
+
+		[Fact]
+		public void TheModeListLeftOnTheCustomTabInPartyModeOpensOnItsFirstMode()
+		{
+			JoinLobby();
+			// The mode list (below the map button): Up from the mode to Party mode, picked.
+			Run("press DownArrow", "press Return", "wait 0.5", "press UpArrow", "press Return", "wait 0.5");
+			Assert.NotEqual(LobbyController.PartyMode.Off, LobbyController.partyMode);
+
+			// Opened again, E twice to the custom tab (OK closes its first prompt), closed, and opened again.
+			Run("press Return", "wait 0.5", "press E", "wait 0.3", "press E", "wait 0.5", "press Return", "wait 0.5",
+				"press Escape", "wait 0.5", "press Return", "wait 0.5");
+			Assert.Equal("ModeButton(Clone): Stock", Selected());
+			Assert.DoesNotContain(Log, l => l.Contains("Exception"));
 		}
 
 		[Fact]

@@ -62,6 +62,35 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Both missions beaten on the Museum: its mission list offers the advanced one; on the Garden, where the basic
+		/// one is not beaten, it is locked again and picking it leaves the mission as it was.
+		/// </summary>
+		[Fact]
+		public void AnAdvancedMissionLockedOnTheNextMapCannotBePicked()
+		{
+			Profile.LoadProfiles();
+			Profile.profiles[0].name = "Alice";
+			Profile.profiles[0].bestTrainingTime[0] = 20f;
+			Profile.profiles[0].bestTrainingTimeAdvanced[0] = 15f;
+			Profile.needsUserName = false;
+			Profile.SaveProfiles();
+			Profile.profiles = null;
+			Engine.LoadScene(1);
+			Run("wait 0.5", "press DownArrow", "press Return", "wait 1.5", "press Space", "press Space", "wait 0.5");
+
+			// The map list opens on the Garden; Left to the Museum, whose pick opens its mission list.
+			Run("press Return", "wait 0.5", "press LeftArrow", "press Return", "wait 0.5");
+			Assert.Contains(Program.Screen().Split('\n'), l => l.Trim() == "Advanced target practice");
+
+			// Back to the map list, Right to the Garden.
+			Run("press Escape", "wait 0.5", "press UpArrow", "press Return", "wait 0.5", "press RightArrow", "press Return", "wait 0.5");
+			Run("press DownArrow");
+			Assert.Equal("ModeButton(Clone): (PADLOCK) Advanced target practice", NGUIScreen.SelectedButton());
+			Run("press Return", "wait 0.5");
+			Assert.Same(LobbyController.TrainingGameModes[0], LobbyController.Instance.GameMode);
+		}
+
+		/// <summary>
 		/// After "Next mission" the lobby offers the mission played: the game went on with a mission of its own making,
 		/// which the lobby could not find among its missions (it took the endless one), and the mission list looked up
 		/// the selected mission among the game modes of a match (it opened on the first mission).
