@@ -430,6 +430,9 @@ public class Weapon : MonoBehaviour
 
             if (Animator.useGoldenLight)
             {
+                // Removed first, so a second SetColor for the same weapon adds no second pair.
+                _playerCameraHook.PreCull -= GoldenGunLight.TurnOn;
+                _playerCameraHook.PostRender -= GoldenGunLight.TurnOff;
                 _playerCameraHook.PreCull += GoldenGunLight.TurnOn;
                 _playerCameraHook.PostRender += GoldenGunLight.TurnOff;
             }
@@ -865,9 +868,10 @@ public class Weapon : MonoBehaviour
     {
         // spareRounds -1 means unlimited ammo and always fills the clip. A positive reserve fills
         // only as far as the rounds it holds.
+        int loadedBefore = _shotsLoaded;
         _shotsLoaded = spareRounds > 0 ? Mathf.Min(spareRounds + _shotsLoaded, ClipSize) : ClipSize;
         if (spareRounds > 0)
-            spareRounds -= Mathf.Min(_shotsLoaded, spareRounds);
+            spareRounds -= _shotsLoaded - loadedBefore;
         IsReloading = false;
         _isShooting = false;
         OnShotReady?.Invoke(true);
@@ -971,13 +975,13 @@ public class Weapon : MonoBehaviour
 
         // Cycles only through the built-in weapons and wraps both ways. Example: with 10 weapons,
         // index 0 and change -1 gives 9.
-        _weaponIndex += change;
-        if (_weaponIndex < 0)
-            _weaponIndex += weapons.Length;
-        if (_weaponIndex >= weapons.Length)
-            _weaponIndex -= weapons.Length;
+        int weaponIndex = _weaponIndex + change;
+        if (weaponIndex < 0)
+            weaponIndex += weapons.Length;
+        if (weaponIndex >= weapons.Length)
+            weaponIndex -= weapons.Length;
 
-        SetWeapon(_weaponIndex);
+        SetWeapon(weaponIndex);
     }
 
     public void ClearWeapon()
